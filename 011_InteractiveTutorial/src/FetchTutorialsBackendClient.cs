@@ -1,0 +1,198 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Collections.Generic;
+using InteractiveTutorial.DataContracts;
+using WebAppBridge.Messaging;
+
+namespace InteractiveTutorial
+{
+    internal class FetchTutorialsBackendClient : GuidedTutorialsBackendClient
+    {
+        internal FetchTutorialsBackendClient() : base()
+        {
+        }
+
+        /// <summary>
+        /// For SharedWithMe the server cannot exclude the user's own tutorials, so all pages are
+        /// fetched in one request and filtered here; TotalCount then counts only what remains.
+        /// </summary>
+        internal TutorialMetaDataResponse GetTutorialMetaData(FetchTutorialsData fetchData)
+        {
+            string res = GetTutorialMetaDataRequest(fetchData);
+
+            TutorialMetaDataResponse tutorialMetaDataResponse = Json.Deserialize<TutorialMetaDataResponse>(res);
+
+            if (fetchData.Location == TutorialType.SharedWithMe)
+            {
+                tutorialMetaDataResponse = Json.Deserialize<TutorialMetaDataResponse>(res);
+
+                // PageNumber and PaginationSize on the caller's fetchData are overwritten here.
+                if (tutorialMetaDataResponse.TotalCount > tutorialMetaDataResponse.GTShortMetadataList.Length)
+                {
+                    fetchData.PageNumber = 0;
+                    fetchData.PaginationSize = tutorialMetaDataResponse.TotalCount;
+                    tutorialMetaDataResponse = Json.Deserialize<TutorialMetaDataResponse>(GetTutorialMetaDataRequest(fetchData));
+                }
+
+                tutorialMetaDataResponse.GTShortMetadataList = tutorialMetaDataResponse.GTShortMetadataList.Where(t => t.Author != InteractiveTutorialServer.Instance.AutodeskUser.UserName).ToArray();
+                tutorialMetaDataResponse.TotalCount = tutorialMetaDataResponse.GTShortMetadataList.Length;
+                res = Json.Serialize(tutorialMetaDataResponse);
+            }
+
+            (tutorialMetaDataResponse.GTShortMetadataList).ToList().ForEach(t =>
+            {
+                Tutorial thisTutorial = InteractiveTutorialServer.Instance.DocStore.GetTutorial(t);
+
+                if (thisTutorial != null)
+                {
+                    TutorialProgress thisTutorialProgress = InteractiveTutorialServer.Instance.DocStore.GetTutorialProgress(thisTutorial.Id, thisTutorial.Product, thisTutorial.Release, thisTutorial.Lang);
+
+                    t.Installed = "Downloaded";
+                    // This is integer division, so the value is 0 unless the last completed step
+                    // index is at least the step count. For example, step 3 of 5 gives 0.
+                    t.TutorialProgress = thisTutorial.Steps.Length > 0 && thisTutorialProgress != null && thisTutorialProgress.CompletedSteps.Length > 0 ? thisTutorialProgress.CompletedSteps[thisTutorialProgress.CompletedSteps.Length - 1] / thisTutorial.Steps.Length : 0;
+                }
+
+                if (fetchData.Location == TutorialType.MyTutorials)
+                {
+                    // Calling the permissions client also saves the shared-with list into the
+                    // local tutorial.
+                    if (t.Privacy == "Private")//this API Supports only Private.
+                    {
+                        var GTPClient = new GetTutorialPermissionsClient();
+                        t.SharedWith = GTPClient.GetSharedWith(t.Id).Length;
+                    }
+                }
+
+                // Tutorials that are not installed locally report size 0.
+                t.Size = thisTutorial?.Size ?? 0;
+            });
+            return tutorialMetaDataResponse;
+        }
+
+        private string GetTutorialMetaDataRequest(FetchTutorialsData fetchData)
+        {
+            try
+            {
+                string url = GetTutorialsUrl(fetchData);
+                HttpWebResponse httpWebResponse = Request(url, WebRequestMethods.Http.Get);
+
+                using (StreamReader sr = new StreamReader(httpWebResponse.GetResponseStream()))
+                {
+                    return sr.ReadToEnd();
+                }
+            }    
+            catch(WebException)
+            {                
+            }
+
+            // Used when the request fails, so callers see an empty list instead of an exception.
+            return "{\"TotalCount\":0,\"GTShortMetadataList\":[]}";
+        }
+
+        /// <summary>
+        /// Lists every release from 2017 up to the host version, for example version 2019 gives
+        /// "INVNTOR:2017,INVNTOR:2018,INVNTOR:2019". A version that cannot be parsed falls back to
+        /// the fixed list.
+        /// </summary>
+        private string GetProductReleaseParam()
+        {
+            try
+            {
+                List<string> pr = new List<string>();
+                int version = int.Parse(InteractiveTutorialServer.Instance.TEEventsHandler.TutorialsApiHelper.GetVersion());
+                for (int r = 2017; r <= version; r++)
+                {
+                    pr.Add($"INVNTOR:{r}");
+                }
+
+                return string.Join(",", pr);
+            }
+            catch
+            {
+                return $"INVNTOR:2017,INVNTOR:2018,INVNTOR:2019,INVNTOR:2020,INVNTOR:2021,INVNTOR:2022,INVNTOR:2023,INVNTOR:2024";
+            }
+        }
+
+        private string GetTutorialsUrl(FetchTutorialsData fetchData)
+        {
+            // Converts the page number to an item offset: page 2 of size 20 gives offset 40.
+            int p = fetchData.PaginationSize * fetchData.PageNumber;
+            string url = $"{GetBaseUrl()}/ShortMetadata/List/{fetchData.PaginationSize}/{p}/{fetchData.SortBy}";
+
+            var p1 = new Dictionary<string, string>()
+            {
+                {"upi_ProductLine_Release", GetProductReleaseParam() }
+            };
+
+            if (fetchData.Location == TutorialType.MyTutorials)
+            {
+                p1["UserName"] = InteractiveTutorialServer.Instance.AutodeskUser.UserName;
+            }
+
+            if (fetchData.Location == TutorialType.Community)
+            {
+                p1["Privacy"] = "Public";
+            }
+
+            if (fetchData.Location == TutorialType.SharedWithMe)
+            {
+                p1["Privacy"] = "Private";
+            }
+
+            if (fetchData.SkillLevel.Length > 0)
+            {
+                p1["SkillLevel"] = string.Join(",", GetSkillLevels(fetchData.SkillLevel));
+            }
+
+            if (fetchData.Langauges.Length > 0)
+            {
+                p1["Language"] = string.Join(",", fetchData.Langauges);
+            }
+
+            if (fetchData.Keywords != string.Empty)
+            {
+                p1["Keyword"] = fetchData.Keywords;
+            }
+
+            // Always true, because the release parameter is always added. Values are joined
+            // without URL escaping.
+            if (p1.Count > 0)
+            {
+                var pa = string.Join("&", p1.Select(kv => kv.Key + "=" + kv.Value).ToArray());
+                url = string.Format("{0}?{1}", url, pa);
+            }
+
+            return url;
+        }
+
+        /// <summary>
+        /// Each user-facing level maps to one or more server level names. Duplicates across the
+        /// input are kept.
+        /// </summary>
+        private string[] GetSkillLevels(SkillLevel[] skillLevels)
+        {
+            List<string> v = new List<string>();
+            foreach (SkillLevel p in skillLevels)
+            {
+                switch (p)
+                {
+                    case SkillLevel.All:
+                        return new string[] { }; // Skip the parameter altogether if all supported
+                    case SkillLevel.Basic:
+                        v.AddRange(new string[] { "Basic", "Novice" });
+                        break;
+                    case SkillLevel.Intermediate:
+                        v.AddRange(new string[] { "Advanced", "Intermediate" });
+                        break;
+                    case SkillLevel.QuickStart:
+                        v.AddRange(new string[] { "QuickStart" });
+                        break;
+                }
+            }
+
+            return v.ToArray();
+        }
+    }
+}
