@@ -75,7 +75,7 @@ namespace Inventor
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[TypeIdentifier]
 	[DefaultMember("Type")]
-	public interface Application
+	public partial interface Application
 	{
 		/// <summary>
 		/// DispId 0 is the default member, as the DefaultMember attribute on the interface also
@@ -145,7 +145,7 @@ namespace Inventor
 	[Guid("E3571293-DB40-11D2-B783-0060B0F159EF")]
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[TypeIdentifier]
-	public interface ApplicationAddInServer
+	public partial interface ApplicationAddInServer
 	{
 		/// <summary>
 		/// FirstTime is true on the first load of the add-in, when one-time user interface setup
@@ -187,7 +187,7 @@ namespace Inventor
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[TypeIdentifier]
 	[DefaultMember("Type")]
-	public interface ApplicationAddInSite
+	public partial interface ApplicationAddInSite
 	{
 		[DispId(0)]
 		ObjectTypeEnum Type { [DispId(0)][MethodImpl(MethodImplOptions.PreserveSig|MethodImplOptions.InternalCall)] get; }
@@ -217,7 +217,7 @@ namespace Inventor
 	[Guid("A0481EEA-2031-11D3-B78D-0060B0F159EF")]
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[TypeIdentifier]
-	public interface ApplicationAddIns : IEnumerable
+	public partial interface ApplicationAddIns : IEnumerable
 	{
 		/// <summary>
 		/// The indexer takes a client id string, and IndexerName keeps it exposed to COM as

@@ -16,18 +16,18 @@ namespace System.Runtime.InteropServices
 
 namespace Inventor
 {
-    public interface _Document : Document { }
+    public partial interface _Document : Document { }
     public enum ObjectTypeEnum { }
-    public interface SoftwareVersion { }
-    public interface ApplicationEvents { }
-    public interface TransientObjects { }
-    public interface ColorScheme { }
-    public interface CommandManager { }
-    public interface HelpManager { }
-    public interface UserInterfaceManager { }
-    public interface ApplicationAddIn { }
-    public interface UnitsOfMeasure { }
-    public interface PanelBar { }
-    public interface ProgressBar { }
-    public interface FileDialog { }
+    public partial interface SoftwareVersion { }
+    public partial interface ApplicationEvents { }
+    public partial interface TransientObjects { }
+    public partial interface ColorScheme { }
+    public partial interface CommandManager { }
+    public partial interface HelpManager { }
+    public partial interface UserInterfaceManager { }
+    public partial interface ApplicationAddIn { }
+    public partial interface UnitsOfMeasure { }
+    public partial interface PanelBar { }
+    public partial interface ProgressBar { }
+    public partial interface FileDialog { }
 }

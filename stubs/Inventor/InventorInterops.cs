@@ -10,7 +10,7 @@ namespace Inventor
     [System.Runtime.InteropServices.Guid("9A14B139-7101-40B1-BD92-B3F9870DC7F0")]
     [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
     [System.Runtime.InteropServices.TypeIdentifier]
-    public interface DesignProject
+    public partial interface DesignProject
     {
         /// <summary>
         /// Calls go through IDispatch by DispId, so member order and C# names don't matter, but
@@ -35,7 +35,7 @@ namespace Inventor
     [System.Reflection.DefaultMember("Type")]
     [System.Runtime.InteropServices.Guid("4A60CB5E-1EE8-4180-A801-194704F3021E")]
     [System.Runtime.InteropServices.TypeIdentifier]
-    public interface DesignProjectManager
+    public partial interface DesignProjectManager
     {
         [System.Runtime.InteropServices.DispId(0)]
         ObjectTypeEnum Type { get; }
@@ -53,7 +53,7 @@ namespace Inventor
     [System.Runtime.InteropServices.Guid("4E1C27BA-D992-411F-9DE2-BD630285E4B3")]
     [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
     [System.Runtime.InteropServices.TypeIdentifier]
-    public interface DesignViewRepresentation
+    public partial interface DesignViewRepresentation
     {
         [System.Runtime.InteropServices.DispId(100679425)]
         string Name
@@ -92,7 +92,7 @@ namespace Inventor
     [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
     [System.Reflection.DefaultMember("Type")]
     [System.Runtime.InteropServices.TypeIdentifier]
-    public interface Document
+    public partial interface Document
     {
         [System.Runtime.InteropServices.DispId(0)]
         ObjectTypeEnum Type { get; }
@@ -142,7 +142,7 @@ namespace Inventor
     [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
     [System.Runtime.InteropServices.Guid("4E27C06E-4D6A-4E53-9F84-32A0643623CF")]
     [System.Runtime.InteropServices.TypeIdentifier]
-    public interface Environment
+    public partial interface Environment
     {
         [System.Runtime.InteropServices.DispId(50363911)]
         string InternalName
@@ -189,7 +189,7 @@ namespace Inventor
     [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
     [System.Runtime.InteropServices.Guid("DBB345F5-06CB-4B20-96B8-C47EF589ECBE")]
     [System.Runtime.InteropServices.TypeIdentifier]
-    public interface GeneralOptions
+    public partial interface GeneralOptions
     {
         [System.Runtime.InteropServices.DispId(50386689)]
         string TextAppearance
@@ -236,7 +236,7 @@ namespace Inventor
     [System.Runtime.InteropServices.Guid("6BA435DD-BBD6-11D4-8DE6-0010B541CAA8")]
     [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
     [System.Runtime.InteropServices.TypeIdentifier]
-    public interface NameValueMap : System.Collections.IEnumerable
+    public partial interface NameValueMap : System.Collections.IEnumerable
     {
         /// <summary>
         /// IndexerName makes this indexer appear as a property named Value. Late-bound callers and

@@ -1,0 +1,84 @@
+// Stand-in for the CAD host: the in-memory application that stubs/Host creates and hands to an
+// add-in. It holds the documents and the user interface in memory and shows no window.
+using System.Threading;
+
+namespace Inventor.InMemory
+{
+    public partial class Application : Inventor.Application
+    {
+        private readonly ManualResetEvent quit = new ManualResetEvent(false);
+
+        public Application()
+        {
+            Documents = new Documents(this);
+            UserInterfaceManager = new UserInterfaceManager((ControlDefinitions)CommandManager.ControlDefinitions);
+        }
+
+        public ObjectTypeEnum Type => default;
+        public Inventor.SoftwareVersion SoftwareVersion { get; } = new SoftwareVersion();
+        public ApplicationEvents ApplicationEvents => null;
+        public ApplicationAddIns ApplicationAddIns => null;
+        public Inventor.TransientObjects TransientObjects { get; } = new TransientObjects();
+        public Inventor.GeneralOptions GeneralOptions { get; } = new GeneralOptions();
+        public DesignProjectManager DesignProjectManager => null;
+        public Inventor.ColorScheme ActiveColorScheme { get; } = new ColorScheme();
+        public Inventor.Documents Documents { get; }
+        public _Document ActiveDocument => ((Documents)Documents).Active;
+        public int MainFrameHWND => 0;
+        public Inventor.CommandManager CommandManager { get; } = new CommandManager();
+        public HelpManager HelpManager => null;
+        public Inventor.UserInterfaceManager UserInterfaceManager { get; }
+
+        public void CreateFileDialog(out Inventor.FileDialog Dialog) => Dialog = new FileDialog();
+
+        public Inventor.ProgressBar CreateProgressBar(bool DisplayInStatusBar, int NumberOfSteps, string Title,
+            bool AllowCancel = false, int HWND = 0) => new ProgressBar(NumberOfSteps, Title);
+
+        /// <summary>Asks the host to end; stubs/Host waits for this after its --wait step.</summary>
+        public void Quit() => quit.Set();
+
+        public void WaitForQuit() => quit.WaitOne();
+    }
+
+    /// <summary>The site the host hands to an add-in's Activate. Its licence answers always refuse.</summary>
+    public partial class ApplicationAddInSite : Inventor.ApplicationAddInSite
+    {
+        public ApplicationAddInSite(Inventor.Application application) => Application = application;
+
+        public ObjectTypeEnum Type => default;
+        public Inventor.Application Application { get; }
+        public string LicenseChallenge() => "";
+        public AddInLicenseStatusEnum LicenseResponse(string Response) => AddInLicenseStatusEnum.kAddInLicenseStatusUnlicensed;
+    }
+
+    public partial class SoftwareVersion : Inventor.SoftwareVersion
+    {
+        public string DisplayVersion => "2025 (stand-in)";
+        public ProductEditionEnum ProductEdition => ProductEditionEnum.kProductEditionInventor;
+    }
+
+    public partial class ColorScheme : Inventor.ColorScheme
+    {
+        public Inventor.Color ScreenColor { get; } = new Color { Opacity = 1, Red = 255, Green = 255, Blue = 255 };
+    }
+
+    public partial class Color : Inventor.Color
+    {
+        public double Opacity { get; set; }
+        public byte Red { get; set; }
+        public byte Green { get; set; }
+        public byte Blue { get; set; }
+    }
+
+    public partial class GeneralOptions : Inventor.GeneralOptions
+    {
+        public string TextAppearance { get; set; } = "Tahoma";
+        public int TextSize { get; set; } = 8;
+        public ObjectTypeEnum Type => default;
+    }
+
+    public partial class TransientObjects : Inventor.TransientObjects
+    {
+        public Inventor.NameValueMap CreateNameValueMap() => new NameValueMap();
+    }
+}
