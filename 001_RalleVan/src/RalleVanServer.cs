@@ -56,7 +56,7 @@ namespace RalleVan
             var fileExportCC = inventorApplication!.UserInterfaceManager.FileBrowserControls["Export"];
 
             // Create an Inventor menu request button
-            InventorMenuPublishButton publishButton = new(inventorApplication!, addInClsidString, Pdf3DButtonName,
+            publishButton = new(inventorApplication!, addInClsidString, Pdf3DButtonName,
                 Resources.Export_3D_PDF, Resources.Exports_to_3D_PDF, Resources.Export_to_3D_PDF,
                 publishIconSmall, publishIconBig, automationInterface);
 
@@ -98,7 +98,7 @@ namespace RalleVan
                 userInterfaceEvents = null;
 
                 // Release inventorApplication COM object on removal.
-                Marshal.ReleaseComObject(inventorApplication);
+                if (Marshal.IsComObject(inventorApplication)) Marshal.ReleaseComObject(inventorApplication);
                 inventorApplication = null;
 
                 // Lets pending finalizers run and then collects, so remaining COM wrappers are

@@ -1,0 +1,146 @@
+// Stand-in for the CAD host program: it creates the in-memory application (stubs/Inventor),
+// loads one add-in, activates it, runs the steps given on the command line in order, and
+// deactivates the add-in at the end.
+//
+//   Host.exe [STEP]... ADDIN.dll [STEP]...
+//
+// Steps before the add-in run before its Activate, the others after it:
+//   --open FILE            open a document file (the stand-in's JSON) and make it the active one
+//   --execute NAME         run the command of the control definition NAME (its OnExecute)
+//   --reset-command-bars   raise OnResetCommandBars with every command bar
+//   --reset-environments   raise OnResetEnvironments with every environment
+//   --wait                 wait until the application's Quit is called
+// After Activate, after each step and after Deactivate the host lists what is on its menus,
+// command bars and environments. It writes that to standard error: standard input and output
+// stay free for an add-in that talks through them.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Inventor;
+using Application = Inventor.InMemory.Application;
+
+namespace Host
+{
+    internal static class Program
+    {
+        [STAThread]
+        private static int Main(string[] args)
+        {
+            var addInIndex = Array.FindIndex(args, arg => !arg.StartsWith("--") && (arg.EndsWith(".dll") || arg.EndsWith(".exe")));
+            if (addInIndex < 0)
+            {
+                Console.Error.WriteLine("usage: Host.exe [STEP]... ADDIN.dll [STEP]...   (steps: --open FILE, --execute NAME, --reset-command-bars, --reset-environments, --wait)");
+                return 2;
+            }
+
+            var application = new Application();
+            RunSteps(application, args.Take(addInIndex).ToArray());
+
+            var server = CreateAddInServer(Path.GetFullPath(args[addInIndex]));
+            server.Activate(new Inventor.InMemory.ApplicationAddInSite(application), true);
+            try
+            {
+                Report(application, "after Activate");
+                RunSteps(application, args.Skip(addInIndex + 1).ToArray());
+            }
+            finally
+            {
+                server.Deactivate();
+                Report(application, "after Deactivate");
+            }
+            return 0;
+        }
+
+        /// <summary>Loads the add-in and creates its one class that implements ApplicationAddInServer.</summary>
+        private static ApplicationAddInServer CreateAddInServer(string path)
+        {
+            Type[] types;
+            try
+            {
+                types = Assembly.LoadFrom(path).GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                types = e.Types.Where(type => type != null).ToArray();
+            }
+            var serverType = types.Single(IsAddInServer);
+            return (ApplicationAddInServer)Activator.CreateInstance(serverType);
+        }
+
+        private static bool IsAddInServer(Type type)
+        {
+            try
+            {
+                return typeof(ApplicationAddInServer).IsAssignableFrom(type) && !type.IsAbstract;
+            }
+            catch (TypeLoadException)
+            {
+                // A type that needs what this runtime lacks (WPF) is not the server.
+                return false;
+            }
+        }
+
+        private static void RunSteps(Application application, string[] steps)
+        {
+            var userInterfaceManager = (Inventor.InMemory.UserInterfaceManager)application.UserInterfaceManager;
+            for (var i = 0; i < steps.Length; i++)
+            {
+                var step = steps[i];
+                var label = step;
+                switch (step)
+                {
+                    case "--open":
+                        application.Documents.Open(steps[++i]);
+                        label += " " + steps[i];
+                        break;
+                    case "--execute":
+                        ((Inventor.InMemory.ButtonDefinition)application.CommandManager.ControlDefinitions[steps[++i]]).Execute();
+                        label += " " + steps[i];
+                        break;
+                    case "--reset-command-bars":
+                        userInterfaceManager.ResetCommandBars();
+                        break;
+                    case "--reset-environments":
+                        userInterfaceManager.ResetEnvironments();
+                        break;
+                    case "--wait":
+                        application.WaitForQuit();
+                        break;
+                    default:
+                        throw new ArgumentException($"Unknown step '{step}'.");
+                }
+                Report(application, "after " + label);
+            }
+        }
+
+        private static void Report(Application application, string when)
+        {
+            var userInterfaceManager = (Inventor.InMemory.UserInterfaceManager)application.UserInterfaceManager;
+            Console.Error.WriteLine($"[host] {when}: {application.ActiveDocument?.FullFileName ?? "no document"}");
+            Console.Error.WriteLine("  File menu:");
+            WriteControls(userInterfaceManager.FileBrowserControls, "    ");
+            foreach (Inventor.InMemory.CommandBar bar in userInterfaceManager.CommandBars)
+            {
+                Console.Error.WriteLine($"  Command bar {bar.InternalName}:");
+                WriteControls(bar.Controls, "    ");
+            }
+            foreach (Inventor.InMemory.Environment environment in userInterfaceManager.Environments)
+            {
+                var bars = environment.PanelBar.CommandBarList.Cast<CommandBar>().Select(bar => bar.InternalName).ToList();
+                if (bars.Count > 0)
+                    Console.Error.WriteLine($"  Environment {environment.InternalName}: {string.Join(", ", bars)}");
+            }
+        }
+
+        private static void WriteControls(Inventor.InMemory.CommandControls controls, string indent)
+        {
+            foreach (Inventor.InMemory.CommandControl control in controls)
+            {
+                var keyTip = control.KeyTip == null ? "" : $" (KeyTip {control.KeyTip})";
+                Console.Error.WriteLine($"{indent}{control.InternalName} \"{control.DisplayName}\"{keyTip}");
+                WriteControls(control.ChildControls, indent + "  ");
+            }
+        }
+    }
+}
