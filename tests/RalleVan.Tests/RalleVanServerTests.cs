@@ -1,0 +1,49 @@
+using System.Linq;
+using System.Reflection;
+using Inventor.InMemory;
+using RalleVan;
+using Xunit;
+
+namespace RalleVan.Tests;
+
+/// <summary>
+/// J1 and J2: the host activates the add-in with its site and deactivates it.
+/// </summary>
+public class RalleVanServerTests
+{
+    private readonly Application application = new Application();
+    private readonly RalleVanServer server = new RalleVanServer();
+
+    private string[] ExportMenu() =>
+        ((UserInterfaceManager)application.UserInterfaceManager).FileBrowserControls["Export"].ChildControls
+            .Cast<CommandControl>().Select(control => control.InternalName).ToArray();
+
+    private bool IsHooked(string eventName) =>
+        typeof(UserInterfaceEvents).GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic)!
+            .GetValue(application.UserInterfaceManager.UserInterfaceEvents) != null;
+
+    [Fact]
+    public void ActivateAddsTheButtonAfterTheHostsPdfExportAndHooksTheUserInterfaceEvents()
+    {
+        server.Activate(new ApplicationAddInSite(application), true);
+
+        Assert.Equal(new[] { "AppFileExportPDFCmd", "RalleVan:Export3dPdfBtn" }, ExportMenu());
+        var button = application.UserInterfaceManager.FileBrowserControls["Export"].ChildControls["RalleVan:Export3dPdfBtn"];
+        Assert.Equal("3", button.KeyTip);
+        Assert.Equal("Export 3D PDF", application.CommandManager.ControlDefinitions["RalleVan:Export3dPdfBtn"].DisplayName);
+        Assert.True(IsHooked("OnResetCommandBars"));
+        Assert.True(IsHooked("OnResetEnvironments"));
+    }
+
+    [Fact]
+    public void DeactivateRemovesTheButtonAndUnhooksTheUserInterfaceEvents()
+    {
+        server.Activate(new ApplicationAddInSite(application), true);
+
+        server.Deactivate();
+
+        Assert.Equal(new[] { "AppFileExportPDFCmd" }, ExportMenu());
+        Assert.False(IsHooked("OnResetCommandBars"));
+        Assert.False(IsHooked("OnResetEnvironments"));
+    }
+}
