@@ -18,7 +18,7 @@ internal sealed class InventorMenuPublishButton
     private readonly AutomationInterface automationInterface;
 
     public InventorMenuPublishButton(Application inventorApplication, string clientId, string internalName,
-        string displayName, string description, string tooltip, Icon? standardIcon, Icon? largeIcon,
+        string displayName, string description, string tooltip, Icon standardIcon, Icon largeIcon,
         AutomationInterface automationInterface)
     {
         this.inventorApplication = inventorApplication;
