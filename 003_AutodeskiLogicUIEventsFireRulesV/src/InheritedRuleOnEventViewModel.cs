@@ -55,7 +55,7 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
         {
             get
             {
-                if (CommonUI.ThemeState.IsDarkTheme)
+                if (CommonUI.UI.ThemeState.IsDarkTheme)
                     return Brushes.LightGray;
 
                 return Brushes.Gray;
@@ -73,7 +73,7 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
             get
             {
                 return IsLast
-                    ? CommonUI.WpfThemeColors.BrowserTextColor
+                    ? CommonUI.UI.WpfThemeColors.BrowserTextColor
                     : Colors.Transparent;
             }
         }

@@ -81,7 +81,7 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
         /// </summary>
         public Color DropIndicatorBorderColor
         {
-            get { return inheritedRules.Count > 0 ? Colors.Transparent : CommonUI.WpfThemeColors.BrowserTextColor; }
+            get { return inheritedRules.Count > 0 ? Colors.Transparent : CommonUI.UI.WpfThemeColors.BrowserTextColor; }
         }
 
         /// <summary>
