@@ -45,7 +45,7 @@ namespace RalleVan
         public RalleVanServer()
         {
             // Get the CLSID from the class attributes
-            var attributeClsid = (GuidAttribute)Attribute.GetCustomAttribute(typeof(RalleVanServer), typeof(GuidAttribute))!;
+            var attributeClsid = (GuidAttribute)System.Attribute.GetCustomAttribute(typeof(RalleVanServer), typeof(GuidAttribute))!;
             // The CLSID is wrapped in braces, for example "{3EE52B28-...}", the form used as the
             // client id.
             clientId = $"{{{attributeClsid.Value}}}";

@@ -46,7 +46,7 @@ namespace MFGInterop
         {
             // An unknown workspace sends the waypoint with no attributes rather than reporting
             // "eUnknown".
-            if (workspace == FusionWorkspace.eUnknown)
+            if (workspace == FusionWorkspace.eUndefined)
             {
                 ADPUtil.CreateWaypoint(wpCmd, null);
             }

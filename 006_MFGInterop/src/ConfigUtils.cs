@@ -114,6 +114,12 @@ namespace MFGInterop
             return "/wipdata-serv-qa/storage/v3/";
         }
         
+        //data exchange import page; update is true when an existing import is edited
+        public static string FDXUIPageAddress(bool update)
+        {
+            return "https://" + TeamHubDomain() + (update ? "/dataexchange/update" : "/dataexchange/import");
+        }
+
         //forge DM
         public static string GetServerAddress()
         {

@@ -27,6 +27,11 @@ namespace MFGInterop
         /// </summary>
         protected string OriginalModelStateName, OriginalDesignViewName, OriginalPosRepName;
 
+        /// <summary>
+        /// Most part occurrences an assembly may hold to be sent or updated.
+        /// </summary>
+        public const int AssemblySizeMax = Constants.MAX_COMPONENTS;
+
         protected CreateEditNodeCmd()
         {
             Interaction = null;
@@ -258,7 +263,7 @@ namespace MFGInterop
 
             // Only picks in the graphics window are expanded into part occurrences; browser picks
             // pass through unchanged.
-            if (selectionDevice == SelectionDeviceEnum.kGraphicsWindowDevice)
+            if (selectionDevice == SelectionDeviceEnum.kGraphicsWindowSelection)
             {
                 // Stop Notifications, so the re-selection doesn't trigger another OnSelect() event.
                 var hadSelections = Interaction.EnableSelection(false);
@@ -303,7 +308,7 @@ namespace MFGInterop
 
             // Unselecting a compound object removes all the parts it contains, mirroring the
             // expansion done in OnSelect.
-            if (selectionDevice == SelectionDeviceEnum.kGraphicsWindowDevice)
+            if (selectionDevice == SelectionDeviceEnum.kGraphicsWindowSelection)
             {
                 // Temporarily stop notifications
                 var hadSelections = Interaction.EnableSelection(false);

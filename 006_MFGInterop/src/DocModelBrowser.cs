@@ -143,7 +143,7 @@ namespace MFGInterop
                 }
             }
 
-            bool darkTheme = MFGInteropAddInServer.Instance?.ActiveTheme == Inventor.ThemeEnum.kDarkTheme;
+            bool darkTheme = MFGInteropAddInServer.Instance?.ActiveTheme == Inventor.ApplicationFrameColorTypeEnum.kApplicationFrameColorDarkType;
             // Both theme sets are registered; the boolean marks which one is active now.
             resourceMap.SetBrowserIconData(darkThemeIconMap, "DarkTheme", darkTheme);
             resourceMap.SetBrowserIconData(lightThemeIconMap, "LightTheme", !darkTheme);

@@ -20,6 +20,46 @@ public sealed class Interaction
     }
 
     /// <summary>
+    /// Makes the host's interaction events for the command of the given internal name and routes
+    /// their selection, termination and help to the command.
+    /// </summary>
+    public void Setup(Application application, string commandInternalName)
+    {
+        _interactionEvents = application.CommandManager.CreateInteractionEvents();
+        _interactionEvents.Name = commandInternalName;
+        _interactionEvents.OnTerminate += InteractionEvents_OnTerminate;
+        _interactionEvents.OnHelp += InteractionEvents_OnHelp;
+        _selectEvents = _interactionEvents.SelectEvents;
+        _selectEvents.OnPreSelect += SelectEvents_OnPreSelect;
+        _selectEvents.OnSelect += SelectEvents_OnSelect;
+        _selectEvents.OnUnSelect += SelectEvents_OnUnSelect;
+    }
+
+    /// <summary>
+    /// Unhooks the events and stops the interaction.
+    /// </summary>
+    public void StopInteraction()
+    {
+        if (_selectEvents != null)
+        {
+            _selectEvents.OnPreSelect -= SelectEvents_OnPreSelect;
+            _selectEvents.OnSelect -= SelectEvents_OnSelect;
+            _selectEvents.OnUnSelect -= SelectEvents_OnUnSelect;
+            _selectEvents = null;
+        }
+
+        if (_interactionEvents != null)
+        {
+            _interactionEvents.OnTerminate -= InteractionEvents_OnTerminate;
+            _interactionEvents.OnHelp -= InteractionEvents_OnHelp;
+            _interactionEvents.Stop();
+            _interactionEvents = null;
+        }
+
+        IsActive = false;
+    }
+
+    /// <summary>
     /// Filters apply to both click and window selection; without the window filters a drag-box
     /// would pick other entity types.
     /// </summary>

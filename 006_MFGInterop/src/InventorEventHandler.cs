@@ -17,6 +17,64 @@ public sealed class InventorEventHandler
     private DockableWindowsEvents _dockableWindowEvents;
     private UserInputEvents _userInputEvents;
 
+    public InventorEventHandler(Application inventorApp)
+    {
+        _inventorApp = inventorApp;
+
+        _applicationEvents = inventorApp.ApplicationEvents;
+        _applicationEvents.OnApplicationOptionChange += ApplicationEvents_OnApplicationOptionChange;
+        _applicationEvents.OnUndoOpenDocument += ApplicationEvents_OnUndoOpenDocument;
+        _applicationEvents.OnDeactivateDocument += ApplicationEvents_OnDocumentDeactivated;
+        _applicationEvents.OnOpenDocument += ApplicationEvents_OnOpenDocument;
+        _applicationEvents.OnCloseDocument += ApplicationEvents_OnCloseDocument;
+        _applicationEvents.OnCloseView += ApplicationEvents_OnCloseView;
+
+        _dockableWindowEvents = inventorApp.UserInterfaceManager.DockableWindows.Events;
+        _dockableWindowEvents.OnHelp += DockableWindowEvents_OnHelp;
+        _dockableWindowEvents.OnHide += DockableWindowEvents_OnHide;
+
+        _userInputEvents = inventorApp.CommandManager.UserInputEvents;
+        _userInputEvents.OnStopPreSelect += UserInputEvents_OnStopPreSelect;
+        _userInputEvents.OnPreSelect += UserInputEvents_OnPreSelect;
+        _userInputEvents.OnUnSelect += UserInputEvents_OnUnSelect;
+        _userInputEvents.OnSelect += UserInputEvents_OnSelect;
+        _userInputEvents.OnContextMenu += UserInputEvents_OnContextMenuEventHandler;
+    }
+
+    /// <summary>
+    /// Unsubscribes from every event; a second call does nothing.
+    /// </summary>
+    public void ShutdownEvents()
+    {
+        if (_applicationEvents != null)
+        {
+            _applicationEvents.OnApplicationOptionChange -= ApplicationEvents_OnApplicationOptionChange;
+            _applicationEvents.OnUndoOpenDocument -= ApplicationEvents_OnUndoOpenDocument;
+            _applicationEvents.OnDeactivateDocument -= ApplicationEvents_OnDocumentDeactivated;
+            _applicationEvents.OnOpenDocument -= ApplicationEvents_OnOpenDocument;
+            _applicationEvents.OnCloseDocument -= ApplicationEvents_OnCloseDocument;
+            _applicationEvents.OnCloseView -= ApplicationEvents_OnCloseView;
+            _applicationEvents = null;
+        }
+
+        if (_dockableWindowEvents != null)
+        {
+            _dockableWindowEvents.OnHelp -= DockableWindowEvents_OnHelp;
+            _dockableWindowEvents.OnHide -= DockableWindowEvents_OnHide;
+            _dockableWindowEvents = null;
+        }
+
+        if (_userInputEvents != null)
+        {
+            _userInputEvents.OnStopPreSelect -= UserInputEvents_OnStopPreSelect;
+            _userInputEvents.OnPreSelect -= UserInputEvents_OnPreSelect;
+            _userInputEvents.OnUnSelect -= UserInputEvents_OnUnSelect;
+            _userInputEvents.OnSelect -= UserInputEvents_OnSelect;
+            _userInputEvents.OnContextMenu -= UserInputEvents_OnContextMenuEventHandler;
+            _userInputEvents = null;
+        }
+    }
+
     /// <summary>
     /// The finalizer unsubscribes in case the handler is dropped without an explicit shutdown.
     /// </summary>
@@ -87,7 +145,7 @@ public sealed class InventorEventHandler
                 {
                     // A missing key throws and is swallowed, leaving topLevelDoc empty so the open
                     // is ignored.
-                    topLevelDoc = context.get_Value("TopLevelFilename")?.ToString();
+                    topLevelDoc = context["TopLevelFilename"]?.ToString();
                 }
                 catch
                 {
@@ -237,6 +295,21 @@ public sealed class InventorEventHandler
                 if (control.InternalName != "AppHowToCmd")
                     control.Delete();
             }
+        }
+        // Published nodes get their commands, in place of the host's delete and how-to; the root folder its how-to
+        else if (DocumentUtils.AllowShowIFIMenu())
+        {
+            var app = MFGInteropAddInServer.Instance.InventorApplication;
+            var commands = MFGInteropAddInServer.Instance.Commands;
+            var selected = (ObjectsEnumerator)app.TransientObjects.CreateObjectCollection(app.ActiveDocument.SelectSet);
+            if (DocModelBrowser.AllSelectedAreIFINodes(app.ActiveEditDocument, selected))
+            {
+                foreach (var id in new[] { CMD_IDS.EditFusionNode, CMD_IDS.UpdateFusionNode, CMD_IDS.UpdateOpenInFusion, CMD_IDS.OpenInFusion, CMD_IDS.OpenInWebBrowser })
+                    AddButtonToMenu(commandBar, commands[id].ButtonDefinition, "AppDeleteCmd", true, false);
+                AddButtonToMenu(commandBar, commands[CMD_IDS.DeleteFusionNode].ButtonDefinition, "AppDeleteCmd", true, true);
+            }
+            if (DocModelBrowser.AllSelectedAreIFINodes(app.ActiveEditDocument, selected) || DocModelBrowser.IsRootNodeSelected(selected))
+                AddButtonToMenu(commandBar, commands[CMD_IDS.HowTo].ButtonDefinition, "AppHowToCmd", true, true);
         }
     }
 

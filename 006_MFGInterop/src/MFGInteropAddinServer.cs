@@ -148,7 +148,7 @@ namespace MFGInterop
         public void ReactivateCommand(FusionWorkspace activeFusionWorkspace)
         {
             // eNotFusionWorkspace means there is nothing to reactivate.
-            if(activeFusionWorkspace != FusionWorkspace.eNotFusionWorkspace)
+            if(activeFusionWorkspace != FusionWorkspace.eUndefined)
             {
                 SendToFusionWorkspaceCmd sendToFusionWorkspaceCmd = (SendToFusionWorkspaceCmd)Commands[CMD_IDS.OpenInFusionWorkspace];
                 // A null command or one that is already running is not executed again.
@@ -196,7 +196,17 @@ namespace MFGInterop
         {
             // Every concrete FwRequest subclass in this assembly is registered, so a new request
             // class is picked up without being listed here.
-            var types = GetType().Assembly.GetTypes().Where(t => t.IsClass == true && t.IsAbstract == false && t.IsSubclassOf(typeof(Autodesk.InventorAddins.Common.FwRequest)) == true);
+            Type[] assemblyTypes;
+            try
+            {
+                assemblyTypes = GetType().Assembly.GetTypes();
+            }
+            catch (System.Reflection.ReflectionTypeLoadException e)
+            {
+                // Where a UI framework is missing its classes fail to load; the requests still do.
+                assemblyTypes = e.Types;
+            }
+            var types = assemblyTypes.Where(t => t != null && t.IsClass == true && t.IsAbstract == false && t.IsSubclassOf(typeof(Autodesk.InventorAddins.Common.FwRequest)) == true);
             foreach (var type in types)
             {
                 RequestManager.AddRequest(type);
@@ -209,7 +219,7 @@ namespace MFGInterop
             // The state is recorded for both before and after timings, ahead of the timing check.
             InventorEventHandler.EnvironmentState = environmentState;
 
-            if(beforeOrAfter != EventTimingEnum.kAfterEvent)
+            if(beforeOrAfter != EventTimingEnum.kAfter)
             {
                 return;
             }
@@ -306,7 +316,7 @@ namespace MFGInterop
 
         void ApplicationEventsSink_OnActivateDocument(Document document, EventTimingEnum beforeOfAfter, NameValueMap context, out HandlingCodeEnum handlingCode)
         {
-            if(beforeOfAfter == EventTimingEnum.kAfterEvent)
+            if(beforeOfAfter == EventTimingEnum.kAfter)
             {
                 var value = ShouldEnableRibbonButtons(InventorApplication.UserInterfaceManager.ActiveEnvironment);
 

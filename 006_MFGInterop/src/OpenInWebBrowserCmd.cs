@@ -40,7 +40,7 @@ namespace MFGInterop
             };
             // The async query is run on a pool thread and waited on, which blocks the UI thread
             // until it finishes.
-            VersionedFileItem fileItem = System.Threading.Tasks.Task.Run(() => CloudService.Instance().QueryF3DFile(fileMeta)).GetAwaiter().GetResult();
+            VersionedFileItem fileItem = System.Threading.Tasks.Task.Run(() => CloudService.Instance().QueryF3DFile(fileMeta, null)).GetAwaiter().GetResult();
             // Falls back to the stored lineage when no f3d file is found, so a link can still be
             // built.
             string fileUrn = fileItem?.LineageUrn ?? PersistData.LineageUrn;

@@ -15,7 +15,7 @@ namespace MFGInterop
         /// </summary>
         public IntPtr Handle
         {
-            get { return MFGInteropAddInServer.Instance.InventorApplication.MainFrameHWND; }
+            get { return (IntPtr)MFGInteropAddInServer.Instance.InventorApplication.MainFrameHWND; }
         }
     }
 }

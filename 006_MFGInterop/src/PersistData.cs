@@ -49,7 +49,7 @@ namespace MFGInterop
                 var set = DocumentUtils.FindAttributeSet(Document, IFINodeInternalName, false);
                 if (set is not null && set.get_NameIsUsed("ifi_node_value"))
                 {
-                    var attrib = set.Item["ifi_node_value"];
+                    var attrib = set.get_Item("ifi_node_value");
                     if (attrib is not null)
                     {
                         if (attrib.Value is string jsonString)
@@ -79,7 +79,7 @@ namespace MFGInterop
             // no set is returned, nothing is stored.
             if (set is not null && set.get_NameIsUsed("ifi_node_value"))
             {
-                set.Item["ifi_node_value"].Value = PersistString();
+                set.get_Item("ifi_node_value").Value = PersistString();
             }
             else if (set is not null)
             {
@@ -157,7 +157,7 @@ namespace MFGInterop
         /// </summary>
         private const int THIS_VERSION = 7;
 
-        public int TargetWorkspace { get; set; } = (int)FusionWorkspace.DESIGN;
+        public int TargetWorkspace { get; set; } = (int)FusionWorkspace.eDesignModeling;
 
 
         public IFINodePersistData(Document doc, string nodeId) : base(doc, nodeId)
@@ -224,7 +224,7 @@ namespace MFGInterop
                     switch (DataVersion)
                     {
                         case 0:
-                            TargetWorkspace = (int)FusionWorkspace.DESIGN;
+                            TargetWorkspace = (int)FusionWorkspace.eDesignModeling;
                             HubId = string.Empty;
                             ParentFolderUrn = string.Empty;
                             ModelStateKey = string.Empty;

@@ -244,24 +244,24 @@ namespace MFGInterop
         {
             switch (fsWorkspace)
             {
-                case FusionWorkspace.Modeling:
-                case FusionWorkspace.Modeling2D:
+                case FusionWorkspace.eGenerativeStructuralComponent:
+                case FusionWorkspace.eGenerativeFluidPath:
                     return Properties.Resources.SelectLocationTitleGenreative;
-                case FusionWorkspace.Simulation:
-                case FusionWorkspace.SimulationCFD:
-                case FusionWorkspace.SimulationInventor:
-                case FusionWorkspace.SimulationNastran:
-                case FusionWorkspace.SimulationSimMech:
-                case FusionWorkspace.SimulationStaticStress:
-                case FusionWorkspace.SimulationThermal:
-                case FusionWorkspace.SimulationElectromagnetic:
-                case FusionWorkspace.SimulationModal:
-                case FusionWorkspace.SimulationStructural:
-                case FusionWorkspace.SimulationDynamicResponse:
+                case FusionWorkspace.eSimulationThermal:
+                case FusionWorkspace.eSimulationThermalStress:
+                case FusionWorkspace.eSimulationDynamicEventSimulation:
+                case FusionWorkspace.eSimulationShapeOptimization:
+                case FusionWorkspace.eSimulationNonlinearStaticStress:
+                case FusionWorkspace.eSimulationPlasticInjectionMolding:
+                case FusionWorkspace.eSimulationStaticStress:
+                case FusionWorkspace.eSimulationStructuralBuckling:
+                case FusionWorkspace.eSimulationModalFrequencies:
+                case FusionWorkspace.eSimulationElectronicsCooling:
+                case FusionWorkspace.eSimulationQuasiStaticEventSimulation:
                     return Properties.Resources.SelectLocationTitleSimulation;
-                case FusionWorkspace.Manufacture:
-                case FusionWorkspace.ManufactureCam:
-                case FusionWorkspace.ManufactureInventor:
+                case FusionWorkspace.eManufactureAdditive:
+                case FusionWorkspace.eManufactureSubtractive:
+                case FusionWorkspace.eManufactureManualInspection:
                     return Properties.Resources.SelectLocationTitleManufacturing;
                 default:
                     return Properties.Resources.SelectLocationTitleDesignModeling;
@@ -1573,7 +1573,7 @@ namespace MFGInterop
             if (radioButton == null)
                 return;
 
-            bool isDarkMode = MFGInteropAddInServer.Instance.ActiveTheme == UIMThemeType.Dark;
+            bool isDarkMode = MFGInteropAddInServer.Instance.ActiveTheme == Inventor.ApplicationFrameColorTypeEnum.kApplicationFrameColorDarkType;
 
             // find if any nested object using specified name in the control's template
             var controlTemplate = (ControlTemplate)radioButton.Template;

@@ -55,7 +55,7 @@ namespace MFGInterop
             // name, otherwise Enum.Parse throws.
             if (context.Count > 0)
             {
-                env = (FusionWorkspace)Enum.Parse(typeof(FusionWorkspace), context.Name[1]);
+                env = (FusionWorkspace)Enum.Parse(typeof(FusionWorkspace), context.get_Name(1));
             }
             ActiveFusionWorkspace = env;
             base.ButtonDefinition_OnExecute(context);
@@ -197,6 +197,36 @@ namespace MFGInterop
                 item.Value.StandardIcon = smallIconDisp;
                 item.Value.LargeIcon = largeIconDisp;
             }
+        }
+
+        /// <summary>
+        /// The button of a workspace, made on first use under the name
+        /// "Autodesk:MFGInterop:SendToFusionWorkspaceCmd:" + workspace, with the texts and icons of
+        /// the workspace. A click runs this command with the workspace name first in the context.
+        /// </summary>
+        public ButtonDefinition GetButtonOfWorkspace(FusionWorkspace workspace)
+        {
+            if (!_buttonDefinitions.TryGetValue(workspace, out var def))
+            {
+                var resources = new ResourceCoordinator(workspace);
+                def = Application.CommandManager.ControlDefinitions.AddButtonDefinition(resources.ButtonDisplayName,
+                    Constants.INTERNAL_SEND_TO_FUSION_WORKSPACE_COMMAND + workspace, CommandTypesEnum.kNonShapeEditCmdType,
+                    MFGInteropAddInServer.ADD_IN_CLSID_STRING, resources.ButtonTooltipBody, resources.ButtonTooltipCaption);
+                def.ProgressiveToolTip.Title = resources.ButtonTooltipCaption;
+                def.ProgressiveToolTip.Description = resources.ButtonTooltipBody;
+                def.ProgressiveToolTip.ExpandedDescription = resources.ButtonTooltipExtraBody;
+                def.ProgressiveToolTip.Image = PictureDispConverter.ToIPictureDisp(resources.ButtonTooltipBitmap);
+                def.OnExecute += context =>
+                {
+                    var workspaceContext = Application.TransientObjects.CreateNameValueMap();
+                    workspaceContext.Add(workspace.ToString(), workspace.ToString());
+                    ButtonDefinition_OnExecute(workspaceContext);
+                };
+                def.OnHelp += ButtonDefinition_OnHelp;
+                _buttonDefinitions.Add(workspace, def);
+                UpdateIcon(MFGInteropAddInServer.Instance.ActiveTheme);
+            }
+            return def;
         }
 
         public override void SetupInteraction()

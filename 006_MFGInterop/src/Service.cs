@@ -8,10 +8,12 @@ using System.Windows.Forms;
 using Autodesk.Http.Fluent;
 using MFGInterop.FDX;
 
-namespace MFGInterop
+namespace MFGInterop.FDX
 {
     internal static class Service
     {
+        internal static readonly string DoubleNewLine = System.Environment.NewLine + System.Environment.NewLine;
+
         static Dictionary<string, Info> _map = null;
         static Dictionary<string, Info> MapOfAssemblies
         {

@@ -29,7 +29,7 @@ namespace MFGInterop
         {
             // The HSM workspace takes the plain upload path, with no pre-save, request or
             // work-in-progress step.
-            return UploadRequestData.TargetFusionWorkspace != FusionWorkspace.FUSION_HSM_WORKSPACE;
+            return (FusionWorkspace)UploadRequestData.TargetFusionWorkspace != FusionWorkspace.eUndefined;
         }
 
         protected override  bool OnExecute()

@@ -154,8 +154,8 @@ namespace MFGInterop
                             ? updateRequest.PersistData.DerivedF3dGuid
                             : fileInfo.UploadedFileMetaData.DerivedF3dGuid;
                         ADPUtil.CreateUploadWaypoint(fileInfo.NewLineage
-                            ? ADPUtil.ADPUploadType.New
-                            : ADPUtil.ADPUploadType.Update);
+                            ? ADPUtil.ADPUploadType.VNewFile
+                            : ADPUtil.ADPUploadType.VNewVersion);
 
                         if (OpenInFusionAfterUpload())
                         {

@@ -6,6 +6,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Data;
+using System.Windows.Navigation;
 using MFGInterop.Properties;
 using Color = System.Windows.Media.Color;
 

@@ -136,7 +136,7 @@ namespace MFGInterop
             var link1 = new MessagePane.ButtonDef(Resources.InstallFusionTitle, Link1Action);
             var link2 = GetOpenFileWebLink();
             var bodyText = Properties.isDesktopConnector ? Resources.DCSuccessLine : Resources.InstallFusionLine;
-            return new MessagePane(Resources.InstallFusionTitle, bodyText, Resources.InstallFusionBlock, link1, link2);
+            return new MessagePane(Resources.InstallFusionTitle, bodyText, Resources.InstallFusionBlock, link1, link2, null);
         }
 
         private static MessagePane.ButtonDef GetOpenFileWebLink()
@@ -161,7 +161,7 @@ namespace MFGInterop
                 IPC.Fusion.OpenBrowser(IPC.Fusion.ConstructTeamHubSetupLink());
             }
             return new MessagePane(Resources.SendYourDesingTitle, Resources.TeamSetupLine, "", new MessagePane.ButtonDef(Resources.TeamSetupLink1, LinkAction), null,
-                new MessagePane.ButtonDef(Resources.Continue, pane => SidePanel.Instance.ShowSidePanel(GetSelectionPane(MFGInteropAddInServer.Instance.ActiveFusionWorkspace))));
+                new MessagePane.ButtonDef(Resources.ContinueButton, pane => SidePanel.Instance.ShowSidePanel(GetSelectionPane(MFGInteropAddInServer.Instance.ActiveFusionWorkspace))));
         }
 
         public static EnhancedUserControl GetSelectionPane(FusionWorkspace fusionWorkspace, IFINodePersistData editData=null)

@@ -45,7 +45,7 @@ namespace MFGInterop
         /// </summary>
         private void OnWindowClosing(object? sender, CancelEventArgs e)
         {
-            ShowInfo(Resources.Cancelling);
+            ShowInfo(Properties.Resources.Cancelling);
             EnableCancel(false);
             _cts.Cancel();
         }
@@ -57,7 +57,7 @@ namespace MFGInterop
 
         private void DownloadProgressChanged(int percentage)
         {
-            ShowInfo(string.Format(Resources.DownloadingStreamer, percentage));
+            ShowInfo(string.Format(Properties.Resources.DownloadingStreamer, percentage));
         }
 
         public void DownloadProgressChanged(DownloadProgressChangedEventArgs e)
@@ -83,7 +83,7 @@ namespace MFGInterop
             {
                 case FusionDownloadProcess.Status.CheckingInstallation:
                 {
-                    ShowInfo(Resources.CheckingInstallation);
+                    ShowInfo(Properties.Resources.CheckingInstallation);
                     EnableCancel(true);
                 }
                     break;
@@ -94,7 +94,7 @@ namespace MFGInterop
                     break;
                 case FusionDownloadProcess.Status.Complete:
                 {
-                    ShowInfo(Resources.Done);
+                    ShowInfo(Properties.Resources.Done);
                     Ready = true;
                     DispatcherAccess(Dispatcher,()=>
                     {
@@ -112,8 +112,8 @@ namespace MFGInterop
                     break;
                 case FusionDownloadProcess.Status.CantDownloadStreamer:
                 {
-                    SidePanel.Instance.ShowSidePanel(new MessagePane(Resources.FusionInstallErrorTitle,
-                        Resources.FusionInstallErrorMsg));
+                    SidePanel.Instance.ShowSidePanel(new MessagePane(Properties.Resources.FusionInstallErrorTitle,
+                        Properties.Resources.FusionInstallErrorMsg));
                     DispatcherAccess(Dispatcher, Close);
                 }
                     break;
@@ -153,7 +153,7 @@ namespace MFGInterop
         /// </summary>
         void IProgressCallbacks.OnEventCancel()
         {
-            ShowInfo(Resources.Cancelling);
+            ShowInfo(Properties.Resources.Cancelling);
             EnableCancel(false);
             _cts.Cancel();
         }

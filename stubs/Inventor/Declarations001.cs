@@ -102,9 +102,16 @@ namespace Inventor
         event ButtonDefinitionSink_OnExecuteEventHandler OnExecute;
     }
 
+    [System.Flags]
     public enum CommandTypesEnum
     {
-        kNonShapeEditCmdType,
+        kNonShapeEditCmdType = 1,
+        kQueryOnlyCmdType = 2,
+        kFilePropertyEditCmdType = 4,
+        kReferencesChangeCmdType = 8,
+        kFileOperationsCmdType = 16,
+        kCmdTypeModelState = 32,
+        kCmdTypeDesignView = 64,
     }
 
     public enum ButtonDisplayEnum
@@ -124,7 +131,7 @@ namespace Inventor
     {
         CommandControl this[string InternalName] { get; }
         CommandControl AddButton(ButtonDefinition ButtonDefinition, bool UseLargeIcon, bool ShowText,
-            string TargetControlInternalName);
+            string TargetControlInternalName, bool InsertBeforeTargetControl = false);
     }
 
     public partial interface CommandControl

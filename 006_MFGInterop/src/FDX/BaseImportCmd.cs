@@ -169,9 +169,9 @@ namespace MFGInterop.FDX
         /// </summary>
         protected void GetIcons(out Icon dispIcon, out Icon dispSmallIcon)
         {
-            dispIcon = AddinServer.ActiveTheme == Inventor.ApplicationFrameColorTypeEnum.kLightColorTheme ? 
+            dispIcon = AddinServer.ActiveTheme == Inventor.ApplicationFrameColorTypeEnum.kApplicationFrameColorLightType ? 
                 FDX_Resources.fdx_imp_light_32 : FDX_Resources.fdx_imp_dark_32;
-            dispSmallIcon = AddinServer.ActiveTheme == Inventor.ApplicationFrameColorTypeEnum.kLightColorTheme ? 
+            dispSmallIcon = AddinServer.ActiveTheme == Inventor.ApplicationFrameColorTypeEnum.kApplicationFrameColorLightType ? 
                 FDX_Resources.fdx_imp_light_16 : FDX_Resources.fdx_imp_dark_16;
         }
 

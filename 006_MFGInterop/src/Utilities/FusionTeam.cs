@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Autodesk.Forge.Dm.Client.Entities.Generic;
 using Inventor;
-using MFGInterop.IPC;
+using static MFGInterop.IPC;
 using Document = Inventor.Document;
 using File = System.IO.File;
 
@@ -16,7 +16,8 @@ namespace MFGInterop.Utilities
             Ok,
             Unspecified,
             DerivedPartMissing,
-            F3dMissing
+            F3dMissing,
+            Failure
         };
         public static Status DestinationStatus(string lineageUrn, string f3dGuid, out VersionedFileItem fileItem)
         {

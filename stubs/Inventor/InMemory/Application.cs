@@ -12,11 +12,12 @@ namespace Inventor.InMemory
         {
             Documents = new Documents(this);
             UserInterfaceManager = new UserInterfaceManager((ControlDefinitions)CommandManager.ControlDefinitions);
+            ((UserInterfaceManager)UserInterfaceManager).Application = this;
         }
 
         public ObjectTypeEnum Type => default;
         public Inventor.SoftwareVersion SoftwareVersion { get; } = new SoftwareVersion();
-        public ApplicationEvents ApplicationEvents => null;
+        public Inventor.ApplicationEvents ApplicationEvents { get; } = new ApplicationEvents();
         public ApplicationAddIns ApplicationAddIns => null;
         public Inventor.TransientObjects TransientObjects { get; } = new TransientObjects();
         public Inventor.GeneralOptions GeneralOptions { get; } = new GeneralOptions();
@@ -26,7 +27,7 @@ namespace Inventor.InMemory
         public _Document ActiveDocument => ((Documents)Documents).Active;
         public int MainFrameHWND => 0;
         public Inventor.CommandManager CommandManager { get; } = new CommandManager();
-        public HelpManager HelpManager => null;
+        public Inventor.HelpManager HelpManager { get; } = new HelpManager();
         public Inventor.UserInterfaceManager UserInterfaceManager { get; }
 
         public void CreateFileDialog(out Inventor.FileDialog Dialog) => Dialog = new FileDialog();

@@ -29,7 +29,7 @@ namespace Inventor.InMemory
         /// <summary>Reads the document from its JSON file and makes it the active one.</summary>
         public _Document Open(string FullFileName, bool OpenVisible = true)
         {
-            var document = new Document(this) { FullFileName = Path.GetFullPath(FullFileName) };
+            var document = Document.Create(this, Path.GetFullPath(FullFileName));
             JsonConvert.PopulateObject(File.ReadAllText(document.FullFileName), document, JsonSettings);
             documents.Add(document);
             document.Activate();
@@ -58,7 +58,7 @@ namespace Inventor.InMemory
 
         public Inventor.UnitsOfMeasure UnitsOfMeasure => unitsOfMeasure;
 
-        public void Activate() => documents.Active = this;
+        public void Activate() => documents.Activate(this);
 
         /// <summary>Writes the document back to its file as JSON.</summary>
         public void Save()

@@ -32,6 +32,7 @@ namespace Inventor.InMemory
                 throw new ArgumentException($"A control definition named '{InternalName}' already exists.");
             var definition = new ButtonDefinition(InternalName, DisplayName)
             {
+                ClientId = ClientId as string,
                 Description = DescriptionText as string,
                 ToolTipText = ToolTipText as string,
                 StandardIcon = StandardIcon,
@@ -120,12 +121,12 @@ namespace Inventor.InMemory
             controls.FirstOrDefault(control => control.InternalName == InternalName)
             ?? throw new ArgumentException($"No control is named '{InternalName}'.");
 
-        /// <summary>Puts the button after the target control, or last when there is none.</summary>
+        /// <summary>Puts the button after (or before) the target control, or last when there is none.</summary>
         public Inventor.CommandControl AddButton(Inventor.ButtonDefinition ButtonDefinition, bool UseLargeIcon, bool ShowText,
-            string TargetControlInternalName)
+            string TargetControlInternalName, bool InsertBeforeTargetControl = false)
         {
             var target = controls.FindIndex(control => control.InternalName == TargetControlInternalName);
-            return Insert(target < 0 ? controls.Count : target + 1, ButtonDefinition);
+            return Insert(target < 0 ? controls.Count : InsertBeforeTargetControl ? target : target + 1, ButtonDefinition);
         }
 
         /// <summary>Puts the button at the given position, 0 being the first.</summary>

@@ -1,0 +1,315 @@
+// Stand-in for the CAD host: the ribbons (the "Part" and "Assembly" ribbons, each with the host's
+// "id_OnlineTab" tab), the dockable windows, the command state and the user-interface and
+// user-input events that part 006 (MFGInterop) uses. The stand-in raises the events when a test or
+// the host program acts as the user would.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Inventor.InMemory
+{
+    public partial class UserInterfaceManager
+    {
+        public Application Application { get; internal set; }
+        public Inventor.Ribbons Ribbons { get; } = new Ribbons("Part", "Assembly");
+        public Inventor.Environment ActiveEnvironment { get; private set; }
+        public Inventor.DockableWindows DockableWindows { get; } = new DockableWindows();
+
+        /// <summary>Switches to the named environment, telling the add-ins before and after.</summary>
+        public void ActivateEnvironment(string internalName)
+        {
+            var environment = Environments.Cast<Environment>().First(e => e.InternalName == internalName);
+            environment.Application = Application;
+            if (ActiveEnvironment != null)
+                userInterfaceEvents.RaiseOnEnvironmentChange(ActiveEnvironment, EnvironmentStateEnum.kTerminateEnvironmentState);
+            ActiveEnvironment = environment;
+            userInterfaceEvents.RaiseOnEnvironmentChange(environment, EnvironmentStateEnum.kActivateEnvironmentState);
+        }
+
+        /// <summary>Resets the ribbons, as the user does from the customize dialog.</summary>
+        public void ResetRibbonInterface() => userInterfaceEvents.RaiseOnResetRibbonInterface(new NameValueMap());
+    }
+
+    public partial class UserInterfaceEvents
+    {
+        public event UserInterfaceEventsSink_OnEnvironmentChangeEventHandler OnEnvironmentChange;
+        public event UserInterfaceEventsSink_OnResetRibbonInterfaceEventHandler OnResetRibbonInterface;
+
+        public void RaiseOnEnvironmentChange(Inventor.Environment environment, EnvironmentStateEnum state)
+        {
+            foreach (var timing in new[] { EventTimingEnum.kBefore, EventTimingEnum.kAfter })
+                OnEnvironmentChange?.Invoke(environment, state, timing, new NameValueMap(), out _);
+        }
+
+        public void RaiseOnResetRibbonInterface(Inventor.NameValueMap context) => OnResetRibbonInterface?.Invoke(context);
+    }
+
+    public partial class Ribbons : Inventor.Ribbons
+    {
+        private readonly List<Ribbon> ribbons;
+
+        public Ribbons(params string[] internalNames) => ribbons = internalNames.Select(name => new Ribbon(name)).ToList();
+
+        public Inventor.Ribbon this[string InternalName] =>
+            ribbons.FirstOrDefault(ribbon => ribbon.InternalName == InternalName)
+            ?? throw new ArgumentException($"No ribbon is named '{InternalName}'.");
+
+        public IEnumerator GetEnumerator() => ribbons.GetEnumerator();
+    }
+
+    public partial class Ribbon : Inventor.Ribbon
+    {
+        public Ribbon(string internalName)
+        {
+            InternalName = internalName;
+            RibbonTabs.Add("Collaborate", "id_OnlineTab", null);
+        }
+
+        public string InternalName { get; }
+        public Inventor.RibbonTabs RibbonTabs { get; } = new RibbonTabs();
+    }
+
+    public partial class RibbonTabs : Inventor.RibbonTabs
+    {
+        private readonly List<RibbonTab> tabs = new List<RibbonTab>();
+
+        public Inventor.RibbonTab this[string InternalName] =>
+            tabs.FirstOrDefault(tab => tab.InternalName == InternalName)
+            ?? throw new ArgumentException($"No ribbon tab is named '{InternalName}'.");
+
+        /// <summary>Puts the tab after (or before) the target tab, or last when there is none.</summary>
+        public Inventor.RibbonTab Add(string DisplayName, string InternalName, string ClientId, string TargetTabInternalName = "",
+            bool InsertBeforeTargetTab = false, bool Contextual = false)
+        {
+            if (tabs.Any(tab => tab.InternalName == InternalName))
+                throw new ArgumentException($"A ribbon tab named '{InternalName}' already exists.");
+            var tab = new RibbonTab(this, InternalName, DisplayName);
+            var target = tabs.FindIndex(t => t.InternalName == TargetTabInternalName);
+            tabs.Insert(target < 0 ? tabs.Count : InsertBeforeTargetTab ? target : target + 1, tab);
+            return tab;
+        }
+
+        internal void Remove(RibbonTab tab) => tabs.Remove(tab);
+
+        public IEnumerator GetEnumerator() => tabs.ToList().GetEnumerator();
+    }
+
+    public partial class RibbonTab : Inventor.RibbonTab
+    {
+        private readonly RibbonTabs parent;
+
+        public RibbonTab(RibbonTabs parent, string internalName, string displayName)
+        {
+            this.parent = parent;
+            InternalName = internalName;
+            DisplayName = displayName;
+        }
+
+        public string InternalName { get; }
+        public string DisplayName { get; }
+        public string KeyTip { get; set; }
+        public Inventor.RibbonPanels RibbonPanels { get; } = new RibbonPanels();
+
+        public void Delete() => parent.Remove(this);
+    }
+
+    public partial class RibbonPanels : Inventor.RibbonPanels
+    {
+        private readonly List<RibbonPanel> panels = new List<RibbonPanel>();
+
+        public int Count => panels.Count;
+
+        public Inventor.RibbonPanel this[string InternalName] =>
+            panels.FirstOrDefault(panel => panel.InternalName == InternalName)
+            ?? throw new ArgumentException($"No ribbon panel is named '{InternalName}'.");
+
+        public Inventor.RibbonPanel Add(string DisplayName, string InternalName, string ClientId, string TargetPanelInternalName = "",
+            bool InsertBeforeTargetPanel = false)
+        {
+            var panel = new RibbonPanel(InternalName, DisplayName);
+            var target = panels.FindIndex(p => p.InternalName == TargetPanelInternalName);
+            panels.Insert(target < 0 ? panels.Count : InsertBeforeTargetPanel ? target : target + 1, panel);
+            return panel;
+        }
+
+        public IEnumerator GetEnumerator() => panels.GetEnumerator();
+    }
+
+    public partial class RibbonPanel : Inventor.RibbonPanel
+    {
+        public RibbonPanel(string internalName, string displayName)
+        {
+            InternalName = internalName;
+            DisplayName = displayName;
+        }
+
+        public string InternalName { get; }
+        public string DisplayName { get; }
+        public CommandControls CommandControls { get; } = new CommandControls();
+        Inventor.CommandControls Inventor.RibbonPanel.CommandControls => CommandControls;
+        public CommandControls SlideoutControls { get; } = new CommandControls();
+        Inventor.CommandControls Inventor.RibbonPanel.SlideoutControls => SlideoutControls;
+        public string SlideOutKeyTip { get; set; }
+    }
+
+    public partial class CommandControls
+    {
+        public int Count => controls.Count;
+
+        public Inventor.CommandBarControl AddButton(Inventor.ButtonDefinition ButtonDefinition) => Insert(controls.Count, ButtonDefinition);
+    }
+
+    public partial class ButtonDefinition
+    {
+        public event ButtonDefinitionSink_OnHelpEventHandler OnHelp;
+
+        public string ClientId { get; set; }
+        public bool Enabled { get; set; } = true;
+        public bool Pressed { get; set; }
+        public string IntroducedInVersion { get; set; }
+        public Inventor.ProgressiveToolTip ProgressiveToolTip { get; } = new ProgressiveToolTip();
+
+        /// <summary>Asks the command for its help, as F1 on its control does.</summary>
+        public HandlingCodeEnum Help()
+        {
+            var handlingCode = HandlingCodeEnum.kEventNotHandled;
+            OnHelp?.Invoke(new NameValueMap(), out handlingCode);
+            return handlingCode;
+        }
+    }
+
+    public partial class ProgressiveToolTip : Inventor.ProgressiveToolTip
+    {
+        public string Title { get; set; }
+        public string Description { get; set; }
+        public string ExpandedDescription { get; set; }
+        public object Image { get; set; }
+    }
+
+    public partial class CommandManager
+    {
+        /// <summary>The select command runs while no other command does.</summary>
+        public const string SelectCommand = "AppSelectNorthwestArrowCmd";
+
+        public string ActiveCommand { get; private set; } = SelectCommand;
+        public Inventor.UserInputEvents UserInputEvents { get; } = new UserInputEvents();
+
+        /// <summary>Starts a command of the host, telling the add-ins.</summary>
+        public void StartCommand(string internalName)
+        {
+            ActiveCommand = internalName;
+            ((UserInputEvents)UserInputEvents).RaiseOnActivateCommand(internalName);
+        }
+
+        public void StopActiveCommand() => ActiveCommand = SelectCommand;
+
+        /// <summary>The interaction of the commands that pick occurrences is not modelled by the stand-in.</summary>
+        public Inventor.InteractionEvents CreateInteractionEvents() => throw new NotImplementedException();
+    }
+
+    public partial class UserInputEvents : Inventor.UserInputEvents
+    {
+        public event UserInputEventsSink_OnActivateCommandEventHandler OnActivateCommand;
+        public event UserInputEventsSink_OnPreSelectEventHandler OnPreSelect;
+        public event UserInputEventsSink_OnStopPreSelectEventHandler OnStopPreSelect;
+        public event UserInputEventsSink_OnSelectEventHandler OnSelect;
+        public event UserInputEventsSink_OnUnSelectEventHandler OnUnSelect;
+        public event UserInputEventsSink_OnContextMenuEventHandler OnContextMenu;
+
+        public void RaiseOnActivateCommand(string commandName) => OnActivateCommand?.Invoke(commandName, new NameValueMap());
+
+        /// <summary>The pointer rests on the entity in the graphics window.</summary>
+        public void RaiseOnPreSelect(object entity)
+        {
+            Inventor.ObjectCollection more = null;
+            OnPreSelect?.Invoke(ref entity, out _, ref more, SelectionDeviceEnum.kGraphicsWindowSelection, null, null, null);
+        }
+
+        public void RaiseOnStopPreSelect() => OnStopPreSelect?.Invoke(null, null, null);
+
+        /// <summary>The entities were just selected in the graphics window.</summary>
+        public void RaiseOnSelect(IEnumerable entities)
+        {
+            Inventor.ObjectCollection more = null;
+            OnSelect?.Invoke(new ObjectsEnumerator(entities), ref more, SelectionDeviceEnum.kGraphicsWindowSelection, null, null, null);
+        }
+
+        public void RaiseOnUnSelect(IEnumerable entities) =>
+            OnUnSelect?.Invoke(new ObjectsEnumerator(entities), SelectionDeviceEnum.kGraphicsWindowSelection, null, null, null);
+
+        /// <summary>Opens the context menu with the given entries and returns it as the add-ins left it.</summary>
+        public CommandBar RaiseOnContextMenu(SelectionDeviceEnum device, params string[] entries)
+        {
+            var menu = new CommandBar("ContextMenu");
+            foreach (var entry in entries)
+                menu.Controls.Add(new CommandControl(entry, entry, null));
+            OnContextMenu?.Invoke(device, new NameValueMap(), menu);
+            return menu;
+        }
+    }
+
+    public partial class DockableWindows : Inventor.DockableWindows
+    {
+        private readonly List<DockableWindow> windows = new List<DockableWindow>();
+
+        public Inventor.DockableWindowsEvents Events { get; } = new DockableWindowsEvents();
+
+        public Inventor.DockableWindow Add(string ClientId, string InternalName, string Title)
+        {
+            var window = new DockableWindow(this, ClientId, InternalName) { Title = Title };
+            windows.Add(window);
+            return window;
+        }
+
+        internal void Remove(DockableWindow window) => windows.Remove(window);
+
+        public IEnumerator GetEnumerator() => windows.ToList().GetEnumerator();
+    }
+
+    /// <summary>A dockable window; it has no screen, so its child window is only kept.</summary>
+    public partial class DockableWindow : Inventor.DockableWindow
+    {
+        private readonly DockableWindows parent;
+
+        public DockableWindow(DockableWindows parent, string clientId, string internalName)
+        {
+            this.parent = parent;
+            ClientId = clientId;
+            InternalName = internalName;
+        }
+
+        public string InternalName { get; }
+        public string ClientId { get; }
+        public string Title { get; set; }
+        public bool Visible { get; set; }
+        public int Child { get; private set; }
+
+        public void AddChild(int HWND) => Child = HWND;
+
+        public void Delete() => parent.Remove(this);
+    }
+
+    public partial class DockableWindowsEvents : Inventor.DockableWindowsEvents
+    {
+        public event DockableWindowsEventsSink_OnHelpEventHandler OnHelp;
+        public event DockableWindowsEventsSink_OnHideEventHandler OnHide;
+
+        /// <summary>The user closes the window; returns whether an add-in cancelled that.</summary>
+        public HandlingCodeEnum RaiseOnHide(Inventor.DockableWindow window)
+        {
+            var handlingCode = HandlingCodeEnum.kEventNotHandled;
+            OnHide?.Invoke(window, EventTimingEnum.kBefore, new NameValueMap(), out handlingCode);
+            if (handlingCode != HandlingCodeEnum.kEventCanceled)
+                window.Visible = false;
+            return handlingCode;
+        }
+
+        public HandlingCodeEnum RaiseOnHelp(Inventor.DockableWindow window)
+        {
+            var handlingCode = HandlingCodeEnum.kEventNotHandled;
+            OnHelp?.Invoke(window, new NameValueMap(), out handlingCode);
+            return handlingCode;
+        }
+    }
+}
