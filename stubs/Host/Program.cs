@@ -55,6 +55,13 @@ namespace Host
         /// <summary>Loads the add-in and creates its one class that implements ApplicationAddInServer.</summary>
         private static ApplicationAddInServer CreateAddInServer(string path)
         {
+            // The add-in's own libraries are found in its folder, whatever version it names
+            // (as for the reader of its resources, which names version 4.0.0.0).
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                var library = Path.Combine(Path.GetDirectoryName(path), new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(library) ? Assembly.LoadFrom(library) : null;
+            };
             Type[] types;
             try
             {
@@ -124,6 +131,19 @@ namespace Host
             {
                 Console.Error.WriteLine($"  Command bar {bar.InternalName}:");
                 WriteControls(bar.Controls, "    ");
+            }
+            foreach (Inventor.InMemory.Ribbon ribbon in userInterfaceManager.Ribbons)
+            {
+                foreach (Inventor.InMemory.RibbonTab tab in ribbon.RibbonTabs)
+                {
+                    Console.Error.WriteLine($"  Ribbon {ribbon.InternalName}, tab {tab.InternalName} \"{tab.DisplayName}\"");
+                    foreach (Inventor.InMemory.RibbonPanel panel in tab.RibbonPanels)
+                    {
+                        Console.Error.WriteLine($"    Panel {panel.InternalName} \"{panel.DisplayName}\"");
+                        WriteControls(panel.CommandControls, "      ");
+                        WriteControls(panel.SlideoutControls, "      (slide-out) ");
+                    }
+                }
             }
             foreach (Inventor.InMemory.Environment environment in userInterfaceManager.Environments)
             {
