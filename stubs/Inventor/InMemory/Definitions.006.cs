@@ -16,7 +16,7 @@ namespace Inventor.InMemory
         [JsonProperty(nameof(AttributeSets))]
         private readonly AttributeSets attributeSets = new AttributeSets();
 
-        [JsonProperty("ModelStates")]
+        [JsonProperty("ModelStates", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         internal List<ModelState> ModelStateList { get; private set; } = new List<ModelState> { new ModelState { Name = "[Primary]" } };
 
         [JsonProperty("Representations")]
@@ -119,10 +119,10 @@ namespace Inventor.InMemory
     [JsonObject(MemberSerialization.OptIn)]
     public partial class RepresentationsManager : Inventor.RepresentationsManager
     {
-        [JsonProperty(nameof(DesignViewRepresentations))]
+        [JsonProperty(nameof(DesignViewRepresentations), ObjectCreationHandling = ObjectCreationHandling.Replace)]
         internal List<DesignViewRepresentation> DesignViews { get; private set; } = new List<DesignViewRepresentation> { new DesignViewRepresentation { Name = "Default" } };
 
-        [JsonProperty(nameof(PositionalRepresentations))]
+        [JsonProperty(nameof(PositionalRepresentations), ObjectCreationHandling = ObjectCreationHandling.Replace)]
         internal List<PositionalRepresentation> PositionalReps { get; private set; } = new List<PositionalRepresentation> { new PositionalRepresentation { Name = "[Primary]" } };
 
         public Inventor.DesignViewRepresentation ActiveDesignViewRepresentation => DesignViews.First();

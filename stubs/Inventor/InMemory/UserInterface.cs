@@ -129,9 +129,9 @@ namespace Inventor.InMemory
             return Insert(target < 0 ? controls.Count : InsertBeforeTargetControl ? target : target + 1, ButtonDefinition);
         }
 
-        /// <summary>Puts the button at the given position, 0 being the first.</summary>
+        /// <summary>Puts the button before the control at the given position, 1 (or less) being the first.</summary>
         public Inventor.CommandBarControl AddButton(Inventor.ButtonDefinition ButtonDefinition, int Before) =>
-            Insert(Math.Min(Before, controls.Count), ButtonDefinition);
+            Insert(Math.Max(0, Math.Min(Before - 1, controls.Count)), ButtonDefinition);
 
         public void Add(CommandControl control) => controls.Add(control.In(this));
 
