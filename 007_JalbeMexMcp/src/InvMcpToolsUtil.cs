@@ -1,5 +1,6 @@
 using System.Reflection;
 using System.Text.Json;
+using JalbeMex.Mcp.Utilities;
 using JalbeMex.McpFramework;
 using JalbeMex.McpFramework.Utilities;
 using ModelContextProtocol.Server;

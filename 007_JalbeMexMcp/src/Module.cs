@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Text.Json;
+using JalbeMex.Mcp.Interfaces;
 using JalbeMex.McpDefinition;
 using JalbeMex.McpFramework;
 using Inv = Inventor;

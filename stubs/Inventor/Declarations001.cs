@@ -57,6 +57,7 @@ namespace Inventor
         kInchLengthUnits,
         kFootLengthUnits,
         kMileLengthUnits,
+        kBooleanUnits,
     }
 
     public partial interface ProgressBar

@@ -17,7 +17,7 @@ namespace System.Runtime.InteropServices
 namespace Inventor
 {
     public partial interface _Document : Document { }
-    public enum ObjectTypeEnum { }
+    public enum ObjectTypeEnum { kDocumentObject }
     public partial interface SoftwareVersion { }
     public partial interface ApplicationEvents { }
     public partial interface TransientObjects { }

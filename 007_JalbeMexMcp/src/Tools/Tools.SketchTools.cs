@@ -14,6 +14,7 @@ namespace JalbeMex.Mcp.Tools;
 /// Sketch tools for creating 2D sketch geometry
 /// </summary>
 [McpServerToolType]
+[InvMcpToolQualifier("PMxPartSketchEnvironment")]
 internal sealed class SketchTools
 {
     /// <summary>

@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Windows;
 
 using JalbeMex;
 
@@ -27,20 +28,21 @@ namespace JalbeMex.Mcp.Utilities
         /// Falls back to the "missing_txn_name" entry when the tool name is empty, when the lookup
         /// throws, or when the found name is empty.
         /// </summary>
-        public static string GetToolTxnName(this MethodBase? method)
+        public static string GetToolTxnName(this MethodBase? method) => GetToolTxnName(GetToolName(method), Module.TxnNames);
+
+        public static string GetToolTxnName(string? toolName, ResourceDictionary txnNames)
         {
-            var toolName = GetToolName(method);
             if (string.IsNullOrEmpty(toolName))
-                return (string)Module.TxnNames["missing_txn_name"];
+                return (string)txnNames["missing_txn_name"];
 
             try
             {
-                var result = (string)Module.TxnNames[toolName];
-                return string.IsNullOrEmpty(result) ? (string)Module.TxnNames["missing_txn_name"] : result;
+                var result = (string)txnNames[toolName];
+                return string.IsNullOrEmpty(result) ? (string)txnNames["missing_txn_name"] : result;
             }
             catch
             {
-                return (string)Module.TxnNames["missing_txn_name"];
+                return (string)txnNames["missing_txn_name"];
             }
         }
     }

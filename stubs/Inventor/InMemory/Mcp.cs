@@ -1,0 +1,156 @@
+// Stand-in for the CAD host: what part 007 (the in-process MCP tool server) asks of the
+// application, the documents and the transient objects. The kind of a document comes from its
+// file's extension; what the host does not model here yet (views, selections, property sets,
+// transactions, asset libraries, transient geometry) answers null, as DesignProjectManager does.
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace Inventor.InMemory
+{
+    public partial class Application
+    {
+        public _Document ActiveEditDocument => ActiveDocument;
+        public object ActiveEditObject => ActiveDocument;
+        public Inventor.TransientGeometry TransientGeometry => null;
+        public TransactionManager TransactionManager => null;
+        public Assets ActiveAppearanceLibrary => null;
+        public AssetLibrary ActiveMaterialLibrary => null;
+        public AssetLibraries AssetLibraries => null;
+        public Views Views => null;
+    }
+
+    public partial class Documents
+    {
+        public int Count => documents.Count;
+        public Inventor.DocumentsEnumerator VisibleDocuments => new DocumentsEnumerator(documents);
+
+        public _Document OpenWithOptions(string FullFileName, Inventor.NameValueMap Options, bool OpenVisible = true) =>
+            Open(FullFileName, OpenVisible);
+
+        public void CloseAll(bool UnreferencedOnly = false)
+        {
+            foreach (var document in documents.ToList())
+                document.Close(true);
+        }
+
+        internal void Remove(Document document)
+        {
+            documents.Remove(document);
+            if (Active == document)
+                Active = documents.LastOrDefault();
+        }
+    }
+
+    public partial class DocumentsEnumerator : Inventor.DocumentsEnumerator
+    {
+        private readonly List<Document> documents;
+
+        public DocumentsEnumerator(IEnumerable<Document> documents) => this.documents = documents.ToList();
+
+        public int Count => documents.Count;
+        public IEnumerator GetEnumerator() => documents.GetEnumerator();
+    }
+
+    public partial class Document
+    {
+        public DocumentTypeEnum DocumentType
+        {
+            get
+            {
+                switch (Path.GetExtension(FullFileName).ToLowerInvariant())
+                {
+                    case ".ipt": return DocumentTypeEnum.kPartDocumentObject;
+                    case ".iam": return DocumentTypeEnum.kAssemblyDocumentObject;
+                    case ".idw": case ".dwg": return DocumentTypeEnum.kDrawingDocumentObject;
+                    case ".ipn": return DocumentTypeEnum.kPresentationDocumentObject;
+                    default: return DocumentTypeEnum.kUnknownDocumentObject;
+                }
+            }
+        }
+
+        public Views Views => null;
+        public PropertySets PropertySets => null;
+        public SelectSet SelectSet => null;
+        public BrowserPanes BrowserPanes => null;
+        public DocumentSubType SubType => null;
+
+        /// <summary>Closes the document; unless SkipSave, a changed document is saved first.</summary>
+        public void Close(bool SkipSave = false)
+        {
+            if (!SkipSave && Dirty)
+                Save();
+            documents.Remove(this);
+        }
+
+        /// <summary>Nothing in the in-memory document is computed from anything else.</summary>
+        public void Update2(bool AcceptErrorsAndContinue = false)
+        {
+        }
+    }
+
+    public partial class TransientObjects
+    {
+        public Inventor.TranslationContext CreateTranslationContext() => new TranslationContext();
+        public Inventor.DataMedium CreateDataMedium() => new DataMedium();
+
+        public Inventor.Color CreateColor(byte Red, byte Green, byte Blue, object Opacity = null) =>
+            new Color { Red = Red, Green = Green, Blue = Blue, Opacity = Opacity as double? ?? 1 };
+
+        public Inventor.ObjectCollection CreateObjectCollection(object Collection = null)
+        {
+            var collection = new ObjectCollection();
+            foreach (var item in Collection as IEnumerable ?? new object[0])
+                collection.Add(item);
+            return collection;
+        }
+    }
+
+    public partial class TranslationContext : Inventor.TranslationContext
+    {
+        public IOMechanismEnum Type { get; set; }
+    }
+
+    public partial class DataMedium : Inventor.DataMedium
+    {
+        public string FileName { get; set; }
+    }
+
+    public partial class ObjectCollection : Inventor.ObjectCollection
+    {
+        private readonly List<object> items = new List<object>();
+
+        public int Count => items.Count;
+        public void Add(object Entity) => items.Add(Entity);
+        public IEnumerator GetEnumerator() => items.GetEnumerator();
+    }
+
+    public partial class NameValueMap
+    {
+        public void Add(string Name, object Value) => this[Name] = Value;
+    }
+
+    public partial class UserInterfaceManager
+    {
+        public Environment ActiveEnvironment { get; private set; }
+
+        /// <summary>Makes the environment the active one and tells the add-ins, as the host does.</summary>
+        public void ActivateEnvironment(string internalName)
+        {
+            ActiveEnvironment = ((Environments)Environments).Cast<Environment>().Single(e => e.InternalName == internalName);
+            userInterfaceEvents.RaiseOnEnvironmentChange(ActiveEnvironment, EnvironmentStateEnum.kActivateEnvironmentState);
+        }
+    }
+
+    public partial class UserInterfaceEvents
+    {
+        public event UserInterfaceEventsSink_OnEnvironmentChangeEventHandler OnEnvironmentChange;
+
+        public void RaiseOnEnvironmentChange(Inventor.Environment environment, EnvironmentStateEnum state)
+        {
+            foreach (var timing in new[] { EventTimingEnum.kBefore, EventTimingEnum.kAfter })
+                OnEnvironmentChange?.Invoke(environment, state, timing, new NameValueMap(), out _);
+        }
+    }
+}
