@@ -10,7 +10,7 @@ namespace Inventor
         object ActiveEditObject { get; }
         TransientGeometry TransientGeometry { get; }
         TransactionManager TransactionManager { get; }
-        Assets ActiveAppearanceLibrary { get; }
+        AssetLibrary ActiveAppearanceLibrary { get; }
         AssetLibrary ActiveMaterialLibrary { get; }
         AssetLibraries AssetLibraries { get; }
         Views Views { get; }
@@ -49,12 +49,6 @@ namespace Inventor
         BrowserPanes BrowserPanes { get; }
         void Close(bool SkipSave = false);
         void Update2(bool AcceptErrorsAndContinue = false);
-        DocumentSubType SubType { get; }
-    }
-
-    public partial interface DocumentSubType
-    {
-        string DocumentSubTypeID { get; }
     }
 
     public partial interface PartDocument : Document
@@ -134,6 +128,10 @@ namespace Inventor
         ComponentOccurrences Occurrences { get; }
     }
 
+    public partial interface WeldmentComponentDefinition : AssemblyComponentDefinition
+    {
+    }
+
     public partial interface ComponentOccurrences : IEnumerable
     {
     }
@@ -145,6 +143,7 @@ namespace Inventor
     public partial interface ComponentOccurrence
     {
         string Name { get; }
+        ComponentOccurrence ParentOccurrence { get; }
         ComponentOccurrencesEnumerator SubOccurrences { get; }
         ComponentDefinition Definition { get; }
         void CreateGeometryProxy(object Geometry, out object Result);
@@ -538,6 +537,8 @@ namespace Inventor
     public partial interface NameValueMap
     {
         void Add(string Name, object Value);
+        NameValueMap Value { get; }
+        void set_Value(string Name, object Value);
     }
 
     public partial interface TranslationContext
@@ -579,7 +580,9 @@ namespace Inventor
 
     public partial interface DesignProject
     {
-        void Activate(bool ActivateDependents = true);
+        string Name { get; }
+        string FullFileName { get; }
+        void Activate(bool activateDependents = true);
     }
 
     public partial interface TransientGeometry

@@ -242,7 +242,6 @@ namespace Inventor
         /// IndexerName makes this indexer appear as a property named Value. Late-bound callers and
         /// other .NET languages use that name.
         /// </summary>
-        [System.Runtime.CompilerServices.IndexerName("Value")]
         [System.Runtime.InteropServices.DispId(50351106)]
         object this[[System.Runtime.InteropServices.In] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string Name]
         {

@@ -69,7 +69,7 @@ PATHS
                 if (filePaths == null || filePaths.Count == 0)
                 {
                     // An empty path resolves to the active document.
-                    global::Inventor.Document? active = DocumentUtil.FileName2Doc(string.Empty, "", silent: false);
+                    global::Inventor.Document? active = DocumentUtil.FileName2Doc(string.Empty, "", openVisible: true);
                     if (active == null)
                     {
                         return new Result<bool>
@@ -96,7 +96,7 @@ PATHS
                 {
                     try
                     {
-                        global::Inventor.Document? doc = DocumentUtil.FileName2Doc(path, "", silent: false);
+                        global::Inventor.Document? doc = DocumentUtil.FileName2Doc(path, "", openVisible: true);
                         if (doc == null)
                         {
                             errors.Add($"{path}: document not found or not open");
@@ -494,14 +494,14 @@ CACHING:
                 global::Inventor.Document? doc = DocumentUtil.FileName2Doc(filePath, modelStateName, false);
                 if (doc == null)
                 {
-                    string message = string.IsNullOrEmpty(filePath)
+                    string notFoundMessage = string.IsNullOrEmpty(filePath)
                         ? "No active document available for finding objects"
                         : $"Document not found: {filePath}";
-                    LoggerService.Get("DocumentTools").LogWarning(message);
+                    LoggerService.Get("DocumentTools").LogWarning(notFoundMessage);
                     return new ResultWithPages<DocumentObjectSearchData>
                     {
                         Success = false,
-                        Message = message,
+                        Message = notFoundMessage,
                         Data = null
                     };
                 }

@@ -6,6 +6,7 @@ using ModelContextProtocol.Server;
 using JalbeMex.Mcp.Schema.SketchTools;
 using JalbeMex.McpFramework.Utilities;
 using JalbeMex.McpFramework;
+using JalbeMex.Mcp.Utilities;
 using Microsoft.Extensions.Logging;
 
 namespace JalbeMex.Mcp.Tools;

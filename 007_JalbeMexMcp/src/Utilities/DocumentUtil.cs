@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using JalbeMex.McpFramework;
 using Microsoft.Extensions.Logging;
 
 namespace JalbeMex.Mcp.Utilities
@@ -8,6 +9,25 @@ namespace JalbeMex.Mcp.Utilities
 
     public static class DocumentUtil
     {
+        /// <summary>
+        /// Whether the file is open; an empty path stands for the active document, taken as open.
+        /// </summary>
+        public static bool IsFileOpened(string filePath)
+        {
+            if (string.IsNullOrEmpty(filePath))
+            {
+                return true;
+            }
+            foreach (Inventor.Document openDoc in InventorContext.InventorApplication.Documents)
+            {
+                if (string.Equals(openDoc.FullFileName, filePath, StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         /// <summary>
         /// Resolves a path to a document: an empty path uses the edit target or active document, a
         /// matching open document is reused, otherwise the file is opened. Any failure is logged

@@ -181,7 +181,7 @@ namespace JalbeMex.Mcp.Utilities
             if (!File.Exists(_logFilePath))
                 return;
 
-            var fileInfo = new FileInfo(_logFilePath);
+            var fileInfo = new System.IO.FileInfo(_logFilePath);
             if (fileInfo.Length < _config.MaxLogFileSize)
                 return;
 

@@ -15,7 +15,7 @@ namespace Inventor.InMemory
         public object ActiveEditObject => ActiveDocument;
         public Inventor.TransientGeometry TransientGeometry => null;
         public TransactionManager TransactionManager => null;
-        public Assets ActiveAppearanceLibrary => null;
+        public AssetLibrary ActiveAppearanceLibrary => null;
         public AssetLibrary ActiveMaterialLibrary => null;
         public AssetLibraries AssetLibraries => null;
         public Views Views => null;
@@ -74,7 +74,6 @@ namespace Inventor.InMemory
         public PropertySets PropertySets => null;
         public SelectSet SelectSet => null;
         public BrowserPanes BrowserPanes => null;
-        public DocumentSubType SubType => null;
 
         /// <summary>Closes the document; unless SkipSave, a changed document is saved first.</summary>
         public void Close(bool SkipSave = false)
@@ -129,6 +128,8 @@ namespace Inventor.InMemory
     public partial class NameValueMap
     {
         public void Add(string Name, object Value) => this[Name] = Value;
+        public Inventor.NameValueMap Value => this;
+        public void set_Value(string Name, object Value) => this[Name] = Value;
     }
 
     public partial class UserInterfaceManager
