@@ -50,10 +50,15 @@ namespace JalbeMex.Mcp
          return new InvMcpServer(port, Consts.InventorToolsCollection);
       }
 
-      private static ResourceDictionary _TxnNames = null;
-      internal static ResourceDictionary TxnNames { get => _LoadResourcesIfNull(ref _TxnNames, "/InvMcp;component/Resources/TxnNames.xaml"); }
-      private static ResourceDictionary _General = null;
-      internal static ResourceDictionary General { get => _LoadResourcesIfNull(ref _General, "/InvMcp;component/Resources/General.xaml"); }
+      // The dictionaries are kept in a nested class: a runtime without WPF then still loads
+      // Module and runs all of it but the resource lookups.
+      private static class _Loaded
+      {
+         internal static ResourceDictionary _TxnNames = null;
+         internal static ResourceDictionary _General = null;
+      }
+      internal static ResourceDictionary TxnNames { get => _LoadResourcesIfNull(ref _Loaded._TxnNames, "/InvMcp;component/Resources/TxnNames.xaml"); }
+      internal static ResourceDictionary General { get => _LoadResourcesIfNull(ref _Loaded._General, "/InvMcp;component/Resources/General.xaml"); }
 
       /// <summary>
       /// Loads a WPF resource dictionary once and caches it in the given field; a non-dictionary

@@ -20,10 +20,14 @@ namespace JalbeMex.AssistantAddin.Adaptors
         /// Blocks the calling thread until the reply is set or the token is cancelled; the returned
         /// task is always already completed, so awaiting it adds no asynchrony.
         /// </summary>
-        public Task WriteMessageAsync(string messageId, string JsonMessage, out string? jsonReplyMessage, CancellationToken cancellationToken = default)
+        public override Task WriteMessageAsync(string messageId, string JsonMessage, out string? jsonReplyMessage, CancellationToken cancellationToken = default)
         {
             LoggerService.Trace(nameof(AssistantTransport), $"WriteMessageAsync - MessageId: {messageId ?? "null"}");
             
+            // The reply is awaited from before the message goes out, so a reply that comes at once
+            // finds its waiter.
+            using var reply = string.IsNullOrEmpty(messageId) ? null : MessageContext.Expect(messageId);
+
             // Sending the message to the assistant.
             base.WriteMessageAsync(JsonMessage, cancellationToken);
 
@@ -33,7 +37,7 @@ namespace JalbeMex.AssistantAddin.Adaptors
                 LoggerService.Trace(nameof(AssistantTransport), $"Waiting for synchronous reply - MessageId: {messageId}");
                 // A null reply here means the wait was cancelled, since the wait itself has no
                 // timeout of its own and only cancellation returns null.
-                jsonReplyMessage = MessageContext.WaitForReply(messageId, cancellationToken);
+                jsonReplyMessage = reply.WaitForReply(cancellationToken);
                 if (jsonReplyMessage == null)
                 {
                     LoggerService.Error(nameof(AssistantTransport), $"Timeout waiting for reply message for Id {messageId}");
@@ -121,15 +125,15 @@ namespace JalbeMex.AssistantAddin.Adaptors
             /// earlier context, and that earlier waiter is then never woken by a reply.
             /// </summary>
             static ConcurrentDictionary<string, MessageContext> _PendingMessages = new ConcurrentDictionary<string, MessageContext>();
-            public static string WaitForReply(string messageId, CancellationToken token)
+            public static MessageContext Expect(string messageId)
             {
-                using var context = new MessageContext();
+                var context = new MessageContext();
                 // Registered before waiting so that a reply arriving on another thread can find
                 // this context.
                 _PendingMessages[messageId] = context;
-
-                return context._WaitForReply(token);
+                return context;
             }
+            public string WaitForReply(CancellationToken token) => _WaitForReply(token);
             public static bool SetReply(string messageId, string reply)
             {
                 // TryRemove makes sure only one reply is delivered per id, even if duplicate
