@@ -156,7 +156,7 @@ namespace JalbeMex.Mcp
       /// </summary>
       private List<Type> _AppendToolClassesTo(List<Type> classes, Assembly assembly, string activeEnvInternalName, string[] parallelEnvInternalNames)
       {
-         foreach (Type type in assembly.GetTypes())
+         foreach (Type type in _LoadableTypes(assembly))
          {
             // Only concrete classes can hold static tool methods worth registering.
             if (!type.IsClass || type.IsAbstract)
@@ -202,6 +202,21 @@ namespace JalbeMex.Mcp
             }
          }
          return classes;
+      }
+
+      /// <summary>
+      /// The assembly's types; on a runtime without WPF, those holding WPF types are left out.
+      /// </summary>
+      private static IEnumerable<Type> _LoadableTypes(Assembly assembly)
+      {
+         try
+         {
+            return assembly.GetTypes();
+         }
+         catch (ReflectionTypeLoadException ex)
+         {
+            return ex.Types.Where(type => type != null);
+         }
       }
 
       private SMcpService _BuildServerOptions()
