@@ -16,9 +16,9 @@ namespace RalleVan
 
         public object ConvertBack(Object value, Type targetType, Object parameter, CultureInfo culture)
         {
-            // Returns the parameter unchanged, still as its original text or object rather than an
-            // int.
-            return parameter;
+            // Only the radio button that gets checked writes its integer; the one that unchecks
+            // leaves the bound value alone.
+            return (bool)value ? int.Parse(parameter.ToString()) : Binding.DoNothing;
         }
 
     }

@@ -1,5 +1,7 @@
 // Stand-in for the CAD host's API: the members that part 001 (RalleVan) calls, and the few that
-// the stand-in host (stubs/Host) needs to open documents and list the user interface.
+// the stand-in host (stubs/Host) needs to open documents and list the user interface. Part 001's
+// export reads the document's properties and design views (the parts and assemblies carry the
+// latter on their ComponentDefinition) and writes STEP through the host's STEP translator add-in.
 using System.Collections;
 
 namespace Inventor
@@ -186,5 +188,76 @@ namespace Inventor
 
     public partial interface UserInterfaceEvents : UserInterfaceEventsSink_Event
     {
+    }
+
+    public partial interface CommandBars
+    {
+        CommandBar Add(string DisplayName, string InternalName, CommandBarTypeEnum BarType = default, object ClientId = null);
+    }
+
+    public enum CommandBarTypeEnum
+    {
+        kRegularCommandBar,
+    }
+
+    public partial interface HelpManager
+    {
+        void DisplayHelpTopic(string HelpFileName, string HelpTopic);
+    }
+
+    public partial interface _Document
+    {
+        PropertySets PropertySets { get; }
+    }
+
+    public partial interface PropertySets : IEnumerable
+    {
+    }
+
+    public partial interface PropertySet : IEnumerable
+    {
+        string Name { get; }
+        string DisplayName { get; }
+    }
+
+    public partial interface Property
+    {
+        string Name { get; }
+        string DisplayName { get; }
+        object Value { get; }
+    }
+
+    public partial interface ComponentDefinition
+    {
+    }
+
+    public partial interface RepresentationsManager
+    {
+        DesignViewRepresentations DesignViewRepresentations { get; }
+    }
+
+    public partial interface DesignViewRepresentations : IEnumerable
+    {
+    }
+
+    public partial interface TranslatorAddIn : ApplicationAddIn
+    {
+        void SaveCopyAs(object SourceObject, TranslationContext Context, NameValueMap Options, DataMedium TargetData);
+    }
+
+    public partial interface TranslationContext
+    {
+        IOMechanismEnum Type { get; set; }
+    }
+
+    public partial interface DataMedium
+    {
+        string FileName { get; set; }
+    }
+
+    public partial interface TransientObjects
+    {
+        TranslationContext CreateTranslationContext();
+        DataMedium CreateDataMedium();
     }
 }
