@@ -11,8 +11,6 @@ using System.Windows.Media;
 using Inventor;
 using RalleVan.Properties;
 using Application = Inventor.Application;
-using Property = Inventor.Property;
-using Window = System.Windows.Window;
 
 namespace RalleVan;
 

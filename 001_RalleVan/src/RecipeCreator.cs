@@ -74,7 +74,7 @@ namespace RalleVan
         <Description>{5}</Description>
         <SpecifiedFormatId>cde4b88c-b23e-4ccf-932c-0856f398ccf8 (PdfFileFormat)</SpecifiedFormatId>
         <Options>
-          <Option Key=""Selmevex.Core.CadAdapter.Export.Pdf.TemplateSettings"" Type=""S"">&lt;OptionValue AssemblyQualifiedName=""Selmevex.Core.Component.Cad.Implementation.Formats.PdfTemplateSettings, PdfFormat, Version=4.4.2.0, Culture=neutral, PublicKeyToken=null""&gt;&lt;TemplateFile&gt;{6}&lt;/TemplateFile&gt;&lt;JavaScriptFile /&gt;&lt;Bindings EmbedXml=""False"" EmbedViewImages=""False"" ViewImageHeight=""0"" ViewImageWidth=""0"" ViewImageBackgroundColor=""-1"" AttachedFiles=""{7}"" EmbeddedFiles="""" /&gt;&lt;/OptionValue&gt;</Option>
+          <Option Key=""Selmevex.Core.CadAdapter.Export.Pdf.TemplateSettings"" Type=""S"">&lt;OptionValue AssemblyQualifiedName=""Selmevex.Core.Component.Cad.Implementation.Formats.PdfTemplateSettings, PdfFormat, Version=4.4.2.0, Culture=neutral, PublicKeyToken=null""&gt;&lt;TemplateFile&gt;{6}&lt;/TemplateFile&gt;&lt;JavaScriptFile /&gt;&lt;Bindings EmbedXml=""False"" EmbedViewImages=""False"" ViewImageHeight=""0"" ViewImageWidth=""0"" ViewImageBackgroundColor=""-1"" AttachedFiles=""{7}"" EmbeddedFiles=""{2}"" /&gt;&lt;/OptionValue&gt;</Option>
           <Option Key=""Selmevex.Core.CadAdapter.Export.Pdf.FpsForAnimation"" Type=""I"">30</Option>
           <Option Key=""Selmevex.Core.CadAdapter.Export.Pdf.CreateJsFileForAnimation"" Type=""B"">False</Option>
           <Option Key=""Selmevex.Core.CadAdapter.Export.Pdf.SceneBackgroundColor"" Type=""C"">{11}</Option>
@@ -161,7 +161,7 @@ namespace RalleVan
                 ExportRecipe,
                 XmlEncode(importFile),
                 deleteNonVisibleEntitiesQuery,
-                string.Empty,
+                XmlEncode(XmlEncode(embeddedFiles)),
                 string.Empty,
                 tessellationTolerance,
                 XmlEncode(pdfExportFile),

@@ -7,7 +7,8 @@ using Xunit;
 namespace RalleVan.Tests;
 
 /// <summary>
-/// J1 and J2: the host activates the add-in with its site and deactivates it.
+/// J1 and J2: the host activates the add-in with its site and deactivates it. J3: the host resets
+/// its user interface.
 /// </summary>
 public class RalleVanServerTests
 {
@@ -45,5 +46,21 @@ public class RalleVanServerTests
         Assert.Equal(new[] { "AppFileExportPDFCmd" }, ExportMenu());
         Assert.False(IsHooked("OnResetCommandBars"));
         Assert.False(IsHooked("OnResetEnvironments"));
+    }
+
+    [Fact]
+    public void ResetsPutTheButtonOnTheAddInsBarAndTheBarIntoTheSketchEnvironment()
+    {
+        server.Activate(new ApplicationAddInSite(application), true);
+        var userInterfaceManager = (UserInterfaceManager)application.UserInterfaceManager;
+
+        userInterfaceManager.ResetCommandBars();
+        userInterfaceManager.ResetEnvironments();
+
+        var bar = (CommandBar)application.UserInterfaceManager.CommandBars["RalleVan:Toolbar"];
+        Assert.Equal(new[] { "RalleVan:Export3dPdfBtn" }, bar.Controls.Cast<CommandControl>().Select(control => control.InternalName));
+        var sketchBars = userInterfaceManager.Environments.Cast<Environment>()
+            .Single(environment => environment.InternalName == "PMxPartSketchEnvironment").PanelBar.CommandBarList.Cast<object>();
+        Assert.Equal(new object[] { bar }, sketchBars);
     }
 }
