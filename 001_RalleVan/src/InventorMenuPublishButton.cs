@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using Icon = System.Drawing.Icon;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -11,6 +10,7 @@ using System.Windows.Media;
 using Inventor;
 using RalleVan.Properties;
 using Application = Inventor.Application;
+using Icon = System.Drawing.Icon;
 
 namespace RalleVan;
 
@@ -99,17 +99,18 @@ internal sealed class InventorMenuPublishButton
         var stepWindow = new Window
         {
             Title = Resources.STEP_file_options,
-            Content = new StepExportOptionsControl { DataContext = stepOptions },
             SizeToContent = SizeToContent.WidthAndHeight,
             ResizeMode = ResizeMode.NoResize,
             Owner = owner
         };
+        // Set before the control binds to it: OkCommand announces no change.
         stepOptions.OkCommand = new DumbCommand(() =>
         {
             stepOptions.SetPreferences(preferences);
             preferences.Save();
             stepWindow.Close();
         });
+        stepWindow.Content = new StepExportOptionsControl { DataContext = stepOptions };
         stepWindow.ShowDialog();
     }
 
