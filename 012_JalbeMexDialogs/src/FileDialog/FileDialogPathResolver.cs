@@ -137,7 +137,7 @@ namespace JalbeMex.Dialogs.FileDialog
                 {
                     // A single entry is tried as a folder first so that typing a folder name
                     // navigates instead of failing as a missing file.
-                    result = ParseAsDirectory(false, pathList[0], out resolvedPIDL, out resolvedFullPath, out resolvedFilterSpec);
+                    result = ParseAsDirectory(bForAddressCB, pathList[0], out resolvedPIDL, out resolvedFullPath, out resolvedFilterSpec);
                 }
 
                 // resolve failed as directory, try to resolve as file
