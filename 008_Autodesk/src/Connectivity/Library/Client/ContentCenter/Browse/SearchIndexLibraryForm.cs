@@ -211,7 +211,7 @@ public class SearchIndexLibraryForm : Form
                     string id = (string)row.Cells[0].Value;
                     if (!string.IsNullOrEmpty(id))
                     {
-                        if (!bChanged && !m_oldColumns.Contains(id))
+                        if (!bChanged && Array.IndexOf(m_oldColumns.Split(';'), id) < 0)
                         {
                             bChanged = true;
                         }
