@@ -317,7 +317,6 @@ namespace Inventor
         PositionalRepresentation ActivePositionalRepresentation { get; }
         PositionalRepresentations PositionalRepresentations { get; }
         DesignViewRepresentation ActiveDesignViewRepresentation { get; }
-        DesignViewRepresentations DesignViewRepresentations { get; }
     }
 
     public partial interface PositionalRepresentations : IEnumerable
@@ -451,23 +450,15 @@ namespace Inventor
         kRenameAction = 2,
     }
 
-    public partial interface PropertySets : IEnumerable
+    public partial interface PropertySet
     {
-    }
-
-    public partial interface PropertySet : IEnumerable
-    {
-        string Name { get; }
         string InternalName { get; }
-        string DisplayName { get; }
         int Count { get; }
         Property this[object Index] { get; }
     }
 
     public partial interface Property
     {
-        string Name { get; }
-        string DisplayName { get; }
         void Delete();
     }
 
@@ -528,8 +519,6 @@ namespace Inventor
 
     public partial interface TransientObjects
     {
-        TranslationContext CreateTranslationContext();
-        DataMedium CreateDataMedium();
         Color CreateColor(byte Red, byte Green, byte Blue, object Opacity = null);
         ObjectCollection CreateObjectCollection(object Collection = null);
     }
@@ -541,24 +530,9 @@ namespace Inventor
         void set_Value(string Name, object Value);
     }
 
-    public partial interface TranslationContext
-    {
-        IOMechanismEnum Type { get; set; }
-    }
-
-    public partial interface DataMedium
-    {
-        string FileName { get; set; }
-    }
-
     public partial interface ApplicationAddIn
     {
         string ClassIdString { get; }
-    }
-
-    public partial interface TranslatorAddIn : ApplicationAddIn
-    {
-        void SaveCopyAs(object SourceObject, TranslationContext Context, NameValueMap Options, DataMedium TargetData);
     }
 
     public partial interface Views : IEnumerable

@@ -1,7 +1,8 @@
 // Stand-in for the CAD host: what part 007 (the in-process MCP tool server) asks of the
 // application, the documents and the transient objects. The kind of a document comes from its
-// file's extension; what the host does not model here yet (views, selections, property sets,
-// transactions, asset libraries, transient geometry) answers null, as DesignProjectManager does.
+// file's extension; what the host does not model here yet (views, selections, transactions, asset
+// libraries, transient geometry, positional representations) answers null, as
+// DesignProjectManager does.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -71,7 +72,6 @@ namespace Inventor.InMemory
         }
 
         public Views Views => null;
-        public PropertySets PropertySets => null;
         public SelectSet SelectSet => null;
         public BrowserPanes BrowserPanes => null;
 
@@ -91,9 +91,6 @@ namespace Inventor.InMemory
 
     public partial class TransientObjects
     {
-        public Inventor.TranslationContext CreateTranslationContext() => new TranslationContext();
-        public Inventor.DataMedium CreateDataMedium() => new DataMedium();
-
         public Inventor.Color CreateColor(byte Red, byte Green, byte Blue, object Opacity = null) =>
             new Color { Red = Red, Green = Green, Blue = Blue, Opacity = Opacity as double? ?? 1 };
 
@@ -104,16 +101,6 @@ namespace Inventor.InMemory
                 collection.Add(item);
             return collection;
         }
-    }
-
-    public partial class TranslationContext : Inventor.TranslationContext
-    {
-        public IOMechanismEnum Type { get; set; }
-    }
-
-    public partial class DataMedium : Inventor.DataMedium
-    {
-        public string FileName { get; set; }
     }
 
     public partial class ObjectCollection : Inventor.ObjectCollection
@@ -153,5 +140,63 @@ namespace Inventor.InMemory
             foreach (var timing in new[] { EventTimingEnum.kBefore, EventTimingEnum.kAfter })
                 OnEnvironmentChange?.Invoke(environment, state, timing, new NameValueMap(), out _);
         }
+    }
+
+    public partial class PropertySet
+    {
+        public string InternalName => Name;
+        public int Count => values.Count;
+
+        /// <summary>The property of that name; a missing name fails.</summary>
+        public Inventor.Property this[object Index] =>
+            new Property((string)Index, values[(string)Index]) { Owner = values };
+    }
+
+    public partial class Property
+    {
+        internal Dictionary<string, object> Owner { get; set; }
+
+        public void Delete() => Owner.Remove(Name);
+    }
+
+    public partial class ComponentDefinition
+    {
+        public object Document => null;
+    }
+
+    public partial class RepresentationsManager
+    {
+        public PositionalRepresentation ActivePositionalRepresentation => null;
+        public PositionalRepresentations PositionalRepresentations => null;
+        public Inventor.DesignViewRepresentation ActiveDesignViewRepresentation => null;
+    }
+
+    public partial class DesignViewRepresentations
+    {
+        /// <summary>The representation of that name, or at that 1-based index.</summary>
+        public Inventor.DesignViewRepresentation this[object Index] =>
+            Index is int number ? representations[number - 1] : representations.Single(r => r.Name == (string)Index);
+
+        public Inventor.DesignViewRepresentation Add(string Name = null, bool Private = false)
+        {
+            var representation = new DesignViewRepresentation
+            {
+                Name = Name ?? $"View{representations.Count + 1}",
+                DesignViewType = Private ? DesignViewTypeEnum.kPrivateDesignViewType : DesignViewTypeEnum.kPublicDesignViewType,
+            };
+            representations.Add(representation);
+            return representation;
+        }
+    }
+
+    public partial class DesignViewRepresentation
+    {
+        public void Activate() => throw new System.NotSupportedException("The in-memory host keeps no active design view.");
+        public void Delete() => throw new System.NotSupportedException("The in-memory host does not delete design views.");
+    }
+
+    public partial class ApplicationAddIn
+    {
+        public string ClassIdString => ClientId;
     }
 }
