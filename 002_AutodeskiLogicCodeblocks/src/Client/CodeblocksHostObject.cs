@@ -499,6 +499,9 @@ namespace Autodesk.iLogic.Codeblocks.Client
             get { return _currentDocument; }
             set
             {
+                // Unsaved edits belong to the document being left: they are saved (or dropped)
+                // before it changes, so that the save's transaction is that document's.
+                if (value != _currentDocument) PromptToSaveRuleIfModified();
                 _currentDocument = value;
                 CurrentRuleCache.CurrentDocument = value;
             }
