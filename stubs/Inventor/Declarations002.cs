@@ -19,11 +19,6 @@ namespace Inventor
         void End();
     }
 
-    public partial interface HelpManager
-    {
-        void DisplayHelpTopic(string HelpFileName, string TopicName);
-    }
-
     public partial interface UserInterfaceManager
     {
         DockableWindows DockableWindows { get; }

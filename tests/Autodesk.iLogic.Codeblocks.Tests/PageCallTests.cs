@@ -138,7 +138,7 @@ namespace Autodesk.iLogic.Codeblocks.Tests
             Assert.Same(Host, Page.HostObjects["codeblocks"]);
 
             Page.CallCommand("LaunchHelp", "blocks");
-            Assert.Contains("[host] help:  Rule_Logger.htm", Reported.ToString());
+            Assert.Contains("[help] : Rule_Logger.htm", Reported.ToString());
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace Inventor.InMemory
         public ObjectTypeEnum Type => default;
         public Inventor.SoftwareVersion SoftwareVersion { get; } = new SoftwareVersion();
         public ApplicationEvents ApplicationEvents => null;
-        public ApplicationAddIns ApplicationAddIns => null;
+        public Inventor.ApplicationAddIns ApplicationAddIns { get; } = new ApplicationAddIns();
         public Inventor.TransientObjects TransientObjects { get; } = new TransientObjects();
         public Inventor.GeneralOptions GeneralOptions { get; } = new GeneralOptions();
         public DesignProjectManager DesignProjectManager => null;

@@ -1,5 +1,5 @@
 // Stand-in for the CAD host: its dockable windows (a title and whether it is shown; the stand-in
-// host draws no window) and its help, which writes the topic asked for to standard error.
+// host draws no window).
 using System;
 using System.Collections.Generic;
 
@@ -46,11 +46,5 @@ namespace Inventor.InMemory
         public bool Visible { get; set; }
 
         public void Delete() => windows.Remove(this);
-    }
-
-    public partial class HelpManager : Inventor.HelpManager
-    {
-        public void DisplayHelpTopic(string HelpFileName, string TopicName) =>
-            Console.Error.WriteLine($"[host] help: {HelpFileName} {TopicName}");
     }
 }
