@@ -9,22 +9,10 @@ namespace Inventor
         _Document ActiveEditDocument { get; }
         object ActiveEditObject { get; }
         TransientGeometry TransientGeometry { get; }
-        TransactionManager TransactionManager { get; }
         AssetLibrary ActiveAppearanceLibrary { get; }
         AssetLibrary ActiveMaterialLibrary { get; }
         AssetLibraries AssetLibraries { get; }
         Views Views { get; }
-    }
-
-    public partial interface TransactionManager
-    {
-        Transaction StartTransaction(_Document DocumentObject, string DisplayName);
-    }
-
-    public partial interface Transaction
-    {
-        void End();
-        void Abort();
     }
 
     public partial interface Documents : IEnumerable

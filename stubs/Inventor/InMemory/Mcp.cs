@@ -1,8 +1,7 @@
 // Stand-in for the CAD host: what part 007 (the in-process MCP tool server) asks of the
 // application, the documents and the transient objects. The kind of a document comes from its
-// file's extension; what the host does not model here yet (views, selections, transactions, asset
-// libraries, transient geometry, positional representations) answers null, as
-// DesignProjectManager does.
+// file's extension; what the host does not model here yet (views, selections, asset libraries,
+// transient geometry, positional representations) answers null, as DesignProjectManager does.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +14,6 @@ namespace Inventor.InMemory
         public _Document ActiveEditDocument => ActiveDocument;
         public object ActiveEditObject => ActiveDocument;
         public Inventor.TransientGeometry TransientGeometry => null;
-        public TransactionManager TransactionManager => null;
         public AssetLibrary ActiveAppearanceLibrary => null;
         public AssetLibrary ActiveMaterialLibrary => null;
         public AssetLibraries AssetLibraries => null;
