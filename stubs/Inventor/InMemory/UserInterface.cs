@@ -79,6 +79,8 @@ namespace Inventor.InMemory
             var exportPdf = (ButtonDefinition)controlDefinitions.AddButtonDefinition("PDF", "AppFileExportPDFCmd",
                 CommandTypesEnum.kNonShapeEditCmdType, null);
             export.ChildControls.AddButton(exportPdf, false, true, null);
+            // the host's own command that turns the view to face the selected object
+            controlDefinitions.AddButtonDefinition("Look At", "AppLookAtCmd", CommandTypesEnum.kNonShapeEditCmdType, null);
         }
 
         public CommandControls FileBrowserControls { get; } = new CommandControls();
