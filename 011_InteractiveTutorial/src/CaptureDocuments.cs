@@ -113,7 +113,7 @@ namespace InteractiveTutorial
             // therefore holds one model, and recapturing replaces it.
             m_tutorialFile = TutorialFile + ext;
 
-            string targentPath = m_stepDir + "\\" + m_tutorialFile;
+            string targentPath = Path.Combine(m_stepDir, m_tutorialFile);
             if (targentPath == null) return false;
 
             // File.Copy without overwrite throws when the target exists, so the old file is
@@ -140,7 +140,7 @@ namespace InteractiveTutorial
                     string fileName = Path.GetFileName(dependentPath).ToString();
                     if (fileName == null) continue;
 
-                    string targetPath = targetSharedDir + "\\" + fileName;
+                    string targetPath = Path.Combine(targetSharedDir, fileName);
 
                     if (File.Exists(targetPath)) File.Delete(targetPath);
                     File.Copy(dependentPath, targetPath);

@@ -87,10 +87,10 @@ namespace InteractiveTutorial
                     // Call command to process args and create tutorial
                     string lang = Json.Deserialize<string>(args);
 
-                    // A command constructed with null is used here only for CreateTutorialData,
-                    // which receives the language code deserialized from args.
+                    // A command constructed with null is used here only for CreateTutorialData.
+                    // It gets no name, so the new tutorial is named with the placeholder.
                     CreateTutorial createCommand = new(null);
-                    Tutorial createdTutorial = createCommand.CreateTutorialData(lang);
+                    Tutorial createdTutorial = createCommand.CreateTutorialData(null);
 
                     if (createdTutorial != null)
                     {

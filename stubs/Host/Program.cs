@@ -55,6 +55,12 @@ namespace Host
         /// <summary>Loads the add-in and creates its one class that implements ApplicationAddInServer.</summary>
         private static ApplicationAddInServer CreateAddInServer(string path)
         {
+            // what the add-in names by its assembly name at run time (a resource reader) is found beside it
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                var file = Path.Combine(Path.GetDirectoryName(path), new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+            };
             Type[] types;
             try
             {
