@@ -39,7 +39,9 @@ namespace Inventor.InMemory
         private readonly PartComponentDefinition componentDefinition = new PartComponentDefinition();
 
         public object ActiveEditObject { get; internal set; }
-        public Inventor.PartComponentDefinition ComponentDefinition => componentDefinition;
+
+        // through the part's interface: the sketches (part 001 reaches the design views late-bound)
+        Inventor.PartComponentDefinition Inventor.PartDocument.ComponentDefinition => componentDefinition;
 
         public DocumentTypeEnum DocumentType
         {
