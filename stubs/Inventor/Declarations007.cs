@@ -7,7 +7,6 @@ namespace Inventor
     public partial interface Application
     {
         _Document ActiveEditDocument { get; }
-        object ActiveEditObject { get; }
         TransientGeometry TransientGeometry { get; }
         AssetLibrary ActiveAppearanceLibrary { get; }
         AssetLibrary ActiveMaterialLibrary { get; }
@@ -30,7 +29,6 @@ namespace Inventor
 
     public partial interface Document
     {
-        DocumentTypeEnum DocumentType { get; }
         Views Views { get; }
         PropertySets PropertySets { get; }
         SelectSet SelectSet { get; }
@@ -41,7 +39,6 @@ namespace Inventor
 
     public partial interface PartDocument : Document
     {
-        PartComponentDefinition ComponentDefinition { get; }
         Assets MaterialAssets { get; }
         Assets AppearanceAssets { get; }
         object ActivatedObject { get; }
@@ -63,15 +60,6 @@ namespace Inventor
         Sheet ActiveSheet { get; }
     }
 
-    public enum DocumentTypeEnum
-    {
-        kUnknownDocumentObject = 12289,
-        kPartDocumentObject,
-        kAssemblyDocumentObject,
-        kDrawingDocumentObject,
-        kPresentationDocumentObject,
-    }
-
     public partial interface ComponentDefinition
     {
         object Document { get; }
@@ -87,7 +75,6 @@ namespace Inventor
         ModelStates ModelStates { get; }
         RepresentationsManager RepresentationsManager { get; }
         Parameters Parameters { get; }
-        PlanarSketches Sketches { get; }
         WorkPlanes WorkPlanes { get; }
     }
 
@@ -580,7 +567,6 @@ namespace Inventor
         SketchPoints SketchPoints { get; }
         Profiles Profiles { get; }
         DimensionConstraints DimensionConstraints { get; }
-        void Edit();
         void ExitEdit();
     }
 

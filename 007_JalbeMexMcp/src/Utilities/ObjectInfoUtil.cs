@@ -198,7 +198,7 @@ namespace JalbeMex.Mcp.Utilities
             case Inv.DrawingDocument:
                return DocumentSubTypeEnum.Drawing;
             default:
-               return doc.DocumentType == Inv.DocumentTypeEnum.kPresentationDocumentObject ? DocumentSubTypeEnum.Presentation : DocumentSubTypeEnum.Unknown;
+               return DocumentSubTypeEnum.Unknown;
          }
       }
    }

@@ -34,7 +34,6 @@ namespace JalbeMex.Mcp.Utilities
       Assembly,
       WeldmentAssembly,
       Drawing,
-      Presentation,
    }
 
    public class SketchSettingsInfo

@@ -1,10 +1,10 @@
 // Stand-in for the CAD host: what part 007 (the in-process MCP tool server) asks of the
-// application, the documents and the transient objects. The kind of a document comes from its
-// file's extension; what the host does not model here yet (views, selections, asset libraries,
-// transient geometry, positional representations) answers null, as DesignProjectManager does.
+// application, the documents and the transient objects. What the host does not model here yet
+// (views, selections, asset libraries, transient geometry, positional representations, a part's
+// model states, parameters, work planes and sketch geometry) answers null, as
+// DesignProjectManager does.
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 
 namespace Inventor.InMemory
@@ -12,7 +12,6 @@ namespace Inventor.InMemory
     public partial class Application
     {
         public _Document ActiveEditDocument => ActiveDocument;
-        public object ActiveEditObject => ActiveDocument;
         public Inventor.TransientGeometry TransientGeometry => null;
         public AssetLibrary ActiveAppearanceLibrary => null;
         public AssetLibrary ActiveMaterialLibrary => null;
@@ -54,22 +53,11 @@ namespace Inventor.InMemory
 
     public partial class Document
     {
-        public DocumentTypeEnum DocumentType
-        {
-            get
-            {
-                switch (Path.GetExtension(FullFileName).ToLowerInvariant())
-                {
-                    case ".ipt": return DocumentTypeEnum.kPartDocumentObject;
-                    case ".iam": return DocumentTypeEnum.kAssemblyDocumentObject;
-                    case ".idw": case ".dwg": return DocumentTypeEnum.kDrawingDocumentObject;
-                    case ".ipn": return DocumentTypeEnum.kPresentationDocumentObject;
-                    default: return DocumentTypeEnum.kUnknownDocumentObject;
-                }
-            }
-        }
-
         public Views Views => null;
+        public Assets MaterialAssets => null;
+        public Assets AppearanceAssets => null;
+        public object ActivatedObject => null;
+        public object Parent => documents.Application;
         public SelectSet SelectSet => null;
         public BrowserPanes BrowserPanes => null;
 
@@ -196,5 +184,39 @@ namespace Inventor.InMemory
     public partial class ApplicationAddIn
     {
         public string ClassIdString => ClientId;
+    }
+
+    public partial class PartComponentDefinition
+    {
+        public object Document => null;
+        public bool IsiPartFactory => false;
+        public bool IsiPartMember => false;
+        public Inventor.iPartFactory iPartFactory => null;
+        public bool IsModelStateFactory => false;
+        public bool IsModelStateMember => false;
+        public ModelStates ModelStates => null;
+        public Inventor.RepresentationsManager RepresentationsManager => null;
+        public Parameters Parameters => null;
+        public WorkPlanes WorkPlanes => null;
+    }
+
+    public partial class PlanarSketchList
+    {
+        public System.Collections.IEnumerator GetEnumerator() => sketches.GetEnumerator();
+
+        public Inventor.PlanarSketch Add(object PlanarEntity, bool UseFaceEdges = false) =>
+            throw new System.NotSupportedException("The in-memory host does not create sketches yet.");
+    }
+
+    public partial class PlanarSketch
+    {
+        public SketchLines SketchLines => null;
+        public SketchCircles SketchCircles => null;
+        public SketchArcs SketchArcs => null;
+        public SketchPoints SketchPoints => null;
+        public Profiles Profiles => null;
+        public DimensionConstraints DimensionConstraints => null;
+
+        public void ExitEdit() => Document.ActiveEditObject = null;
     }
 }
