@@ -59,6 +59,7 @@ namespace Inventor
         kInchLengthUnits,
         kFootLengthUnits,
         kMileLengthUnits,
+        kBooleanUnits,
     }
 
     public partial interface ProgressBar

@@ -6,6 +6,7 @@ using ModelContextProtocol.Server;
 using JalbeMex.Mcp.Schema.SketchTools;
 using JalbeMex.McpFramework.Utilities;
 using JalbeMex.McpFramework;
+using JalbeMex.Mcp.Utilities;
 using Microsoft.Extensions.Logging;
 
 namespace JalbeMex.Mcp.Tools;
@@ -14,6 +15,7 @@ namespace JalbeMex.Mcp.Tools;
 /// Sketch tools for creating 2D sketch geometry
 /// </summary>
 [McpServerToolType]
+[InvMcpToolQualifier("PMxPartSketchEnvironment")]
 internal sealed class SketchTools
 {
     /// <summary>
