@@ -60,6 +60,14 @@ namespace Inventor
         kFootLengthUnits,
         kMileLengthUnits,
         kBooleanUnits,
+        kDegreeAngleUnits,
+        kRadianAngleUnits,
+        kKilogramMassUnits,
+        kGramMassUnits,
+        kPoundMassUnits,
+        kSecondTimeUnits,
+        kMinuteTimeUnits,
+        kHourTimeUnits,
     }
 
     public partial interface ProgressBar
@@ -225,7 +233,7 @@ namespace Inventor
     {
         string Name { get; }
         string DisplayName { get; }
-        object Value { get; }
+        object Value { get; set; }
     }
 
     public partial interface ComponentDefinition

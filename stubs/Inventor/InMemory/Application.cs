@@ -11,6 +11,7 @@ namespace Inventor.InMemory
         public Application()
         {
             Documents = new Documents(this);
+            DesignProjectManager = new DesignProjectManager((Documents)Documents);
             UserInterfaceManager = new UserInterfaceManager((ControlDefinitions)CommandManager.ControlDefinitions);
         }
 
@@ -20,7 +21,6 @@ namespace Inventor.InMemory
         public Inventor.ApplicationAddIns ApplicationAddIns { get; } = new ApplicationAddIns();
         public Inventor.TransientObjects TransientObjects { get; } = new TransientObjects();
         public Inventor.GeneralOptions GeneralOptions { get; } = new GeneralOptions();
-        public DesignProjectManager DesignProjectManager => null;
         public Inventor.ColorScheme ActiveColorScheme { get; } = new ColorScheme();
         public Inventor.Documents Documents { get; }
         public _Document ActiveDocument => ((Documents)Documents).Active;

@@ -48,20 +48,19 @@ namespace Inventor.InMemory
         public string Name { get; }
         public string DisplayName => Name;
 
-        public IEnumerator GetEnumerator() => values.Select(value => new Property(value.Key, value.Value)).GetEnumerator();
+        public IEnumerator GetEnumerator() => values.Keys.ToList().Select(name => new Property(name, values)).GetEnumerator();
     }
 
     public partial class Property : Inventor.Property
     {
-        public Property(string name, object value)
+        public Property(string name, Dictionary<string, object> owner)
         {
             Name = name;
-            Value = value;
+            Owner = owner;
         }
 
         public string Name { get; }
         public string DisplayName => Name;
-        public object Value { get; }
     }
 
     public partial class ComponentDefinition : Inventor.ComponentDefinition

@@ -26,13 +26,17 @@ namespace Inventor.InMemory
         public Application Application { get; }
         public Document Active { get; internal set; }
 
-        /// <summary>Reads the document from its JSON file and makes it the active one.</summary>
+        /// <summary>Reads the document from its JSON file; a visible one gets a view and becomes the active one.</summary>
         public _Document Open(string FullFileName, bool OpenVisible = true)
         {
-            var document = new Document(this) { FullFileName = Path.GetFullPath(FullFileName) };
+            var document = Document.Create(this, Path.GetFullPath(FullFileName));
             JsonConvert.PopulateObject(File.ReadAllText(document.FullFileName), document, JsonSettings);
             documents.Add(document);
-            document.Activate();
+            if (OpenVisible)
+            {
+                document.Views.Add();
+                document.Activate();
+            }
             return document;
         }
 

@@ -1,8 +1,7 @@
 // Stand-in for the CAD host: what part 007 (the in-process MCP tool server) asks of the
 // application, the documents and the transient objects. What the host does not model here yet
-// (views, selections, asset libraries, transient geometry, positional representations, a part's
-// model states, parameters, work planes and sketch geometry) answers null, as
-// DesignProjectManager does.
+// (transient geometry, positional representations, a part's model states, work planes and sketch
+// geometry) answers null.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,16 +12,11 @@ namespace Inventor.InMemory
     {
         public _Document ActiveEditDocument => ActiveDocument;
         public Inventor.TransientGeometry TransientGeometry => null;
-        public AssetLibrary ActiveAppearanceLibrary => null;
-        public AssetLibrary ActiveMaterialLibrary => null;
-        public AssetLibraries AssetLibraries => null;
-        public Views Views => null;
     }
 
     public partial class Documents
     {
         public int Count => documents.Count;
-        public Inventor.DocumentsEnumerator VisibleDocuments => new DocumentsEnumerator(documents);
 
         public _Document OpenWithOptions(string FullFileName, Inventor.NameValueMap Options, bool OpenVisible = true) =>
             Open(FullFileName, OpenVisible);
@@ -53,13 +47,8 @@ namespace Inventor.InMemory
 
     public partial class Document
     {
-        public Views Views => null;
-        public Assets MaterialAssets => null;
-        public Assets AppearanceAssets => null;
         public object ActivatedObject => null;
         public object Parent => documents.Application;
-        public SelectSet SelectSet => null;
-        public BrowserPanes BrowserPanes => null;
 
         /// <summary>Closes the document; unless SkipSave, a changed document is saved first.</summary>
         public void Close(bool SkipSave = false)
@@ -128,23 +117,6 @@ namespace Inventor.InMemory
         }
     }
 
-    public partial class PropertySet
-    {
-        public string InternalName => Name;
-        public int Count => values.Count;
-
-        /// <summary>The property of that name; a missing name fails.</summary>
-        public Inventor.Property this[object Index] =>
-            new Property((string)Index, values[(string)Index]) { Owner = values };
-    }
-
-    public partial class Property
-    {
-        internal Dictionary<string, object> Owner { get; set; }
-
-        public void Delete() => Owner.Remove(Name);
-    }
-
     public partial class ComponentDefinition
     {
         public object Document => null;
@@ -188,7 +160,7 @@ namespace Inventor.InMemory
 
     public partial class PartComponentDefinition
     {
-        public object Document => null;
+        public object Document => Owner;
         public bool IsiPartFactory => false;
         public bool IsiPartMember => false;
         public Inventor.iPartFactory iPartFactory => null;
@@ -196,7 +168,6 @@ namespace Inventor.InMemory
         public bool IsModelStateMember => false;
         public ModelStates ModelStates => null;
         public Inventor.RepresentationsManager RepresentationsManager => null;
-        public Parameters Parameters => null;
         public WorkPlanes WorkPlanes => null;
     }
 

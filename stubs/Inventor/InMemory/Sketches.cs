@@ -1,5 +1,5 @@
 // Stand-in for the CAD host: what part 011 asks of it. A document's kind follows its file's
-// extension (.ipt part, .iam assembly, .idw drawing). A part's sketches are read from and saved
+// extension (.ipt part, .iam assembly, .idw drawing; see DocumentKinds.cs). A part's sketches are read from and saved
 // to its JSON file, e.g.
 //   { "ComponentDefinition": { "Sketches": [ { "Name": "Sketch1" } ], "Sketches3D": [ { "Name": "3D Sketch1" } ] } }
 // Editing a sketch makes it its document's edit object, which the application reports for the
@@ -33,15 +33,9 @@ namespace Inventor.InMemory
         public void DoSelect(object Object) => SelectedObject = Object;
     }
 
-    public partial class Document : Inventor.PartDocument
+    public partial class Document
     {
-        [JsonProperty(nameof(ComponentDefinition))]
-        private readonly PartComponentDefinition componentDefinition = new PartComponentDefinition();
-
         public object ActiveEditObject { get; internal set; }
-
-        // through the part's interface: the sketches (part 001 reaches the design views late-bound)
-        Inventor.PartComponentDefinition Inventor.PartDocument.ComponentDefinition => componentDefinition;
 
         public DocumentTypeEnum DocumentType
         {
@@ -57,9 +51,21 @@ namespace Inventor.InMemory
             }
         }
 
+    }
+
+    [JsonObject(MemberSerialization.OptIn)]
+    public partial class PartDocument : Document, Inventor.PartDocument
+    {
+        [JsonProperty(nameof(ComponentDefinition))]
+        private readonly PartComponentDefinition componentDefinition = new PartComponentDefinition();
+
+        // through the part's interface: the sketches (part 001 reaches the design views late-bound)
+        Inventor.PartComponentDefinition Inventor.PartDocument.ComponentDefinition => componentDefinition;
+
         [OnDeserialized]
         private void OnDeserialized(StreamingContext context)
         {
+            componentDefinition.Owner = this;
             foreach (var sketch in componentDefinition.planarSketches.Cast<Sketch>().Concat(componentDefinition.sketches3D))
                 sketch.Document = this;
         }

@@ -14,7 +14,7 @@ namespace Inventor.InMemory
 {
     public partial class ApplicationAddIns : Inventor.ApplicationAddIns
     {
-        private readonly List<ApplicationAddIn> addIns = new List<ApplicationAddIn> { new StepTranslatorAddIn() };
+        private readonly List<ApplicationAddIn> addIns = new List<ApplicationAddIn> { new StepTranslatorAddIn(), new PdfTranslatorAddIn() };
 
         public Inventor.ApplicationAddIn this[string ClientId] =>
             addIns.FirstOrDefault(addIn => addIn.ClientId == ClientId)

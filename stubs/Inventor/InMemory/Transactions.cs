@@ -1,8 +1,8 @@
 // Stand-in for the CAD host: transactions, undo and redo, and the data that add-ins keep in a
 // document. Add-in data is a JSON section of the document file, one entry per add-in, e.g.
 //   { "AddInData": { "iLogicRules": [ { "Name": "Rule0", "Text": "...", "CodeblocksData": "..." } ] } }
-// A transaction records the document's add-in data as it was before and after it, so that abort,
-// undo and redo put it back. Undo and redo are the host's commands; the stand-in offers them as
+// A transaction records what the document holds (its JSON, add-in data included) as it was before
+// and after it, so that abort, undo and redo put it back; one started on no document records nothing. Undo and redo are the host's commands; the stand-in offers them as
 // UndoTransaction and RedoTransaction and raises an event for each, and one for each transaction
 // that can no longer be redone.
 using System;
@@ -52,7 +52,7 @@ namespace Inventor.InMemory
             if (undoStack.Count == 0)
                 return false;
             var transaction = undoStack.Pop();
-            transaction.Document.AddInData = (JObject)transaction.Before.DeepClone();
+            transaction.Document?.Restore(transaction.Before);
             redoStack.Push(transaction);
             TransactionUndone?.Invoke(transaction);
             return true;
@@ -64,7 +64,7 @@ namespace Inventor.InMemory
             if (redoStack.Count == 0)
                 return false;
             var transaction = redoStack.Pop();
-            transaction.Document.AddInData = (JObject)transaction.After.DeepClone();
+            transaction.Document?.Restore(transaction.After);
             undoStack.Push(transaction);
             TransactionRedone?.Invoke(transaction);
             return true;
@@ -81,7 +81,7 @@ namespace Inventor.InMemory
             Id = id;
             Document = document;
             DisplayName = displayName;
-            Before = (JObject)document.AddInData.DeepClone();
+            Before = document?.Snapshot();
         }
 
         public int Id { get; }
@@ -92,12 +92,13 @@ namespace Inventor.InMemory
 
         public void End()
         {
-            After = (JObject)Document.AddInData.DeepClone();
-            Document.Dirty = true;
+            After = Document?.Snapshot();
+            if (Document != null)
+                Document.Dirty = true;
             manager.OnEnd(this);
         }
 
-        /// <summary>Puts the document's add-in data back as it was when the transaction started.</summary>
-        public void Abort() => Document.AddInData = (JObject)Before.DeepClone();
+        /// <summary>Puts the document back as it was when the transaction started.</summary>
+        public void Abort() => Document?.Restore(Before);
     }
 }
