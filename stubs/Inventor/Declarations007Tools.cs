@@ -43,6 +43,7 @@ namespace Inventor
         string DisplayName { get; }
         AssetTypeEnum AssetType { get; }
         string CategoryName { get; }
+        string Description { get; }
         Asset CopyTo(object Target, bool ReplaceExisting = false);
     }
 }

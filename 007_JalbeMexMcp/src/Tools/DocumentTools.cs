@@ -96,7 +96,7 @@ PATHS
                 {
                     try
                     {
-                        global::Inventor.Document? doc = DocumentUtil.FileName2Doc(path, "", openVisible: true);
+                        global::Inventor.Document? doc = DocumentUtil.IsFileOpened(path) ? DocumentUtil.FileName2Doc(path, "", openVisible: true) : null;
                         if (doc == null)
                         {
                             errors.Add($"{path}: document not found or not open");
@@ -169,7 +169,7 @@ PATHS
                 DocumentInfo documentInfo = new(ObjectTypeEnum.kDocumentObject, "");
 
                 // Try to find open document first
-                var doc = DocumentUtil.FileName2Doc(filePath, "");
+                var doc = DocumentUtil.IsFileOpened(filePath) ? DocumentUtil.FileName2Doc(filePath, "") : null;
                 // An open document gives full information; otherwise the file is read from disk,
                 // so closed files can be queried too.
                 if (doc != null)

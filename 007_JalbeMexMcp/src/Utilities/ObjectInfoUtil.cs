@@ -107,7 +107,7 @@ namespace JalbeMex.Mcp.Utilities
          {
             Name = parameter.Name,
             Expression = parameter.Expression,
-            Value = GetMember(parameter, "Value")?.ToString(),
+            Value = Convert.ToString(parameter.Value, System.Globalization.CultureInfo.InvariantCulture),
             Units = parameter.Units,
             Comment = parameter.Comment,
             ParameterType = parameter is Inv.UserParameter ? "User" : parameter is Inv.ReferenceParameter ? "Reference" : "Model",

@@ -73,11 +73,20 @@ namespace Inventor.InMemory
     public partial class PartDocument
     {
         public PartDocument(Documents documents) : base(documents) => componentDefinition.Owner = this;
+
+        // the part's own definition, also for callers that reach it late-bound
+        public new PartComponentDefinition ComponentDefinition => componentDefinition;
     }
 
     public partial class PartComponentDefinition
     {
         internal Document Owner { get; set; }
+    }
+
+    public partial class Document
+    {
+        /// <summary>The design views of a part's or an assembly's definition (see Document.Export001.cs).</summary>
+        internal RepresentationsManager DesignViews => new RepresentationsManager(new DesignViewRepresentations(designViewRepresentations));
     }
 
     public partial class Views : Inventor.Views

@@ -167,7 +167,7 @@ namespace Inventor.InMemory
         public bool IsModelStateFactory => false;
         public bool IsModelStateMember => false;
         public ModelStates ModelStates => null;
-        public Inventor.RepresentationsManager RepresentationsManager => null;
+        public Inventor.RepresentationsManager RepresentationsManager => Owner.DesignViews;
         public WorkPlanes WorkPlanes => null;
     }
 

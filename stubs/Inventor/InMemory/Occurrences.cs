@@ -34,6 +34,8 @@ namespace Inventor.InMemory
 
         public AssemblyDocument(Documents documents) : base(documents) => componentDefinition.Owner = this;
 
+        // the assembly's own definition, also for callers that reach it late-bound
+        public new AssemblyComponentDefinition ComponentDefinition => componentDefinition;
         Inventor.AssemblyComponentDefinition Inventor.AssemblyDocument.ComponentDefinition => componentDefinition;
 
         [OnDeserialized]
@@ -66,14 +68,14 @@ namespace Inventor.InMemory
         public Inventor.ComponentOccurrences Occurrences => new ComponentOccurrences(occurrences);
         public Inventor.Parameters Parameters => parameters;
 
-        // not modelled yet: iAssembly factories, model states, representations
+        // not modelled yet: iAssembly factories, model states, positional representations
         public bool IsiAssemblyFactory => false;
         public bool IsiAssemblyMember => false;
         public iAssemblyFactory iAssemblyFactory => null;
         public bool IsModelStateFactory => false;
         public bool IsModelStateMember => false;
         public ModelStates ModelStates => null;
-        public Inventor.RepresentationsManager RepresentationsManager => null;
+        public Inventor.RepresentationsManager RepresentationsManager => Owner.DesignViews;
     }
 
     [JsonObject(MemberSerialization.OptIn)]

@@ -1,6 +1,7 @@
 // This program's own helpers of the tools: name patterns and object search, materials and
 // appearances, properties, document settings, projects, and the caches of paged results.
-// The host's objects of many kinds are reached late-bound (by member name), as the host answers so.
+// Objects of many kinds (found objects, assets by a filter's key) are reached late-bound (by member
+// name), as the host answers so.
 using System.IO;
 using System.Text.RegularExpressions;
 using JalbeMex.Mcp.Tools;
@@ -102,26 +103,30 @@ namespace JalbeMex.McpFramework.Utilities
    public static class MaterialUtil
    {
       /// <summary>
-      /// Adds the assets that match every filter (property name: regular expression on its text).
+      /// Adds the assets that match every filter: the key names a property of the asset (e.g.
+      /// displayName), the value is a regular expression on its text; a colour reads "RGB(r,g,b)".
       /// </summary>
-      public static void FindMaterials(object assets, List<MaterialInfo> materialInfos, Dictionary<string, string>? filter)
+      public static void FindMaterials(Assets assets, List<MaterialInfo> materialInfos, Dictionary<string, string>? filter)
       {
-         foreach (object asset in (System.Collections.IEnumerable)assets)
+         foreach (Asset asset in assets)
          {
             bool matches = filter == null || filter.All(entry =>
-               Regex.IsMatch(ObjectInfoUtil.GetMember(asset, char.ToUpperInvariant(entry.Key[0]) + entry.Key.Substring(1))?.ToString() ?? "", entry.Value, RegexOptions.IgnoreCase));
+               Regex.IsMatch(_FilterText(ObjectInfoUtil.GetMember(asset, char.ToUpperInvariant(entry.Key[0]) + entry.Key.Substring(1))), entry.Value, RegexOptions.IgnoreCase));
             if (matches)
             {
                materialInfos.Add(new MaterialInfo
                {
-                  DisplayName = ObjectInfoUtil.GetMember(asset, "DisplayName")?.ToString(),
-                  AssetType = ObjectInfoUtil.GetMember(asset, "AssetType")?.ToString(),
-                  CategoryName = ObjectInfoUtil.GetMember(asset, "CategoryName")?.ToString(),
-                  Description = ObjectInfoUtil.GetMember(asset, "Description")?.ToString(),
+                  DisplayName = asset.DisplayName,
+                  AssetType = asset.AssetType.ToString(),
+                  CategoryName = asset.CategoryName,
+                  Description = asset.Description,
                });
             }
          }
       }
+
+      private static string _FilterText(object? value) =>
+         value is Color color ? $"RGB({color.Red},{color.Green},{color.Blue})" : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) ?? "";
 
       /// <summary>
       /// Gives the object the appearance of that name, from the document or else from the active
@@ -129,20 +134,22 @@ namespace JalbeMex.McpFramework.Utilities
       /// </summary>
       public static bool ApplyAppearanceToObject(Application invApp, Document doc, object obj, string appearanceName)
       {
-         bool named(object asset) => string.Equals(ObjectInfoUtil.GetMember(asset, "DisplayName")?.ToString(), appearanceName, StringComparison.OrdinalIgnoreCase);
-         object? appearance = _Items(ObjectInfoUtil.GetMember(doc, "AppearanceAssets")).FirstOrDefault(named);
+         bool named(Asset asset) => string.Equals(asset.DisplayName, appearanceName, StringComparison.OrdinalIgnoreCase);
+         Assets? documentAssets = (doc as PartDocument)?.AppearanceAssets ?? (doc as AssemblyDocument)?.AppearanceAssets;
+         Asset? appearance = documentAssets?.Cast<Asset>().FirstOrDefault(named);
          if (appearance == null)
          {
-            IEnumerable<object> libraries = new object[] { invApp.ActiveAppearanceLibrary }.Concat(_Items(invApp.AssetLibraries));
-            appearance = libraries.SelectMany(library => _Items(ObjectInfoUtil.GetMember(library, "AppearanceAssets"))).FirstOrDefault(named);
+            IEnumerable<AssetLibrary> libraries = new[] { invApp.ActiveAppearanceLibrary }.Concat(invApp.AssetLibraries.Cast<AssetLibrary>());
+            appearance = libraries.SelectMany(library => library.AppearanceAssets.Cast<Asset>()).FirstOrDefault(named);
             if (appearance == null)
             {
                return false;
             }
-            appearance = Interaction.CallByName(appearance, "CopyTo", CallType.Method, doc);
+            appearance = appearance.CopyTo(doc);
          }
          try
          {
+            // features, bodies, faces and occurrences all take an appearance
             Interaction.CallByName(obj, "Appearance", CallType.Let, appearance);
             return true;
          }
@@ -151,8 +158,6 @@ namespace JalbeMex.McpFramework.Utilities
             return false;
          }
       }
-
-      private static IEnumerable<object> _Items(object? collection) => ObjectFinderUtil._Items(collection);
    }
 
    public static class PropertyUtil
@@ -164,11 +169,11 @@ namespace JalbeMex.McpFramework.Utilities
       {
          return new PropertyItem
          {
-            ID = ObjectInfoUtil.GetMember(prop, "PropId") as int?,
+            ID = prop.PropId,
             Name = prop.Name,
             DisplayName = prop.DisplayName,
-            Value = ObjectInfoUtil.GetMember(prop, "Value")?.ToString(),
-            Expression = ObjectInfoUtil.GetMember(prop, "Expression")?.ToString(),
+            Value = Convert.ToString(prop.Value, System.Globalization.CultureInfo.InvariantCulture),
+            Expression = prop.Expression,
             SetInternalName = propSet.InternalName,
             SetDisplayName = propSet.DisplayName,
          };
@@ -176,7 +181,8 @@ namespace JalbeMex.McpFramework.Utilities
 
       /// <summary>
       /// The set a request works on: the custom set, the occurrence's own set (enabled first), or
-      /// the standard set named by the first property's SetInternalName.
+      /// the standard set that the first property's SetInternalName names (by internal name, name
+      /// or display name). Null when the occurrence or the set is not found.
       /// </summary>
       public static PropertySet? GetPropertySetForRequest(PropertyRequest request, Document doc, object? creationData, out ComponentOccurrence? occurrence)
       {
@@ -184,7 +190,11 @@ namespace JalbeMex.McpFramework.Utilities
          switch (request.PropertyType)
          {
             case PropertyRequestType.InstanceProperty:
-               occurrence = ComponentUtil.FindOccurrenceByPath((System.Collections.IEnumerable)(doc as AssemblyDocument)?.ComponentDefinition.Occurrences ?? new object[0], request.OccurrencePath);
+               if (!(doc is AssemblyDocument assembly))
+               {
+                  return null;
+               }
+               occurrence = ComponentUtil.FindOccurrenceByPath(assembly.ComponentDefinition.Occurrences, request.OccurrencePath);
                if (occurrence == null)
                {
                   return null;
@@ -198,12 +208,14 @@ namespace JalbeMex.McpFramework.Utilities
          }
       }
 
-      private static PropertySet? _FindSet(Document doc, string? internalName) =>
-         doc.PropertySets.Cast<PropertySet>().FirstOrDefault(set => string.Equals(set.InternalName, internalName, StringComparison.OrdinalIgnoreCase));
+      private static PropertySet? _FindSet(Document doc, string? name) =>
+         doc.PropertySets.Cast<PropertySet>().FirstOrDefault(set => new[] { set.InternalName, set.Name, set.DisplayName }.Contains(name, StringComparer.OrdinalIgnoreCase));
 
       /// <summary>
-      /// Sets each property's value (or expression); a custom or instance property that does not
-      /// exist is added. Null when the document or the set is not found.
+      /// Sets each property's expression or value (a property without either keeps its value). A
+      /// custom or instance property is found by its display name and added when missing; a
+      /// standard one is found by its id, or else its display name, and must exist. Null when the
+      /// document, the set or a property cannot be had.
       /// </summary>
       public static List<PropertyItem>? HandleUpdatePropertiesRequest(Application invApp, PropertyRequest request)
       {
@@ -213,26 +225,26 @@ namespace JalbeMex.McpFramework.Utilities
          {
             return null;
          }
+         bool standard = request.PropertyType == PropertyRequestType.StandardDocumentProperty;
          List<PropertyItem> updated = [];
          foreach (PropertyItem item in request.Properties ?? [])
          {
-            Property? prop = propSet.Cast<Property>().FirstOrDefault(p =>
-               item.ID != null ? Equals(ObjectInfoUtil.GetMember(p, "PropId"), item.ID) : p.DisplayName == item.DisplayName);
+            Property? prop = propSet.Cast<Property>().FirstOrDefault(p => standard && item.ID != null ? p.PropId == item.ID : p.DisplayName == item.DisplayName);
             if (prop == null)
             {
-               if (request.PropertyType == PropertyRequestType.StandardDocumentProperty)
+               if (standard || string.IsNullOrEmpty(item.DisplayName))
                {
                   return null;
                }
-               prop = (Property)Interaction.CallByName(propSet, "Add", CallType.Method, item.Value ?? "", item.DisplayName);
+               prop = propSet.Add(item.Value ?? "", item.DisplayName);
             }
-            else if (item.Expression != null)
+            if (item.Expression != null)
             {
-               Interaction.CallByName(prop, "Expression", CallType.Let, item.Expression);
+               prop.Expression = item.Expression;
             }
-            else
+            else if (item.Value != null)
             {
-               Interaction.CallByName(prop, "Value", CallType.Let, item.Value ?? "");
+               prop.Value = item.Value;
             }
             updated.Add(CreatePropertyItem(invApp, doc!, propSet, prop));
          }
@@ -247,69 +259,88 @@ namespace JalbeMex.McpFramework.Utilities
 
    public static class DocumentSettingsUtil
    {
-      /// <summary>The document's units; settings the document has not are left empty.</summary>
+      /// <summary>The document's units.</summary>
       public static DocumentSettingsInfo GetGeneralSettings(Document doc)
       {
          UnitsOfMeasure units = doc.UnitsOfMeasure;
          return new DocumentSettingsInfo
          {
             LengthUnits = units.LengthUnits.ToString(),
-            AngleUnits = ObjectInfoUtil.GetMember(units, "AngleUnits")?.ToString(),
-            MassUnits = ObjectInfoUtil.GetMember(units, "MassUnits")?.ToString(),
-            TimeUnits = ObjectInfoUtil.GetMember(units, "TimeUnits")?.ToString(),
+            AngleUnits = units.AngleUnits.ToString(),
+            MassUnits = units.MassUnits.ToString(),
+            TimeUnits = units.TimeUnits.ToString(),
          };
       }
 
       /// <summary>
-      /// Applies each unit given; what is given and cannot be set goes into the warnings.
+      /// Applies each unit given, by its name (kMillimeterLengthUnits) or its word (millimeter);
+      /// what is given and cannot be set goes into the warnings.
       /// </summary>
       public static void ApplyGeneralSettingsUpdates(Application invApp, Document doc, DocumentSettingsInfo settings, UpdateDocumentSettings result)
       {
-         foreach (var (name, value) in new[] { ("LengthUnits", settings.LengthUnits), ("AngleUnits", settings.AngleUnits), ("MassUnits", settings.MassUnits), ("TimeUnits", settings.TimeUnits) })
+         UnitsOfMeasure units = doc.UnitsOfMeasure;
+         var updates = new (string Name, string Kind, string Value, Action<UnitsTypeEnum> Apply)[]
          {
-            if (string.IsNullOrEmpty(value))
+            ("lengthUnits", "Length", settings.LengthUnits, value => units.LengthUnits = value),
+            ("angleUnits", "Angle", settings.AngleUnits, value => units.AngleUnits = value),
+            ("massUnits", "Mass", settings.MassUnits, value => units.MassUnits = value),
+            ("timeUnits", "Time", settings.TimeUnits, value => units.TimeUnits = value),
+         };
+         foreach (var update in updates.Where(update => !string.IsNullOrEmpty(update.Value)))
+         {
+            string? name = Enum.GetNames(typeof(UnitsTypeEnum)).FirstOrDefault(unit => unit.EndsWith(update.Kind + "Units")
+               && (string.Equals(unit, update.Value, StringComparison.OrdinalIgnoreCase) || string.Equals(unit, $"k{update.Value}{update.Kind}Units", StringComparison.OrdinalIgnoreCase)));
+            if (name == null)
             {
+               result.Warnings.Add($"{update.Name}: unknown units '{update.Value}'");
                continue;
             }
-            try
-            {
-               object current = Interaction.CallByName(doc.UnitsOfMeasure, name, CallType.Get);
-               Interaction.CallByName(doc.UnitsOfMeasure, name, CallType.Let, Enum.Parse(current.GetType(), value));
-               result.UpdatedSettings[name] = value;
-            }
-            catch (Exception ex)
-            {
-               result.Warnings.Add($"{name}: {ex.Message}");
-            }
+            update.Apply((UnitsTypeEnum)Enum.Parse(typeof(UnitsTypeEnum), name));
+            result.UpdatedSettings[update.Name] = name;
          }
       }
    }
 
    public static class ProjectExtension
    {
-      /// <summary>The active project for an empty path, else the project file of that path.</summary>
+      /// <summary>The active project for an empty path, else the project of that file, added to the host's projects when it exists.</summary>
       public static DesignProject? FileName2Project(string projectFilePath)
       {
          DesignProjectManager manager = InventorContext.InventorApplication.DesignProjectManager;
          if (string.IsNullOrEmpty(projectFilePath))
          {
-            return manager?.ActiveDesignProject;
+            return manager.ActiveDesignProject;
          }
-         object? projects = ObjectInfoUtil.GetMember(manager, "DesignProjects");
-         DesignProject? project = (projects as System.Collections.IEnumerable)?.Cast<DesignProject>()
-            .FirstOrDefault(p => string.Equals(p.FullFileName, projectFilePath, StringComparison.OrdinalIgnoreCase));
-         return project ?? (File.Exists(projectFilePath) ? (DesignProject)Interaction.CallByName(projects, "AddExisting", CallType.Method, projectFilePath) : null);
+         DesignProject? project = manager.DesignProjects.Cast<DesignProject>()
+            .FirstOrDefault(p => string.Equals(p.FullFileName, Path.GetFullPath(projectFilePath), StringComparison.OrdinalIgnoreCase));
+         return project ?? (File.Exists(projectFilePath) ? manager.DesignProjects.AddExisting(projectFilePath) : null);
       }
    }
 
-   /// <summary>get_all_open_documents results by visibility filter.</summary>
+   /// <summary>
+   /// get_all_open_documents results by visibility filter; an entry holds while the same documents
+   /// are open, active and changed as when it was made.
+   /// </summary>
    public static class GetOpenDocumentsCache
    {
-      private static readonly ToolCache<List<DocumentInfo>> _instance = new();
+      private static readonly ToolCache<(string State, List<DocumentInfo> Documents)> _instance = new();
+
+      private static string _State()
+      {
+         Application invApp = InventorContext.InventorApplication;
+         return string.Join("|", invApp.Documents.Cast<Document>().Select(doc => $"{doc.FullFileName}:{doc.Dirty}:{doc.IsVisible()}:{ReferenceEquals(doc, invApp.ActiveDocument)}"));
+      }
 
       public static string BuildKey(bool visibleOnly) => $"open-documents|{visibleOnly}";
-      public static bool TryGet(string key, out List<DocumentInfo>? data) => _instance.TryGet(key, out data);
-      public static void Set(string key, List<DocumentInfo> data) => _instance.Set(key, data);
+
+      public static bool TryGet(string key, out List<DocumentInfo>? data)
+      {
+         bool hit = _instance.TryGet(key, out var entry) && entry.State == _State();
+         data = hit ? entry.Documents : null;
+         return hit;
+      }
+
+      public static void Set(string key, List<DocumentInfo> data) => _instance.Set(key, (_State(), data));
    }
 
    /// <summary>find_document_objects results by document, model state, kind, patterns and action.</summary>
