@@ -14,6 +14,7 @@ namespace InvMcp.Tests;
 /// The server as the framework registers it (on its own transport), and the rules that the
 /// tools' paging and get_files rest on.
 /// </summary>
+[Collection("InventorContext")]
 public class InvMcpTests
 {
     private const string Initialize = "{\"jsonrpc\":\"2.0\",\"id\":1,\"method\":\"initialize\",\"params\":{\"protocolVersion\":\"2025-06-18\",\"capabilities\":{},\"clientInfo\":{\"name\":\"test\",\"version\":\"1\"}}}";
