@@ -352,4 +352,96 @@ public sealed class ToolTests : IDisposable
         Assert.Equal(new[] { ("Red", "kAssetTypeAppearance"), ("Blue", "kAssetTypeAppearance") },
             appearances.Select(asset => ((string)asset!["displayName"]!, (string)asset["assetType"]!)));
     }
+
+    // The editing tools (edit_properties, delete_properties, delete_parameters,
+    // edit_document_settings, the editing actions of find_document_objects) read their undo name
+    // through WPF, which does not run here: the rules below are what they rest on.
+
+    private static PropertyRequest Request(PropertyRequestType type, string filePath, params PropertyItem[] properties) =>
+        new() { PropertyType = type, FilePath = filePath, Properties = properties.ToList() };
+
+    [Fact]
+    public void PropertyUpdatesAddCustomAndInstancePropertiesButSetOnlyStandardOnesThatExist()
+    {
+        var bracket = Open("Bracket.ipt", Bracket).FullFileName;
+        var frame = OpenFrame().FullFileName;
+
+        var custom = PropertyUtil.HandleUpdatePropertiesRequest(app, Request(PropertyRequestType.CustomDocumentProperty, bracket,
+            new PropertyItem { DisplayName = "Supplier", Value = "Globex" }, new PropertyItem { DisplayName = "Finish", Value = "Zinc" }))!;
+        var standard = PropertyUtil.HandleUpdatePropertiesRequest(app, Request(PropertyRequestType.StandardDocumentProperty, bracket,
+            new PropertyItem { SetInternalName = "design tracking properties", ID = 2, Expression = "=<Part Number>" }))!;
+        var newStandard = PropertyUtil.HandleUpdatePropertiesRequest(app, Request(PropertyRequestType.StandardDocumentProperty, bracket,
+            new PropertyItem { SetInternalName = "Design Tracking Properties", DisplayName = "Cost", Value = "3" }));
+        var pin = PropertyUtil.HandleUpdatePropertiesRequest(app, new PropertyRequest { PropertyType = PropertyRequestType.InstanceProperty,
+            FilePath = frame, OccurrencePath = "Arm:1/Pin:1", Properties = [new PropertyItem { DisplayName = "Fit", Value = "H8" }] })!;
+        var onPart = PropertyUtil.GetPropertySetForRequest(new PropertyRequest { PropertyType = PropertyRequestType.InstanceProperty, OccurrencePath = "Bolt:1" },
+            (Inventor.Document)app.Documents.Open(bracket), null, out _);
+
+        Assert.Equal(new[] { ("Supplier", "Globex", 1), ("Finish", "Zinc", 2) }, custom.Select(item => (item.DisplayName, item.Value, item.ID!.Value)));
+        Assert.Equal(("Revision Number", "BR-1", "{D5CDD505-2E9C-101B-9397-08002B2CF9AE}"), (standard[0].DisplayName, standard[0].Value, custom[0].SetInternalName));
+        Assert.Null(newStandard);
+        Assert.Equal("H8", pin.Single().Value);
+        Assert.Null(onPart);
+    }
+
+    [Fact]
+    public void UnitsAreSetByTheirNameOrWordAndUnknownOnesBecomeWarnings()
+    {
+        var bracket = Open("Bracket.ipt", "{}");
+        var result = new UpdateDocumentSettings();
+
+        DocumentSettingsUtil.ApplyGeneralSettingsUpdates(app, bracket, new DocumentSettingsInfo { LengthUnits = "millimeter", AngleUnits = "kRadianAngleUnits", MassUnits = "stone" }, result);
+
+        Assert.Equal((Inventor.UnitsTypeEnum.kMillimeterLengthUnits, Inventor.UnitsTypeEnum.kRadianAngleUnits, Inventor.UnitsTypeEnum.kKilogramMassUnits),
+            (bracket.UnitsOfMeasure.LengthUnits, bracket.UnitsOfMeasure.AngleUnits, bracket.UnitsOfMeasure.MassUnits));
+        Assert.Equal(new[] { "lengthUnits", "angleUnits" }, result.UpdatedSettings.Keys);
+        Assert.Equal(new[] { "massUnits: unknown units 'stone'" }, result.Warnings);
+    }
+
+    [Fact]
+    public void ATransactionCommitsWithAStatusOfZeroOrMoreAndUndoesTheEditOtherwise()
+    {
+        var bracket = Open("Bracket.ipt", Bracket);
+        var parameters = ((Inventor.PartDocument)bracket).ComponentDefinition.Parameters;
+
+        var committed = InventorContext.InvokeTransaction(_ => (ETxnStatus.Ok, parameters.UserParameters.AddByExpression("Depth", "4 mm", "mm").Name), "Add");
+        InventorContext.InvokeTransaction(_ => { parameters.UserParameters["Width"].Delete(); return (ETxnStatus.Rollback, 0); }, "Delete");
+        Assert.Throws<InvalidOperationException>(() => InventorContext.InvokeTransaction<int>(_ =>
+        {
+            bracket.PropertySets.Cast<Inventor.PropertySet>().Last().Add("x", "Note");
+            parameters["d0"].Name = "Thickness";
+            throw new InvalidOperationException();
+        }, "Rename"));
+
+        Assert.Equal("Depth", committed);
+        Assert.Equal(new[] { "d0", "Width", "Depth" }, ((Inventor.PartDocument)bracket).ComponentDefinition.Parameters.Cast<Inventor.Parameter>().Select(parameter => parameter.Name));
+        Assert.Equal(new[] { "Supplier" }, bracket.PropertySets.Cast<Inventor.PropertySet>().Last().Cast<Inventor.Property>().Select(property => property.Name));
+    }
+
+    [Fact]
+    public void NamePatternsMatchWholeNamesInAnyCaseAndAnInvalidOneIsTakenLiterally()
+    {
+        var patterns = ObjectFinderUtil.CompileNamePatterns(["sketch[0-9]+", "Part(1"]);
+
+        Assert.Equal(new[] { true, false, false }, new[] { "Sketch12", "Sketch12a", "MySketch1" }.Select(name => patterns[0].IsMatch(name)));
+        Assert.True(patterns[1].IsMatch("part(1"));
+        Assert.Equal(("top/sub:1", "solid1"), ObjectFinderUtil.ExtractOccurrencePathFromName("top/sub:1/solid1"));
+        Assert.Equal(("", "Sketch1"), ObjectFinderUtil.ExtractOccurrencePathFromName("Sketch1"));
+    }
+
+    [Fact]
+    public void FoundObjectsAreRenamedSuppressedHiddenAndGivenALibrarysAppearanceCopiedIntoTheDocument()
+    {
+        var frame = OpenFrame();
+        var bolt = (ComponentOccurrence)ObjectFinderUtil.FindObjects(frame, DocumentObjectType.PartOccurrence, ObjectFinderUtil.CompileNamePatterns(["Bolt:1"])).Single();
+
+        Assert.True(ObjectInfoUtil.PutObjectName(bolt, "Stud:1") && ObjectInfoUtil.PutObjectSuppression(bolt, true) && ObjectInfoUtil.PutObjectVisibility(bolt, false));
+        Assert.True(MaterialUtil.ApplyAppearanceToObject(app, frame, bolt, "chrome"));
+        Assert.False(MaterialUtil.ApplyAppearanceToObject(app, frame, bolt, "Gold"));
+        Assert.False(ObjectInfoUtil.PutObjectSuppression(((Inventor.AssemblyDocument)frame).ComponentDefinition, true));
+
+        var info = ObjectInfoUtil.GetObjectInfo(bolt)!;
+        Assert.Equal(("Stud:1", true, false), (info.Name, info.Suppressed, info.Visible));
+        Assert.Same(frame.AppearanceAssets.Cast<Inventor.Asset>().Single(), bolt.Appearance);
+    }
 }
