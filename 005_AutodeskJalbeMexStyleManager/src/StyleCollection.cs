@@ -426,6 +426,7 @@ namespace Autodesk.JalbeMex.StyleManager
                     StyleCollection thisCollection = this;
                     XmlElement elementLocal = (XmlElement)nodeLocal;
                     Style newStyle = new Style(ref _styleLibrary, ref thisCollection, ref elementLocal);
+                    newStyle.BuildStyleDependencyGraph();
                     nodeLocal = elementLocal;
                     result = AddStyle(newStyle);
                 } catch (Exception e) {

@@ -22,6 +22,20 @@ namespace Autodesk.JalbeMex.StyleManager
 		private static ArrayList _allStyleLibraries;
 		private static ImageList _icons;
 
+		// Static constructor
+
+		static StyleManager()
+		{
+			_styleResources = new ResourceManager("Autodesk.JalbeMex.StyleManager.StyleResources", typeof(StyleManager).Assembly);
+			_iconResources = new ResourceManager("Autodesk.JalbeMex.StyleManager.IconResources", typeof(StyleManager).Assembly);
+			_openDialog = new OpenDialog();
+			_styleLibraryNameMap = new ArrayList();
+			_allStyleLibraries = new ArrayList();
+			// one 16 x 16 icon per style collection type, in the order of StyleLibraryInfo.IconIndex
+			_icons = new ImageList();
+			_icons.Images.AddStrip((System.Drawing.Image)_iconResources.GetObject("StyleCollectionIcons"));
+		}
+
 		// Access methods
 
 		public static ResourceManager StyleResources {

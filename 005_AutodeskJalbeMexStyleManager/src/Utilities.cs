@@ -352,7 +352,7 @@ public partial class Utilities {
 					// Any failure leaves the server null instead of throwing from the static
 					// initializer.
 					LoadInventorServerOutOfProc(out pDispatch);
-					inventorServer = (InventorServerObject)Marshal.GetTypedObjectForIUnknown(pDispatch, typeof(InventorServerObject));
+					inventorServer = (InventorServerObject)Marshal.GetObjectForIUnknown(pDispatch);
 			}
 			catch (Exception ex)
 			{

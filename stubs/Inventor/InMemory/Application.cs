@@ -26,7 +26,7 @@ namespace Inventor.InMemory
         public _Document ActiveDocument => ((Documents)Documents).Active;
         public int MainFrameHWND => 0;
         public Inventor.CommandManager CommandManager { get; } = new CommandManager();
-        public HelpManager HelpManager => null;
+        public Inventor.HelpManager HelpManager => null;
         public Inventor.UserInterfaceManager UserInterfaceManager { get; }
 
         public void CreateFileDialog(out Inventor.FileDialog Dialog) => Dialog = new FileDialog();
