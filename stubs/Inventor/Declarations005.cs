@@ -19,11 +19,6 @@ namespace Inventor
         int Count { get; }
     }
 
-    public partial interface HelpManager
-    {
-        void DisplayHelpTopic(string HelpFileName, string TopicName);
-    }
-
     public partial interface ApprenticeServer
     {
         int Locale { get; }

@@ -348,7 +348,7 @@ namespace Autodesk.JalbeMex.StyleManager.Tests
             }
 
             Assert.Equal("StyleLibraryManager1.0.chm", fileName);
-            Assert.Contains("Help: StyleLibraryManager1.0.chm", error.ToString());
+            Assert.Contains("[help] StyleLibraryManager1.0.chm", error.ToString());
         }
 
         [Fact]

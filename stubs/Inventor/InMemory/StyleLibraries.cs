@@ -1,7 +1,7 @@
 // Stand-in for the CAD host, as part 005 (the style library manager) reaches it out of process:
-// the apprentice server (English, 1033; help topics written to standard error; the locks of style
-// libraries, held in this process), the server object and its styles manager, and the
-// application that migrates a style library when created by its ProgID.
+// the apprentice server (English, 1033; the host's help manager, which names the topic on standard
+// error; the locks of style libraries, held in this process), the server object and its styles
+// manager, and the application that migrates a style library when created by its ProgID.
 // The collections the host knows (internal name, file name, version) are the files of its current
 // style library, here the template library beside the program, "_NewStylesLibrary": one file per
 // collection, whose root element is the internal name and carries the Version.
@@ -30,12 +30,6 @@ namespace Inventor.InMemory
             else
                 lockedLibraries.Remove(LibraryPath);
         }
-    }
-
-    public partial class HelpManager : Inventor.HelpManager
-    {
-        public void DisplayHelpTopic(string HelpFileName, string TopicName) =>
-            Console.Error.WriteLine($"Help: {HelpFileName} {TopicName}");
     }
 
     public partial class InventorServerObject : Inventor.InventorServerObject
