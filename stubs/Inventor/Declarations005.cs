@@ -14,11 +14,6 @@ namespace Inventor
         void _MigrateStylesLibrary(string LibraryPath, out string Result, out int NumLibraries);
     }
 
-    public partial interface Documents
-    {
-        int Count { get; }
-    }
-
     public partial interface ApprenticeServer
     {
         int Locale { get; }

@@ -112,9 +112,4 @@ namespace Inventor.InMemory
         public void _MigrateStylesLibrary(string LibraryPath, out string Result, out int NumLibraries) =>
             new StylesManager(StylesManager.HostLibraryPath).Migrate(LibraryPath, out Result, out NumLibraries);
     }
-
-    public partial class Documents
-    {
-        public int Count => documents.Count;
-    }
 }
