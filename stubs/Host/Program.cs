@@ -55,12 +55,11 @@ namespace Host
         /// <summary>Loads the add-in and creates its one class that implements ApplicationAddInServer.</summary>
         private static ApplicationAddInServer CreateAddInServer(string path)
         {
-            // The add-in's own libraries are found in its folder, whatever version it names
-            // (as for the reader of its resources, which names version 4.0.0.0).
+            // what the add-in names by its assembly name at run time (a resource reader) is found beside it
             AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
             {
-                var library = Path.Combine(Path.GetDirectoryName(path), new AssemblyName(e.Name).Name + ".dll");
-                return File.Exists(library) ? Assembly.LoadFrom(library) : null;
+                var file = Path.Combine(Path.GetDirectoryName(path), new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(file) ? Assembly.LoadFrom(file) : null;
             };
             Type[] types;
             try

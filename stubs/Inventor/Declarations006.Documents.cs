@@ -5,14 +5,6 @@ using System.Collections;
 
 namespace Inventor
 {
-    public enum DocumentTypeEnum
-    {
-        kUnknownDocumentObject,
-        kPartDocumentObject,
-        kAssemblyDocumentObject,
-        kDrawingDocumentObject,
-    }
-
     public enum LocationTypeEnum
     {
         kUnknownLocation,
@@ -22,22 +14,17 @@ namespace Inventor
 
     public partial interface Document
     {
-        DocumentTypeEnum DocumentType { get; }
         string FullDocumentName { get; }
         string DisplayName { get; set; }
         bool IsModifiable { get; }
         bool Open { get; }
         DocumentFile File { get; }
-        BrowserPanes BrowserPanes { get; }
         HighlightSets HighlightSets { get; }
-        SelectSet SelectSet { get; }
-        Views Views { get; }
         CommandTypesEnum RecentChanges { get; }
         ReferenceKeyManager ReferenceKeyManager { get; }
         DocumentDescriptorsEnumerator ReferencedDocumentDescriptors { get; }
         SoftwareVersion SoftwareVersionSaved { get; }
         void Save2(bool SaveDependents = true, object DocumentsToSave = null);
-        void Close(bool SkipSave = false);
         void GetLocationFoundIn(out string LocationName, out LocationTypeEnum LocationType);
         void ReleaseReference();
     }
@@ -49,25 +36,17 @@ namespace Inventor
         string DatabaseRevisionId { get; }
     }
 
-    public partial interface _AssemblyDocument : _Document
+    public partial interface _AssemblyDocument : AssemblyDocument { }
+
+    public partial interface AssemblyDocument
     {
-        AssemblyComponentDefinition ComponentDefinition { get; }
         bool IsEmbeddedDocument { get; }
         DocumentsEnumerator ReferencedDocuments { get; }
     }
 
-    public partial interface AssemblyDocument : _AssemblyDocument { }
-
-    public partial interface PartDocument : _Document
+    public partial interface PartDocument
     {
-        PartComponentDefinition ComponentDefinition { get; }
         void SaveAsWithOptions(string FileName, NameValueMap Options);
-        void Update2(bool AcceptErrorsAndContinue = false);
-    }
-
-    public partial interface DocumentsEnumerator : IEnumerable
-    {
-        int Count { get; }
     }
 
     public partial interface DocumentDescriptor
@@ -91,12 +70,11 @@ namespace Inventor
         object BindKeyToObject(ref byte[] ReferenceKey, int KeyContext, out object MatchType);
     }
 
-    public partial interface SelectSet : IEnumerable
+    public partial interface SelectSet
     {
         int Count { get; }
         object this[int Index] { get; }
         void Select(object Entity);
-        void Clear();
     }
 
     public partial interface HighlightSets : IEnumerable
@@ -118,13 +96,11 @@ namespace Inventor
 
     public partial interface BrowserPanes : IEnumerable
     {
-        BrowserPane this[string InternalName] { get; }
         ClientNodeResources ClientNodeResources { get; }
     }
 
     public partial interface BrowserPane
     {
-        string InternalName { get; }
         BrowserNode TopNode { get; }
         BrowserFolder AddBrowserFolder(string Name, object BrowserNodesToAdd = null);
         void Reorder(BrowserNode TargetNode, bool Before, object Nodes, object Options = null);
@@ -148,7 +124,6 @@ namespace Inventor
         BrowserNodesEnumerator BrowserNodes { get; }
         BrowserFoldersEnumerator BrowserFolders { get; }
         BrowserNodeDefinition BrowserNodeDefinition { get; }
-        object Parent { get; }
     }
 
     public partial interface BrowserNodesEnumerator : IEnumerable
@@ -234,91 +209,47 @@ namespace Inventor
     public partial interface ComponentDefinition
     {
         AttributeSets AttributeSets { get; }
-        ModelStates ModelStates { get; }
-        RepresentationsManager RepresentationsManager { get; }
     }
 
-    public partial interface AssemblyComponentDefinition : ComponentDefinition
+    public partial interface AssemblyComponentDefinition
     {
-        ComponentOccurrences Occurrences { get; }
         ImportedComponents ImportedComponents { get; }
-        bool IsiAssemblyFactory { get; }
-        bool IsiAssemblyMember { get; }
-        bool IsModelStateFactory { get; }
-        bool IsModelStateMember { get; }
     }
 
-    public partial interface PartComponentDefinition : ComponentDefinition
+    public partial interface PartComponentDefinition
     {
-        bool IsiPartFactory { get; }
-        bool IsiPartMember { get; }
-        bool IsModelStateFactory { get; }
-        bool IsModelStateMember { get; }
         ReferenceComponents ReferenceComponents { get; }
     }
 
-    public enum ModelStateTypeEnum
-    {
-        kPrimaryModelStateType,
-        kAlternateModelStateType,
-        kSubstituteModelStateType,
-    }
-
-    public partial interface ModelStates : IEnumerable
-    {
-        ModelState ActiveModelState { get; }
-        int Count { get; }
-        ModelState this[object Index] { get; }
-    }
-
-    public partial interface ModelState
-    {
-        string Name { get; set; }
-        ModelStateTypeEnum ModelStateType { get; }
-        void Activate();
-    }
-
-    public partial interface RepresentationsManager
-    {
-        DesignViewRepresentation ActiveDesignViewRepresentation { get; }
-        PositionalRepresentation ActivePositionalRepresentation { get; }
-        DesignViewRepresentations DesignViewRepresentations { get; }
-        PositionalRepresentations PositionalRepresentations { get; }
-    }
-
-    public partial interface DesignViewRepresentation
-    {
-        void Activate();
-    }
-
-    public partial interface DesignViewRepresentations : IEnumerable
+    public partial interface ModelStates
     {
         int Count { get; }
-        DesignViewRepresentation this[object Index] { get; }
+    }
+
+    public partial interface DesignViewRepresentations
+    {
+        int Count { get; }
     }
 
     public partial interface PositionalRepresentation
     {
-        string Name { get; set; }
         bool Primary { get; }
-        void Activate();
     }
 
-    public partial interface PositionalRepresentations : IEnumerable
+    public partial interface PositionalRepresentations
     {
         int Count { get; }
-        PositionalRepresentation this[object Index] { get; }
     }
 
     // ---- occurrences ----
 
-    public partial interface ComponentOccurrences : IEnumerable
+    public partial interface ComponentOccurrences
     {
         int Count { get; }
         ComponentOccurrencesEnumerator AllLeafOccurrences { get; }
     }
 
-    public partial interface ComponentOccurrencesEnumerator : IEnumerable
+    public partial interface ComponentOccurrencesEnumerator
     {
         int Count { get; }
         ComponentOccurrence this[int Index] { get; }
@@ -326,14 +257,11 @@ namespace Inventor
 
     public partial interface ComponentOccurrence
     {
-        string Name { get; set; }
-        ComponentDefinition Definition { get; }
-        bool Visible { get; set; }
+        bool Visible { get; }
         bool Suppressed { get; }
-        bool Excluded { get; set; }
-        bool Enabled { get; set; }
+        bool Excluded { get; }
+        bool Enabled { get; }
         DocumentDescriptor ReferencedDocumentDescriptor { get; }
-        ComponentOccurrencesEnumerator SubOccurrences { get; }
         ComponentOccurrencesEnumerator OccurrencePath { get; }
         bool IsAssociativelyImported { get; }
         bool HasAssociativeImportedComponent { get; }

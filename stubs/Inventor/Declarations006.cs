@@ -8,7 +8,6 @@ namespace Inventor
 
     public partial interface Application
     {
-        _Document ActiveEditDocument { get; }
         Environment ActiveEnvironment { get; }
         string Caption { get; }
         ClientResourceMaps ClientResourceMaps { get; }
@@ -16,9 +15,7 @@ namespace Inventor
         string LanguageCode { get; }
         string LanguageName { get; }
         bool MRUEnabled { get; set; }
-        bool SilentOperation { get; set; }
         bool _IsReplayingTranscript { get; }
-        TransactionManager TransactionManager { get; }
         bool IsInventorFile(string FullFileName);
         void RefreshRibbonForComparison();
     }
@@ -77,11 +74,6 @@ namespace Inventor
         bool EnablePrehighlight { get; set; }
     }
 
-    public partial interface HelpManager
-    {
-        void DisplayHelpTopic(string HelpFileName, string HelpTopic);
-    }
-
     public partial interface CommandManager
     {
         string ActiveCommand { get; }
@@ -90,27 +82,14 @@ namespace Inventor
         InteractionEvents CreateInteractionEvents();
     }
 
-    public partial interface TransientObjects
-    {
-        ObjectCollection CreateObjectCollection(object Collection = null);
-    }
-
     public partial interface TransactionManager
     {
-        Transaction StartTransaction(_Document Document, string DisplayName);
         Transaction StartTransactionForDocumentOpen(string DisplayName);
-    }
-
-    public partial interface Transaction
-    {
-        void End();
-        void Abort();
     }
 
     public partial interface Documents
     {
         _Document Add(DocumentTypeEnum DocumentType, string TemplateFileName = "", bool CreateVisible = true);
-        void CloseAll(bool UnreferencedOnly = false);
     }
 
     // ---- collections ----
@@ -119,14 +98,11 @@ namespace Inventor
     {
         int Count { get; }
         string get_Name(int Index);
-        void Add(string Name, object Value);
     }
 
-    public partial interface ObjectCollection : IEnumerable
+    public partial interface ObjectCollection
     {
-        int Count { get; }
         object this[int Index] { get; }
-        void Add(object Item);
     }
 
     // ---- ribbon, menus, commands ----
@@ -135,7 +111,6 @@ namespace Inventor
     {
         Ribbons Ribbons { get; }
         Environment ActiveEnvironment { get; }
-        DockableWindows DockableWindows { get; }
     }
 
     public partial interface Ribbons : IEnumerable
@@ -191,7 +166,6 @@ namespace Inventor
         ProgressiveToolTip ProgressiveToolTip { get; }
         object StandardIcon { get; set; }
         object LargeIcon { get; set; }
-        void Execute();
     }
 
     public delegate void ButtonDefinitionSink_OnHelpEventHandler(NameValueMap Context, out HandlingCodeEnum HandlingCode);
@@ -230,17 +204,13 @@ namespace Inventor
     public partial interface DockableWindows : IEnumerable
     {
         DockableWindowsEvents Events { get; }
-        DockableWindow Add(string ClientId, string InternalName, string Title);
     }
 
     public partial interface DockableWindow
     {
         string InternalName { get; }
         string ClientId { get; }
-        string Title { get; set; }
-        bool Visible { get; set; }
         void AddChild(int HWND);
-        void Delete();
     }
 
     // ---- events ----
@@ -269,13 +239,10 @@ namespace Inventor
     {
     }
 
-    public delegate void UserInterfaceEventsSink_OnEnvironmentChangeEventHandler(Environment Environment,
-        EnvironmentStateEnum EnvironmentState, EventTimingEnum BeforeOrAfter, NameValueMap Context, out HandlingCodeEnum HandlingCode);
     public delegate void UserInterfaceEventsSink_OnResetRibbonInterfaceEventHandler(NameValueMap Context);
 
     public partial interface UserInterfaceEventsSink_Event
     {
-        event UserInterfaceEventsSink_OnEnvironmentChangeEventHandler OnEnvironmentChange;
         event UserInterfaceEventsSink_OnResetRibbonInterfaceEventHandler OnResetRibbonInterface;
     }
 
@@ -378,14 +345,8 @@ namespace Inventor
     }
 
     public partial interface Point { }
-    public partial interface Point2d { }
 
-    public partial interface View
-    {
-        _Document Document { get; }
-    }
-
-    public partial interface Views : IEnumerable
+    public partial interface Views
     {
         int Count { get; }
     }

@@ -61,8 +61,21 @@ namespace JalbeMex.WebBrowser
 
         public void RegisterDynamicHostObject(string name, object hostObject) => HostObjects[name] = hostObject;
 
+        public void Reload() => Load(Address);
+
         /// <summary>Runs no script; false, as when no page can take it.</summary>
         public bool ExecuteJavaScriptAsync(string script) => false;
+
+        public bool ExecuteJavaScriptAsync(string functionName, object[] args) => false;
+
+        /// <summary>No page runs here, so none registers a callback or calls the host.</summary>
+        public void InvokeJavascriptCallback(string callbackId, bool keepCallback)
+        {
+        }
+
+        public void RegisterCallHandler(IWebBrowserJavaScriptCallEvents handler)
+        {
+        }
 
         public void ReleaseDlgs(string dlgsName)
         {

@@ -121,16 +121,15 @@ public sealed class NodeTests
         using var addIn = new AddIn();
         var document = addIn.Open("bracket.ipt");
         var node = AddIn.Publish(document, FusionWorkspace.eGenerativeFluidPath);
-        var help = (HelpManager)addIn.App.HelpManager;
 
         document.SelectSet.Select(node);
-        addIn.Button("Autodesk:MFGInterop:HowToCmd").Execute();
-        Assert.Equal("ADMMain_29_0.chm BROWSER_F360_EXPORT", help.LastTopic);
+        Assert.Contains("[help] ADMMain_29_0.chm: BROWSER_F360_EXPORT" + System.Environment.NewLine,
+            CaptureError(() => addIn.Button("Autodesk:MFGInterop:HowToCmd").Execute()));
 
         document.SelectSet.Clear();
         document.SelectSet.Select(DocModelBrowser.FindIFIRootFolder(document));
-        addIn.Button("Autodesk:MFGInterop:HowToCmd").Execute();
-        Assert.Equal("ADMMain_29_0.chm BROWSER_F360_EXPORTS_FOLDER", help.LastTopic);
+        Assert.Contains("[help] ADMMain_29_0.chm: BROWSER_F360_EXPORTS_FOLDER",
+            CaptureError(() => addIn.Button("Autodesk:MFGInterop:HowToCmd").Execute()));
     }
 
     // The highlight of a node's occurrences (HighlightSetIFI) reads the node through a method that

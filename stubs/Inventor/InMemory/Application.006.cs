@@ -1,8 +1,6 @@
 // Stand-in for the CAD host: what part 006 (MFGInterop) asks of the application, its options and
-// its services. The help, the ribbon refresh and the colour theme have no window here: a help topic
-// and a theme change are written to standard error.
+// its services. The ribbon refresh and the colour theme have no window here.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -10,7 +8,6 @@ namespace Inventor.InMemory
 {
     public partial class Application
     {
-        public _Document ActiveEditDocument => ActiveDocument;
         public Inventor.Environment ActiveEnvironment => UserInterfaceManager.ActiveEnvironment;
         public string Caption => "CAD host (stand-in)";
         public Inventor.ClientResourceMaps ClientResourceMaps { get; } = new ClientResourceMaps();
@@ -18,9 +15,7 @@ namespace Inventor.InMemory
         public string LanguageCode => "en-US";
         public string LanguageName => "English";
         public bool MRUEnabled { get; set; } = true;
-        public bool SilentOperation { get; set; }
         public bool _IsReplayingTranscript => false;
-        public Inventor.TransactionManager TransactionManager { get; } = new TransactionManager();
 
         public bool IsInventorFile(string FullFileName) =>
             new[] { ".ipt", ".iam", ".idw", ".dwg", ".ipn" }.Contains(System.IO.Path.GetExtension(FullFileName).ToLowerInvariant());
@@ -76,36 +71,21 @@ namespace Inventor.InMemory
         }
     }
 
+    /// <summary>The stand-in's projects are a single user's, none is kept in a vault.</summary>
+    public partial class DesignProject
+    {
+        public DesignProjectTypeEnum ProjectType => DesignProjectTypeEnum.kSingleUserDesignProject;
+    }
+
     public partial class GeneralOptions
     {
         public bool EnablePrehighlight { get; set; } = true;
     }
 
-    /// <summary>Has no help files: the topic asked for is written to standard error and kept.</summary>
-    public partial class HelpManager : Inventor.HelpManager
-    {
-        public string LastTopic { get; private set; }
-
-        public void DisplayHelpTopic(string HelpFileName, string HelpTopic)
-        {
-            LastTopic = $"{HelpFileName} {HelpTopic}";
-            Console.Error.WriteLine($"[help] {LastTopic}");
-        }
-    }
-
-    public partial class TransientObjects
-    {
-        /// <summary>A new collection, holding the items of the given one when there is one.</summary>
-        public Inventor.ObjectCollection CreateObjectCollection(object Collection = null) =>
-            new ObjectCollection(Collection as IEnumerable ?? new object[0]);
-    }
-
     /// <summary>A collection the add-in fills; it is read as the host's object lists are, 1-based.</summary>
-    public partial class ObjectCollection : ObjectsEnumerator, Inventor.ObjectCollection
+    public partial class ObjectCollection : Inventor.ObjectsEnumerator
     {
-        public ObjectCollection(IEnumerable items) : base(items)
-        {
-        }
+        public object this[int Index] => items[Index - 1];
     }
 
     public partial class ObjectsEnumerator
@@ -117,30 +97,16 @@ namespace Inventor.InMemory
         internal void ClearItems() => items.Clear();
     }
 
-    /// <summary>The stand-in has no undo: a transaction only marks where one would start and end.</summary>
-    public partial class TransactionManager : Inventor.TransactionManager
+    public partial class TransactionManager
     {
-        public Inventor.Transaction StartTransaction(_Document Document, string DisplayName) => new Transaction();
-
-        public Inventor.Transaction StartTransactionForDocumentOpen(string DisplayName) => new Transaction();
-    }
-
-    public partial class Transaction : Inventor.Transaction
-    {
-        public void End()
-        {
-        }
-
-        public void Abort()
-        {
-        }
+        /// <summary>A transaction records a document's add-in data; the stand-in has none for a document being opened.</summary>
+        public Inventor.Transaction StartTransactionForDocumentOpen(string DisplayName) =>
+            throw new NotSupportedException("The in-memory host opens no document in a transaction.");
     }
 
     public partial class NameValueMap
     {
         public string get_Name(int Index) => entries[Index - 1].Key;
-
-        public void Add(string Name, object Value) => entries.Add(new KeyValuePair<string, object>(Name, Value));
     }
 
     public partial class Environment

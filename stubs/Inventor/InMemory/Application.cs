@@ -11,6 +11,7 @@ namespace Inventor.InMemory
         public Application()
         {
             Documents = new Documents(this);
+            DesignProjectManager = new DesignProjectManager((Documents)Documents);
             UserInterfaceManager = new UserInterfaceManager((ControlDefinitions)CommandManager.ControlDefinitions);
             ((UserInterfaceManager)UserInterfaceManager).Application = this;
         }
@@ -18,10 +19,9 @@ namespace Inventor.InMemory
         public ObjectTypeEnum Type => default;
         public Inventor.SoftwareVersion SoftwareVersion { get; } = new SoftwareVersion();
         public Inventor.ApplicationEvents ApplicationEvents { get; } = new ApplicationEvents();
-        public ApplicationAddIns ApplicationAddIns => null;
+        public Inventor.ApplicationAddIns ApplicationAddIns { get; } = new ApplicationAddIns();
         public Inventor.TransientObjects TransientObjects { get; } = new TransientObjects();
         public Inventor.GeneralOptions GeneralOptions { get; } = new GeneralOptions();
-        public DesignProjectManager DesignProjectManager => null;
         public Inventor.ColorScheme ActiveColorScheme { get; } = new ColorScheme();
         public Inventor.Documents Documents { get; }
         public _Document ActiveDocument => ((Documents)Documents).Active;

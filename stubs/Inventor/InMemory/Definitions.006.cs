@@ -1,6 +1,11 @@
-// Stand-in for the CAD host: the component definitions of part 006's (MFGInterop) documents, with
-// their attribute sets, model states, representations and part occurrences (read from and saved
-// to the document's JSON), and the model browser with its folders (in memory only).
+// Stand-in for the CAD host: what part 006 (MFGInterop) asks of the component definitions of a
+// part and an assembly (their attribute sets and model states, read from and saved to the
+// document's "ComponentDefinition" section; the first model state is the active one), e.g.
+//   { "ComponentDefinition": { "ModelStates": [ { "Name": "Substitute1", "ModelStateType": "kSubstituteModelStateType" } ],
+//                              "AttributeSets": { "Sets": [ { "Name": "Folder1", "Attributes": [ ... ] } ] } } }
+// of the occurrences, of the representations (the first of each kind is the active one), and the
+// model browser's folders (in memory only). Imported components and derived parts are not
+// modelled.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,8 +15,7 @@ using Newtonsoft.Json;
 
 namespace Inventor.InMemory
 {
-    [JsonObject(MemberSerialization.OptIn)]
-    public abstract partial class ComponentDefinition : Inventor.ComponentDefinition
+    public partial class PartComponentDefinition
     {
         [JsonProperty(nameof(AttributeSets))]
         private readonly AttributeSets attributeSets = new AttributeSets();
@@ -19,68 +23,81 @@ namespace Inventor.InMemory
         [JsonProperty("ModelStates", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         internal List<ModelState> ModelStateList { get; private set; } = new List<ModelState> { new ModelState { Name = "[Primary]" } };
 
-        [JsonProperty("Representations")]
-        internal RepresentationsManager Representations { get; private set; } = new RepresentationsManager();
-
         public Inventor.AttributeSets AttributeSets => attributeSets;
         public Inventor.ModelStates ModelStates => new ModelStates(ModelStateList);
-        public Inventor.RepresentationsManager RepresentationsManager => Representations;
-        public bool IsModelStateFactory => false;
-        public bool IsModelStateMember => false;
-    }
-
-    public partial class PartComponentDefinition : ComponentDefinition, Inventor.PartComponentDefinition
-    {
-        public bool IsiPartFactory => false;
-        public bool IsiPartMember => false;
-
-        /// <summary>Derived parts are not modelled by the stand-in.</summary>
         public ReferenceComponents ReferenceComponents => throw new NotImplementedException();
     }
 
-    public partial class AssemblyComponentDefinition : ComponentDefinition, Inventor.AssemblyComponentDefinition
+    public partial class AssemblyComponentDefinition
     {
-        [JsonProperty(nameof(Occurrences))]
-        private readonly List<ComponentOccurrence> occurrences = new List<ComponentOccurrence>();
+        [JsonProperty(nameof(AttributeSets))]
+        private readonly AttributeSets attributeSets = new AttributeSets();
 
-        public IEnumerable<ComponentOccurrence> AllOccurrences => occurrences;
-        public Inventor.ComponentOccurrences Occurrences => new ComponentOccurrences(occurrences);
-        public bool IsiAssemblyFactory => false;
-        public bool IsiAssemblyMember => false;
+        [JsonProperty("ModelStates", ObjectCreationHandling = ObjectCreationHandling.Replace)]
+        internal List<ModelState> ModelStateList { get; private set; } = new List<ModelState> { new ModelState { Name = "[Primary]" } };
 
-        /// <summary>Imported components are not modelled by the stand-in.</summary>
+        internal IEnumerable<ComponentOccurrence> AllOccurrences => occurrences;
+        public Inventor.AttributeSets AttributeSets => attributeSets;
+        public Inventor.ModelStates ModelStates => new ModelStates(ModelStateList);
         public ImportedComponents ImportedComponents => throw new NotImplementedException();
     }
 
-    /// <summary>An occurrence of a part, shown and enabled.</summary>
-    [JsonObject(MemberSerialization.OptIn)]
-    public partial class ComponentOccurrence : Inventor.ComponentOccurrence
+    /// <summary>The definition of a document of no kind holds no attributes.</summary>
+    public partial class ComponentDefinition
     {
-        [JsonProperty]
-        public string Name { get; set; }
+        public Inventor.AttributeSets AttributeSets => null;
+    }
 
-        public Inventor.ComponentDefinition Definition { get; } = new PartComponentDefinition();
-        public bool Visible { get; set; } = true;
-        public bool Suppressed => false;
-        public bool Excluded { get; set; }
-        public bool Enabled { get; set; } = true;
+    // ---- occurrences ----
+
+    /// <summary>An occurrence is neither excluded nor disabled, and imports nothing.</summary>
+    public partial class ComponentOccurrence
+    {
+        public bool Excluded => false;
+        public bool Enabled => true;
         public DocumentDescriptor ReferencedDocumentDescriptor => null;
-        public Inventor.ComponentOccurrencesEnumerator SubOccurrences => new ComponentOccurrences(new ComponentOccurrence[0]);
-        public Inventor.ComponentOccurrencesEnumerator OccurrencePath => new ComponentOccurrences(new[] { this });
+        public Inventor.ComponentOccurrencesEnumerator OccurrencePath => new ComponentOccurrencesEnumerator(new[] { this });
         public bool IsAssociativelyImported => false;
         public bool HasAssociativeImportedComponent => false;
         public object ImportedComponent => null;
     }
 
-    public partial class ComponentOccurrences : ObjectsEnumerator, Inventor.ComponentOccurrences, Inventor.ComponentOccurrencesEnumerator
+    public partial class ComponentOccurrenceProxy
     {
-        public ComponentOccurrences(IEnumerable<ComponentOccurrence> occurrences) : base(occurrences)
-        {
-        }
+        public bool Excluded => native.Excluded;
+        public bool Enabled => native.Enabled;
+        public DocumentDescriptor ReferencedDocumentDescriptor => native.ReferencedDocumentDescriptor;
 
-        public Inventor.ComponentOccurrencesEnumerator AllLeafOccurrences => this;
-        Inventor.ComponentOccurrence Inventor.ComponentOccurrencesEnumerator.this[int Index] => (Inventor.ComponentOccurrence)this[Index];
+        /// <summary>The occurrences from the top assembly down to this one.</summary>
+        public Inventor.ComponentOccurrencesEnumerator OccurrencePath =>
+            new ComponentOccurrencesEnumerator(ParentOccurrence.OccurrencePath.Cast<Inventor.ComponentOccurrence>().Concat(new[] { this }));
+
+        public bool IsAssociativelyImported => native.IsAssociativelyImported;
+        public bool HasAssociativeImportedComponent => native.HasAssociativeImportedComponent;
+        public object ImportedComponent => native.ImportedComponent;
     }
+
+    public partial class ComponentOccurrences
+    {
+        public int Count => occurrences.Count;
+
+        /// <summary>The occurrences of parts, those inside sub-assemblies seen from this assembly.</summary>
+        public Inventor.ComponentOccurrencesEnumerator AllLeafOccurrences => new ComponentOccurrencesEnumerator(Leaves(occurrences));
+
+        private static IEnumerable<Inventor.ComponentOccurrence> Leaves(IEnumerable<Inventor.ComponentOccurrence> occurrences) =>
+            occurrences.SelectMany(occurrence => occurrence.Definition is Inventor.AssemblyComponentDefinition
+                ? Leaves(occurrence.SubOccurrences.Cast<Inventor.ComponentOccurrence>())
+                : new[] { occurrence });
+    }
+
+    /// <summary>Read as the host's object lists are, 1-based.</summary>
+    public partial class ComponentOccurrencesEnumerator
+    {
+        public int Count => occurrences.Count;
+        public Inventor.ComponentOccurrence this[int Index] => occurrences[Index - 1];
+    }
+
+    // ---- model states ----
 
     [JsonObject(MemberSerialization.OptIn)]
     public partial class ModelState : Inventor.ModelState
@@ -91,6 +108,10 @@ namespace Inventor.InMemory
         [JsonProperty]
         public ModelStateTypeEnum ModelStateType { get; set; } = ModelStateTypeEnum.kPrimaryModelStateType;
 
+        public ModelStateMemberGenerationStatusEnum GenerateOnSaveStatus { get; set; }
+        public bool ModelStateDelegationAssociative { get; set; }
+        public Inventor.ModelState DelegateModelState { get; set; }
+
         internal List<ModelState> Owner { get; set; }
 
         /// <summary>The active model state is the first one.</summary>
@@ -99,8 +120,11 @@ namespace Inventor.InMemory
             Owner.Remove(this);
             Owner.Insert(0, this);
         }
+
+        public void Delete() => Owner.Remove(this);
     }
 
+    /// <summary>The model states of a definition; it has no table of members.</summary>
     public partial class ModelStates : ObjectsEnumerator, Inventor.ModelStates
     {
         private readonly List<ModelState> states;
@@ -113,67 +137,93 @@ namespace Inventor.InMemory
 
         public Inventor.ModelState ActiveModelState => states.FirstOrDefault();
         public Inventor.ModelState this[object Index] => Index is int i ? states[i - 1] : states.First(s => s.Name == (string)Index);
-    }
+        public MemberEditScopeEnum MemberEditScope { get; set; }
+        public Inventor.ObjectCollection ModelStatesInEdit { get; set; }
+        public ModelStateTable ModelStateTable => null;
+        public ModelStateMemberGenerationStatusEnum GenerateOnSaveStatus { get; set; }
 
-    /// <summary>The design views and positional representations; the first of each is the active one.</summary>
-    [JsonObject(MemberSerialization.OptIn)]
-    public partial class RepresentationsManager : Inventor.RepresentationsManager
-    {
-        [JsonProperty(nameof(DesignViewRepresentations), ObjectCreationHandling = ObjectCreationHandling.Replace)]
-        internal List<DesignViewRepresentation> DesignViews { get; private set; } = new List<DesignViewRepresentation> { new DesignViewRepresentation { Name = "Default" } };
-
-        [JsonProperty(nameof(PositionalRepresentations), ObjectCreationHandling = ObjectCreationHandling.Replace)]
-        internal List<PositionalRepresentation> PositionalReps { get; private set; } = new List<PositionalRepresentation> { new PositionalRepresentation { Name = "[Primary]" } };
-
-        public Inventor.DesignViewRepresentation ActiveDesignViewRepresentation => DesignViews.First();
-        public Inventor.PositionalRepresentation ActivePositionalRepresentation => PositionalReps.First();
-        public Inventor.DesignViewRepresentations DesignViewRepresentations => new Representations<DesignViewRepresentation>(DesignViews);
-        public Inventor.PositionalRepresentations PositionalRepresentations => new Representations<PositionalRepresentation>(PositionalReps);
-
-        [OnDeserialized]
-        private void Own(StreamingContext context)
+        public Inventor.ModelState Add(string Name = null)
         {
-            DesignViews.ForEach(view => view.Owner = DesignViews);
-            PositionalReps.ForEach(rep => rep.Owner = PositionalReps);
+            var state = new ModelState { Name = Name ?? $"Model State{states.Count}", ModelStateType = ModelStateTypeEnum.kPrimaryModelStateType, Owner = states };
+            states.Add(state);
+            return state;
         }
     }
 
-    public partial class Representations<T> : ObjectsEnumerator, Inventor.DesignViewRepresentations, Inventor.PositionalRepresentations
-        where T : Representation
+    // ---- representations: the document's (see DocumentKinds.cs), the first of each kind active ----
+
+    public partial class RepresentationsManager
     {
-        private readonly List<T> representations;
+        internal List<PositionalRepresentation> Positional { get; set; } = new List<PositionalRepresentation>();
 
-        public Representations(List<T> representations) : base(representations) => this.representations = representations;
+        public Inventor.DesignViewRepresentation ActiveDesignViewRepresentation =>
+            DesignViewRepresentations.Cast<Inventor.DesignViewRepresentation>().FirstOrDefault();
 
-        private T Item(object index) => index is int i ? representations[i - 1] : representations.First(r => r.Name == (string)index);
-        Inventor.DesignViewRepresentation Inventor.DesignViewRepresentations.this[object Index] => (Inventor.DesignViewRepresentation)Item(Index);
-        Inventor.PositionalRepresentation Inventor.PositionalRepresentations.this[object Index] => (Inventor.PositionalRepresentation)Item(Index);
+        public Inventor.PositionalRepresentation ActivePositionalRepresentation => Positional.FirstOrDefault();
+        public Inventor.PositionalRepresentations PositionalRepresentations => new PositionalRepresentations(Positional);
     }
 
-    [JsonObject(MemberSerialization.OptIn)]
-    public abstract partial class Representation
+    public partial class DesignViewRepresentations
     {
-        [JsonProperty]
-        public string Name { get; set; }
+        public int Count => representations.Count;
+    }
 
-        internal IList Owner { get; set; }
+    public partial class DesignViewRepresentation
+    {
+        internal List<DesignViewRepresentation> Owner { get; set; }
 
         public void Activate()
         {
             Owner.Remove(this);
             Owner.Insert(0, this);
         }
+
+        public void Delete() => Owner.Remove(this);
     }
 
-    public partial class DesignViewRepresentation : Representation, Inventor.DesignViewRepresentation
+    public partial class PositionalRepresentations : Inventor.PositionalRepresentations
     {
-        public DesignViewTypeEnum DesignViewType => DesignViewTypeEnum.kPublicDesignViewType;
-        public bool Publish { get; set; }
+        private readonly List<PositionalRepresentation> representations;
+
+        public PositionalRepresentations(List<PositionalRepresentation> representations)
+        {
+            this.representations = representations;
+            representations.ForEach(representation => representation.Owner = representations);
+        }
+
+        public int Count => representations.Count;
+
+        /// <summary>The representation of that name, or at that 1-based index.</summary>
+        public Inventor.PositionalRepresentation this[object Index] =>
+            Index is int number ? representations[number - 1] : representations.Single(r => r.Name == (string)Index);
+
+        public Inventor.PositionalRepresentation Add(string Name = null)
+        {
+            var representation = new PositionalRepresentation { Name = Name ?? $"Position{representations.Count}", Owner = representations };
+            representations.Add(representation);
+            return representation;
+        }
+
+        public IEnumerator GetEnumerator() => representations.GetEnumerator();
     }
 
-    public partial class PositionalRepresentation : Representation, Inventor.PositionalRepresentation
+    [JsonObject(MemberSerialization.OptIn)]
+    public partial class PositionalRepresentation : Inventor.PositionalRepresentation
     {
+        [JsonProperty]
+        public string Name { get; set; }
+
         public bool Primary => Name == "[Primary]";
+
+        internal List<PositionalRepresentation> Owner { get; set; }
+
+        public void Activate()
+        {
+            Owner.Remove(this);
+            Owner.Insert(0, this);
+        }
+
+        public void Delete() => Owner.Remove(this);
     }
 
     // ---- attributes ----
@@ -253,33 +303,27 @@ namespace Inventor.InMemory
 
     // ---- model browser ----
 
-    public partial class BrowserPanes : ObjectsEnumerator, Inventor.BrowserPanes
+    public partial class BrowserPanes
     {
-        public BrowserPanes(string modelPane) : base(new[] { new BrowserPane(modelPane) })
-        {
-        }
-
-        public Inventor.BrowserPane this[string InternalName] =>
-            this.Cast<BrowserPane>().FirstOrDefault(pane => pane.InternalName == InternalName)
-            ?? throw new ArgumentException($"No browser pane is named '{InternalName}'.");
-
         public Inventor.ClientNodeResources ClientNodeResources { get; } = new ClientNodeResources();
+
+        public IEnumerator GetEnumerator() => new[] { model }.GetEnumerator();
     }
 
-    /// <summary>The model browser: the document's top node, over its first node "Origin".</summary>
-    public partial class BrowserPane : Inventor.BrowserPane
+    /// <summary>The model browser: the document's top node, over its first node "Origin", and the folders added to it.</summary>
+    public partial class BrowserPane
     {
         private int folders;
 
-        public BrowserPane(string internalName)
-        {
-            InternalName = internalName;
-            TopNode.Add(new BrowserNode("Origin"));
-        }
-
-        public string InternalName { get; }
-        public BrowserNode TopNode { get; } = new BrowserNode("Document");
+        public BrowserNode TopNode { get; } = NewTopNode();
         Inventor.BrowserNode Inventor.BrowserPane.TopNode => TopNode;
+
+        private static BrowserNode NewTopNode()
+        {
+            var top = new BrowserNode("Document");
+            top.Add(new BrowserNode("Origin"));
+            return top;
+        }
 
         /// <summary>A new folder last under the top node.</summary>
         public Inventor.BrowserFolder AddBrowserFolder(string Name, object BrowserNodesToAdd = null)
@@ -314,6 +358,7 @@ namespace Inventor.InMemory
         public Inventor.BrowserFoldersEnumerator BrowserFolders => new BrowserFolders(Children.Where(n => n.Folder != null).Select(n => n.Folder));
         public Inventor.BrowserNodeDefinition BrowserNodeDefinition => Definition;
         public object Parent => ParentNode;
+        public bool Expanded { get; set; }
 
         internal void Add(BrowserNode node)
         {

@@ -1,16 +1,13 @@
-// Stand-in for the CAD host: the documents as part 006 (MFGInterop) uses them. The kind follows
-// the file's extension (.ipt part, .iam assembly). The JSON of a document may hold its component
-// definition: attribute sets, model states, design views, positional representations and (for an
-// assembly) its part occurrences by name, e.g.
-//   { "ComponentDefinition": { "Occurrences": [ { "Name": "Bracket:1" } ] } }
-// The model browser, the selection and the highlight sets live in memory only. Reference keys
-// name the object they stand for. The application's events are raised as the host raises them.
+// Stand-in for the CAD host: the documents as part 006 (MFGInterop) uses them, on the kinds of
+// DocumentKinds.cs. A document's JSON may say whether it can be changed ("IsModifiable") and hold
+// its positional representations beside its design views, e.g.
+//   "PositionalRepresentations": [ { "Name": "[Primary]" }, { "Name": "Open" } ]
+// (the first is the active one). The selection and the highlight sets live in memory only.
+// Reference keys name the object they stand for. The application's events are raised as the host
+// raises them: activating a document switches to the environment of its kind.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
 using System.Text;
 using Newtonsoft.Json;
 
@@ -48,7 +45,8 @@ namespace Inventor.InMemory
 
         public void RaiseOnCloseDocument(_Document document)
         {
-            OnCloseView?.Invoke(((Document)document).View, EventTimingEnum.kBefore, new NameValueMap(), out _);
+            foreach (var view in ((Document)document).OpenViews)
+                OnCloseView?.Invoke(view, EventTimingEnum.kBefore, new NameValueMap(), out _);
             foreach (var timing in new[] { EventTimingEnum.kBefore, EventTimingEnum.kAfter })
                 OnCloseDocument?.Invoke(document, document.FullFileName, timing, new NameValueMap(), out _);
         }
@@ -64,7 +62,7 @@ namespace Inventor.InMemory
     {
         /// <summary>
         /// Makes the document the active one, unless an add-in cancels the switch; the environment
-        /// of its kind becomes the active one.
+        /// of a part or an assembly becomes the active one.
         /// </summary>
         public void Activate(Document document)
         {
@@ -72,11 +70,13 @@ namespace Inventor.InMemory
             if (Active != null && Active != document && events.RaiseOnDeactivateDocument(Active))
                 return;
             Active = document;
-            var environment = document is AssemblyDocument ? "AMxAssemblyEnvironment" : "PMxPartEnvironment";
-            ((UserInterfaceManager)Application.UserInterfaceManager).ActivateEnvironment(environment);
+            var environment = document is AssemblyDocument ? "AMxAssemblyEnvironment" : document is PartDocument ? "PMxPartEnvironment" : null;
+            if (environment != null)
+                ((UserInterfaceManager)Application.UserInterfaceManager).ActivateEnvironment(environment);
             events.RaiseOnActivateDocument(document);
         }
 
+        /// <summary>A new part or assembly, not yet saved; a visible one gets a view and becomes the active one.</summary>
         public _Document Add(DocumentTypeEnum DocumentType, string TemplateFileName = "", bool CreateVisible = true)
         {
             var document = DocumentType == DocumentTypeEnum.kAssemblyDocumentObject
@@ -84,43 +84,20 @@ namespace Inventor.InMemory
                 : new PartDocument(this);
             documents.Add(document);
             if (CreateVisible)
+            {
+                document.Views.Add();
                 document.Activate();
+            }
             return document;
-        }
-
-        public void CloseAll(bool UnreferencedOnly = false)
-        {
-            foreach (var document in documents.ToList())
-                document.Close(true);
-        }
-
-        internal void Close(Document document)
-        {
-            ((ApplicationEvents)Application.ApplicationEvents).RaiseOnCloseDocument(document);
-            documents.Remove(document);
-            if (Active == document)
-                Active = documents.LastOrDefault();
         }
     }
 
     public partial class Document
     {
         private readonly HighlightSets highlightSets = new HighlightSets();
-        private bool open = true;
 
-        /// <summary>The document of the kind its extension names, not yet read from its file.</summary>
-        public static Document Create(Documents documents, string fullFileName)
-        {
-            var document = Path.GetExtension(fullFileName).Equals(".iam", StringComparison.OrdinalIgnoreCase)
-                ? (Document)new AssemblyDocument(documents)
-                : new PartDocument(documents);
-            document.FullFileName = fullFileName;
-            return document;
-        }
-
-        public DocumentTypeEnum DocumentType => this is AssemblyDocument
-            ? DocumentTypeEnum.kAssemblyDocumentObject
-            : DocumentTypeEnum.kPartDocumentObject;
+        [JsonProperty(nameof(PositionalRepresentations), ObjectCreationHandling = ObjectCreationHandling.Replace)]
+        private List<PositionalRepresentation> positionalRepresentations = new List<PositionalRepresentation> { new PositionalRepresentation { Name = "[Primary]" } };
 
         public string FullDocumentName => FullFileName;
         public string DisplayName { get; set; }
@@ -128,27 +105,15 @@ namespace Inventor.InMemory
         [JsonProperty]
         public bool IsModifiable { get; set; } = true;
 
-        public bool Open => open;
+        public bool Open => Documents.Cast<Document>().Contains(this);
         Inventor.DocumentFile Inventor.Document.File => new DocumentFile(FullFileName);
-        public Inventor.BrowserPanes BrowserPanes { get; private set; }
         public Inventor.HighlightSets HighlightSets => highlightSets;
-        public Inventor.SelectSet SelectSet { get; } = new SelectSet();
-        public View View { get; private set; }
-        public Inventor.Views Views => new Views(this);
         public CommandTypesEnum RecentChanges => 0;
         public Inventor.ReferenceKeyManager ReferenceKeyManager => new ReferenceKeyManager(this);
         public Inventor.DocumentDescriptorsEnumerator ReferencedDocumentDescriptors { get; } = new DocumentDescriptorsEnumerator();
         public Inventor.SoftwareVersion SoftwareVersionSaved => documents.Application.SoftwareVersion;
 
-        internal ComponentDefinition Definition { get; set; }
-
         public void Save2(bool SaveDependents = true, object DocumentsToSave = null) => Save();
-
-        public void Close(bool SkipSave = false)
-        {
-            documents.Close(this);
-            open = false;
-        }
 
         public void GetLocationFoundIn(out string LocationName, out LocationTypeEnum LocationType)
         {
@@ -164,55 +129,34 @@ namespace Inventor.InMemory
         internal object FindByKey(string key)
         {
             var parts = key.Split(new[] { ':' }, 2);
-            var definition = Definition;
             switch (parts[0])
             {
-                case "Occurrence": return (definition as AssemblyComponentDefinition)?.AllOccurrences.FirstOrDefault(o => o.Name == parts[1]);
-                case "ModelState": return definition.ModelStateList.FirstOrDefault(m => m.Name == parts[1]);
-                case "DesignView": return definition.Representations.DesignViews.FirstOrDefault(v => v.Name == parts[1]);
-                case "PositionalRep": return definition.Representations.PositionalReps.FirstOrDefault(p => p.Name == parts[1]);
+                case "Occurrence": return (this as AssemblyDocument)?.ComponentDefinition.AllOccurrences.FirstOrDefault(o => o.Name == parts[1]);
+                case "ModelState": return ModelStateList.FirstOrDefault(m => m.Name == parts[1]);
+                case "DesignView": return designViewRepresentations.FirstOrDefault(v => v.Name == parts[1]);
+                case "PositionalRep": return positionalRepresentations.FirstOrDefault(p => p.Name == parts[1]);
                 default: return null;
             }
         }
 
-        protected void Init(ComponentDefinition definition, string modelPane)
-        {
-            Definition = definition;
-            BrowserPanes = new BrowserPanes(modelPane);
-            View = new View(this);
-        }
+        /// <summary>The model states of a part's or an assembly's definition; none for other documents.</summary>
+        private IEnumerable<ModelState> ModelStateList =>
+            (this as PartDocument)?.ComponentDefinition.ModelStateList ?? (this as AssemblyDocument)?.ComponentDefinition.ModelStateList
+            ?? Enumerable.Empty<ModelState>();
     }
 
-    [JsonObject(MemberSerialization.OptIn)]
-    public partial class PartDocument : Document, Inventor.PartDocument
+    public partial class PartDocument
     {
-        [JsonProperty(nameof(ComponentDefinition))]
-        private readonly PartComponentDefinition definition = new PartComponentDefinition();
-
-        public PartDocument(Documents documents) : base(documents) => Init(definition, "PmDefault");
-
-        public Inventor.PartComponentDefinition ComponentDefinition => definition;
-
         /// <summary>Saves a copy under another name; the stand-in writes its JSON there.</summary>
         public void SaveAsWithOptions(string FileName, Inventor.NameValueMap Options) =>
             System.IO.File.WriteAllText(FileName, JsonConvert.SerializeObject(this, Documents.JsonSettings));
-
-        public void Update2(bool AcceptErrorsAndContinue = false)
-        {
-        }
     }
 
-    [JsonObject(MemberSerialization.OptIn)]
-    public partial class AssemblyDocument : Document, Inventor.AssemblyDocument
+    /// <summary>The stand-in lists no documents that an assembly references.</summary>
+    public partial class AssemblyDocument
     {
-        [JsonProperty(nameof(ComponentDefinition))]
-        private readonly AssemblyComponentDefinition definition = new AssemblyComponentDefinition();
-
-        public AssemblyDocument(Documents documents) : base(documents) => Init(definition, "AmBrowserArrangement");
-
-        public Inventor.AssemblyComponentDefinition ComponentDefinition => definition;
         public bool IsEmbeddedDocument => false;
-        public Inventor.DocumentsEnumerator ReferencedDocuments { get; } = new DocumentsEnumerator();
+        public Inventor.DocumentsEnumerator ReferencedDocuments => new DocumentsEnumerator(new Document[0]);
     }
 
     public partial class DocumentFile : Inventor.DocumentFile
@@ -227,13 +171,6 @@ namespace Inventor.InMemory
             : Guid.Empty.ToString("B");
     }
 
-    public partial class DocumentsEnumerator : ObjectsEnumerator, Inventor.DocumentsEnumerator
-    {
-        public DocumentsEnumerator() : base(new object[0])
-        {
-        }
-    }
-
     public partial class DocumentDescriptorsEnumerator : ObjectsEnumerator, Inventor.DocumentDescriptorsEnumerator
     {
         public DocumentDescriptorsEnumerator() : base(new object[0])
@@ -241,30 +178,22 @@ namespace Inventor.InMemory
         }
     }
 
-    public partial class View : Inventor.View
+    public partial class Views
     {
-        public View(Document document) => Document = document;
-
-        public _Document Document { get; }
+        public int Count => views.Count;
     }
 
-    /// <summary>A document has one view while it is open.</summary>
-    public partial class Views : ObjectsEnumerator, Inventor.Views
+    /// <summary>Read as the host's object lists are, 1-based.</summary>
+    public partial class SelectSet
     {
-        public Views(Document document) : base(document.Open ? new object[] { document.View } : new object[0])
+        public int Count => selected.Count;
+        public object this[int Index] => selected[Index - 1];
+
+        public void Select(object Entity)
         {
+            if (!selected.Contains(Entity))
+                selected.Add(Entity);
         }
-    }
-
-    public partial class SelectSet : ObjectsEnumerator, Inventor.SelectSet
-    {
-        public SelectSet() : base(new object[0])
-        {
-        }
-
-        public void Select(object Entity) => Add(Entity);
-
-        public void Clear() => ClearItems();
     }
 
     public partial class HighlightSets : ObjectsEnumerator, Inventor.HighlightSets

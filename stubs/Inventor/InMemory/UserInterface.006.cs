@@ -1,5 +1,5 @@
 // Stand-in for the CAD host: the ribbons (the "Part" and "Assembly" ribbons, each with the host's
-// "id_OnlineTab" tab), the dockable windows, the command state and the user-interface and
+// "id_OnlineTab" tab), the dockable windows' events, the command state and the user-interface and
 // user-input events that part 006 (MFGInterop) uses. The stand-in raises the events when a test or
 // the host program acts as the user would.
 using System;
@@ -13,19 +13,6 @@ namespace Inventor.InMemory
     {
         public Application Application { get; internal set; }
         public Inventor.Ribbons Ribbons { get; } = new Ribbons("Part", "Assembly");
-        public Inventor.Environment ActiveEnvironment { get; private set; }
-        public Inventor.DockableWindows DockableWindows { get; } = new DockableWindows();
-
-        /// <summary>Switches to the named environment, telling the add-ins before and after.</summary>
-        public void ActivateEnvironment(string internalName)
-        {
-            var environment = Environments.Cast<Environment>().First(e => e.InternalName == internalName);
-            environment.Application = Application;
-            if (ActiveEnvironment != null)
-                userInterfaceEvents.RaiseOnEnvironmentChange(ActiveEnvironment, EnvironmentStateEnum.kTerminateEnvironmentState);
-            ActiveEnvironment = environment;
-            userInterfaceEvents.RaiseOnEnvironmentChange(environment, EnvironmentStateEnum.kActivateEnvironmentState);
-        }
 
         /// <summary>Resets the ribbons, as the user does from the customize dialog.</summary>
         public void ResetRibbonInterface() => userInterfaceEvents.RaiseOnResetRibbonInterface(new NameValueMap());
@@ -33,14 +20,7 @@ namespace Inventor.InMemory
 
     public partial class UserInterfaceEvents
     {
-        public event UserInterfaceEventsSink_OnEnvironmentChangeEventHandler OnEnvironmentChange;
         public event UserInterfaceEventsSink_OnResetRibbonInterfaceEventHandler OnResetRibbonInterface;
-
-        public void RaiseOnEnvironmentChange(Inventor.Environment environment, EnvironmentStateEnum state)
-        {
-            foreach (var timing in new[] { EventTimingEnum.kBefore, EventTimingEnum.kAfter })
-                OnEnvironmentChange?.Invoke(environment, state, timing, new NameValueMap(), out _);
-        }
 
         public void RaiseOnResetRibbonInterface(Inventor.NameValueMap context) => OnResetRibbonInterface?.Invoke(context);
     }
@@ -249,45 +229,19 @@ namespace Inventor.InMemory
         }
     }
 
-    public partial class DockableWindows : Inventor.DockableWindows
+    public partial class DockableWindows
     {
-        private readonly List<DockableWindow> windows = new List<DockableWindow>();
-
         public Inventor.DockableWindowsEvents Events { get; } = new DockableWindowsEvents();
-
-        public Inventor.DockableWindow Add(string ClientId, string InternalName, string Title)
-        {
-            var window = new DockableWindow(this, ClientId, InternalName) { Title = Title };
-            windows.Add(window);
-            return window;
-        }
-
-        internal void Remove(DockableWindow window) => windows.Remove(window);
 
         public IEnumerator GetEnumerator() => windows.ToList().GetEnumerator();
     }
 
     /// <summary>A dockable window; it has no screen, so its child window is only kept.</summary>
-    public partial class DockableWindow : Inventor.DockableWindow
+    public partial class DockableWindow
     {
-        private readonly DockableWindows parent;
-
-        public DockableWindow(DockableWindows parent, string clientId, string internalName)
-        {
-            this.parent = parent;
-            ClientId = clientId;
-            InternalName = internalName;
-        }
-
-        public string InternalName { get; }
-        public string ClientId { get; }
-        public string Title { get; set; }
-        public bool Visible { get; set; }
         public int Child { get; private set; }
 
         public void AddChild(int HWND) => Child = HWND;
-
-        public void Delete() => parent.Remove(this);
     }
 
     public partial class DockableWindowsEvents : Inventor.DockableWindowsEvents
