@@ -82,7 +82,11 @@ namespace Inventor.InMemory
     {
         private readonly List<DesignViewRepresentation> representations;
 
-        public DesignViewRepresentations(List<DesignViewRepresentation> representations) => this.representations = representations;
+        public DesignViewRepresentations(List<DesignViewRepresentation> representations)
+        {
+            this.representations = representations;
+            representations.ForEach(representation => representation.Owner = representations);
+        }
 
         public IEnumerator GetEnumerator() => representations.GetEnumerator();
     }

@@ -62,7 +62,7 @@ namespace Inventor.InMemory
 
         public Inventor.UnitsOfMeasure UnitsOfMeasure => unitsOfMeasure;
 
-        public void Activate() => documents.Active = this;
+        public void Activate() => documents.Activate(this);
 
         /// <summary>Writes the document back to its file as JSON.</summary>
         public void Save()

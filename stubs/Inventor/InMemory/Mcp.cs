@@ -1,7 +1,6 @@
 // Stand-in for the CAD host: what part 007 (the in-process MCP tool server) asks of the
 // application, the documents and the transient objects. What the host does not model here yet
-// (transient geometry, positional representations, a part's model states, work planes and sketch
-// geometry) answers null.
+// (transient geometry, work planes and sketch geometry) answers null.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +28,7 @@ namespace Inventor.InMemory
 
         internal void Remove(Document document)
         {
+            ((ApplicationEvents)Application.ApplicationEvents).RaiseOnCloseDocument(document);
             documents.Remove(document);
             if (Active == document)
                 Active = documents.LastOrDefault();
@@ -96,12 +96,19 @@ namespace Inventor.InMemory
 
     public partial class UserInterfaceManager
     {
-        public Environment ActiveEnvironment { get; private set; }
+        public Inventor.Environment ActiveEnvironment { get; private set; }
 
-        /// <summary>Makes the environment the active one and tells the add-ins, as the host does.</summary>
+        /// <summary>
+        /// Makes the environment the active one and tells the add-ins, as the host does: the one
+        /// active before ends first.
+        /// </summary>
         public void ActivateEnvironment(string internalName)
         {
-            ActiveEnvironment = ((Environments)Environments).Cast<Environment>().Single(e => e.InternalName == internalName);
+            var environment = ((Environments)Environments).Cast<Environment>().Single(e => e.InternalName == internalName);
+            environment.Application = Application;
+            if (ActiveEnvironment != null)
+                userInterfaceEvents.RaiseOnEnvironmentChange(ActiveEnvironment, EnvironmentStateEnum.kTerminateEnvironmentState);
+            ActiveEnvironment = environment;
             userInterfaceEvents.RaiseOnEnvironmentChange(ActiveEnvironment, EnvironmentStateEnum.kActivateEnvironmentState);
         }
     }
@@ -122,13 +129,6 @@ namespace Inventor.InMemory
         public object Document => null;
     }
 
-    public partial class RepresentationsManager
-    {
-        public PositionalRepresentation ActivePositionalRepresentation => null;
-        public PositionalRepresentations PositionalRepresentations => null;
-        public Inventor.DesignViewRepresentation ActiveDesignViewRepresentation => null;
-    }
-
     public partial class DesignViewRepresentations
     {
         /// <summary>The representation of that name, or at that 1-based index.</summary>
@@ -140,17 +140,12 @@ namespace Inventor.InMemory
             var representation = new DesignViewRepresentation
             {
                 Name = Name ?? $"View{representations.Count + 1}",
+                Owner = representations,
                 DesignViewType = Private ? DesignViewTypeEnum.kPrivateDesignViewType : DesignViewTypeEnum.kPublicDesignViewType,
             };
             representations.Add(representation);
             return representation;
         }
-    }
-
-    public partial class DesignViewRepresentation
-    {
-        public void Activate() => throw new System.NotSupportedException("The in-memory host keeps no active design view.");
-        public void Delete() => throw new System.NotSupportedException("The in-memory host does not delete design views.");
     }
 
     public partial class ApplicationAddIn
@@ -166,7 +161,6 @@ namespace Inventor.InMemory
         public Inventor.iPartFactory iPartFactory => null;
         public bool IsModelStateFactory => false;
         public bool IsModelStateMember => false;
-        public ModelStates ModelStates => null;
         public Inventor.RepresentationsManager RepresentationsManager => Owner.DesignViews;
         public WorkPlanes WorkPlanes => null;
     }
