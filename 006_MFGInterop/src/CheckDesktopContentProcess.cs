@@ -107,8 +107,8 @@ namespace MFGInterop
                     return;
                 }
 
-                // Maps the hub display name to its id. If no hub matches, Result is never assigned
-                // and keeps its default value.
+                // Maps the hub display name to its id. If no hub matches, the hubs are not ready.
+                Result = new DCResult(ResultStatus.eHubsNotReady);
                 foreach (var item in taskDownloadHubs.Result)
                 {
                     if (item.Text == taskResult.HubName)

@@ -80,7 +80,7 @@ namespace MFGInterop
         /// </summary>
         private bool _insideUpdateCombo;
 
-        private readonly string _foundLineage;
+        private string _foundLineage;
 
         private enum FileExistsState
         {
@@ -1072,6 +1072,7 @@ namespace MFGInterop
                         container.Children.FirstOrDefault(
                             x => string.Equals(x.Text, targetName, StringComparison.OrdinalIgnoreCase));
                 }
+                _foundLineage = (foundItem as VersionedFileItem)?.LineageUrn;
 
                 if (foundItem != null)
                 {

@@ -4,8 +4,8 @@
 //   { "ComponentDefinition": { "ModelStates": [ { "Name": "Substitute1", "ModelStateType": "kSubstituteModelStateType" } ],
 //                              "AttributeSets": { "Sets": [ { "Name": "Folder1", "Attributes": [ ... ] } ] } } }
 // of the occurrences, of the representations (the first of each kind is the active one), and the
-// model browser's folders (in memory only). Imported components and derived parts are not
-// modelled.
+// model browser's folders (in memory only). Imported components are not modelled; derived parts:
+// DerivedParts.006.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,7 +25,6 @@ namespace Inventor.InMemory
 
         public Inventor.AttributeSets AttributeSets => attributeSets;
         public Inventor.ModelStates ModelStates => new ModelStates(ModelStateList);
-        public ReferenceComponents ReferenceComponents => throw new NotImplementedException();
     }
 
     public partial class AssemblyComponentDefinition
@@ -55,7 +54,7 @@ namespace Inventor.InMemory
     {
         public bool Excluded => false;
         public bool Enabled => true;
-        public DocumentDescriptor ReferencedDocumentDescriptor => null;
+        public Inventor.DocumentDescriptor ReferencedDocumentDescriptor => null;
         public Inventor.ComponentOccurrencesEnumerator OccurrencePath => new ComponentOccurrencesEnumerator(new[] { this });
         public bool IsAssociativelyImported => false;
         public bool HasAssociativeImportedComponent => false;
@@ -66,7 +65,7 @@ namespace Inventor.InMemory
     {
         public bool Excluded => native.Excluded;
         public bool Enabled => native.Enabled;
-        public DocumentDescriptor ReferencedDocumentDescriptor => native.ReferencedDocumentDescriptor;
+        public Inventor.DocumentDescriptor ReferencedDocumentDescriptor => native.ReferencedDocumentDescriptor;
 
         /// <summary>The occurrences from the top assembly down to this one.</summary>
         public Inventor.ComponentOccurrencesEnumerator OccurrencePath =>

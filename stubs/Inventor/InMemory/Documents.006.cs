@@ -115,10 +115,17 @@ namespace Inventor.InMemory
 
         public void Save2(bool SaveDependents = true, object DocumentsToSave = null) => Save();
 
+        /// <summary>
+        /// A document in the desktop sync's workspace (setting DESKTOP_CONNECTOR_FOLDER, by default DC
+        /// in the home folder) is found there, any other in the project's workspace.
+        /// </summary>
         public void GetLocationFoundIn(out string LocationName, out LocationTypeEnum LocationType)
         {
-            LocationName = "Workspace";
-            LocationType = LocationTypeEnum.kWorkspaceLocation;
+            var sync = System.Environment.GetEnvironmentVariable("DESKTOP_CONNECTOR_FOLDER");
+            sync = System.IO.Path.GetFullPath(string.IsNullOrEmpty(sync) ? System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), "DC") : sync);
+            var synced = FullFileName?.StartsWith(sync + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) == true;
+            LocationName = synced ? "Desktop Connector" : "Workspace";
+            LocationType = synced ? LocationTypeEnum.kDesktopConnectorDocumentLocation : LocationTypeEnum.kWorkspaceLocation;
         }
 
         public void ReleaseReference()
@@ -147,9 +154,12 @@ namespace Inventor.InMemory
 
     public partial class PartDocument
     {
-        /// <summary>Saves a copy under another name; the stand-in writes its JSON there.</summary>
-        public void SaveAsWithOptions(string FileName, Inventor.NameValueMap Options) =>
-            System.IO.File.WriteAllText(FileName, JsonConvert.SerializeObject(this, Documents.JsonSettings));
+        /// <summary>Saves the document under another name, which becomes its own; the stand-in writes its JSON there.</summary>
+        public void SaveAsWithOptions(string FileName, Inventor.NameValueMap Options)
+        {
+            FullFileName = System.IO.Path.GetFullPath(FileName);
+            Save();
+        }
     }
 
     /// <summary>The stand-in lists no documents that an assembly references.</summary>
