@@ -43,26 +43,32 @@ public sealed class CloudTests
         return node;
     }
 
-    [Fact]
-    public void SendingAPartUploadsItAsANewFileAndRecordsTheFileOnItsNode()
+    private static (Document, IFINodePersistData) SendBracket(Cloud cloud)
     {
-        using var cloud = new Cloud();
         var document = cloud.AddIn.Open("bracket.ipt", "{ " + Views + " }");
         var data = new UploadRequestData(document, cloud.NewFile(document.FullFileName, "bracket.ipt"), null,
             new InvFileSnapshot { ModelStateName = "[Primary]", DesignViewName = "Default", PositionalRepName = "" })
         {
             TargetFusionWorkspace = (int)FusionWorkspace.eSimulationStaticStress,
         };
-
-        var uploaded = cloud.Upload(UploadRequest.UPLOAD_REQUEST_ID, data);
-
+        var uploaded = cloud.Upload(UploadRequest.UPLOAD_REQUEST_ID, data).UploadedFileMetaData;
         var node = Node(document, data.IFINodeInternalName);
-        Assert.Equal((uploaded.UploadedFileMetaData.LineageUrn, uploaded.UploadedFileMetaData.VersionUrn), (node.LineageUrn, node.VersionUrn));
+        Assert.Equal((uploaded.LineageUrn, uploaded.VersionUrn, uploaded.DerivedF3dGuid), (node.LineageUrn, node.VersionUrn, node.DerivedF3dGuid));
+        return (document, node);
+    }
+
+    [Fact]
+    public void SendingAPartUploadsItAsANewFileAndRecordsTheFileOnItsNode()
+    {
+        using var cloud = new Cloud();
+
+        var (document, node) = SendBracket(cloud);
+
         Assert.Equal((cloud.Hub.Id, cloud.Project.RootFolderUrn, "bracket"), (node.HubId, node.ParentFolderUrn, node.FileName));
+        Assert.Equal((int)FusionWorkspace.eSimulationStaticStress, node.TargetWorkspace);
         var listed = (VersionedFileItem)CloudService.Instance().GetFolderContent(cloud.Project.RootFolderUrn, 0, default).Result.Item1.Single();
-        Assert.Equal(("bracket.ipt", node.VersionUrn), (listed.Text, listed.VersionUrn));
-        var downloaded = Cloud.Download(node.LineageUrn, node.VersionUrn).FullFilePath;
-        Assert.Equal(File.ReadAllText(document.FullFileName), File.ReadAllText(downloaded));
+        Assert.Equal(("bracket.ipt", node.VersionUrn, node.LineageUrn), (listed.Text, listed.VersionUrn, listed.LineageUrn));
+        Assert.Equal(File.ReadAllText(document.FullFileName), File.ReadAllText(Cloud.Download(node.LineageUrn, node.VersionUrn).FullFilePath));
     }
 
     [Fact]
@@ -117,5 +123,108 @@ public sealed class CloudTests
         Assert.Equal(new JObject { ["Bracket:1"] = "kDerivedIncludeAll", ["Plate:1"] = "kDerivedIncludeAll" },
             derived["ComponentDefinition"]["ReferenceComponents"]["DerivedAssemblyComponents"][0]["Definition"]["Occurrences"]);
         Assert.Equal(first, Cloud.Download(node.LineageUrn, first).FileItem.VersionUrn);
+    }
+
+    [Fact]
+    public void ALocationIsChosenAmongTheProjectsFoldersWhereANewFolderCanBeMadeOnceByItsName()
+    {
+        using var cloud = new Cloud();
+        SendBracket(cloud);
+        var root = cloud.Project.RootFolderUrn;
+
+        var parts = CloudService.Instance().CreateFolder("Parts", root, error => throw error).Result;
+        Exception duplicate = null;
+        Assert.Null(CloudService.Instance().CreateFolder("parts", root, error => duplicate = error).Result);
+
+        Assert.Equal("CONTAINER_CHILD_NAME_EXISTS", ((Autodesk.WipDm.Client.WipDmException)duplicate).WipDmError.ErrorCode);
+        var (items, next) = CloudService.Instance().GetFolderContent(root, 0, default).Result;
+        Assert.Equal(new[] { "Parts", "bracket.ipt" }, items.Select(item => item.Text));
+        Assert.Equal((parts, root, -1), (((FolderItem)items[0]).FolderUrn, ((FolderItem)items[0]).ParentUrn, next));
+        Assert.Equal(new[] { parts, root }, CloudService.Instance().GetFolderParents(parts, default).Result.Select(folder => folder.FolderUrn));
+        Assert.True(Utilities.FusionTeam.CanWriteToFolder(cloud.Project.Id, parts));
+        Assert.False(Utilities.FusionTeam.CanWriteToFolder("b.another", parts));
+    }
+
+    // A version no longer there is reported through a callback that names the location panel's
+    // error text (WPF), so the download of the tip in its place runs only where WPF does.
+    [Fact]
+    public void ARecordedDownloadIsReplayedIntoANewFile()
+    {
+        using var cloud = new Cloud();
+        var (document, node) = SendBracket(cloud);
+        var recorded = new DownloadNoTxnRequest
+        {
+            CmdArgs = new DownloadRequestData(document, new FileToDownloadInfo { LineageUrn = node.LineageUrn, VersionUrn = node.VersionUrn, FullFilePath = "recorded.ipt" }),
+        };
+
+        recorded.OnWriteToScript(document, cloud.AddIn.App.TransientObjects.CreateNameValueMap(), out var script);
+        var replayed = new DownloadNoTxnRequest();
+        replayed.OnReadFromScript(document, script, cloud.AddIn.App.TransientObjects.CreateNameValueMap());
+        var file = ((DownloadRequestData)replayed.CmdArgs).FileToDownload;
+        string error = null;
+
+        Assert.Equal((node.LineageUrn, node.VersionUrn, true), (file.LineageUrn, file.VersionUrn, file.IsDownloadTipVersion));
+        Assert.NotEqual("recorded.ipt", file.FullFilePath);
+        Assert.Equal(file.FullFilePath, DownloadCommandSupport.DownloadedFilePath);
+        var downloaded = DownloadCommandSupport.DownloadedDocument(file, ref error);
+        Assert.Equal((file.FullFilePath, node.VersionUrn), (downloaded.FullFilePath, downloaded.FileItem.VersionUrn));
+        Assert.Equal(File.ReadAllText(document.FullFileName), File.ReadAllText(file.FullFilePath));
+    }
+
+    [Fact]
+    public void OpeningFindsTheDesignThatTheTargetAppMadeOfTheSentVersionOrElseOpensBySentProperties()
+    {
+        using var cloud = new Cloud();
+        var (document, node) = SendBracket(cloud);
+
+        Assert.Equal(Utilities.FusionTeam.Status.F3dMissing, Utilities.FusionTeam.DestinationStatus(node.LineageUrn, node.DerivedF3dGuid, out var none));
+        Assert.Null(none);
+        Assert.Equal(Utilities.FusionTeam.Status.DerivedPartMissing,
+            Utilities.FusionTeam.DestinationStatus("urn:adsk.wipprod:dm.lineage:gone", node.DerivedF3dGuid, out _));
+
+        // the target app's design of the sent part, beside it: it depends on the sent version and holds the node's key
+        var data = Path.Combine(System.Environment.GetEnvironmentVariable("CLOUD_DATA_FOLDER"), "data.json");
+        var store = JObject.Parse(File.ReadAllText(data));
+        ((JArray)store["Lineages"]).Add(new JObject { ["Urn"] = "urn:adsk.wipprod:dm.lineage:design", ["Title"] = "bracket", ["ParentFolderUrn"] = node.ParentFolderUrn,
+            ["TipVersionUrn"] = "urn:design?version=1", ["Properties"] = new JObject { ["fusion.NonFusionCAD.Key"] = node.DerivedF3dGuid.ToUpperInvariant() } });
+        ((JArray)store["Versions"]).Add(new JObject { ["Urn"] = "urn:design?version=1", ["LineageUrn"] = "urn:adsk.wipprod:dm.lineage:design", ["Number"] = 1,
+            ["Title"] = "bracket", ["FileType"] = "f3d", ["Committed"] = true, ["DependsOn"] = new JArray(node.VersionUrn) });
+        File.WriteAllText(data, store.ToString());
+
+        Assert.Equal(Utilities.FusionTeam.Status.Ok, Utilities.FusionTeam.DestinationStatus(node.LineageUrn, node.DerivedF3dGuid, out var design));
+        Assert.Equal(("urn:adsk.wipprod:dm.lineage:design", "f3d", "bracket"), (design.LineageUrn, design.FileType, design.Text));
+        Assert.True(IPC.Fusion.ConstructOpenLink(node.HubId, design.LineageUrn, out var webAddress));
+        Assert.Equal("https://team.autodesk360.com/g/data/" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(design.LineageUrn)) + "/", webAddress);
+
+        var recorded = new OpenInFusionRequest { RequestData = new OpenInFusionData(document, node, design) };
+        recorded.OnWriteToScript(document, cloud.AddIn.App.TransientObjects.CreateNameValueMap(), out var script);
+        var replayed = new OpenInFusionRequest();
+        replayed.OnReadFromScript(document, script, cloud.AddIn.App.TransientObjects.CreateNameValueMap());
+        Assert.Equal((node.IFINodeInternalName, node.DerivedF3dGuid, node.HubId), (replayed.RequestData.IFINodeInternalName,
+            replayed.RequestData.PersistData.DerivedF3dGuid, replayed.RequestData.PersistData.HubId));
+        Assert.Equal((design.LineageUrn, design.VersionUrn, "f3d"), (replayed.RequestData.FileItem.LineageUrn, replayed.RequestData.FileItem.VersionUrn, replayed.RequestData.FileItem.FileType));
+    }
+
+    [Fact]
+    public void ASentDocumentKeepsTheNodesTimeAndVersionAndIsOutOfSyncOnceChanged()
+    {
+        using var cloud = new Cloud();
+        var (document, node) = SendBracket(cloud);
+
+        // what the check compares: the file's time with the node's, to the second, and the node's version with the one downloaded
+        Assert.Equal(0, (long)(DocumentUtils.GetLastModifiedOfFile(document) - node.LastModifiedTime).TotalSeconds);
+        Assert.Equal(node.VersionUrn, Cloud.Download(node.LineageUrn, node.VersionUrn, true).FileItem.VersionUrn);
+        document.Dirty = true;
+        Assert.True(DocumentUtils.IsDocumentOutOfSyncWithFusionTeam(document, node));
+    }
+
+    [Fact]
+    public void SignedOutTheAddInAsksTheCloudNothing()
+    {
+        using var addIn = new AddIn();
+
+        Assert.False(addIn.Server.LoginData.Login());
+        Assert.Null(CloudService.Instance().GetHubs().Result);
+        Assert.Null(CloudService.Instance().CreateWIPObjects(new FileToUploadInfo()).Result);
     }
 }
