@@ -10,5 +10,6 @@ namespace MFGInterop
         EditFusionNode = 5,
         HowTo = 6,
         UpdateOpenInFusion = 7,
+        FDXImport = 8,
     }
 }

@@ -120,6 +120,21 @@ namespace MFGInterop
             return "https://" + TeamHubDomain() + (update ? "/dataexchange/update" : "/dataexchange/import");
         }
 
+        //data exchange service: the host an exchange's urn names, unless MFGIFDXHOST (e.g. http://127.0.0.1:8791) points elsewhere
+        public static void FDXServiceHost(Uri exchangeUrn, out string scheme, out string host)
+        {
+            var setting = System.Environment.GetEnvironmentVariable("MFGIFDXHOST");
+            if (String.IsNullOrEmpty(setting))
+            {
+                scheme = exchangeUrn.Scheme;
+                host = exchangeUrn.Host;
+                return;
+            }
+            var service = new Uri(setting);
+            scheme = service.Scheme;
+            host = service.Authority;
+        }
+
         //forge DM
         public static string GetServerAddress()
         {

@@ -25,6 +25,7 @@ namespace MFGInterop
             Commands.Add(CMD_IDS.EditFusionNode, new EditFusionNodeCmd());
             Commands.Add(CMD_IDS.HowTo, new HowToCmd());
             Commands.Add(CMD_IDS.UpdateOpenInFusion, new UpdateOpenInFusionCmd());
+            Commands.Add(CMD_IDS.FDXImport, new FDX.BaseImportCmd());
 
             _userInterfaceEvents = InventorApplication.UserInterfaceManager.UserInterfaceEvents;
             _userInterfaceEvents.OnEnvironmentChange += UserInterfaceEvents_OnEnvironmentChange;

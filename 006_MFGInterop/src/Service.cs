@@ -194,8 +194,7 @@ namespace MFGInterop.FDX
             {
                 return null;
             }
-            var scheme = uri.Scheme;
-            var host = uri.Host;
+            ConfigUtils.FDXServiceHost(uri, out var scheme, out var host);
 
             var query = ExtractParameter(uri.Query, "filters");
             if (query == null)

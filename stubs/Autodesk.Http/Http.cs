@@ -1,7 +1,8 @@
-// Stand-in for the vendor's REST client library (Autodesk.Http), declarations only: the options,
-// pipeline, fluent requests, OAuth2 client defaults and circuit breaker that the cloud clients and
-// the exchange-service client are built from. The members that run are filled in with the cloud
-// jobs; until then building a client fails.
+// Stand-in for the vendor's REST client library (Autodesk.Http): the options, pipeline, fluent
+// requests, OAuth2 client defaults and circuit breaker that the cloud clients and the
+// exchange-service client are built from. A client registered with AddOAuth2ClientWithDefaults
+// sends its fluent requests over HTTP (FluentRestClient.cs); retries and the circuit breaker are
+// kept as options only.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -152,7 +153,7 @@ namespace Autodesk.Http.DevPortal
         public PipelineOptions OAuth2Options { get; set; }
 
         public static ClientDefaultsOptions GetDefaultOptions(string name, CircuitBreakerConfig breaker, bool retry, bool retryAfter) =>
-            throw new NotImplementedException();
+            new ClientDefaultsOptions();
     }
 
     public interface IOAuth2ClientFactory<T>
@@ -172,10 +173,11 @@ namespace Autodesk.Http.DevPortal
     public static class ServiceCollectionExtensions
     {
         public static IServiceCollection AddRestClient(this IServiceCollection services) =>
-            throw new NotImplementedException();
+            services.AddSingleton<IFluentRestClientFactory, FluentRestClientFactory>();
 
+        /// <summary>Each client asked for is made by the factory with the options the accessor gives.</summary>
         public static IServiceCollection AddOAuth2ClientWithDefaults<TClient, TFactory>(this IServiceCollection services,
             Func<IServiceProvider, ClientDefaultsOptions> accessor) where TFactory : IOAuth2ClientFactory<TClient> =>
-            throw new NotImplementedException();
+            services.AddTransient(typeof(TClient), sp => sp.GetRequiredService<TFactory>().CreateBare(accessor(sp).RestClientOptions, new RestClientPipelineBuilder()));
     }
 }

@@ -40,6 +40,9 @@ namespace MFGInterop.FDX
 
         public BaseImportCmd() : base()
         {
+            GetIcons(out Icon largeIcon, out Icon smallIcon);
+            CreateButton(FDX_Resources.ImportTitleCmdNL, "Autodesk:MFGInterop:BaseImportCmd", CommandTypesEnum.kFileOperationsCmdType,
+                FDX_Resources.ImportTitleDescription, FDX_Resources.ImportTitleCmd, smallIcon, largeIcon);
         }
 
         protected override void ButtonDefinition_OnExecute(NameValueMap context)
@@ -83,13 +86,7 @@ namespace MFGInterop.FDX
                             case "loadFilterSnapshot":
                                 if (data != null)
                                 {
-                                    // The whole editData value is serialised back to a JSON string
-                                    // because the import options accept only strings.
-                                    var json = JsonSerializer.Deserialize<Dictionary<string, object>>(data);
-                                    // item is set whenever fileUrn is present, even if the page
-                                    // omits editData.
-                                    if (json.TryGetValue("fileUrn", out var fileUrn)) { item = fileUrn.ToString(); }
-                                    if (json.TryGetValue("editData", out var editJson)) { editData = JsonSerializer.Serialize(editJson); }
+                                    ReadFilterSnapshot(data, ref item, ref editData);
                                     CloseDialog(item);
                                 }
                                 break;
@@ -104,44 +101,65 @@ namespace MFGInterop.FDX
             }
             if (null != item)
             {
-                string item1 = item;
-                // Silent mode suppresses prompts while the assembly is built and is restored in
-                // finally even when the import throws.
-                bool wasSilent = Application.SilentOperation;
-                Application.SilentOperation = true;
-                var t = Application.TransactionManager.StartTransactionForDocumentOpen("FDX Import");
-                try
+                Import(item, editData);
+            }
+        }
+
+        /// <summary>
+        /// Reads the page's answer: the file urn of the chosen item and its edit data.
+        /// </summary>
+        internal static void ReadFilterSnapshot(string data, ref string item, ref string editData)
+        {
+            // The whole editData value is serialised back to a JSON string
+            // because the import options accept only strings.
+            var json = JsonSerializer.Deserialize<Dictionary<string, object>>(data);
+            // item is set whenever fileUrn is present, even if the page
+            // omits editData.
+            if (json.TryGetValue("fileUrn", out var fileUrn)) { item = fileUrn.ToString(); }
+            if (json.TryGetValue("editData", out var editJson)) { editData = JsonSerializer.Serialize(editJson); }
+        }
+
+        /// <summary>
+        /// Imports the chosen item into a new assembly.
+        /// </summary>
+        internal void Import(string item, string editData)
+        {
+            // Silent mode suppresses prompts while the assembly is built and is restored in
+            // finally even when the import throws.
+            bool wasSilent = Application.SilentOperation;
+            Application.SilentOperation = true;
+            var t = Application.TransactionManager.StartTransactionForDocumentOpen("FDX Import");
+            try
+            {
+                var aD = Application.Documents.Add(Inventor.DocumentTypeEnum.kAssemblyDocumentObject, "", true) as Inventor.AssemblyDocument;
+                // The document-open transaction ends as soon as the assembly exists; the
+                // import then runs in a second transaction on that document, so undo covers it
+                // alone.
+                t.End();
+                t = Application.TransactionManager.StartTransaction(aD as Inventor._Document, "FDX Import");
+                if (null != aD)
                 {
-                    var aD = Application.Documents.Add(Inventor.DocumentTypeEnum.kAssemblyDocumentObject, "", true) as Inventor.AssemblyDocument;
-                    // The document-open transaction ends as soon as the assembly exists; the
-                    // import then runs in a second transaction on that document, so undo covers it
-                    // alone.
-                    t.End();
-                    t = Application.TransactionManager.StartTransaction(aD as Inventor._Document, "FDX Import");
-                    if (null != aD)
+                    var cD = aD.ComponentDefinition;
+                    var opt = Application.TransientObjects.CreateNameValueMap();
+                    if (editData != null)
                     {
-                        var cD = aD.ComponentDefinition;
-                        var opt = Application.TransientObjects.CreateNameValueMap();
-                        if (editData != null)
-                        {
-                            opt.Add(FDX_EDIT_DATA, editData);
-                        }
-                        opt.Add(FDX_PROGRESS, "true");
-                        // A failure here aborts only the second transaction; the new empty
-                        // assembly stays open.
-                        var ic = cD.ImportedComponents.CreateDataExchangeDefinition(item1, opt);
-                        cD.ImportedComponents.Add(ic);
+                        opt.Add(FDX_EDIT_DATA, editData);
                     }
-                    t.End();
+                    opt.Add(FDX_PROGRESS, "true");
+                    // A failure here aborts only the second transaction; the new empty
+                    // assembly stays open.
+                    var ic = cD.ImportedComponents.CreateDataExchangeDefinition(item, opt);
+                    cD.ImportedComponents.Add(ic);
                 }
-                catch
-                {
-                    t.Abort();
-                }
-                finally
-                {
-                    Application.SilentOperation = wasSilent;
-                }
+                t.End();
+            }
+            catch
+            {
+                t.Abort();
+            }
+            finally
+            {
+                Application.SilentOperation = wasSilent;
             }
         }
 

@@ -99,9 +99,9 @@ namespace Inventor.InMemory
 
     public partial class TransactionManager
     {
-        /// <summary>A transaction records a document's add-in data; the stand-in has none for a document being opened.</summary>
+        /// <summary>A transaction around a document's creation: on no document yet, so it records nothing.</summary>
         public Inventor.Transaction StartTransactionForDocumentOpen(string DisplayName) =>
-            throw new NotSupportedException("The in-memory host opens no document in a transaction.");
+            new Transaction(this, ++lastId, null, DisplayName);
     }
 
     public partial class NameValueMap

@@ -4,8 +4,8 @@
 //   { "ComponentDefinition": { "ModelStates": [ { "Name": "Substitute1", "ModelStateType": "kSubstituteModelStateType" } ],
 //                              "AttributeSets": { "Sets": [ { "Name": "Folder1", "Attributes": [ ... ] } ] } } }
 // of the occurrences, of the representations (the first of each kind is the active one), and the
-// model browser's folders (in memory only). Imported components and derived parts are not
-// modelled.
+// model browser's folders (in memory only). Derived parts are not modelled; imported components:
+// DataExchange.006.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -39,7 +39,6 @@ namespace Inventor.InMemory
         internal IEnumerable<ComponentOccurrence> AllOccurrences => occurrences;
         public Inventor.AttributeSets AttributeSets => attributeSets;
         public Inventor.ModelStates ModelStates => new ModelStates(ModelStateList);
-        public ImportedComponents ImportedComponents => throw new NotImplementedException();
     }
 
     /// <summary>The definition of a document of no kind holds no attributes.</summary>
@@ -50,16 +49,13 @@ namespace Inventor.InMemory
 
     // ---- occurrences ----
 
-    /// <summary>An occurrence is neither excluded nor disabled, and imports nothing.</summary>
+    /// <summary>An occurrence is neither excluded nor disabled.</summary>
     public partial class ComponentOccurrence
     {
         public bool Excluded => false;
         public bool Enabled => true;
         public DocumentDescriptor ReferencedDocumentDescriptor => null;
         public Inventor.ComponentOccurrencesEnumerator OccurrencePath => new ComponentOccurrencesEnumerator(new[] { this });
-        public bool IsAssociativelyImported => false;
-        public bool HasAssociativeImportedComponent => false;
-        public object ImportedComponent => null;
     }
 
     public partial class ComponentOccurrenceProxy

@@ -152,11 +152,12 @@ namespace Inventor.InMemory
             System.IO.File.WriteAllText(FileName, JsonConvert.SerializeObject(this, Documents.JsonSettings));
     }
 
-    /// <summary>The stand-in lists no documents that an assembly references.</summary>
+    /// <summary>An assembly references the documents its occurrences place (opened invisibly if need be).</summary>
     public partial class AssemblyDocument
     {
         public bool IsEmbeddedDocument => false;
-        public Inventor.DocumentsEnumerator ReferencedDocuments => new DocumentsEnumerator(new Document[0]);
+        public Inventor.DocumentsEnumerator ReferencedDocuments => new DocumentsEnumerator(
+            ComponentDefinition.AllOccurrences.Where(o => o.File != null).Select(o => o.ComponentDocument).Where(d => d != null).Distinct());
     }
 
     public partial class DocumentFile : Inventor.DocumentFile

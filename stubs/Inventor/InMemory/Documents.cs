@@ -37,6 +37,7 @@ namespace Inventor.InMemory
                 document.Views.Add();
                 document.Activate();
             }
+            ((ApplicationEvents)Application.ApplicationEvents).RaiseOnOpenDocument(document);
             return document;
         }
 
