@@ -10,6 +10,8 @@
 //   --reset-command-bars   raise OnResetCommandBars with every command bar
 //   --reset-environments   raise OnResetEnvironments with every environment
 //   --wait                 wait until the application's Quit is called
+//   --idle SECONDS         run the host's message loop that long, so that what an add-in hands to
+//                          the user-interface thread runs (needs a display: xvfb-run)
 // After Activate, after each step and after Deactivate the host lists what is on its menus,
 // command bars and environments. It writes that to standard error: standard input and output
 // stay free for an add-in that talks through them.
@@ -30,7 +32,7 @@ namespace Host
             var addInIndex = Array.FindIndex(args, arg => !arg.StartsWith("--") && (arg.EndsWith(".dll") || arg.EndsWith(".exe")));
             if (addInIndex < 0)
             {
-                Console.Error.WriteLine("usage: Host.exe [STEP]... ADDIN.dll [STEP]...   (steps: --open FILE, --execute NAME, --reset-command-bars, --reset-environments, --wait)");
+                Console.Error.WriteLine("usage: Host.exe [STEP]... ADDIN.dll [STEP]...   (steps: --open FILE, --execute NAME, --reset-command-bars, --reset-environments, --wait, --idle SECONDS)");
                 return 2;
             }
 
@@ -113,10 +115,24 @@ namespace Host
                     case "--wait":
                         application.WaitForQuit();
                         break;
+                    case "--idle":
+                        Idle(int.Parse(steps[++i]));
+                        label += " " + steps[i];
+                        break;
                     default:
                         throw new ArgumentException($"Unknown step '{step}'.");
                 }
                 Report(application, "after " + label);
+            }
+        }
+
+        private static void Idle(int seconds)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (DateTime.Now < end)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
             }
         }
 
