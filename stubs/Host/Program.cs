@@ -7,6 +7,7 @@
 // Steps before the add-in run before its Activate, the others after it:
 //   --open FILE            open a document file (the stand-in's JSON) and make it the active one
 //   --execute NAME         run the command of the control definition NAME (its OnExecute)
+//   --edit-sketch NAME     edit the active part's sketch NAME (the host enters the sketch environment)
 //   --reset-command-bars   raise OnResetCommandBars with every command bar
 //   --reset-environments   raise OnResetEnvironments with every environment
 //   --wait                 wait until the application's Quit is called
@@ -30,7 +31,7 @@ namespace Host
             var addInIndex = Array.FindIndex(args, arg => !arg.StartsWith("--") && (arg.EndsWith(".dll") || arg.EndsWith(".exe")));
             if (addInIndex < 0)
             {
-                Console.Error.WriteLine("usage: Host.exe [STEP]... ADDIN.dll [STEP]...   (steps: --open FILE, --execute NAME, --reset-command-bars, --reset-environments, --wait)");
+                Console.Error.WriteLine("usage: Host.exe [STEP]... ADDIN.dll [STEP]...   (steps: --open FILE, --execute NAME, --edit-sketch NAME, --reset-command-bars, --reset-environments, --wait)");
                 return 2;
             }
 
@@ -102,6 +103,10 @@ namespace Host
                         break;
                     case "--execute":
                         ((Inventor.InMemory.ButtonDefinition)application.CommandManager.ControlDefinitions[steps[++i]]).Execute();
+                        label += " " + steps[i];
+                        break;
+                    case "--edit-sketch":
+                        ((PartDocument)application.ActiveDocument).ComponentDefinition.Sketches[steps[++i]].Edit();
                         label += " " + steps[i];
                         break;
                     case "--reset-command-bars":

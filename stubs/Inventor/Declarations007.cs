@@ -215,6 +215,7 @@ namespace Inventor
     {
         kEditActiveMember,
         kEditAllMembers,
+        kEditMultipleMembers,
     }
 
     public partial interface ModelStates : IEnumerable
@@ -236,13 +237,14 @@ namespace Inventor
         ModelStateTypeEnum ModelStateType { get; }
         ModelStateMemberGenerationStatusEnum GenerateOnSaveStatus { set; }
         bool ModelStateDelegationAssociative { get; set; }
-        ModelState DelegateModelState { set; }
+        ModelState DelegateModelState { get; set; }
     }
 
     public enum ModelStateTypeEnum
     {
         kPrimaryModelStateType,
         kSubstituteModelStateType,
+        kUserModelStateType,
     }
 
     public enum ModelStateMemberGenerationStatusEnum

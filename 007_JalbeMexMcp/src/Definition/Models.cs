@@ -23,6 +23,8 @@ namespace InvMcpDefinition.Models
    {
       public string Name { get; set; }
       public bool? IsActive { get; set; }
+      /// <summary>The model state whose BOM this one references, if any.</summary>
+      public string? BomReferenceParentName { get; set; }
    }
 
    public class PositionalRepresentationInfo

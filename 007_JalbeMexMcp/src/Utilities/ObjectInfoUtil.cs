@@ -174,7 +174,12 @@ namespace JalbeMex.Mcp.Utilities
 
       public static ModelStateInfo CreateModelStateInfo(Inv.ModelState modelState, string? activeName)
       {
-         return new ModelStateInfo { Name = modelState.Name, IsActive = modelState.Name == activeName };
+         return new ModelStateInfo
+         {
+            Name = modelState.Name,
+            IsActive = modelState.Name == activeName,
+            BomReferenceParentName = modelState.ModelStateDelegationAssociative ? modelState.DelegateModelState?.Name : null,
+         };
       }
 
       public static PositionalRepresentationInfo CreatePositionalRepresentationInfo(Inv.PositionalRepresentation representation, string? activeName)

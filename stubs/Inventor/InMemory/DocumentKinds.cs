@@ -85,8 +85,15 @@ namespace Inventor.InMemory
 
     public partial class Document
     {
-        /// <summary>The design views of a part's or an assembly's definition (see Document.Export001.cs).</summary>
-        internal RepresentationsManager DesignViews => new RepresentationsManager(new DesignViewRepresentations(designViewRepresentations));
+        /// <summary>The representations of a part's or an assembly's definition (see Document.Export001.cs and Representations.cs).</summary>
+        internal RepresentationsManager DesignViews
+        {
+            get
+            {
+                designViewRepresentations.ForEach(representation => representation.Owner = designViewRepresentations);
+                return new RepresentationsManager(new DesignViewRepresentations(designViewRepresentations)) { Document = this };
+            }
+        }
     }
 
     public partial class Views : Inventor.Views

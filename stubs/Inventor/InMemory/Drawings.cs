@@ -4,6 +4,7 @@
 // and the two ways the host writes a PDF: the PDF translator add-in (any document; a drawing's
 // options choose its sheets) and a drawing's print manager printing to a file. The in-memory
 // documents have no geometry, so each page states the document, the sheet and the options.
+// A sheet's name ends with its instance index (":2"), which naming the sheet keeps.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -57,9 +58,12 @@ namespace Inventor.InMemory
 
         public int Count => sheets.Count;
 
+        /// <summary>A new last sheet, named "Sheet" unless a name is given, with the next instance index.</summary>
         public Inventor.Sheet Add(DrawingSheetSizeEnum SheetSize, PageOrientationTypeEnum Orientation, string SheetName = null, object Width = null, object Height = null)
         {
-            var sheet = new Sheet { Name = SheetName ?? $"Sheet:{sheets.Count + 1}", Owner = sheets };
+            var index = sheets.Select(other => int.TryParse(other.Name?.Substring(other.Name.LastIndexOf(':') + 1), out var taken) ? taken : 0)
+                .DefaultIfEmpty(0).Max() + 1;
+            var sheet = new Sheet { Name = $"{(string.IsNullOrEmpty(SheetName) ? "Sheet" : SheetName)}:{index}", Owner = sheets };
             sheets.Add(sheet);
             return sheet;
         }
@@ -70,8 +74,32 @@ namespace Inventor.InMemory
     [JsonObject(MemberSerialization.OptIn)]
     public partial class Sheet : Inventor.Sheet
     {
+        private string name;
+
+        /// <summary>
+        /// The name with its instance index. A new name is taken without an index, or with the
+        /// sheet's own, and keeps the index; one with another index or with any of
+        /// &lt; &gt; " \ : ; ? * | , = ` fails.
+        /// </summary>
         [JsonProperty]
-        public string Name { get; set; }
+        public string Name
+        {
+            get => name;
+            set
+            {
+                var colon = name?.LastIndexOf(':') ?? -1;
+                if (colon < 0)
+                {
+                    name = value;
+                    return;
+                }
+                var index = name.Substring(colon);
+                var baseName = value.EndsWith(index) ? value.Substring(0, value.Length - index.Length) : value;
+                if (baseName.IndexOfAny("<>\"\\:;?*|,=`".ToCharArray()) >= 0)
+                    throw new ArgumentException($"A sheet is not named '{value}'.");
+                name = baseName + index;
+            }
+        }
 
         [JsonProperty]
         public bool ExcludeFromPrinting { get; set; }

@@ -1,7 +1,6 @@
 // Stand-in for the CAD host: what part 007 (the in-process MCP tool server) asks of the
-// application, the documents and the transient objects. What the host does not model here yet
-// (transient geometry, positional representations, a part's model states, work planes and sketch
-// geometry) answers null.
+// application, the documents and the transient objects. Representations, model states and member
+// tables are in Representations.cs and MemberTables.cs, sketch geometry in SketchGeometry.cs.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +10,6 @@ namespace Inventor.InMemory
     public partial class Application
     {
         public _Document ActiveEditDocument => ActiveDocument;
-        public Inventor.TransientGeometry TransientGeometry => null;
     }
 
     public partial class Documents
@@ -47,7 +45,6 @@ namespace Inventor.InMemory
 
     public partial class Document
     {
-        public object ActivatedObject => null;
         public object Parent => documents.Application;
 
         /// <summary>Closes the document; unless SkipSave, a changed document is saved first.</summary>
@@ -122,35 +119,24 @@ namespace Inventor.InMemory
         public object Document => null;
     }
 
-    public partial class RepresentationsManager
-    {
-        public PositionalRepresentation ActivePositionalRepresentation => null;
-        public PositionalRepresentations PositionalRepresentations => null;
-        public Inventor.DesignViewRepresentation ActiveDesignViewRepresentation => null;
-    }
-
     public partial class DesignViewRepresentations
     {
         /// <summary>The representation of that name, or at that 1-based index.</summary>
-        public Inventor.DesignViewRepresentation this[object Index] =>
-            Index is int number ? representations[number - 1] : representations.Single(r => r.Name == (string)Index);
+        public Inventor.DesignViewRepresentation this[object Index] => Representation.Find(representations, Index);
 
         public Inventor.DesignViewRepresentation Add(string Name = null, bool Private = false)
         {
+            Name = Name ?? $"View{representations.Count + 1}";
+            Representation.CheckFree(representations, Name);
             var representation = new DesignViewRepresentation
             {
-                Name = Name ?? $"View{representations.Count + 1}",
+                Name = Name,
                 DesignViewType = Private ? DesignViewTypeEnum.kPrivateDesignViewType : DesignViewTypeEnum.kPublicDesignViewType,
+                Owner = representations,
             };
             representations.Add(representation);
             return representation;
         }
-    }
-
-    public partial class DesignViewRepresentation
-    {
-        public void Activate() => throw new System.NotSupportedException("The in-memory host keeps no active design view.");
-        public void Delete() => throw new System.NotSupportedException("The in-memory host does not delete design views.");
     }
 
     public partial class ApplicationAddIn
@@ -161,33 +147,6 @@ namespace Inventor.InMemory
     public partial class PartComponentDefinition
     {
         public object Document => Owner;
-        public bool IsiPartFactory => false;
-        public bool IsiPartMember => false;
-        public Inventor.iPartFactory iPartFactory => null;
-        public bool IsModelStateFactory => false;
-        public bool IsModelStateMember => false;
-        public ModelStates ModelStates => null;
         public Inventor.RepresentationsManager RepresentationsManager => Owner.DesignViews;
-        public WorkPlanes WorkPlanes => null;
-    }
-
-    public partial class PlanarSketchList
-    {
-        public System.Collections.IEnumerator GetEnumerator() => sketches.GetEnumerator();
-
-        public Inventor.PlanarSketch Add(object PlanarEntity, bool UseFaceEdges = false) =>
-            throw new System.NotSupportedException("The in-memory host does not create sketches yet.");
-    }
-
-    public partial class PlanarSketch
-    {
-        public SketchLines SketchLines => null;
-        public SketchCircles SketchCircles => null;
-        public SketchArcs SketchArcs => null;
-        public SketchPoints SketchPoints => null;
-        public Profiles Profiles => null;
-        public DimensionConstraints DimensionConstraints => null;
-
-        public void ExitEdit() => Document.ActiveEditObject = null;
     }
 }

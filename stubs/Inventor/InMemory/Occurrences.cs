@@ -68,13 +68,7 @@ namespace Inventor.InMemory
         public Inventor.ComponentOccurrences Occurrences => new ComponentOccurrences(occurrences);
         public Inventor.Parameters Parameters => parameters;
 
-        // not modelled yet: iAssembly factories, model states, positional representations
-        public bool IsiAssemblyFactory => false;
-        public bool IsiAssemblyMember => false;
-        public iAssemblyFactory iAssemblyFactory => null;
-        public bool IsModelStateFactory => false;
-        public bool IsModelStateMember => false;
-        public ModelStates ModelStates => null;
+        // iAssembly factories and model states: see Representations.cs
         public Inventor.RepresentationsManager RepresentationsManager => Owner.DesignViews;
     }
 

@@ -1,0 +1,409 @@
+// Stand-in for the CAD host: the representations of a part or an assembly, kept in the document
+// file's JSON. The model states hang off the ComponentDefinition; the first one is the primary
+// one, "[Primary]" when the file names none; their table has the columns named and each state's
+// cells (substitutes are not in it), e.g.
+//   "ComponentDefinition": { "ModelStates": { "MemberEditScope": "kEditActiveMember", "Columns": [ "Length" ],
+//       "States": [ { "Name": "[Primary]", "Cells": { "Length": "20 mm" } },
+//                   { "Name": "Short", "Active": true, "Cells": { "Length": "10 mm" } },
+//                   { "Name": "Envelope", "Substitute": true } ] } }
+// (also "InEdit": true, "BomReference": "[Primary]", "GenerateOnSave"). The positional
+// representations of an assembly stand beside the design views at the document's top level:
+//   "PositionalRepresentations": [ { "Name": "Master" }, { "Name": "Open", "Active": true } ]
+// The active representation is the one marked "Active", else the first. A sheet metal part says
+// so on its definition, with its flat pattern if it has one: { "SheetMetal": true,
+// "HasFlatPattern": true }; editing the flat pattern makes it the document's activated object.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Inventor.InMemory
+{
+    internal interface IRepresentation
+    {
+        string Name { get; }
+        bool Active { get; set; }
+    }
+
+    internal static class Representation
+    {
+        internal static T Active<T>(List<T> representations) where T : class, IRepresentation =>
+            representations.FirstOrDefault(r => r.Active) ?? representations.FirstOrDefault();
+
+        internal static void Activate<T>(List<T> representations, T representation) where T : IRepresentation
+        {
+            foreach (var other in representations)
+                other.Active = ReferenceEquals(other, representation);
+        }
+
+        /// <summary>The representation at that 1-based place or of that name; a missing one fails.</summary>
+        internal static T Find<T>(List<T> representations, object index) where T : IRepresentation =>
+            index is int place ? representations[place - 1]
+            : representations.FirstOrDefault(r => r.Name == (string)index) ?? throw new ArgumentException($"No representation is named '{index}'.");
+
+        internal static void CheckFree<T>(List<T> representations, string name) where T : IRepresentation
+        {
+            if (representations.Any(r => r.Name == name))
+                throw new ArgumentException($"A representation is named '{name}' already.");
+        }
+    }
+
+    public partial class Document
+    {
+        [JsonProperty(nameof(PositionalRepresentations))]
+        private readonly List<PositionalRepresentation> positionalRepresentations = new List<PositionalRepresentation>();
+
+        internal List<PositionalRepresentation> PositionalRepresentations => positionalRepresentations;
+        internal List<DesignViewRepresentation> DesignViewList => designViewRepresentations;
+
+        /// <summary>What the user works on: a sheet metal part's flat pattern while it is edited.</summary>
+        public object ActivatedObject { get; internal set; }
+    }
+
+    public partial class RepresentationsManager
+    {
+        internal Document Document { get; set; }
+
+        public Inventor.PositionalRepresentation ActivePositionalRepresentation => Representation.Active(Document.PositionalRepresentations);
+        public Inventor.PositionalRepresentations PositionalRepresentations => new PositionalRepresentations(Document.PositionalRepresentations);
+        public Inventor.DesignViewRepresentation ActiveDesignViewRepresentation => Representation.Active(Document.DesignViewList);
+    }
+
+    public partial class DesignViewRepresentation : IRepresentation
+    {
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool Active { get; set; }
+
+        internal List<DesignViewRepresentation> Owner { get; set; }
+
+        public void Activate() => Representation.Activate(Owner, this);
+        public void Delete() => Owner.Remove(this);
+    }
+
+    public partial class PositionalRepresentations : Inventor.PositionalRepresentations
+    {
+        private readonly List<PositionalRepresentation> representations;
+
+        public PositionalRepresentations(List<PositionalRepresentation> representations)
+        {
+            this.representations = representations;
+            foreach (var representation in representations)
+                representation.Owner = representations;
+        }
+
+        public Inventor.PositionalRepresentation this[object Index] => Representation.Find(representations, Index);
+
+        public Inventor.PositionalRepresentation Add(string Name = null)
+        {
+            Name = Name ?? $"Position{representations.Count + 1}";
+            Representation.CheckFree(representations, Name);
+            var representation = new PositionalRepresentation { Name = Name, Owner = representations };
+            representations.Add(representation);
+            return representation;
+        }
+
+        public IEnumerator GetEnumerator() => representations.ToList().GetEnumerator();
+    }
+
+    [JsonObject(MemberSerialization.OptIn)]
+    public partial class PositionalRepresentation : Inventor.PositionalRepresentation, IRepresentation
+    {
+        [JsonProperty]
+        public string Name { get; set; }
+
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool Active { get; set; }
+
+        internal List<PositionalRepresentation> Owner { get; set; }
+
+        public void Activate() => Representation.Activate(Owner, this);
+        public void Delete() => Owner.Remove(this);
+    }
+
+    public partial class PartComponentDefinition
+    {
+        [JsonProperty(nameof(ModelStates))]
+        private readonly ModelStates modelStates = new ModelStates();
+
+        [JsonProperty(nameof(iPartFactory), NullValueHandling = NullValueHandling.Ignore)]
+        private iPartFactory factory;
+
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool IsiPartMember { get; set; }
+
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool IsModelStateMember { get; set; }
+
+        public bool IsiPartFactory => factory != null;
+        public Inventor.iPartFactory iPartFactory => factory;
+        public Inventor.ModelStates ModelStates => modelStates.For(Owner);
+        public bool IsModelStateFactory => modelStates.IsFactory;
+    }
+
+    public partial class AssemblyComponentDefinition
+    {
+        [JsonProperty(nameof(ModelStates))]
+        private readonly ModelStates modelStates = new ModelStates();
+
+        [JsonProperty(nameof(iAssemblyFactory), NullValueHandling = NullValueHandling.Ignore)]
+        private iAssemblyFactory factory;
+
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool IsiAssemblyMember { get; set; }
+
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool IsModelStateMember { get; set; }
+
+        public bool IsiAssemblyFactory => factory != null;
+        public Inventor.iAssemblyFactory iAssemblyFactory => factory;
+        public Inventor.ModelStates ModelStates => modelStates.For(Owner);
+        public bool IsModelStateFactory => modelStates.IsFactory;
+    }
+
+    [JsonObject(MemberSerialization.OptIn)]
+    public partial class ModelStates : Inventor.ModelStates
+    {
+        [JsonProperty]
+        public MemberEditScopeEnum MemberEditScope { get; set; }
+
+        [JsonProperty("Columns")]
+        internal readonly List<string> columns = new List<string>();
+
+        [JsonProperty(nameof(States))]
+        private readonly List<ModelState> states = new List<ModelState>();
+
+        private Document owner;
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            foreach (var state in states)
+                state.Owner = this;
+        }
+
+        /// <summary>The states of the document, the primary one first.</summary>
+        internal List<ModelState> States
+        {
+            get
+            {
+                if (states.Count == 0)
+                    states.Add(new ModelState { Name = "[Primary]", Owner = this });
+                return states;
+            }
+        }
+
+        internal ModelStates For(Document document)
+        {
+            owner = document;
+            return this;
+        }
+
+        internal bool IsFactory => States.Count > 1;
+        internal IEnumerable<ModelState> TableRows => States.Where(state => !state.Substitute);
+
+        public Inventor.ModelState this[object Index] =>
+            Index is int place ? States[place - 1]
+            : States.FirstOrDefault(state => state.Name == (string)Index) ?? throw new ArgumentException($"No model state is named '{Index}'.");
+
+        public Inventor.ModelState ActiveModelState => States.FirstOrDefault(state => state.Active) ?? States[0];
+
+        /// <summary>A new model state with the active one's cells; none is added while a substitute is active.</summary>
+        public Inventor.ModelState Add(string Name = null)
+        {
+            var active = (ModelState)ActiveModelState;
+            if (active.Substitute)
+                throw new InvalidOperationException("A model state is not added while a substitute is active.");
+            Name = Name ?? $"Model State{States.Count}";
+            if (States.Any(state => state.Name == Name))
+                throw new ArgumentException($"A model state is named '{Name}' already.");
+            var added = new ModelState { Name = Name, Owner = this };
+            foreach (var cell in active.cells)
+                added.cells[cell.Key] = cell.Value;
+            States.Add(added);
+            return added;
+        }
+
+        internal void Activate(ModelState state)
+        {
+            foreach (var other in States)
+                other.Active = other == state;
+            if (owner != null)
+                owner.ModelStateName = state.Name;
+        }
+
+        internal void Remove(ModelState state)
+        {
+            if (state == States[0])
+                throw new InvalidOperationException("The primary model state is not deleted.");
+            states.Remove(state);
+        }
+
+        /// <summary>The states that an edit changes: the active one, all, or the ones chosen (the active one with them).</summary>
+        public Inventor.ObjectCollection ModelStatesInEdit
+        {
+            get
+            {
+                var inEdit = new ObjectCollection();
+                foreach (var state in TableRows.Where(state => MemberEditScope == MemberEditScopeEnum.kEditAllMembers
+                    || state == ActiveModelState || MemberEditScope == MemberEditScopeEnum.kEditMultipleMembers && state.InEdit))
+                    inEdit.Add(state);
+                return inEdit;
+            }
+            set
+            {
+                var chosen = value.Cast<object>().ToList();
+                foreach (var state in States)
+                    state.InEdit = chosen.Contains(state);
+                MemberEditScope = MemberEditScopeEnum.kEditMultipleMembers;
+            }
+        }
+
+        public Inventor.ModelStateTable ModelStateTable => new ModelStateTable(this);
+
+        public ModelStateMemberGenerationStatusEnum GenerateOnSaveStatus
+        {
+            set
+            {
+                foreach (var state in States)
+                    state.GenerateOnSaveStatus = value;
+            }
+        }
+
+        public IEnumerator GetEnumerator() => States.ToList().GetEnumerator();
+    }
+
+    /// <summary>A model state, which is also its row of the model states' table.</summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    public partial class ModelState : Inventor.ModelState, Inventor.ModelStateTableRow
+    {
+        private string name;
+
+        [JsonProperty]
+        public string Name
+        {
+            get => name;
+            set
+            {
+                // the states that use this one's BOM keep using it under its new name
+                foreach (var other in Owner?.States ?? new List<ModelState>())
+                    if (other.BomReference == name)
+                        other.BomReference = value;
+                name = value;
+            }
+        }
+
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        internal bool Active { get; set; }
+
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        internal bool Substitute { get; set; }
+
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        internal bool InEdit { get; set; }
+
+        /// <summary>The model state whose BOM this one uses.</summary>
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        internal string BomReference { get; set; }
+
+        [JsonProperty("GenerateOnSave")]
+        public ModelStateMemberGenerationStatusEnum GenerateOnSaveStatus { get; set; } = ModelStateMemberGenerationStatusEnum.kGenerateModelStatesWhenNecessary;
+
+        [JsonProperty("Cells")]
+        internal readonly Dictionary<string, string> cells = new Dictionary<string, string>();
+
+        internal ModelStates Owner { get; set; }
+
+        public ModelStateTypeEnum ModelStateType =>
+            this == Owner.States[0] ? ModelStateTypeEnum.kPrimaryModelStateType
+            : Substitute ? ModelStateTypeEnum.kSubstituteModelStateType : ModelStateTypeEnum.kUserModelStateType;
+
+        public void Activate() => Owner.Activate(this);
+        public void Delete() => Owner.Remove(this);
+
+        public bool ModelStateDelegationAssociative
+        {
+            get => BomReference != null;
+            set
+            {
+                if (!value)
+                    BomReference = null;
+            }
+        }
+
+        public Inventor.ModelState DelegateModelState
+        {
+            get => BomReference == null ? null : Owner[BomReference];
+            set => BomReference = value?.Name;
+        }
+
+        public string MemberName => Name;
+        public int Index => Owner.TableRows.ToList().IndexOf(this) + 1;
+        public Inventor.ModelStateTableCell this[object Index] => MemberTableCell.Of(cells, Owner.columns, Index);
+    }
+
+    public partial class ModelStateTable : Inventor.ModelStateTable
+    {
+        private readonly ModelStates modelStates;
+
+        public ModelStateTable(ModelStates modelStates) => this.modelStates = modelStates;
+
+        public Inventor.ModelStateTableRows TableRows => new MemberTableRows(modelStates.TableRows);
+        public Inventor.ModelStateTableColumns TableColumns => new MemberTableColumns(modelStates.columns);
+    }
+
+    /// <summary>Reads a part's definition as a sheet metal one when its JSON says "SheetMetal": true.</summary>
+    [JsonConverter(typeof(PartComponentDefinitionConverter))]
+    public partial class PartComponentDefinition
+    {
+    }
+
+    internal sealed class PartComponentDefinitionConverter : JsonConverter
+    {
+        public override bool CanWrite => false;
+        public override bool CanConvert(Type objectType) => typeof(PartComponentDefinition).IsAssignableFrom(objectType);
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            var json = JObject.Load(reader);
+            var sheetMetal = (bool?)json["SheetMetal"] == true;
+            var definition = existingValue is PartComponentDefinition existing && existing is SheetMetalComponentDefinition == sheetMetal
+                ? existing : sheetMetal ? new SheetMetalComponentDefinition() : new PartComponentDefinition();
+            using (var definitionReader = json.CreateReader())
+                serializer.Populate(definitionReader, definition);
+            return definition;
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
+    }
+
+    public partial class SheetMetalComponentDefinition : PartComponentDefinition, Inventor.SheetMetalComponentDefinition
+    {
+        private FlatPattern flatPattern;
+
+        [JsonProperty]
+        private bool SheetMetal => true;
+
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool HasFlatPattern { get; set; }
+
+        public Inventor.FlatPattern FlatPattern => HasFlatPattern ? flatPattern ?? (flatPattern = new FlatPattern(this)) : null;
+    }
+
+    public partial class FlatPattern : Inventor.FlatPattern
+    {
+        private readonly SheetMetalComponentDefinition definition;
+
+        public FlatPattern(SheetMetalComponentDefinition definition) => this.definition = definition;
+
+        public void Edit() => definition.Owner.ActivatedObject = this;
+
+        public void ExitEdit()
+        {
+            if (definition.Owner.ActivatedObject == this)
+                definition.Owner.ActivatedObject = null;
+        }
+    }
+}
