@@ -22,7 +22,7 @@ namespace InvMcp.Tests;
 /// rest on.
 /// </summary>
 [Collection("InventorContext")]
-public sealed class ToolTests : IDisposable
+public sealed partial class ToolTests : IDisposable
 {
     private readonly Application app = new Application();
     private readonly InvMcpServer server = new InvMcpServer(Consts.InventorToolsCollection);

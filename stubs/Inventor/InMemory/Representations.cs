@@ -204,9 +204,11 @@ namespace Inventor.InMemory
         internal bool IsFactory => States.Count > 1;
         internal IEnumerable<ModelState> TableRows => States.Where(state => !state.Substitute);
 
+        /// <summary>The state at that 1-based place or of that name in any case; a missing one fails.</summary>
         public Inventor.ModelState this[object Index] =>
             Index is int place ? States[place - 1]
-            : States.FirstOrDefault(state => state.Name == (string)Index) ?? throw new ArgumentException($"No model state is named '{Index}'.");
+            : States.FirstOrDefault(state => string.Equals(state.Name, (string)Index, StringComparison.OrdinalIgnoreCase))
+                ?? throw new ArgumentException($"No model state is named '{Index}'.");
 
         public Inventor.ModelState ActiveModelState => States.FirstOrDefault(state => state.Active) ?? States[0];
 
@@ -217,7 +219,7 @@ namespace Inventor.InMemory
             if (active.Substitute)
                 throw new InvalidOperationException("A model state is not added while a substitute is active.");
             Name = Name ?? $"Model State{States.Count}";
-            if (States.Any(state => state.Name == Name))
+            if (States.Any(state => string.Equals(state.Name, Name, StringComparison.OrdinalIgnoreCase)))
                 throw new ArgumentException($"A model state is named '{Name}' already.");
             var added = new ModelState { Name = Name, Owner = this };
             foreach (var cell in active.cells)
