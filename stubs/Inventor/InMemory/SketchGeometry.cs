@@ -82,8 +82,9 @@ namespace Inventor.InMemory
 
     public partial class PlanarSketch
     {
+        /// <summary>The name of the work plane that the sketch is on.</summary>
         [JsonProperty(Order = 1)]
-        internal string Plane { get; set; }
+        public string Plane { get; internal set; }
 
         [JsonProperty("Points", Order = 2)]
         internal readonly List<SketchPoint> points = new List<SketchPoint>();
