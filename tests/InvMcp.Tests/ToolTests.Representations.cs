@@ -174,6 +174,8 @@ public sealed partial class ToolTests
         Edit(RepresentationOperation.Delete, RepresentationType.PositionalRepresentation, "Open");
         var member = Edit(RepresentationOperation.Create, RepresentationType.iAssemblyMember, "Deluxe");
         var defaultMember = Edit(RepresentationOperation.Delete, RepresentationType.iAssemblyMember, "basic");
+        var kept = Edit(RepresentationOperation.Edit, RepresentationType.ModelState, "Lite", new { breakBomReference = false });
+        var parent = ((Inventor.AssemblyDocument)app.ActiveDocument).ComponentDefinition.ModelStates["Lite"].DelegateModelState?.Name;
         var broken = Edit(RepresentationOperation.Edit, RepresentationType.ModelState, "Lite", new { breakBomReference = true });
         var self = Edit(RepresentationOperation.Edit, RepresentationType.ModelState, "Lite", new { setBomReferenceToModelState = "lite" });
         var assembly = Call("get_representations", new { })["data"]!;
@@ -185,6 +187,7 @@ public sealed partial class ToolTests
         Assert.Equal("Cannot delete the active iAssembly member 'basic'. Activate a different member first.", defaultMember.Message);
         Assert.Equal(new[] { ("Basic", true, true), ("Deluxe", false, false) }, Rows(members));
         Assert.Equal("Knob", (string)members["rows"]![1]!["columnValues"]!["Handle"]!);
+        Assert.Equal(("Unsupported edit operation", "[Primary]"), (kept.Message, parent));
         Assert.Equal("Broke BOM reference for Model State 'Lite'.", broken.Message);
         Assert.Equal("A model state cannot reference its own BOM.", self.Message);
         Assert.Null(assembly["modelStates"]![1]!["bomReferenceParentName"]);

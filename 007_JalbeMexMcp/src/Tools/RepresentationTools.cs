@@ -1020,7 +1020,7 @@ internal sealed class RepresentationTools
         // Edit keys are checked in a fixed order: breakBomReference, then
         // setBomReferenceToModelState, then generateOnSave, then editScope. Only the first key
         // present is acted on, and any others are ignored.
-        if (operationParameters.ContainsKey("breakBomReference"))
+        if (operationParameters.TryGetValue("breakBomReference", out var breakBomObj) && bool.TryParse(breakBomObj?.ToString(), out var breakBom) && breakBom)
         {
             if (representationType != RepresentationType.ModelState)
             {
