@@ -83,7 +83,7 @@ namespace Inventor.InMemory
     public partial class PlanarSketch
     {
         /// <summary>The name of the work plane that the sketch is on.</summary>
-        [JsonProperty(Order = 1)]
+        [JsonProperty(Order = 1, NullValueHandling = NullValueHandling.Ignore)]
         public string Plane { get; internal set; }
 
         [JsonProperty("Points", Order = 2)]
