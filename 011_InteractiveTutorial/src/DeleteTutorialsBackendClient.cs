@@ -105,7 +105,8 @@ namespace InteractiveTutorial
                 if (tutorialIdMetaData.Id != String.Empty)
                 {
                     string url = GetBaseUrl() + "/Delete/" + tutorialIdMetaData.Id;
-                    Request(url, WebRequestMethods.Http.Get);
+                    // The answer has no body; closing it frees its connection.
+                    Request(url, WebRequestMethods.Http.Get)?.Close();
                 }
             }
             catch (WebException)

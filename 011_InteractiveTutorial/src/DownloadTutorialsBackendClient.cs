@@ -32,8 +32,13 @@ namespace InteractiveTutorial
             }
 
             string url = GetBaseUrl() + "/DownloadPackage/" + id;
+            HttpWebResponse response = Request(url, WebRequestMethods.Http.Get);
+            if (response == null)
+            {
+                return false;
+            }
 
-            using (Stream stream = Request(url, WebRequestMethods.Http.Get).GetResponseStream())
+            using (Stream stream = response.GetResponseStream())
             {
                 byte[] buffer = new byte[1024];
                 FileStream fos = File.Create(zipFilePath);

@@ -78,9 +78,12 @@ namespace InteractiveTutorial
                 string url = GetTutorialsUrl(fetchData);
                 HttpWebResponse httpWebResponse = Request(url, WebRequestMethods.Http.Get);
 
-                using (StreamReader sr = new StreamReader(httpWebResponse.GetResponseStream()))
+                if (httpWebResponse != null)
                 {
-                    return sr.ReadToEnd();
+                    using (StreamReader sr = new StreamReader(httpWebResponse.GetResponseStream()))
+                    {
+                        return sr.ReadToEnd();
+                    }
                 }
             }    
             catch(WebException)

@@ -11,7 +11,12 @@ namespace InteractiveTutorial
             // Only the 50 most recent pending items are read, so a tutorial beyond that is not
             // found by VerifyPending.
             string url = GetBaseUrl() + "/Pending/List/50/0/Most Recent";
-            using (StreamReader sr = new StreamReader(Request(url, WebRequestMethods.Http.Get).GetResponseStream()))
+            HttpWebResponse response = Request(url, WebRequestMethods.Http.Get);
+            if (response == null)
+            {
+                return null;
+            }
+            using (StreamReader sr = new StreamReader(response.GetResponseStream()))
             {
                 return Json.Deserialize<PendingTutorialsResponse>(sr.ReadToEnd());
             }

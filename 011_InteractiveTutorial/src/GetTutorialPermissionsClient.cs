@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using InteractiveTutorial.DataContracts;
 
@@ -14,7 +15,9 @@ namespace InteractiveTutorial
         internal string[] GetSharedWith(string id)
         {
             string[] sharedWith = GetSharedWithList(id);
-            Tutorial tutorial = InteractiveTutorialServer.Instance.DocStore.GetTutorial(id);
+            // The id is the service's (the local tutorial's CloudId), as in the URL.
+            Tutorial tutorial = String.IsNullOrEmpty(id) ? null : InteractiveTutorialServer.Instance.DocStore
+                .GetTutorials(InteractiveTutorialServer.Instance.TEEventsHandler.TutorialsApiHelper.GetProduct()).FirstOrDefault(t => t.CloudId == id);
             if (tutorial != null)
             {
                 tutorial.SharedWith = sharedWith;

@@ -24,8 +24,18 @@ namespace InteractiveTutorial
         {
             var domain = GetDomainPrefix();
             var endpoint = "screencast.autodesk.com";
-            baseUrl = "https://" + domain + endpoint + "/SecureApi/v2/GT";
+            baseUrl = ServiceAddress("https://" + domain + endpoint) + "/SecureApi/v2/GT";
             origin = "https://" + domain + "ClientGT.autodesk.com";
+        }
+
+        /// <summary>
+        /// The setting _GUIDEDTUTORIALS_SERVICE, when set, is the address of a server that answers
+        /// the service's and the upload's routes in place of their hosts (such as
+        /// http://127.0.0.1:8791, a local stand-in); unset, the host's own address is used.
+        /// </summary>
+        internal static string ServiceAddress(string hostAddress)
+        {
+            return Environment.GetEnvironmentVariable("_GUIDEDTUTORIALS_SERVICE") ?? hostAddress;
         }
 
         internal HttpWebRequest CreateWebRequest(string url, string method)

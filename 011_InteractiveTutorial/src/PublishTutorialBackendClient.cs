@@ -102,16 +102,18 @@ namespace InteractiveTutorial
 
         private bool GetUploadUrlAndId()
         {
-            string pProductionUrl = "api.tutorials-upload.example/GTUpload/v2";
+            string pProductionUrl = "api.tutorials-upload.example";
             // The domain prefix selects the backend environment in front of the fixed upload host.
             string domainPrefix = GetDomainPrefix();
-            string url = "https://" + domainPrefix + pProductionUrl;
+            string url = ServiceAddress("https://" + domainPrefix + pProductionUrl) + "/GTUpload/v2";
 
             HttpWebResponse response = Request(url, WebRequestMethods.Http.Get);
             if(response != null)
             {
                 m_uploadUrl = response.GetResponseHeader("X-Upload-Url");
                 m_uploadId = response.GetResponseHeader("X-Upload-Id");
+                // Only the headers are read; closing the answer frees its connection.
+                response.Close();
             }
 
             if (m_uploadUrl == null || m_uploadId == null)
@@ -135,6 +137,9 @@ namespace InteractiveTutorial
             string getGTIdUrl = m_uploadUrl.Substring(0, m_uploadUrl.IndexOf("/UploadGT")) + "/GetGTId/v2/" + m_uploadId;
             WebRequest request = WebRequest.Create(getGTIdUrl);
             request.Method = WebRequestMethods.Http.Post;
+            // The POST has no body: its length is sent as 0, which Mono leaves out and a server
+            // then refuses (411).
+            request.ContentLength = 0;
 
             request.Headers.Add("X-Upload-Authorization: " + InteractiveTutorialServer.Instance.AutodeskUser.AuthToken);
             request.Headers.Add("X-Upload-Title: " + Uri.EscapeDataString(m_tutorial.Name));
@@ -146,6 +151,7 @@ namespace InteractiveTutorial
             if (response != null)
             {
                 m_tutorial.CloudId = response.GetResponseHeader("X-Upload-GT-Id");
+                response.Close();
                 TutorialWriter.SaveTutorial(m_tutorial);
             }
 
@@ -194,9 +200,9 @@ namespace InteractiveTutorial
             FileInfo f = new FileInfo(m_zipFullPathFile);
             int chunk = 512 * 1024;
             long size = f.Length;
-            // Always adds one: a 1 MiB file gives 3 chunks although only 2 are sent. Upload must
-            // use the same 512 KiB chunk size.
-            long number = size / chunk + 1;
+            // As many chunks as UploadTutorialChunks sends: a 1 MiB file gives 2, 600 KiB gives 2.
+            // Upload must use the same 512 KiB chunk size.
+            long number = (size + chunk - 1) / chunk;
 
             WebRequest request = CreateWebRequest(m_uploadUrl, WebRequestMethods.Http.Post);
             request.Headers.Add("X-Upload-Authorization: " + InteractiveTutorialServer.Instance.AutodeskUser.AuthToken);
@@ -221,6 +227,7 @@ namespace InteractiveTutorial
                 {
                     m_uploadToken = response.GetResponseHeader("X-Upload-Token");
                 }
+                response.Close();
             }
 
             return m_uploadToken != null;
@@ -320,6 +327,7 @@ namespace InteractiveTutorial
                     range = response.GetResponseHeader("Range");
                 }
             }
+            response?.Close();
             return range;
         }
                 

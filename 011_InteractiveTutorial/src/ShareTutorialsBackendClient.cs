@@ -28,7 +28,8 @@ namespace InteractiveTutorial
                     if (!String.IsNullOrEmpty(shareTutorialMetaData.id))
                     {
                         string url = GetBaseUrl() + "/Delete/" + shareTutorialMetaData.id;
-                        Request(url, WebRequestMethods.Http.Get);
+                        // This answer and those below have no body; closing each frees its connection.
+                        Request(url, WebRequestMethods.Http.Get)?.Close();
                     }
 
                     // Delete Cleanup
@@ -71,14 +72,14 @@ namespace InteractiveTutorial
                     // edit privacy
                     string editUrl = $"{GetBaseUrl()}/Metadata/Edit/{tutorial.CloudId}/{shareTutorialMetaData.privacy}";
 
-                    Request(editUrl, WebRequestMethods.Http.Get);
+                    Request(editUrl, WebRequestMethods.Http.Get)?.Close();
 
                     // Update permissions if private
                     if (shareTutorialMetaData.privacy == "Private")
                     {
                         // Share with create, edit, or clear
                         string shareUrl = shareTutorialMetaData.BuildShareList(GetBaseUrl() + "/Authorize/" + tutorial.CloudId);
-                        Request(shareUrl, WebRequestMethods.Http.Get);
+                        Request(shareUrl, WebRequestMethods.Http.Get)?.Close();
                     }
 
                     if (tutorial != null)
