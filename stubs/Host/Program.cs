@@ -131,6 +131,19 @@ namespace Host
                 Console.Error.WriteLine($"  Command bar {bar.InternalName}:");
                 WriteControls(bar.Controls, "    ");
             }
+            foreach (Inventor.InMemory.Ribbon ribbon in userInterfaceManager.Ribbons)
+            {
+                foreach (Inventor.InMemory.RibbonTab tab in ribbon.RibbonTabs)
+                {
+                    Console.Error.WriteLine($"  Ribbon {ribbon.InternalName}, tab {tab.InternalName} \"{tab.DisplayName}\"");
+                    foreach (Inventor.InMemory.RibbonPanel panel in tab.RibbonPanels)
+                    {
+                        Console.Error.WriteLine($"    Panel {panel.InternalName} \"{panel.DisplayName}\"");
+                        WriteControls(panel.CommandControls, "      ");
+                        WriteControls(panel.SlideoutControls, "      (slide-out) ");
+                    }
+                }
+            }
             foreach (Inventor.InMemory.Environment environment in userInterfaceManager.Environments)
             {
                 var bars = environment.PanelBar.CommandBarList.Cast<CommandBar>().Select(bar => bar.InternalName).ToList();

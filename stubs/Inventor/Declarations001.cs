@@ -59,6 +59,15 @@ namespace Inventor
         kInchLengthUnits,
         kFootLengthUnits,
         kMileLengthUnits,
+        kBooleanUnits,
+        kDegreeAngleUnits,
+        kRadianAngleUnits,
+        kKilogramMassUnits,
+        kGramMassUnits,
+        kPoundMassUnits,
+        kSecondTimeUnits,
+        kMinuteTimeUnits,
+        kHourTimeUnits,
     }
 
     public partial interface ProgressBar
@@ -104,9 +113,16 @@ namespace Inventor
         event ButtonDefinitionSink_OnExecuteEventHandler OnExecute;
     }
 
+    [System.Flags]
     public enum CommandTypesEnum
     {
-        kNonShapeEditCmdType,
+        kNonShapeEditCmdType = 1,
+        kQueryOnlyCmdType = 2,
+        kFilePropertyEditCmdType = 4,
+        kReferencesChangeCmdType = 8,
+        kFileOperationsCmdType = 16,
+        kCmdTypeModelState = 32,
+        kCmdTypeDesignView = 64,
     }
 
     public enum ButtonDisplayEnum
@@ -126,7 +142,7 @@ namespace Inventor
     {
         CommandControl this[string InternalName] { get; }
         CommandControl AddButton(ButtonDefinition ButtonDefinition, bool UseLargeIcon, bool ShowText,
-            string TargetControlInternalName);
+            string TargetControlInternalName, bool InsertBeforeTargetControl = false);
     }
 
     public partial interface CommandControl
@@ -224,7 +240,7 @@ namespace Inventor
     {
         string Name { get; }
         string DisplayName { get; }
-        object Value { get; }
+        object Value { get; set; }
     }
 
     public partial interface ComponentDefinition

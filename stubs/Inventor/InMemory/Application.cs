@@ -11,16 +11,17 @@ namespace Inventor.InMemory
         public Application()
         {
             Documents = new Documents(this);
+            DesignProjectManager = new DesignProjectManager((Documents)Documents);
             UserInterfaceManager = new UserInterfaceManager((ControlDefinitions)CommandManager.ControlDefinitions);
+            ((UserInterfaceManager)UserInterfaceManager).Application = this;
         }
 
         public ObjectTypeEnum Type => default;
         public Inventor.SoftwareVersion SoftwareVersion { get; } = new SoftwareVersion();
-        public ApplicationEvents ApplicationEvents => null;
+        public Inventor.ApplicationEvents ApplicationEvents { get; } = new ApplicationEvents();
         public Inventor.ApplicationAddIns ApplicationAddIns { get; } = new ApplicationAddIns();
         public Inventor.TransientObjects TransientObjects { get; } = new TransientObjects();
         public Inventor.GeneralOptions GeneralOptions { get; } = new GeneralOptions();
-        public DesignProjectManager DesignProjectManager => null;
         public Inventor.ColorScheme ActiveColorScheme { get; } = new ColorScheme();
         public Inventor.Documents Documents { get; }
         public _Document ActiveDocument => ((Documents)Documents).Active;
