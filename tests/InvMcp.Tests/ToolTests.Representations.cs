@@ -22,11 +22,11 @@ public sealed partial class ToolTests
 {
     private const string Bar = """
         { "ComponentDefinition": { "SheetMetal": true, "HasFlatPattern": true,
-            "ModelStates": { "MemberEditScope": "kEditMultipleMembers", "Columns": [ "Length", "Hole" ],
-              "States": [ { "Name": "[Primary]", "Cells": { "Length": "20 mm", "Hole": "Compute" } },
-                          { "Name": "Short", "Active": true, "Cells": { "Length": "10 mm", "Hole": "Suppress" } },
-                          { "Name": "Long", "InEdit": true, "Cells": { "Length": "40 mm", "Hole": "Compute" } },
-                          { "Name": "Envelope", "Substitute": true } ] } },
+            "ModelStateTable": { "MemberEditScope": "kEditMultipleMembers", "Columns": [ "Length", "Hole" ] },
+            "ModelStates": [ { "Name": "[Primary]", "Cells": { "Length": "20 mm", "Hole": "Compute" } },
+                             { "Name": "Short", "Active": true, "Cells": { "Length": "10 mm", "Hole": "Suppress" } },
+                             { "Name": "Long", "InEdit": true, "Cells": { "Length": "40 mm", "Hole": "Compute" } },
+                             { "Name": "Envelope", "ModelStateType": "kSubstituteModelStateType" } ] },
           "DesignViewRepresentations": [ { "Name": "Master" }, { "Name": "Front", "Active": true } ] }
         """;
 
@@ -39,7 +39,7 @@ public sealed partial class ToolTests
     private const string Drawer = """
         { "PositionalRepresentations": [ { "Name": "Master" }, { "Name": "Open", "Active": true } ],
           "ComponentDefinition": { "iAssemblyFactory": { "Columns": [ "Handle" ], "Rows": [ { "MemberName": "Basic", "Cells": { "Handle": "Knob" } } ] },
-            "ModelStates": { "States": [ { "Name": "[Primary]" }, { "Name": "Lite", "BomReference": "[Primary]" } ] } } }
+            "ModelStates": [ { "Name": "[Primary]" }, { "Name": "Lite", "BomReference": "[Primary]" } ] } }
         """;
 
     private static object? Invoke(string method, params object?[] arguments) =>

@@ -13,11 +13,12 @@ namespace Inventor.InMemory
             Documents = new Documents(this);
             DesignProjectManager = new DesignProjectManager((Documents)Documents);
             UserInterfaceManager = new UserInterfaceManager((ControlDefinitions)CommandManager.ControlDefinitions);
+            ((UserInterfaceManager)UserInterfaceManager).Application = this;
         }
 
         public ObjectTypeEnum Type => default;
         public Inventor.SoftwareVersion SoftwareVersion { get; } = new SoftwareVersion();
-        public ApplicationEvents ApplicationEvents => null;
+        public Inventor.ApplicationEvents ApplicationEvents { get; } = new ApplicationEvents();
         public Inventor.ApplicationAddIns ApplicationAddIns { get; } = new ApplicationAddIns();
         public Inventor.TransientObjects TransientObjects { get; } = new TransientObjects();
         public Inventor.GeneralOptions GeneralOptions { get; } = new GeneralOptions();

@@ -3,9 +3,9 @@
 // part 007 asks of every document: its views (a document opened visibly has one, and is then one of
 // the visible documents), each with a camera that saves a picture of the view (the in-memory
 // documents have no geometry: the picture shows the background), the selection, the model browser
-// (it keeps no tree of nodes), the materials and appearances that a part or an assembly holds, and
-// the document's state as a transaction keeps it (its JSON). Materials and appearances are JSON
-// sections of the document file, e.g.
+// (it keeps no nodes of objects; its folders: Definitions.006.cs), the materials and appearances
+// that a part or an assembly holds, and the document's state as a transaction keeps it (its JSON).
+// Materials and appearances are JSON sections of the document file, e.g.
 //   "MaterialAssets": [ { "DisplayName": "Steel", "CategoryName": "Metal" } ],
 //   "AppearanceAssets": [ { "DisplayName": "Red", "CategoryName": "Paint", "Description": "Glossy" } ]
 using System;
@@ -85,15 +85,12 @@ namespace Inventor.InMemory
 
     public partial class Document
     {
-        /// <summary>The representations of a part's or an assembly's definition (see Document.Export001.cs and Representations.cs).</summary>
-        internal RepresentationsManager DesignViews
-        {
-            get
-            {
-                designViewRepresentations.ForEach(representation => representation.Owner = designViewRepresentations);
-                return new RepresentationsManager(new DesignViewRepresentations(designViewRepresentations)) { Document = this };
-            }
-        }
+        /// <summary>
+        /// The representations of a part's or an assembly's definition: the design views (see
+        /// Document.Export001.cs) and the positional representations (see Representations.cs).
+        /// </summary>
+        internal RepresentationsManager DesignViews =>
+            new RepresentationsManager(new DesignViewRepresentations(designViewRepresentations)) { Positional = positionalRepresentations };
     }
 
     public partial class Views : Inventor.Views
@@ -204,9 +201,10 @@ namespace Inventor.InMemory
     {
         private readonly BrowserPane model = new BrowserPane();
 
-        /// <summary>The model browser, the one pane of the in-memory documents.</summary>
+        /// <summary>The model browser, the one pane of the in-memory documents, by its name or its internal names.</summary>
         public Inventor.BrowserPane this[object Index] =>
-            (string)Index == "Model" ? model : throw new ArgumentException($"The document has no browser pane '{Index}'.");
+            new[] { "Model", "PmDefault", "AmBrowserArrangement" }.Contains((string)Index)
+                ? model : throw new ArgumentException($"The document has no browser pane '{Index}'.");
     }
 
     public partial class BrowserPane : Inventor.BrowserPane
@@ -215,8 +213,8 @@ namespace Inventor.InMemory
         {
         }
 
-        public BrowserNode GetBrowserNodeFromObject(object Object) =>
-            throw new NotSupportedException("The in-memory model browser keeps no nodes.");
+        public Inventor.BrowserNode GetBrowserNodeFromObject(object Object) =>
+            throw new NotSupportedException("The in-memory model browser keeps no nodes of objects.");
     }
 
     /// <summary>The units of a document's values; the JSON section "UnitsOfMeasure" holds each of them.</summary>

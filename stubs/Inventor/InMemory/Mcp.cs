@@ -27,6 +27,7 @@ namespace Inventor.InMemory
 
         internal void Remove(Document document)
         {
+            ((ApplicationEvents)Application.ApplicationEvents).RaiseOnCloseDocument(document);
             documents.Remove(document);
             if (Active == document)
                 Active = documents.LastOrDefault();
@@ -93,12 +94,19 @@ namespace Inventor.InMemory
 
     public partial class UserInterfaceManager
     {
-        public Environment ActiveEnvironment { get; private set; }
+        public Inventor.Environment ActiveEnvironment { get; private set; }
 
-        /// <summary>Makes the environment the active one and tells the add-ins, as the host does.</summary>
+        /// <summary>
+        /// Makes the environment the active one and tells the add-ins, as the host does: the one
+        /// active before ends first.
+        /// </summary>
         public void ActivateEnvironment(string internalName)
         {
-            ActiveEnvironment = ((Environments)Environments).Cast<Environment>().Single(e => e.InternalName == internalName);
+            var environment = ((Environments)Environments).Cast<Environment>().Single(e => e.InternalName == internalName);
+            environment.Application = Application;
+            if (ActiveEnvironment != null)
+                userInterfaceEvents.RaiseOnEnvironmentChange(ActiveEnvironment, EnvironmentStateEnum.kTerminateEnvironmentState);
+            ActiveEnvironment = environment;
             userInterfaceEvents.RaiseOnEnvironmentChange(ActiveEnvironment, EnvironmentStateEnum.kActivateEnvironmentState);
         }
     }

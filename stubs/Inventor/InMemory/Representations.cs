@@ -1,22 +1,23 @@
 // Stand-in for the CAD host: the representations of a part or an assembly, kept in the document
-// file's JSON. The model states hang off the ComponentDefinition; the first one is the primary
-// one, "[Primary]" when the file names none; their table has the columns named and each state's
-// cells (substitutes are not in it), e.g.
-//   "ComponentDefinition": { "ModelStates": { "MemberEditScope": "kEditActiveMember", "Columns": [ "Length" ],
-//       "States": [ { "Name": "[Primary]", "Cells": { "Length": "20 mm" } },
-//                   { "Name": "Short", "Active": true, "Cells": { "Length": "10 mm" } },
-//                   { "Name": "Envelope", "Substitute": true } ] } }
-// (also "InEdit": true, "BomReference": "[Primary]", "GenerateOnSave"). The positional
-// representations of an assembly stand beside the design views at the document's top level:
-//   "PositionalRepresentations": [ { "Name": "Master" }, { "Name": "Open", "Active": true } ]
-// The active representation is the one marked "Active", else the first. A sheet metal part says
-// so on its definition, with its flat pattern if it has one: { "SheetMetal": true,
+// file's JSON (with part 006's format, see Definitions.006.cs and Documents.006.cs). The model
+// states are listed on the ComponentDefinition, "[Primary]" when the file lists none; the first is
+// the primary one unless the file gives a "ModelStateType". Their table has the columns that
+// "ModelStateTable" names, each state's "Cells", and no substitutes; e.g.
+//   "ComponentDefinition": {
+//       "ModelStates": [ { "Name": "[Primary]", "Cells": { "Length": "20 mm" } },
+//                        { "Name": "Short", "Active": true, "Cells": { "Length": "10 mm" } },
+//                        { "Name": "Envelope", "ModelStateType": "kSubstituteModelStateType" } ],
+//       "ModelStateTable": { "Columns": [ "Length" ], "MemberEditScope": "kEditActiveMember" } }
+// (a state may also say "InEdit": true, "BomReference": "[Primary]", "GenerateOnSave"). The
+// positional representations of an assembly stand beside the design views at the document's top
+// level: "PositionalRepresentations": [ { "Name": "[Primary]" }, { "Name": "Open", "Active": true } ].
+// The active representation of each kind is the one marked "Active", else the first. A sheet
+// metal part says so on its definition, with its flat pattern if it has one: { "SheetMetal": true,
 // "HasFlatPattern": true }; editing the flat pattern makes it the document's activated object.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -30,10 +31,10 @@ namespace Inventor.InMemory
 
     internal static class Representation
     {
-        internal static T Active<T>(List<T> representations) where T : class, IRepresentation =>
+        internal static T Active<T>(IEnumerable<T> representations) where T : class, IRepresentation =>
             representations.FirstOrDefault(r => r.Active) ?? representations.FirstOrDefault();
 
-        internal static void Activate<T>(List<T> representations, T representation) where T : IRepresentation
+        internal static void Activate<T>(IEnumerable<T> representations, T representation) where T : IRepresentation
         {
             foreach (var other in representations)
                 other.Active = ReferenceEquals(other, representation);
@@ -53,23 +54,24 @@ namespace Inventor.InMemory
 
     public partial class Document
     {
-        [JsonProperty(nameof(PositionalRepresentations))]
-        private readonly List<PositionalRepresentation> positionalRepresentations = new List<PositionalRepresentation>();
-
-        internal List<PositionalRepresentation> PositionalRepresentations => positionalRepresentations;
-        internal List<DesignViewRepresentation> DesignViewList => designViewRepresentations;
-
         /// <summary>What the user works on: a sheet metal part's flat pattern while it is edited.</summary>
         public object ActivatedObject { get; internal set; }
     }
 
     public partial class RepresentationsManager
     {
-        internal Document Document { get; set; }
+        internal List<PositionalRepresentation> Positional { get; set; } = new List<PositionalRepresentation>();
 
-        public Inventor.PositionalRepresentation ActivePositionalRepresentation => Representation.Active(Document.PositionalRepresentations);
-        public Inventor.PositionalRepresentations PositionalRepresentations => new PositionalRepresentations(Document.PositionalRepresentations);
-        public Inventor.DesignViewRepresentation ActiveDesignViewRepresentation => Representation.Active(Document.DesignViewList);
+        public Inventor.DesignViewRepresentation ActiveDesignViewRepresentation =>
+            Representation.Active(DesignViewRepresentations.Cast<DesignViewRepresentation>());
+
+        public Inventor.PositionalRepresentation ActivePositionalRepresentation => Representation.Active(Positional);
+        public Inventor.PositionalRepresentations PositionalRepresentations => new PositionalRepresentations(Positional);
+    }
+
+    public partial class DesignViewRepresentations
+    {
+        public int Count => representations.Count;
     }
 
     public partial class DesignViewRepresentation : IRepresentation
@@ -90,15 +92,16 @@ namespace Inventor.InMemory
         public PositionalRepresentations(List<PositionalRepresentation> representations)
         {
             this.representations = representations;
-            foreach (var representation in representations)
-                representation.Owner = representations;
+            representations.ForEach(representation => representation.Owner = representations);
         }
+
+        public int Count => representations.Count;
 
         public Inventor.PositionalRepresentation this[object Index] => Representation.Find(representations, Index);
 
         public Inventor.PositionalRepresentation Add(string Name = null)
         {
-            Name = Name ?? $"Position{representations.Count + 1}";
+            Name = Name ?? $"Position{representations.Count}";
             Representation.CheckFree(representations, Name);
             var representation = new PositionalRepresentation { Name = Name, Owner = representations };
             representations.Add(representation);
@@ -117,6 +120,8 @@ namespace Inventor.InMemory
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public bool Active { get; set; }
 
+        public bool Primary => Name == "[Primary]";
+
         internal List<PositionalRepresentation> Owner { get; set; }
 
         public void Activate() => Representation.Activate(Owner, this);
@@ -125,8 +130,8 @@ namespace Inventor.InMemory
 
     public partial class PartComponentDefinition
     {
-        [JsonProperty(nameof(ModelStates))]
-        private readonly ModelStates modelStates = new ModelStates();
+        [JsonProperty(nameof(ModelStateTable))]
+        private readonly ModelStateTable modelStateTable = new ModelStateTable();
 
         [JsonProperty(nameof(iPartFactory), NullValueHandling = NullValueHandling.Ignore)]
         private iPartFactory factory;
@@ -139,14 +144,14 @@ namespace Inventor.InMemory
 
         public bool IsiPartFactory => factory != null;
         public Inventor.iPartFactory iPartFactory => factory;
-        public Inventor.ModelStates ModelStates => modelStates.For(Owner);
-        public bool IsModelStateFactory => modelStates.IsFactory;
+        public Inventor.ModelStates ModelStates => new ModelStates(ModelStateList, modelStateTable, Owner);
+        public bool IsModelStateFactory => ModelStateList.Count > 1;
     }
 
     public partial class AssemblyComponentDefinition
     {
-        [JsonProperty(nameof(ModelStates))]
-        private readonly ModelStates modelStates = new ModelStates();
+        [JsonProperty(nameof(ModelStateTable))]
+        private readonly ModelStateTable modelStateTable = new ModelStateTable();
 
         [JsonProperty(nameof(iAssemblyFactory), NullValueHandling = NullValueHandling.Ignore)]
         private iAssemblyFactory factory;
@@ -159,50 +164,29 @@ namespace Inventor.InMemory
 
         public bool IsiAssemblyFactory => factory != null;
         public Inventor.iAssemblyFactory iAssemblyFactory => factory;
-        public Inventor.ModelStates ModelStates => modelStates.For(Owner);
-        public bool IsModelStateFactory => modelStates.IsFactory;
+        public Inventor.ModelStates ModelStates => new ModelStates(ModelStateList, modelStateTable, Owner);
+        public bool IsModelStateFactory => ModelStateList.Count > 1;
     }
 
-    [JsonObject(MemberSerialization.OptIn)]
+    /// <summary>The model states of a definition, with their table.</summary>
     public partial class ModelStates : Inventor.ModelStates
     {
-        [JsonProperty]
-        public MemberEditScopeEnum MemberEditScope { get; set; }
+        private readonly Document owner;
 
-        [JsonProperty("Columns")]
-        internal readonly List<string> columns = new List<string>();
-
-        [JsonProperty(nameof(States))]
-        private readonly List<ModelState> states = new List<ModelState>();
-
-        private Document owner;
-
-        [OnDeserialized]
-        private void OnDeserialized(StreamingContext context)
+        public ModelStates(List<ModelState> states, ModelStateTable table, Document owner)
         {
-            foreach (var state in states)
-                state.Owner = this;
+            States = states;
+            Table = table;
+            this.owner = owner;
+            states.ForEach(state => state.Owner = this);
+            table.ModelStates = this;
         }
 
-        /// <summary>The states of the document, the primary one first.</summary>
-        internal List<ModelState> States
-        {
-            get
-            {
-                if (states.Count == 0)
-                    states.Add(new ModelState { Name = "[Primary]", Owner = this });
-                return states;
-            }
-        }
+        internal List<ModelState> States { get; }
+        internal ModelStateTable Table { get; }
+        internal IEnumerable<ModelState> TableRows => States.Where(state => state.ModelStateType != ModelStateTypeEnum.kSubstituteModelStateType);
 
-        internal ModelStates For(Document document)
-        {
-            owner = document;
-            return this;
-        }
-
-        internal bool IsFactory => States.Count > 1;
-        internal IEnumerable<ModelState> TableRows => States.Where(state => !state.Substitute);
+        public int Count => States.Count;
 
         /// <summary>The state at that 1-based place or of that name in any case; a missing one fails.</summary>
         public Inventor.ModelState this[object Index] =>
@@ -210,19 +194,19 @@ namespace Inventor.InMemory
             : States.FirstOrDefault(state => string.Equals(state.Name, (string)Index, StringComparison.OrdinalIgnoreCase))
                 ?? throw new ArgumentException($"No model state is named '{Index}'.");
 
-        public Inventor.ModelState ActiveModelState => States.FirstOrDefault(state => state.Active) ?? States[0];
+        public Inventor.ModelState ActiveModelState => States.FirstOrDefault(state => state.Active) ?? States.FirstOrDefault();
 
         /// <summary>A new model state with the active one's cells; none is added while a substitute is active.</summary>
         public Inventor.ModelState Add(string Name = null)
         {
             var active = (ModelState)ActiveModelState;
-            if (active.Substitute)
+            if (active?.ModelStateType == ModelStateTypeEnum.kSubstituteModelStateType)
                 throw new InvalidOperationException("A model state is not added while a substitute is active.");
             Name = Name ?? $"Model State{States.Count}";
             if (States.Any(state => string.Equals(state.Name, Name, StringComparison.OrdinalIgnoreCase)))
                 throw new ArgumentException($"A model state is named '{Name}' already.");
-            var added = new ModelState { Name = Name, Owner = this };
-            foreach (var cell in active.cells)
+            var added = new ModelState { Name = Name, ModelStateType = ModelStateTypeEnum.kUserModelStateType, Owner = this };
+            foreach (var cell in active?.cells ?? new Dictionary<string, string>())
                 added.cells[cell.Key] = cell.Value;
             States.Add(added);
             return added;
@@ -238,9 +222,15 @@ namespace Inventor.InMemory
 
         internal void Remove(ModelState state)
         {
-            if (state == States[0])
+            if (state.ModelStateType == ModelStateTypeEnum.kPrimaryModelStateType)
                 throw new InvalidOperationException("The primary model state is not deleted.");
-            states.Remove(state);
+            States.Remove(state);
+        }
+
+        public MemberEditScopeEnum MemberEditScope
+        {
+            get => Table.MemberEditScope;
+            set => Table.MemberEditScope = value;
         }
 
         /// <summary>The states that an edit changes: the active one, all, or the ones chosen (the active one with them).</summary>
@@ -263,7 +253,7 @@ namespace Inventor.InMemory
             }
         }
 
-        public Inventor.ModelStateTable ModelStateTable => new ModelStateTable(this);
+        public Inventor.ModelStateTable ModelStateTable => Table;
 
         public ModelStateMemberGenerationStatusEnum GenerateOnSaveStatus
         {
@@ -283,7 +273,7 @@ namespace Inventor.InMemory
     {
         private string name;
 
-        [JsonProperty]
+        [JsonProperty(Order = -2)]
         public string Name
         {
             get => name;
@@ -297,11 +287,18 @@ namespace Inventor.InMemory
             }
         }
 
-        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
-        internal bool Active { get; set; }
+        [JsonProperty("ModelStateType", NullValueHandling = NullValueHandling.Ignore)]
+        private ModelStateTypeEnum? type;
+
+        /// <summary>The type the file gives; else the first state is the primary one.</summary>
+        public ModelStateTypeEnum ModelStateType
+        {
+            get => type ?? (Owner == null || Owner.States.IndexOf(this) == 0 ? ModelStateTypeEnum.kPrimaryModelStateType : ModelStateTypeEnum.kUserModelStateType);
+            set => type = value;
+        }
 
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
-        internal bool Substitute { get; set; }
+        internal bool Active { get; set; }
 
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         internal bool InEdit { get; set; }
@@ -310,17 +307,13 @@ namespace Inventor.InMemory
         [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         internal string BomReference { get; set; }
 
-        [JsonProperty("GenerateOnSave")]
-        public ModelStateMemberGenerationStatusEnum GenerateOnSaveStatus { get; set; } = ModelStateMemberGenerationStatusEnum.kGenerateModelStatesWhenNecessary;
+        [JsonProperty("GenerateOnSave", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public ModelStateMemberGenerationStatusEnum GenerateOnSaveStatus { get; set; }
 
         [JsonProperty("Cells")]
         internal readonly Dictionary<string, string> cells = new Dictionary<string, string>();
 
         internal ModelStates Owner { get; set; }
-
-        public ModelStateTypeEnum ModelStateType =>
-            this == Owner.States[0] ? ModelStateTypeEnum.kPrimaryModelStateType
-            : Substitute ? ModelStateTypeEnum.kSubstituteModelStateType : ModelStateTypeEnum.kUserModelStateType;
 
         public void Activate() => Owner.Activate(this);
         public void Delete() => Owner.Remove(this);
@@ -343,17 +336,23 @@ namespace Inventor.InMemory
 
         public string MemberName => Name;
         public int Index => Owner.TableRows.ToList().IndexOf(this) + 1;
-        public Inventor.ModelStateTableCell this[object Index] => MemberTableCell.Of(cells, Owner.columns, Index);
+        public Inventor.ModelStateTableCell this[object Index] => MemberTableCell.Of(cells, Owner.Table.columns, Index);
     }
 
+    /// <summary>The table of the model states: its columns and the member edit scope, kept in the file.</summary>
+    [JsonObject(MemberSerialization.OptIn)]
     public partial class ModelStateTable : Inventor.ModelStateTable
     {
-        private readonly ModelStates modelStates;
+        [JsonProperty("Columns")]
+        internal readonly List<string> columns = new List<string>();
 
-        public ModelStateTable(ModelStates modelStates) => this.modelStates = modelStates;
+        [JsonProperty]
+        public MemberEditScopeEnum MemberEditScope { get; set; }
 
-        public Inventor.ModelStateTableRows TableRows => new MemberTableRows(modelStates.TableRows);
-        public Inventor.ModelStateTableColumns TableColumns => new MemberTableColumns(modelStates.columns);
+        internal ModelStates ModelStates { get; set; }
+
+        public Inventor.ModelStateTableRows TableRows => new MemberTableRows(ModelStates.TableRows);
+        public Inventor.ModelStateTableColumns TableColumns => new MemberTableColumns(columns);
     }
 
     /// <summary>Reads a part's definition as a sheet metal one when its JSON says "SheetMetal": true.</summary>
