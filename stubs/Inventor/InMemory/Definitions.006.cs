@@ -1,11 +1,10 @@
 // Stand-in for the CAD host: what part 006 (MFGInterop) asks of the component definitions of a
 // part and an assembly (their attribute sets and model states, read from and saved to the
-// document's "ComponentDefinition" section; the first model state is the active one), e.g.
+// document's "ComponentDefinition" section; the model states: see Representations.cs), e.g.
 //   { "ComponentDefinition": { "ModelStates": [ { "Name": "Substitute1", "ModelStateType": "kSubstituteModelStateType" } ],
 //                              "AttributeSets": { "Sets": [ { "Name": "Folder1", "Attributes": [ ... ] } ] } } }
-// of the occurrences, of the representations (the first of each kind is the active one), and the
-// model browser's folders (in memory only). Imported components and derived parts are not
-// modelled.
+// of the occurrences, and the model browser's folders (in memory only). Imported components and
+// derived parts are not modelled.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,7 +23,6 @@ namespace Inventor.InMemory
         internal List<ModelState> ModelStateList { get; private set; } = new List<ModelState> { new ModelState { Name = "[Primary]" } };
 
         public Inventor.AttributeSets AttributeSets => attributeSets;
-        public Inventor.ModelStates ModelStates => new ModelStates(ModelStateList);
         public ReferenceComponents ReferenceComponents => throw new NotImplementedException();
     }
 
@@ -38,7 +36,6 @@ namespace Inventor.InMemory
 
         internal IEnumerable<ComponentOccurrence> AllOccurrences => occurrences;
         public Inventor.AttributeSets AttributeSets => attributeSets;
-        public Inventor.ModelStates ModelStates => new ModelStates(ModelStateList);
         public ImportedComponents ImportedComponents => throw new NotImplementedException();
     }
 
@@ -97,134 +94,7 @@ namespace Inventor.InMemory
         public Inventor.ComponentOccurrence this[int Index] => occurrences[Index - 1];
     }
 
-    // ---- model states ----
-
-    [JsonObject(MemberSerialization.OptIn)]
-    public partial class ModelState : Inventor.ModelState
-    {
-        [JsonProperty]
-        public string Name { get; set; }
-
-        [JsonProperty]
-        public ModelStateTypeEnum ModelStateType { get; set; } = ModelStateTypeEnum.kPrimaryModelStateType;
-
-        public ModelStateMemberGenerationStatusEnum GenerateOnSaveStatus { get; set; }
-        public bool ModelStateDelegationAssociative { get; set; }
-        public Inventor.ModelState DelegateModelState { get; set; }
-
-        internal List<ModelState> Owner { get; set; }
-
-        /// <summary>The active model state is the first one.</summary>
-        public void Activate()
-        {
-            Owner.Remove(this);
-            Owner.Insert(0, this);
-        }
-
-        public void Delete() => Owner.Remove(this);
-    }
-
-    /// <summary>The model states of a definition; it has no table of members.</summary>
-    public partial class ModelStates : ObjectsEnumerator, Inventor.ModelStates
-    {
-        private readonly List<ModelState> states;
-
-        public ModelStates(List<ModelState> states) : base(states)
-        {
-            this.states = states;
-            states.ForEach(state => state.Owner = states);
-        }
-
-        public Inventor.ModelState ActiveModelState => states.FirstOrDefault();
-        public Inventor.ModelState this[object Index] => Index is int i ? states[i - 1] : states.First(s => s.Name == (string)Index);
-        public MemberEditScopeEnum MemberEditScope { get; set; }
-        public Inventor.ObjectCollection ModelStatesInEdit { get; set; }
-        public ModelStateTable ModelStateTable => null;
-        public ModelStateMemberGenerationStatusEnum GenerateOnSaveStatus { get; set; }
-
-        public Inventor.ModelState Add(string Name = null)
-        {
-            var state = new ModelState { Name = Name ?? $"Model State{states.Count}", ModelStateType = ModelStateTypeEnum.kPrimaryModelStateType, Owner = states };
-            states.Add(state);
-            return state;
-        }
-    }
-
-    // ---- representations: the document's (see DocumentKinds.cs), the first of each kind active ----
-
-    public partial class RepresentationsManager
-    {
-        internal List<PositionalRepresentation> Positional { get; set; } = new List<PositionalRepresentation>();
-
-        public Inventor.DesignViewRepresentation ActiveDesignViewRepresentation =>
-            DesignViewRepresentations.Cast<Inventor.DesignViewRepresentation>().FirstOrDefault();
-
-        public Inventor.PositionalRepresentation ActivePositionalRepresentation => Positional.FirstOrDefault();
-        public Inventor.PositionalRepresentations PositionalRepresentations => new PositionalRepresentations(Positional);
-    }
-
-    public partial class DesignViewRepresentations
-    {
-        public int Count => representations.Count;
-    }
-
-    public partial class DesignViewRepresentation
-    {
-        internal List<DesignViewRepresentation> Owner { get; set; }
-
-        public void Activate()
-        {
-            Owner.Remove(this);
-            Owner.Insert(0, this);
-        }
-
-        public void Delete() => Owner.Remove(this);
-    }
-
-    public partial class PositionalRepresentations : Inventor.PositionalRepresentations
-    {
-        private readonly List<PositionalRepresentation> representations;
-
-        public PositionalRepresentations(List<PositionalRepresentation> representations)
-        {
-            this.representations = representations;
-            representations.ForEach(representation => representation.Owner = representations);
-        }
-
-        public int Count => representations.Count;
-
-        /// <summary>The representation of that name, or at that 1-based index.</summary>
-        public Inventor.PositionalRepresentation this[object Index] =>
-            Index is int number ? representations[number - 1] : representations.Single(r => r.Name == (string)Index);
-
-        public Inventor.PositionalRepresentation Add(string Name = null)
-        {
-            var representation = new PositionalRepresentation { Name = Name ?? $"Position{representations.Count}", Owner = representations };
-            representations.Add(representation);
-            return representation;
-        }
-
-        public IEnumerator GetEnumerator() => representations.GetEnumerator();
-    }
-
-    [JsonObject(MemberSerialization.OptIn)]
-    public partial class PositionalRepresentation : Inventor.PositionalRepresentation
-    {
-        [JsonProperty]
-        public string Name { get; set; }
-
-        public bool Primary => Name == "[Primary]";
-
-        internal List<PositionalRepresentation> Owner { get; set; }
-
-        public void Activate()
-        {
-            Owner.Remove(this);
-            Owner.Insert(0, this);
-        }
-
-        public void Delete() => Owner.Remove(this);
-    }
+    // ---- model states and representations: see Representations.cs ----
 
     // ---- attributes ----
 
