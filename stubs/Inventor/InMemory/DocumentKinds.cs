@@ -87,7 +87,7 @@ namespace Inventor.InMemory
     {
         /// <summary>
         /// The representations of a part's or an assembly's definition: the design views (see
-        /// Document.Export001.cs) and the positional representations (see Documents.006.cs).
+        /// Document.Export001.cs) and the positional representations (see Representations.cs).
         /// </summary>
         internal RepresentationsManager DesignViews =>
             new RepresentationsManager(new DesignViewRepresentations(designViewRepresentations)) { Positional = positionalRepresentations };
