@@ -3,8 +3,8 @@
 // document's "ComponentDefinition" section; the model states: see Representations.cs), e.g.
 //   { "ComponentDefinition": { "ModelStates": [ { "Name": "Substitute1", "ModelStateType": "kSubstituteModelStateType" } ],
 //                              "AttributeSets": { "Sets": [ { "Name": "Folder1", "Attributes": [ ... ] } ] } } }
-// of the occurrences, and the model browser's folders (in memory only). Imported components and
-// derived parts are not modelled.
+// of the occurrences, and the model browser's folders (in memory only). Derived parts are not
+// modelled; imported components: DataExchange.006.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,7 +36,6 @@ namespace Inventor.InMemory
 
         internal IEnumerable<ComponentOccurrence> AllOccurrences => occurrences;
         public Inventor.AttributeSets AttributeSets => attributeSets;
-        public ImportedComponents ImportedComponents => throw new NotImplementedException();
     }
 
     /// <summary>The definition of a document of no kind holds no attributes.</summary>
@@ -47,16 +46,13 @@ namespace Inventor.InMemory
 
     // ---- occurrences ----
 
-    /// <summary>An occurrence is neither excluded nor disabled, and imports nothing.</summary>
+    /// <summary>An occurrence is neither excluded nor disabled.</summary>
     public partial class ComponentOccurrence
     {
         public bool Excluded => false;
         public bool Enabled => true;
         public DocumentDescriptor ReferencedDocumentDescriptor => null;
         public Inventor.ComponentOccurrencesEnumerator OccurrencePath => new ComponentOccurrencesEnumerator(new[] { this });
-        public bool IsAssociativelyImported => false;
-        public bool HasAssociativeImportedComponent => false;
-        public object ImportedComponent => null;
     }
 
     public partial class ComponentOccurrenceProxy
