@@ -68,12 +68,7 @@ namespace Inventor.InMemory
         public Inventor.ComponentOccurrences Occurrences => new ComponentOccurrences(occurrences);
         public Inventor.Parameters Parameters => parameters;
 
-        // not modelled yet: iAssembly factories (model states: see Definitions.006.cs)
-        public bool IsiAssemblyFactory => false;
-        public bool IsiAssemblyMember => false;
-        public iAssemblyFactory iAssemblyFactory => null;
-        public bool IsModelStateFactory => false;
-        public bool IsModelStateMember => false;
+        // iAssembly factories and model states: see Representations.cs
         public Inventor.RepresentationsManager RepresentationsManager => Owner.DesignViews;
     }
 
