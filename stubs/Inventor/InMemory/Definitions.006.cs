@@ -3,8 +3,8 @@
 // document's "ComponentDefinition" section; the model states: see Representations.cs), e.g.
 //   { "ComponentDefinition": { "ModelStates": [ { "Name": "Substitute1", "ModelStateType": "kSubstituteModelStateType" } ],
 //                              "AttributeSets": { "Sets": [ { "Name": "Folder1", "Attributes": [ ... ] } ] } } }
-// of the occurrences, and the model browser's folders (in memory only). Derived parts are not
-// modelled; imported components: DataExchange.006.cs.
+// of the occurrences, and the model browser's folders (in memory only). Imported components:
+// DataExchange.006.cs; derived parts: DerivedParts.006.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -23,7 +23,6 @@ namespace Inventor.InMemory
         internal List<ModelState> ModelStateList { get; private set; } = new List<ModelState> { new ModelState { Name = "[Primary]" } };
 
         public Inventor.AttributeSets AttributeSets => attributeSets;
-        public ReferenceComponents ReferenceComponents => throw new NotImplementedException();
     }
 
     public partial class AssemblyComponentDefinition
@@ -51,7 +50,7 @@ namespace Inventor.InMemory
     {
         public bool Excluded => false;
         public bool Enabled => true;
-        public DocumentDescriptor ReferencedDocumentDescriptor => null;
+        public Inventor.DocumentDescriptor ReferencedDocumentDescriptor => null;
         public Inventor.ComponentOccurrencesEnumerator OccurrencePath => new ComponentOccurrencesEnumerator(new[] { this });
     }
 
@@ -59,7 +58,7 @@ namespace Inventor.InMemory
     {
         public bool Excluded => native.Excluded;
         public bool Enabled => native.Enabled;
-        public DocumentDescriptor ReferencedDocumentDescriptor => native.ReferencedDocumentDescriptor;
+        public Inventor.DocumentDescriptor ReferencedDocumentDescriptor => native.ReferencedDocumentDescriptor;
 
         /// <summary>The occurrences from the top assembly down to this one.</summary>
         public Inventor.ComponentOccurrencesEnumerator OccurrencePath =>
