@@ -86,7 +86,6 @@ namespace Inventor
     public partial interface HighlightSet
     {
         Color Color { get; set; }
-        void AddItem(object Item);
         void AddMultipleItems(ObjectCollection Items);
         void Clear();
         void Delete();

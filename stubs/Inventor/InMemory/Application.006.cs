@@ -93,8 +93,6 @@ namespace Inventor.InMemory
         public void Add(object Item) => items.Add(Item);
 
         internal void RemoveItem(object item) => items.Remove(item);
-
-        internal void ClearItems() => items.Clear();
     }
 
     public partial class TransactionManager

@@ -53,9 +53,6 @@ namespace Inventor.InMemory
 
         public void RaiseOnApplicationOptionChange(EventTimingEnum timing) =>
             OnApplicationOptionChange?.Invoke(timing, new NameValueMap(), out _);
-
-        public void RaiseOnUndoOpenDocument(_Document document) =>
-            OnUndoOpenDocument?.Invoke(document, EventTimingEnum.kAfter, new NameValueMap(), out _);
     }
 
     public partial class Documents
@@ -232,8 +229,6 @@ namespace Inventor.InMemory
 
         public List<object> Items { get; } = new List<object>();
         public Inventor.Color Color { get; set; }
-
-        public void AddItem(object Item) => Items.Add(Item);
 
         public void AddMultipleItems(Inventor.ObjectCollection Items) => this.Items.AddRange(Items.Cast<object>());
 

@@ -1,7 +1,7 @@
 // Stand-in for the CAD host: the ribbons (the "Part" and "Assembly" ribbons, each with the host's
 // "id_OnlineTab" tab), the dockable windows' events, the command state and the user-interface and
-// user-input events that part 006 (MFGInterop) uses. The stand-in raises the events when a test or
-// the host program acts as the user would.
+// user-input events that part 006 (MFGInterop) uses. The stand-in raises the context menu's event
+// when a test opens the menu as the user would.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,16 +13,11 @@ namespace Inventor.InMemory
     {
         public Application Application { get; internal set; }
         public Inventor.Ribbons Ribbons { get; } = new Ribbons("Part", "Assembly");
-
-        /// <summary>Resets the ribbons, as the user does from the customize dialog.</summary>
-        public void ResetRibbonInterface() => userInterfaceEvents.RaiseOnResetRibbonInterface(new NameValueMap());
     }
 
     public partial class UserInterfaceEvents
     {
         public event UserInterfaceEventsSink_OnResetRibbonInterfaceEventHandler OnResetRibbonInterface;
-
-        public void RaiseOnResetRibbonInterface(Inventor.NameValueMap context) => OnResetRibbonInterface?.Invoke(context);
     }
 
     public partial class Ribbons : Inventor.Ribbons
@@ -149,14 +144,6 @@ namespace Inventor.InMemory
         public bool Pressed { get; set; }
         public string IntroducedInVersion { get; set; }
         public Inventor.ProgressiveToolTip ProgressiveToolTip { get; } = new ProgressiveToolTip();
-
-        /// <summary>Asks the command for its help, as F1 on its control does.</summary>
-        public HandlingCodeEnum Help()
-        {
-            var handlingCode = HandlingCodeEnum.kEventNotHandled;
-            OnHelp?.Invoke(new NameValueMap(), out handlingCode);
-            return handlingCode;
-        }
     }
 
     public partial class ProgressiveToolTip : Inventor.ProgressiveToolTip
@@ -169,20 +156,13 @@ namespace Inventor.InMemory
 
     public partial class CommandManager
     {
-        /// <summary>The select command runs while no other command does.</summary>
-        public const string SelectCommand = "AppSelectNorthwestArrowCmd";
-
-        public string ActiveCommand { get; private set; } = SelectCommand;
+        /// <summary>No command of the host runs in the stand-in, so the select command is the active one.</summary>
+        public string ActiveCommand => "AppSelectNorthwestArrowCmd";
         public Inventor.UserInputEvents UserInputEvents { get; } = new UserInputEvents();
 
-        /// <summary>Starts a command of the host, telling the add-ins.</summary>
-        public void StartCommand(string internalName)
+        public void StopActiveCommand()
         {
-            ActiveCommand = internalName;
-            ((UserInputEvents)UserInputEvents).RaiseOnActivateCommand(internalName);
         }
-
-        public void StopActiveCommand() => ActiveCommand = SelectCommand;
 
         /// <summary>The interaction of the commands that pick occurrences is not modelled by the stand-in.</summary>
         public Inventor.InteractionEvents CreateInteractionEvents() => throw new NotImplementedException();
@@ -196,27 +176,6 @@ namespace Inventor.InMemory
         public event UserInputEventsSink_OnSelectEventHandler OnSelect;
         public event UserInputEventsSink_OnUnSelectEventHandler OnUnSelect;
         public event UserInputEventsSink_OnContextMenuEventHandler OnContextMenu;
-
-        public void RaiseOnActivateCommand(string commandName) => OnActivateCommand?.Invoke(commandName, new NameValueMap());
-
-        /// <summary>The pointer rests on the entity in the graphics window.</summary>
-        public void RaiseOnPreSelect(object entity)
-        {
-            Inventor.ObjectCollection more = null;
-            OnPreSelect?.Invoke(ref entity, out _, ref more, SelectionDeviceEnum.kGraphicsWindowSelection, null, null, null);
-        }
-
-        public void RaiseOnStopPreSelect() => OnStopPreSelect?.Invoke(null, null, null);
-
-        /// <summary>The entities were just selected in the graphics window.</summary>
-        public void RaiseOnSelect(IEnumerable entities)
-        {
-            Inventor.ObjectCollection more = null;
-            OnSelect?.Invoke(new ObjectsEnumerator(entities), ref more, SelectionDeviceEnum.kGraphicsWindowSelection, null, null, null);
-        }
-
-        public void RaiseOnUnSelect(IEnumerable entities) =>
-            OnUnSelect?.Invoke(new ObjectsEnumerator(entities), SelectionDeviceEnum.kGraphicsWindowSelection, null, null, null);
 
         /// <summary>Opens the context menu with the given entries and returns it as the add-ins left it.</summary>
         public CommandBar RaiseOnContextMenu(SelectionDeviceEnum device, params string[] entries)
@@ -248,22 +207,5 @@ namespace Inventor.InMemory
     {
         public event DockableWindowsEventsSink_OnHelpEventHandler OnHelp;
         public event DockableWindowsEventsSink_OnHideEventHandler OnHide;
-
-        /// <summary>The user closes the window; returns whether an add-in cancelled that.</summary>
-        public HandlingCodeEnum RaiseOnHide(Inventor.DockableWindow window)
-        {
-            var handlingCode = HandlingCodeEnum.kEventNotHandled;
-            OnHide?.Invoke(window, EventTimingEnum.kBefore, new NameValueMap(), out handlingCode);
-            if (handlingCode != HandlingCodeEnum.kEventCanceled)
-                window.Visible = false;
-            return handlingCode;
-        }
-
-        public HandlingCodeEnum RaiseOnHelp(Inventor.DockableWindow window)
-        {
-            var handlingCode = HandlingCodeEnum.kEventNotHandled;
-            OnHelp?.Invoke(window, new NameValueMap(), out handlingCode);
-            return handlingCode;
-        }
     }
 }
