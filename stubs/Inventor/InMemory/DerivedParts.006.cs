@@ -9,10 +9,8 @@
 // definition. The assembly is opened, invisibly, when the definition or the component's document
 // is asked for; a missing assembly gives none. A definition read from a component is a copy,
 // which changes the component when it is set back.
-using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 
@@ -61,7 +59,7 @@ namespace Inventor.InMemory
 
         /// <summary>A definition that takes everything from the assembly; none when its file is missing.</summary>
         public Inventor.DerivedAssemblyDefinition CreateDefinition(string FullDocumentName) =>
-            DerivedAssemblyDefinition.FindAssembly(owner, FullDocumentName) == null ? null : new DerivedAssemblyDefinition { File = FullDocumentName, Owner = owner };
+            owner.Documents.FindOrOpen(FullDocumentName) == null ? null : new DerivedAssemblyDefinition { File = FullDocumentName, Owner = owner };
 
         public Inventor.DerivedAssemblyComponent Add(Inventor.DerivedAssemblyDefinition Definition)
         {
@@ -85,12 +83,12 @@ namespace Inventor.InMemory
         internal Document Owner { get; set; }
 
         public Inventor.DocumentDescriptor ReferencedDocumentDescriptor =>
-            new DocumentDescriptor(DerivedAssemblyDefinition.FindAssembly(Owner, definition.File));
+            new DocumentDescriptor(Owner.Documents.FindOrOpen(definition.File));
 
         /// <summary>A copy of the definition; none once the assembly is missing.</summary>
         public Inventor.DerivedAssemblyDefinition Definition
         {
-            get => DerivedAssemblyDefinition.FindAssembly(Owner, definition.File) == null ? null : definition.Copy(Owner);
+            get => Owner.Documents.FindOrOpen(definition.File) == null ? null : definition.Copy(Owner);
             set => definition = ((DerivedAssemblyDefinition)value).Copy(Owner);
         }
     }
@@ -135,12 +133,7 @@ namespace Inventor.InMemory
         }
 
         public Inventor.DerivedAssemblyOccurrences Occurrences =>
-            new DerivedAssemblyOccurrences(this, ((Inventor.AssemblyDocument)FindAssembly(Owner, File)).ComponentDefinition.Occurrences.Cast<Inventor.ComponentOccurrence>(), "");
-
-        /// <summary>The assembly, open or opened invisibly; null when its file is missing.</summary>
-        internal static Document FindAssembly(Document owner, string fullFileName) =>
-            owner.Documents.Cast<Document>().FirstOrDefault(d => string.Equals(d.FullFileName, fullFileName, StringComparison.OrdinalIgnoreCase))
-            ?? (System.IO.File.Exists(fullFileName) ? (Document)owner.Documents.Open(fullFileName, false) : null);
+            new DerivedAssemblyOccurrences(this, ((Inventor.AssemblyDocument)Owner.Documents.FindOrOpen(File)).ComponentDefinition.Occurrences.Cast<Inventor.ComponentOccurrence>(), "");
 
         internal DerivedAssemblyDefinition Copy(Document owner)
         {

@@ -3,9 +3,11 @@
 //   { "ModelStateName": "[Primary]", "UnitsOfMeasure": { "LengthUnits": "kMillimeterLengthUnits" } }
 // Only members marked [JsonProperty] are read and written (enums by name), so a partial file of
 // Document adds its own JSON section with a [JsonProperty] member.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -40,6 +42,11 @@ namespace Inventor.InMemory
             ((ApplicationEvents)Application.ApplicationEvents).RaiseOnOpenDocument(document);
             return document;
         }
+
+        /// <summary>The open document of the file, or the file opened invisibly; null when the file is missing.</summary>
+        internal Document FindOrOpen(string fullFileName) =>
+            documents.FirstOrDefault(document => string.Equals(document.FullFileName, fullFileName, StringComparison.OrdinalIgnoreCase))
+            ?? (File.Exists(fullFileName) ? (Document)Open(fullFileName, false) : null);
 
         public IEnumerator GetEnumerator() => documents.GetEnumerator();
     }

@@ -8,7 +8,6 @@
 // occurrences of a sub-assembly are seen from the assembly above it through proxies, whose parent
 // is the sub-assembly's occurrence. An occurrence's instance properties (its one occurrence
 // property set) exist once they are enabled.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -99,16 +98,8 @@ namespace Inventor.InMemory
         public Inventor.ComponentOccurrence ParentOccurrence => null;
 
         /// <summary>The component's document, opened invisibly if need be; null for a file that is missing.</summary>
-        internal Document ComponentDocument
-        {
-            get
-            {
-                var path = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.FullFileName), File ?? ""));
-                var documents = Assembly.Documents;
-                return documents.Cast<Document>().FirstOrDefault(document => string.Equals(document.FullFileName, path, StringComparison.OrdinalIgnoreCase))
-                    ?? (System.IO.File.Exists(path) ? (Document)documents.Open(path, false) : null);
-            }
-        }
+        internal Document ComponentDocument =>
+            Assembly.Documents.FindOrOpen(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.FullFileName), File ?? "")));
 
         public Inventor.ComponentDefinition Definition
         {
