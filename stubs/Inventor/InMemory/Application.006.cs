@@ -82,12 +82,6 @@ namespace Inventor.InMemory
         public bool EnablePrehighlight { get; set; } = true;
     }
 
-    /// <summary>A collection the add-in fills; it is read as the host's object lists are, 1-based.</summary>
-    public partial class ObjectCollection : Inventor.ObjectsEnumerator
-    {
-        public object this[int Index] => items[Index - 1];
-    }
-
     public partial class ObjectsEnumerator
     {
         public void Add(object Item) => items.Add(Item);

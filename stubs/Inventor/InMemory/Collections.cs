@@ -42,6 +42,11 @@ namespace Inventor.InMemory
 
         public ObjectsEnumerator(IEnumerable items) => this.items = items.Cast<object>().ToList();
 
+        /// <summary>An empty list, for the collections that the stand-in or an add-in fills.</summary>
+        protected ObjectsEnumerator() : this(new object[0])
+        {
+        }
+
         public int Count => items.Count;
         public object this[int Index] => items[Index - 1];
         public IEnumerator GetEnumerator() => items.GetEnumerator();

@@ -299,10 +299,6 @@ namespace Inventor.InMemory
 
     public partial class ClientNodeResources : ObjectsEnumerator, Inventor.ClientNodeResources
     {
-        public ClientNodeResources() : base(new object[0])
-        {
-        }
-
         public Inventor.ClientNodeResource ItemById(string ClientId, int ResourceId) =>
             this.Cast<ClientNodeResource>().FirstOrDefault(r => r.ClientId == ClientId && r.Id == ResourceId)
             ?? throw new ArgumentException($"The client holds no node resource {ResourceId}.");

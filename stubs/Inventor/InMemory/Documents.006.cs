@@ -181,9 +181,6 @@ namespace Inventor.InMemory
 
     public partial class DocumentDescriptorsEnumerator : ObjectsEnumerator, Inventor.DocumentDescriptorsEnumerator
     {
-        public DocumentDescriptorsEnumerator() : base(new object[0])
-        {
-        }
     }
 
     public partial class Views
@@ -206,10 +203,6 @@ namespace Inventor.InMemory
 
     public partial class HighlightSets : ObjectsEnumerator, Inventor.HighlightSets
     {
-        public HighlightSets() : base(new object[0])
-        {
-        }
-
         public Inventor.HighlightSet Add()
         {
             var set = new HighlightSet(this);

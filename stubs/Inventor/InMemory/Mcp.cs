@@ -34,14 +34,11 @@ namespace Inventor.InMemory
         }
     }
 
-    public partial class DocumentsEnumerator : Inventor.DocumentsEnumerator
+    public partial class DocumentsEnumerator : ObjectsEnumerator, Inventor.DocumentsEnumerator
     {
-        private readonly List<Document> documents;
-
-        public DocumentsEnumerator(IEnumerable<Document> documents) => this.documents = documents.ToList();
-
-        public int Count => documents.Count;
-        public IEnumerator GetEnumerator() => documents.GetEnumerator();
+        public DocumentsEnumerator(IEnumerable<Document> documents) : base(documents)
+        {
+        }
     }
 
     public partial class Document
@@ -67,22 +64,16 @@ namespace Inventor.InMemory
         public Inventor.Color CreateColor(byte Red, byte Green, byte Blue, object Opacity = null) =>
             new Color { Red = Red, Green = Green, Blue = Blue, Opacity = Opacity as double? ?? 1 };
 
-        public Inventor.ObjectCollection CreateObjectCollection(object Collection = null)
-        {
-            var collection = new ObjectCollection();
-            foreach (var item in Collection as IEnumerable ?? new object[0])
-                collection.Add(item);
-            return collection;
-        }
+        public Inventor.ObjectCollection CreateObjectCollection(object Collection = null) =>
+            new ObjectCollection(Collection as IEnumerable ?? new object[0]);
     }
 
-    public partial class ObjectCollection : Inventor.ObjectCollection
+    /// <summary>A collection the add-in fills; it is read as the host's object lists are, 1-based.</summary>
+    public partial class ObjectCollection : ObjectsEnumerator, Inventor.ObjectCollection
     {
-        private readonly List<object> items = new List<object>();
-
-        public int Count => items.Count;
-        public void Add(object Entity) => items.Add(Entity);
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
+        public ObjectCollection(IEnumerable items) : base(items)
+        {
+        }
     }
 
     public partial class NameValueMap

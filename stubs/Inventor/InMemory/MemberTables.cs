@@ -109,17 +109,15 @@ namespace Inventor.InMemory
     }
 
     /// <summary>The rows of a member table (members, or model states), 1-based.</summary>
-    public partial class MemberTableRows : Inventor.iPartTableRows, Inventor.iAssemblyTableRows, Inventor.ModelStateTableRows
+    public partial class MemberTableRows : ObjectsEnumerator, Inventor.iPartTableRows, Inventor.iAssemblyTableRows, Inventor.ModelStateTableRows
     {
-        private readonly List<object> rows;
+        public MemberTableRows(IEnumerable rows) : base(rows)
+        {
+        }
 
-        public MemberTableRows(IEnumerable rows) => this.rows = rows.Cast<object>().ToList();
-
-        public int Count => rows.Count;
-        Inventor.iPartTableRow Inventor.iPartTableRows.this[int Index] => (Inventor.iPartTableRow)rows[Index - 1];
-        Inventor.iAssemblyTableRow Inventor.iAssemblyTableRows.this[int Index] => (Inventor.iAssemblyTableRow)rows[Index - 1];
-        Inventor.ModelStateTableRow Inventor.ModelStateTableRows.this[int Index] => (Inventor.ModelStateTableRow)rows[Index - 1];
-        public IEnumerator GetEnumerator() => rows.GetEnumerator();
+        Inventor.iPartTableRow Inventor.iPartTableRows.this[int Index] => (Inventor.iPartTableRow)this[Index];
+        Inventor.iAssemblyTableRow Inventor.iAssemblyTableRows.this[int Index] => (Inventor.iAssemblyTableRow)this[Index];
+        Inventor.ModelStateTableRow Inventor.ModelStateTableRows.this[int Index] => (Inventor.ModelStateTableRow)this[Index];
     }
 
     public partial class MemberTableColumns : Inventor.iPartTableColumns, Inventor.iAssemblyTableColumns, Inventor.ModelStateTableColumns

@@ -238,11 +238,8 @@ namespace Inventor.InMemory
         {
             get
             {
-                var inEdit = new ObjectCollection();
-                foreach (var state in TableRows.Where(state => MemberEditScope == MemberEditScopeEnum.kEditAllMembers
-                    || state == ActiveModelState || MemberEditScope == MemberEditScopeEnum.kEditMultipleMembers && state.InEdit))
-                    inEdit.Add(state);
-                return inEdit;
+                return new ObjectCollection(TableRows.Where(state => MemberEditScope == MemberEditScopeEnum.kEditAllMembers
+                    || state == ActiveModelState || MemberEditScope == MemberEditScopeEnum.kEditMultipleMembers && state.InEdit));
             }
             set
             {

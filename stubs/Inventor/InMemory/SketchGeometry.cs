@@ -362,25 +362,20 @@ namespace Inventor.InMemory
     }
 
     /// <summary>Sketch entities, 1-based.</summary>
-    public partial class SketchEntitiesEnumerator : Inventor.SketchEntitiesEnumerator
+    public partial class SketchEntitiesEnumerator : ObjectsEnumerator, Inventor.SketchEntitiesEnumerator
     {
-        private readonly List<Inventor.SketchEntity> entities;
+        public SketchEntitiesEnumerator(IEnumerable<Inventor.SketchEntity> entities) : base(entities)
+        {
+        }
 
-        public SketchEntitiesEnumerator(IEnumerable<Inventor.SketchEntity> entities) => this.entities = entities.ToList();
-
-        public int Count => entities.Count;
-        public Inventor.SketchEntity this[int Index] => entities[Index - 1];
-        public IEnumerator GetEnumerator() => entities.GetEnumerator();
+        Inventor.SketchEntity Inventor.SketchEntitiesEnumerator.this[int Index] => (Inventor.SketchEntity)this[Index];
     }
 
-    public partial class Profiles : Inventor.Profiles
+    public partial class Profiles : ObjectsEnumerator, Inventor.Profiles
     {
-        private readonly List<List<object>> loops;
-
-        public Profiles(List<List<object>> loops) => this.loops = loops;
-
-        public int Count => loops.Count;
-        public IEnumerator GetEnumerator() => loops.GetEnumerator();
+        public Profiles(List<List<object>> loops) : base(loops)
+        {
+        }
     }
 
     public partial class DimensionConstraints : Inventor.DimensionConstraints
