@@ -58,9 +58,7 @@ namespace Inventor.InMemory
         {
             if (!Uri.IsWellFormedUriString(Urn, UriKind.Absolute))
                 throw new ArgumentException($"No data exchange is found at '{Urn}'.", nameof(Urn));
-            var options = Options == null ? new Dictionary<string, object>()
-                : Enumerable.Range(1, Options.Count).ToDictionary(i => Options.get_Name(i), i => Options[Options.get_Name(i)]);
-            return new ImportedDataExchangeDefinition { Urn = Urn, Options = options };
+            return new ImportedDataExchangeDefinition { Urn = Urn, EditData = (string)((NameValueMap)Options)?.ValueOr("EditData", null) };
         }
 
         /// <summary>Imports the exchange: the component, and an occurrence that places it.</summary>
@@ -72,7 +70,7 @@ namespace Inventor.InMemory
             var component = new ImportedDataExchangeComponent
             {
                 Urn = import.Urn,
-                EditData = import.Options.TryGetValue("EditData", out var editData) ? (string)editData : null,
+                EditData = import.EditData,
                 Occurrence = occurrence.Name,
             };
             definition.ImportedComponentList.Add(component);
@@ -83,7 +81,9 @@ namespace Inventor.InMemory
     public partial class ImportedDataExchangeDefinition : Inventor.ImportedComponentDefinition
     {
         public string Urn { get; set; }
-        public Dictionary<string, object> Options { get; set; }
+
+        /// <summary>The import page's data, from the options.</summary>
+        public string EditData { get; set; }
     }
 
     [JsonObject(MemberSerialization.OptIn)]
@@ -113,13 +113,10 @@ namespace Inventor.InMemory
         /// <summary>Only the update-available mark ("UpdateAvailable": "1" or "0") is taken; the geometry is not modelled.</summary>
         public void Update(Inventor.NameValueMap Options = null)
         {
-            for (var i = 1; i <= (Options?.Count ?? 0); i++)
-            {
-                if (Options.get_Name(i) != "UpdateAvailable")
-                    continue;
-                UpdateAvailable = (string)Options["UpdateAvailable"] == "1";
-                Console.Error.WriteLine($"[host] imported component {Urn}: {(UpdateAvailable.Value ? "update available" : "up to date")}");
-            }
+            if (!(Options is NameValueMap options && options.Contains("UpdateAvailable")))
+                return;
+            UpdateAvailable = (string)options["UpdateAvailable"] == "1";
+            Console.Error.WriteLine($"[host] imported component {Urn}: {(UpdateAvailable.Value ? "update available" : "up to date")}");
         }
     }
 }

@@ -142,15 +142,14 @@ namespace Inventor.InMemory
         public void SaveAsBitmapWithOptions(string FullFileName, int Width, int Height, Inventor.NameValueMap Options)
         {
             var options = (NameValueMap)Options ?? new NameValueMap();
-            System.Drawing.Color Option(string name, System.Drawing.Color defaultColor) =>
-                options.Contains(name) && options[name] is Inventor.Color color
-                    ? System.Drawing.Color.FromArgb(color.Red, color.Green, color.Blue) : defaultColor;
+            System.Drawing.Color Option(string name, System.Drawing.Color defaultColor) => options.ValueOr(name, null) is Inventor.Color color
+                ? System.Drawing.Color.FromArgb(color.Red, color.Green, color.Blue) : defaultColor;
             var top = Option("TopBackgroundColor", System.Drawing.Color.White);
             var bottom = Option("BottomBackgroundColor", top);
             using (var bitmap = new Bitmap(Width, Height, PixelFormat.Format32bppArgb))
             using (var graphics = Graphics.FromImage(bitmap))
             {
-                if (options.Contains("TransparentBackground") && (bool)options["TransparentBackground"])
+                if ((bool)options.ValueOr("TransparentBackground", false))
                     graphics.Clear(System.Drawing.Color.Transparent);
                 else
                     using (var brush = new LinearGradientBrush(new Rectangle(0, 0, Width, Height), top, bottom, LinearGradientMode.Vertical))

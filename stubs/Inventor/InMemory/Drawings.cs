@@ -155,7 +155,6 @@ namespace Inventor.InMemory
         public void SaveCopyAs(object SourceObject, Inventor.TranslationContext Context, Inventor.NameValueMap Options, Inventor.DataMedium TargetData)
         {
             var options = (NameValueMap)Options;
-            object Option(string name, object defaultValue) => options.Contains(name) ? options[name] : defaultValue;
             var optionLines = options.Names.Select(name => $"{name}: {Convert.ToString(options[name], CultureInfo.InvariantCulture)}").ToList();
             var document = (Document)SourceObject;
             if (!(document is DrawingDocument drawing))
@@ -164,14 +163,14 @@ namespace Inventor.InMemory
                 return;
             }
             var active = drawing.ActiveSheetNumber;
-            switch ((PrintRangeEnum)Option("Sheet_Range", PrintRangeEnum.kPrintCurrentSheet))
+            switch ((PrintRangeEnum)options.ValueOr("Sheet_Range", PrintRangeEnum.kPrintCurrentSheet))
             {
                 case PrintRangeEnum.kPrintAllSheets:
                     Pdf.Write(TargetData.FileName, drawing.Pages(1, int.MaxValue, false, optionLines));
                     break;
                 case PrintRangeEnum.kPrintSheetRange:
-                    var first = Convert.ToInt32(Option("Custom_Begin_Sheet", 1), CultureInfo.InvariantCulture);
-                    var last = Convert.ToInt32(Option("Custom_End_Sheet", int.MaxValue), CultureInfo.InvariantCulture);
+                    var first = Convert.ToInt32(options.ValueOr("Custom_Begin_Sheet", 1), CultureInfo.InvariantCulture);
+                    var last = Convert.ToInt32(options.ValueOr("Custom_End_Sheet", int.MaxValue), CultureInfo.InvariantCulture);
                     Pdf.Write(TargetData.FileName, drawing.Pages(first, last, false, optionLines));
                     break;
                 default:

@@ -43,16 +43,17 @@ namespace Inventor.InMemory
         /// <summary>Writes the document as STEP to the medium's file; options that are left out take their defaults.</summary>
         public void SaveCopyAs(object SourceObject, Inventor.TranslationContext Context, Inventor.NameValueMap Options, Inventor.DataMedium TargetData)
         {
-            var protocol = Convert.ToInt32(Option(Options, "ApplicationProtocolType", 3), CultureInfo.InvariantCulture);
+            var options = (NameValueMap)Options;
+            var protocol = Convert.ToInt32(options.ValueOr("ApplicationProtocolType", 3), CultureInfo.InvariantCulture);
             if (!Schemas.TryGetValue(protocol, out var schema))
                 throw new ArgumentException($"The STEP translator writes no application protocol {protocol}.");
             File.WriteAllLines(TargetData.FileName, new[]
             {
                 "ISO-10303-21;",
                 "HEADER;",
-                $"FILE_DESCRIPTION(({Text(Option(Options, "Description", ""))}),'2;1');",
+                $"FILE_DESCRIPTION(({Text(options.ValueOr("Description", ""))}),'2;1');",
                 $"FILE_NAME({Text(Path.GetFileName(((_Document)SourceObject).FullFileName))},{Text(DateTime.Now.ToString("s", CultureInfo.InvariantCulture))}," +
-                $"({Text(Option(Options, "Author", ""))}),({Text(Option(Options, "Organization", ""))}),'CAD host stand-in','CAD host stand-in',{Text(Option(Options, "Authorization", ""))});",
+                $"({Text(options.ValueOr("Author", ""))}),({Text(options.ValueOr("Organization", ""))}),'CAD host stand-in','CAD host stand-in',{Text(options.ValueOr("Authorization", ""))});",
                 $"FILE_SCHEMA(('{schema}'));",
                 "ENDSEC;",
                 "DATA;",
@@ -61,15 +62,15 @@ namespace Inventor.InMemory
             });
         }
 
-        private static object Option(Inventor.NameValueMap options, string name, object defaultValue) =>
-            ((NameValueMap)options).Contains(name) ? options[name] : defaultValue;
-
         private static string Text(object value) => "'" + Convert.ToString(value, CultureInfo.InvariantCulture).Replace("'", "''") + "'";
     }
 
     public partial class NameValueMap
     {
         public bool Contains(string name) => entries.Any(entry => entry.Key == name);
+
+        /// <summary>The value of that name; the default when the map holds none.</summary>
+        internal object ValueOr(string name, object defaultValue) => Contains(name) ? this[name] : defaultValue;
     }
 
     public partial class TranslationContext : Inventor.TranslationContext
