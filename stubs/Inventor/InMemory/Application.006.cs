@@ -92,8 +92,7 @@ namespace Inventor.InMemory
     public partial class TransactionManager
     {
         /// <summary>A transaction around a document's creation: on no document yet, so it records nothing.</summary>
-        public Inventor.Transaction StartTransactionForDocumentOpen(string DisplayName) =>
-            new Transaction(this, ++lastId, null, DisplayName);
+        public Inventor.Transaction StartTransactionForDocumentOpen(string DisplayName) => StartTransaction(null, DisplayName);
     }
 
     public partial class NameValueMap

@@ -180,8 +180,7 @@ namespace Inventor.InMemory
         public void SelectMultiple(Inventor.ObjectCollection Entities)
         {
             foreach (var entity in Entities)
-                if (!selected.Contains(entity))
-                    selected.Add(entity);
+                Select(entity);
         }
 
         public void Clear() => selected.Clear();

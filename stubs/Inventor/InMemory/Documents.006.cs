@@ -79,12 +79,7 @@ namespace Inventor.InMemory
             var document = DocumentType == DocumentTypeEnum.kAssemblyDocumentObject
                 ? (Document)new AssemblyDocument(this)
                 : new PartDocument(this);
-            documents.Add(document);
-            if (CreateVisible)
-            {
-                document.Views.Add();
-                document.Activate();
-            }
+            AddOpen(document, CreateVisible);
             return document;
         }
     }

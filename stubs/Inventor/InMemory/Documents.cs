@@ -33,14 +33,19 @@ namespace Inventor.InMemory
         {
             var document = Document.Create(this, Path.GetFullPath(FullFileName));
             JsonConvert.PopulateObject(File.ReadAllText(document.FullFileName), document, JsonSettings);
+            AddOpen(document, OpenVisible);
+            ((ApplicationEvents)Application.ApplicationEvents).RaiseOnOpenDocument(document);
+            return document;
+        }
+
+        private void AddOpen(Document document, bool visible)
+        {
             documents.Add(document);
-            if (OpenVisible)
+            if (visible)
             {
                 document.Views.Add();
                 document.Activate();
             }
-            ((ApplicationEvents)Application.ApplicationEvents).RaiseOnOpenDocument(document);
-            return document;
         }
 
         /// <summary>The open document of the file, or the file opened invisibly; null when the file is missing.</summary>

@@ -47,26 +47,19 @@ namespace Inventor.InMemory
         }
 
         /// <summary>Undoes the last transaction; false when there is none.</summary>
-        public bool UndoTransaction()
-        {
-            if (undoStack.Count == 0)
-                return false;
-            var transaction = undoStack.Pop();
-            transaction.Document?.Restore(transaction.Before);
-            redoStack.Push(transaction);
-            TransactionUndone?.Invoke(transaction);
-            return true;
-        }
+        public bool UndoTransaction() => Move(undoStack, redoStack, false);
 
         /// <summary>Redoes the last transaction undone; false when there is none.</summary>
-        public bool RedoTransaction()
+        public bool RedoTransaction() => Move(redoStack, undoStack, true);
+
+        private bool Move(Stack<Transaction> from, Stack<Transaction> to, bool redo)
         {
-            if (redoStack.Count == 0)
+            if (from.Count == 0)
                 return false;
-            var transaction = redoStack.Pop();
-            transaction.Document?.Restore(transaction.After);
-            undoStack.Push(transaction);
-            TransactionRedone?.Invoke(transaction);
+            var transaction = from.Pop();
+            transaction.Document?.Restore(redo ? transaction.After : transaction.Before);
+            to.Push(transaction);
+            (redo ? TransactionRedone : TransactionUndone)?.Invoke(transaction);
             return true;
         }
     }
