@@ -221,11 +221,6 @@ namespace Inventor
         void DisplayHelpTopic(string HelpFileName, string HelpTopic);
     }
 
-    public partial interface _Document
-    {
-        PropertySets PropertySets { get; }
-    }
-
     public partial interface PropertySets : IEnumerable
     {
     }
