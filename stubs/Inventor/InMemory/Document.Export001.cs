@@ -22,8 +22,7 @@ namespace Inventor.InMemory
         public Inventor.PropertySets PropertySets =>
             new PropertySets(propertySets.Select(set => new PropertySet(set.Key, set.Value)));
 
-        public ComponentDefinition ComponentDefinition =>
-            new ComponentDefinition(new RepresentationsManager(new DesignViewRepresentations(designViewRepresentations)));
+        public ComponentDefinition ComponentDefinition => new ComponentDefinition(DesignViews);
     }
 
     public partial class PropertySets : Inventor.PropertySets

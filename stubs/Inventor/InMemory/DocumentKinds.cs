@@ -86,7 +86,7 @@ namespace Inventor.InMemory
     public partial class Document
     {
         /// <summary>
-        /// The representations of a part's or an assembly's definition: the design views (see
+        /// The representations of the document's definition: the design views (see
         /// Document.Export001.cs) and the positional representations (see Representations.cs).
         /// </summary>
         internal RepresentationsManager DesignViews =>

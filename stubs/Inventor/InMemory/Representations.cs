@@ -194,7 +194,7 @@ namespace Inventor.InMemory
             : States.FirstOrDefault(state => string.Equals(state.Name, (string)Index, StringComparison.OrdinalIgnoreCase))
                 ?? throw new ArgumentException($"No model state is named '{Index}'.");
 
-        public Inventor.ModelState ActiveModelState => States.FirstOrDefault(state => state.Active) ?? States.FirstOrDefault();
+        public Inventor.ModelState ActiveModelState => Representation.Active(States);
 
         /// <summary>A new model state with the active one's cells; none is added while a substitute is active.</summary>
         public Inventor.ModelState Add(string Name = null)
@@ -214,8 +214,7 @@ namespace Inventor.InMemory
 
         internal void Activate(ModelState state)
         {
-            foreach (var other in States)
-                other.Active = other == state;
+            Representation.Activate(States, state);
             if (owner != null)
                 owner.ModelStateName = state.Name;
         }
@@ -266,7 +265,7 @@ namespace Inventor.InMemory
 
     /// <summary>A model state, which is also its row of the model states' table.</summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public partial class ModelState : Inventor.ModelState, Inventor.ModelStateTableRow
+    public partial class ModelState : Inventor.ModelState, Inventor.ModelStateTableRow, IRepresentation
     {
         private string name;
 
@@ -295,7 +294,7 @@ namespace Inventor.InMemory
         }
 
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
-        internal bool Active { get; set; }
+        public bool Active { get; set; }
 
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         internal bool InEdit { get; set; }
