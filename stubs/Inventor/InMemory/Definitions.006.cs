@@ -14,7 +14,7 @@ using Newtonsoft.Json;
 
 namespace Inventor.InMemory
 {
-    public partial class PartComponentDefinition
+    public partial class ModelComponentDefinition
     {
         [JsonProperty(nameof(AttributeSets))]
         private readonly AttributeSets attributeSets = new AttributeSets();
@@ -27,14 +27,7 @@ namespace Inventor.InMemory
 
     public partial class AssemblyComponentDefinition
     {
-        [JsonProperty(nameof(AttributeSets))]
-        private readonly AttributeSets attributeSets = new AttributeSets();
-
-        [JsonProperty("ModelStates", ObjectCreationHandling = ObjectCreationHandling.Replace)]
-        internal List<ModelState> ModelStateList { get; private set; } = new List<ModelState> { new ModelState { Name = "[Primary]" } };
-
         internal IEnumerable<ComponentOccurrence> AllOccurrences => occurrences;
-        public Inventor.AttributeSets AttributeSets => attributeSets;
     }
 
     /// <summary>The definition of a document of no kind holds no attributes.</summary>

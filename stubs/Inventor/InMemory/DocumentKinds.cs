@@ -78,7 +78,9 @@ namespace Inventor.InMemory
         public new PartComponentDefinition ComponentDefinition => componentDefinition;
     }
 
-    public partial class PartComponentDefinition
+    /// <summary>What the definitions of a part and of an assembly have alike.</summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    public abstract partial class ModelComponentDefinition
     {
         internal Document Owner { get; set; }
     }

@@ -143,7 +143,7 @@ namespace Inventor.InMemory
         public string ClassIdString => ClientId;
     }
 
-    public partial class PartComponentDefinition
+    public partial class ModelComponentDefinition
     {
         public object Document => Owner;
         public Inventor.RepresentationsManager RepresentationsManager => Owner.DesignViews;

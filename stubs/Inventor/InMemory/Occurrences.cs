@@ -17,7 +17,7 @@ using Newtonsoft.Json;
 
 namespace Inventor.InMemory
 {
-    public partial class PartComponentDefinition
+    public partial class ModelComponentDefinition
     {
         [JsonProperty(nameof(Parameters))]
         private readonly Parameters parameters = new Parameters();
@@ -42,33 +42,25 @@ namespace Inventor.InMemory
     }
 
     [JsonObject(MemberSerialization.OptIn)]
-    public partial class AssemblyComponentDefinition : Inventor.AssemblyComponentDefinition
+    public partial class AssemblyComponentDefinition : ModelComponentDefinition, Inventor.AssemblyComponentDefinition
     {
         [JsonProperty(nameof(Occurrences))]
         private readonly List<ComponentOccurrence> occurrences = new List<ComponentOccurrence>();
 
-        [JsonProperty(nameof(Parameters))]
-        private readonly Parameters parameters = new Parameters();
-
-        private AssemblyDocument owner;
-
-        internal AssemblyDocument Owner
+        internal new AssemblyDocument Owner
         {
-            get => owner;
+            get => (AssemblyDocument)base.Owner;
             set
             {
-                owner = value;
+                base.Owner = value;
                 foreach (var occurrence in occurrences)
                     occurrence.Assembly = value;
             }
         }
 
-        public object Document => Owner;
         public Inventor.ComponentOccurrences Occurrences => new ComponentOccurrences(occurrences);
-        public Inventor.Parameters Parameters => parameters;
 
         // iAssembly factories and model states: see Representations.cs
-        public Inventor.RepresentationsManager RepresentationsManager => Owner.DesignViews;
     }
 
     [JsonObject(MemberSerialization.OptIn)]

@@ -128,44 +128,40 @@ namespace Inventor.InMemory
         public void Delete() => Owner.Remove(this);
     }
 
-    public partial class PartComponentDefinition
+    public partial class ModelComponentDefinition
     {
         [JsonProperty(nameof(ModelStateTable))]
         private readonly ModelStateTable modelStateTable = new ModelStateTable();
 
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool IsModelStateMember { get; set; }
+
+        public Inventor.ModelStates ModelStates => new ModelStates(ModelStateList, modelStateTable, Owner);
+        public bool IsModelStateFactory => ModelStateList.Count > 1;
+    }
+
+    public partial class PartComponentDefinition
+    {
         [JsonProperty(nameof(iPartFactory), NullValueHandling = NullValueHandling.Ignore)]
         private iPartFactory factory;
 
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public bool IsiPartMember { get; set; }
 
-        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
-        public bool IsModelStateMember { get; set; }
-
         public bool IsiPartFactory => factory != null;
         public Inventor.iPartFactory iPartFactory => factory;
-        public Inventor.ModelStates ModelStates => new ModelStates(ModelStateList, modelStateTable, Owner);
-        public bool IsModelStateFactory => ModelStateList.Count > 1;
     }
 
     public partial class AssemblyComponentDefinition
     {
-        [JsonProperty(nameof(ModelStateTable))]
-        private readonly ModelStateTable modelStateTable = new ModelStateTable();
-
         [JsonProperty(nameof(iAssemblyFactory), NullValueHandling = NullValueHandling.Ignore)]
         private iAssemblyFactory factory;
 
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public bool IsiAssemblyMember { get; set; }
 
-        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
-        public bool IsModelStateMember { get; set; }
-
         public bool IsiAssemblyFactory => factory != null;
         public Inventor.iAssemblyFactory iAssemblyFactory => factory;
-        public Inventor.ModelStates ModelStates => new ModelStates(ModelStateList, modelStateTable, Owner);
-        public bool IsModelStateFactory => ModelStateList.Count > 1;
     }
 
     /// <summary>The model states of a definition, with their table.</summary>

@@ -72,7 +72,7 @@ namespace Inventor.InMemory
     }
 
     [JsonObject(MemberSerialization.OptIn)]
-    public partial class PartComponentDefinition : Inventor.PartComponentDefinition
+    public partial class PartComponentDefinition : ModelComponentDefinition, Inventor.PartComponentDefinition
     {
         [JsonProperty("Sketches")]
         internal readonly List<PlanarSketch> planarSketches = new List<PlanarSketch>();
