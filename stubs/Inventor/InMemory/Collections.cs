@@ -1,5 +1,5 @@
-// Stand-in for the CAD host: the in-memory name-value map and the read-only object list that the
-// host hands to add-ins (1-based, as the host's collections are).
+// Stand-in for the CAD host: the in-memory name-value map and the object list that the host hands
+// to add-ins (1-based, as the host's collections are), which the stand-in's other lists build on.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
