@@ -80,7 +80,7 @@ namespace Inventor.InMemory
 
     /// <summary>What the definitions of a part and of an assembly have alike.</summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public abstract partial class ModelComponentDefinition
+    public abstract partial class ModelComponentDefinition : Inventor.ComponentDefinition
     {
         internal Document Owner { get; set; }
     }

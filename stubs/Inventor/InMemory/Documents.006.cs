@@ -131,17 +131,16 @@ namespace Inventor.InMemory
             switch (parts[0])
             {
                 case "Occurrence": return (this as AssemblyDocument)?.ComponentDefinition.AllOccurrences.FirstOrDefault(o => o.Name == parts[1]);
-                case "ModelState": return ModelStateList.FirstOrDefault(m => m.Name == parts[1]);
+                case "ModelState": return ModelDefinition?.ModelStateList.FirstOrDefault(m => m.Name == parts[1]);
                 case "DesignView": return designViewRepresentations.FirstOrDefault(v => v.Name == parts[1]);
                 case "PositionalRep": return positionalRepresentations.FirstOrDefault(p => p.Name == parts[1]);
                 default: return null;
             }
         }
 
-        /// <summary>The model states of a part's or an assembly's definition; none for other documents.</summary>
-        private IEnumerable<ModelState> ModelStateList =>
-            (this as PartDocument)?.ComponentDefinition.ModelStateList ?? (this as AssemblyDocument)?.ComponentDefinition.ModelStateList
-            ?? Enumerable.Empty<ModelState>();
+        /// <summary>The definition of a part or an assembly; none for other documents.</summary>
+        internal ModelComponentDefinition ModelDefinition =>
+            (this as PartDocument)?.ComponentDefinition ?? (ModelComponentDefinition)(this as AssemblyDocument)?.ComponentDefinition;
     }
 
     public partial class PartDocument

@@ -93,18 +93,7 @@ namespace Inventor.InMemory
         internal Document ComponentDocument =>
             Assembly.Documents.FindOrOpen(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.FullFileName), File ?? "")));
 
-        public Inventor.ComponentDefinition Definition
-        {
-            get
-            {
-                switch (ComponentDocument)
-                {
-                    case PartDocument part: return ((Inventor.PartDocument)part).ComponentDefinition;
-                    case AssemblyDocument assembly: return ((Inventor.AssemblyDocument)assembly).ComponentDefinition;
-                    default: return null;
-                }
-            }
-        }
+        public Inventor.ComponentDefinition Definition => ComponentDocument?.ModelDefinition;
 
         public Inventor.ComponentOccurrencesEnumerator SubOccurrences => SubOccurrencesOf(this, this);
 
