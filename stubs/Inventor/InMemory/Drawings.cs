@@ -47,7 +47,14 @@ namespace Inventor.InMemory
             sheets.Skip(first - 1).Take(last - first + 1).Where(sheet => excludedToo || !sheet.ExcludeFromPrinting)
                 .Select(sheet => new[] { Path.GetFileName(FullFileName), sheet.Name }.Concat(options));
 
-        internal int ActiveSheetNumber => sheets.IndexOf((Sheet)ActiveSheet) + 1;
+        /// <summary>The pages of all sheets, of those from first to last, or of the active sheet, as the range says.</summary>
+        internal IEnumerable<IEnumerable<string>> Pages(PrintRangeEnum range, int first, int last, bool excludedToo, IEnumerable<string> options)
+        {
+            var active = sheets.IndexOf((Sheet)ActiveSheet) + 1;
+            return range == PrintRangeEnum.kPrintAllSheets ? Pages(1, int.MaxValue, excludedToo, options)
+                : range == PrintRangeEnum.kPrintSheetRange ? Pages(first, last, excludedToo, options)
+                : Pages(active, active, true, options);
+        }
     }
 
     public partial class Sheets : Inventor.Sheets
@@ -136,15 +143,8 @@ namespace Inventor.InMemory
             lastSheet = ToSheet;
         }
 
-        public void PrintToFile(string FileName)
-        {
-            var options = new[] { $"All colors as black: {AllColorsAsBlack}", $"Remove line weights: {RemoveLineWeights}" };
-            var active = drawing.ActiveSheetNumber;
-            var pages = PrintRange == PrintRangeEnum.kPrintCurrentSheet ? drawing.Pages(active, active, true, options)
-                : PrintRange == PrintRangeEnum.kPrintSheetRange ? drawing.Pages(firstSheet, lastSheet, PrintExcludedSheets, options)
-                : drawing.Pages(1, int.MaxValue, PrintExcludedSheets, options);
-            Pdf.Write(FileName, pages);
-        }
+        public void PrintToFile(string FileName) => Pdf.Write(FileName, drawing.Pages(PrintRange, firstSheet, lastSheet, PrintExcludedSheets,
+            new[] { $"All colors as black: {AllColorsAsBlack}", $"Remove line weights: {RemoveLineWeights}" }));
     }
 
     /// <summary>The host's PDF translator: a drawing's sheets (by the Sheet_Range option), or one page for any other document.</summary>
@@ -162,21 +162,9 @@ namespace Inventor.InMemory
                 Pdf.Write(TargetData.FileName, new[] { new[] { Path.GetFileName(document.FullFileName) }.Concat(optionLines) });
                 return;
             }
-            var active = drawing.ActiveSheetNumber;
-            switch ((PrintRangeEnum)options.ValueOr("Sheet_Range", PrintRangeEnum.kPrintCurrentSheet))
-            {
-                case PrintRangeEnum.kPrintAllSheets:
-                    Pdf.Write(TargetData.FileName, drawing.Pages(1, int.MaxValue, false, optionLines));
-                    break;
-                case PrintRangeEnum.kPrintSheetRange:
-                    var first = Convert.ToInt32(options.ValueOr("Custom_Begin_Sheet", 1), CultureInfo.InvariantCulture);
-                    var last = Convert.ToInt32(options.ValueOr("Custom_End_Sheet", int.MaxValue), CultureInfo.InvariantCulture);
-                    Pdf.Write(TargetData.FileName, drawing.Pages(first, last, false, optionLines));
-                    break;
-                default:
-                    Pdf.Write(TargetData.FileName, drawing.Pages(active, active, true, optionLines));
-                    break;
-            }
+            Pdf.Write(TargetData.FileName, drawing.Pages((PrintRangeEnum)options.ValueOr("Sheet_Range", PrintRangeEnum.kPrintCurrentSheet),
+                Convert.ToInt32(options.ValueOr("Custom_Begin_Sheet", 1), CultureInfo.InvariantCulture),
+                Convert.ToInt32(options.ValueOr("Custom_End_Sheet", int.MaxValue), CultureInfo.InvariantCulture), false, optionLines));
         }
     }
 
