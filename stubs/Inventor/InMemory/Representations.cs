@@ -231,11 +231,8 @@ namespace Inventor.InMemory
         /// <summary>The states that an edit changes: the active one, all, or the ones chosen (the active one with them).</summary>
         public Inventor.ObjectCollection ModelStatesInEdit
         {
-            get
-            {
-                return new ObjectCollection(TableRows.Where(state => MemberEditScope == MemberEditScopeEnum.kEditAllMembers
-                    || state == ActiveModelState || MemberEditScope == MemberEditScopeEnum.kEditMultipleMembers && state.InEdit));
-            }
+            get => new ObjectCollection(TableRows.Where(state => MemberEditScope == MemberEditScopeEnum.kEditAllMembers
+                || state == ActiveModelState || MemberEditScope == MemberEditScopeEnum.kEditMultipleMembers && state.InEdit));
             set
             {
                 var chosen = value.Cast<object>().ToList();
