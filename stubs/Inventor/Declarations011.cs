@@ -37,6 +37,7 @@ namespace Inventor
         kPartDocumentObject,
         kAssemblyDocumentObject,
         kDrawingDocumentObject,
+        kPresentationDocumentObject,
     }
 
     public partial interface PartDocument : _Document

@@ -38,11 +38,11 @@ namespace JalbeMex.Mcp.Utilities
 
    public class SketchSettingsInfo
    {
-      public string? XSnapSpacing { get; set; }
-      public string? YSnapSpacing { get; set; }
-      public string? MinorLinesPerMajorGridLine { get; set; }
-      public string? SnapsPerMinorGrid { get; set; }
-      public string? DisplayLineWeights { get; set; }
+      public double? XSnapSpacing { get; set; }
+      public double? YSnapSpacing { get; set; }
+      public int? MinorLinesPerMajorGridLine { get; set; }
+      public int? SnapsPerMinorGrid { get; set; }
+      public bool? DisplayLineWeights { get; set; }
       public string? LineWeightType { get; set; }
    }
 
@@ -50,34 +50,34 @@ namespace JalbeMex.Mcp.Utilities
    {
       public string? DisplayMode { get; set; }
       public string? ProjectionType { get; set; }
-      public string? RayTracingEnabled { get; set; }
+      public bool? RayTracingEnabled { get; set; }
       public string? RayTracingQuality { get; set; }
-      public string? DepthDimmingEnabled { get; set; }
-      public string? ShowAmbientShadows { get; set; }
-      public string? ShowGroundPlane { get; set; }
-      public string? ShowGroundReflections { get; set; }
-      public string? ShowGroundShadows { get; set; }
-      public string? ShowObjectShadows { get; set; }
-      public string? TexturesEnabled { get; set; }
-      public string? DisplaySilhouettes { get; set; }
+      public bool? DepthDimmingEnabled { get; set; }
+      public bool? ShowAmbientShadows { get; set; }
+      public bool? ShowGroundPlane { get; set; }
+      public bool? ShowGroundReflections { get; set; }
+      public bool? ShowGroundShadows { get; set; }
+      public bool? ShowObjectShadows { get; set; }
+      public bool? TexturesEnabled { get; set; }
+      public bool? DisplaySilhouettes { get; set; }
       public string? EdgeColor { get; set; }
-      public string? HiddenLineDimmingPercent { get; set; }
+      public int? HiddenLineDimmingPercent { get; set; }
    }
 
    public class DrawingSettingsInfo
    {
-      public string? AlwaysUseBitmapsForShadedViews { get; set; }
-      public string? ApplySpecularEffect { get; set; }
-      public string? BitmapResolution { get; set; }
-      public string? CrossHatchClipping { get; set; }
+      public bool? AlwaysUseBitmapsForShadedViews { get; set; }
+      public bool? ApplySpecularEffect { get; set; }
+      public int? BitmapResolution { get; set; }
+      public bool? CrossHatchClipping { get; set; }
       public string? CustomPropertySourceFile { get; set; }
-      public string? DeferUpdates { get; set; }
+      public bool? DeferUpdates { get; set; }
       public string? DimensionTextAlignment { get; set; }
-      public string? HighlightInvalidAnnotations { get; set; }
+      public bool? HighlightInvalidAnnotations { get; set; }
       public string? InvalidFeatureBasedAnnotationsColor { get; set; }
-      public string? PreserveOrphanedAnnotations { get; set; }
+      public bool? PreserveOrphanedAnnotations { get; set; }
       public string? ReflectionEnvironmentFilePath { get; set; }
-      public string? ReflectionEnvironmentUseApplicationOptions { get; set; }
+      public bool? ReflectionEnvironmentUseApplicationOptions { get; set; }
       public SheetSettingsInfo? SheetSettings { get; set; }
    }
 

@@ -1,5 +1,6 @@
 // This program's own helpers of the tools: name patterns and object search, materials and
-// appearances, properties, document settings, projects, and the caches of paged results.
+// appearances, properties, projects, and the caches of paged results (document settings:
+// DocumentSettingsUtil.cs).
 // Objects of many kinds (found objects, assets by a filter's key) are reached late-bound (by member
 // name), as the host answers so.
 using System.IO;
@@ -129,23 +130,35 @@ namespace JalbeMex.McpFramework.Utilities
          value is Color color ? $"RGB({color.Red},{color.Green},{color.Blue})" : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) ?? "";
 
       /// <summary>
+      /// The material or appearance of that name, from the document or else from the active
+      /// library or any library (copied into the document first); null when none has that name.
+      /// </summary>
+      public static Asset? GetDocumentAsset(Application invApp, Document doc, string name, AssetTypeEnum assetType)
+      {
+         bool material = assetType == AssetTypeEnum.kAssetTypeMaterial;
+         bool named(Asset asset) => string.Equals(asset.DisplayName, name, StringComparison.OrdinalIgnoreCase);
+         Assets? documentAssets = material
+            ? (doc as PartDocument)?.MaterialAssets ?? (doc as AssemblyDocument)?.MaterialAssets
+            : (doc as PartDocument)?.AppearanceAssets ?? (doc as AssemblyDocument)?.AppearanceAssets;
+         Asset? asset = documentAssets?.Cast<Asset>().FirstOrDefault(named);
+         if (asset == null)
+         {
+            IEnumerable<AssetLibrary> libraries = new[] { material ? invApp.ActiveMaterialLibrary : invApp.ActiveAppearanceLibrary }.Concat(invApp.AssetLibraries.Cast<AssetLibrary>());
+            asset = libraries.SelectMany(library => (material ? library.MaterialAssets : library.AppearanceAssets).Cast<Asset>()).FirstOrDefault(named)?.CopyTo(doc);
+         }
+         return asset;
+      }
+
+      /// <summary>
       /// Gives the object the appearance of that name, from the document or else from the active
       /// library or any library (copied into the document first).
       /// </summary>
       public static bool ApplyAppearanceToObject(Application invApp, Document doc, object obj, string appearanceName)
       {
-         bool named(Asset asset) => string.Equals(asset.DisplayName, appearanceName, StringComparison.OrdinalIgnoreCase);
-         Assets? documentAssets = (doc as PartDocument)?.AppearanceAssets ?? (doc as AssemblyDocument)?.AppearanceAssets;
-         Asset? appearance = documentAssets?.Cast<Asset>().FirstOrDefault(named);
+         Asset? appearance = GetDocumentAsset(invApp, doc, appearanceName, AssetTypeEnum.kAssetTypeAppearance);
          if (appearance == null)
          {
-            IEnumerable<AssetLibrary> libraries = new[] { invApp.ActiveAppearanceLibrary }.Concat(invApp.AssetLibraries.Cast<AssetLibrary>());
-            appearance = libraries.SelectMany(library => library.AppearanceAssets.Cast<Asset>()).FirstOrDefault(named);
-            if (appearance == null)
-            {
-               return false;
-            }
-            appearance = appearance.CopyTo(doc);
+            return false;
          }
          try
          {
@@ -255,50 +268,6 @@ namespace JalbeMex.McpFramework.Utilities
    /// <summary>Only the name of this type is used, as an alias in PropertyTools.cs.</summary>
    public static class PropertyExtension
    {
-   }
-
-   public static class DocumentSettingsUtil
-   {
-      /// <summary>The document's units.</summary>
-      public static DocumentSettingsInfo GetGeneralSettings(Document doc)
-      {
-         UnitsOfMeasure units = doc.UnitsOfMeasure;
-         return new DocumentSettingsInfo
-         {
-            LengthUnits = units.LengthUnits.ToString(),
-            AngleUnits = units.AngleUnits.ToString(),
-            MassUnits = units.MassUnits.ToString(),
-            TimeUnits = units.TimeUnits.ToString(),
-         };
-      }
-
-      /// <summary>
-      /// Applies each unit given, by its name (kMillimeterLengthUnits) or its word (millimeter);
-      /// what is given and cannot be set goes into the warnings.
-      /// </summary>
-      public static void ApplyGeneralSettingsUpdates(Application invApp, Document doc, DocumentSettingsInfo settings, UpdateDocumentSettings result)
-      {
-         UnitsOfMeasure units = doc.UnitsOfMeasure;
-         var updates = new (string Name, string Kind, string Value, Action<UnitsTypeEnum> Apply)[]
-         {
-            ("lengthUnits", "Length", settings.LengthUnits, value => units.LengthUnits = value),
-            ("angleUnits", "Angle", settings.AngleUnits, value => units.AngleUnits = value),
-            ("massUnits", "Mass", settings.MassUnits, value => units.MassUnits = value),
-            ("timeUnits", "Time", settings.TimeUnits, value => units.TimeUnits = value),
-         };
-         foreach (var update in updates.Where(update => !string.IsNullOrEmpty(update.Value)))
-         {
-            string? name = Enum.GetNames(typeof(UnitsTypeEnum)).FirstOrDefault(unit => unit.EndsWith(update.Kind + "Units")
-               && (string.Equals(unit, update.Value, StringComparison.OrdinalIgnoreCase) || string.Equals(unit, $"k{update.Value}{update.Kind}Units", StringComparison.OrdinalIgnoreCase)));
-            if (name == null)
-            {
-               result.Warnings.Add($"{update.Name}: unknown units '{update.Value}'");
-               continue;
-            }
-            update.Apply((UnitsTypeEnum)Enum.Parse(typeof(UnitsTypeEnum), name));
-            result.UpdatedSettings[update.Name] = name;
-         }
-      }
    }
 
    public static class ProjectExtension

@@ -1,0 +1,359 @@
+// Stand-in for the CAD host: a document's settings (part 007's document settings tools), kept in
+// the document file's JSON, each section optional, e.g.
+//   "ActiveLightingStyle": "Studio", "ActiveStandardStyle": "ISO", "ActiveMaterial": "Bronze",
+//   "SketchSettings": { "XSnapSpacing": 0.1, "MinorLinesPerMajorGridLine": 10 },
+//   "DisplaySettings": { "DisplayMode": "kShadedRendering", "EdgeColor": { "Red": 0, "Green": 0, "Blue": 0 } },
+//   "DrawingSettings": { "BitmapResolution": 150 }, "SheetSettings": { "SheetLabel": "Sheet" },
+// on a definition "BOMStructure": "kPhantomBOMStructure", "BOMQuantity": { "QuantityType":
+// "kParameterBOMQuantity", "Parameter": "Length", "BaseUnits": "mm" }, and beside the parameters
+// "LinearDimensionPrecision": 3, "Tables": [ "Sizes.xlsx" ], "CustomGroups": [ "Main" ].
+// The lighting and standard styles are the host's few; a part's active material and appearance
+// are assets of the document's own. A value out of its range, units or a style that the host does
+// not know, and a parameter of another definition as a BOM quantity are refused.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+
+namespace Inventor.InMemory
+{
+    public partial class Document
+    {
+        private static readonly string[] LightingStyleNames = { "Default", "Two Lights", "Studio", "Grid Light" };
+        private static readonly string[] StandardStyleNames = { "Default Standard", "ANSI", "ISO", "DIN" };
+
+        [JsonProperty(nameof(ActiveLightingStyle))]
+        private string activeLightingStyle = "Default";
+
+        [JsonProperty(nameof(ActiveStandardStyle))]
+        private string activeStandardStyle = "Default Standard";
+
+        [JsonProperty(nameof(SketchSettings))]
+        private readonly SketchSettings sketchSettings = new SketchSettings();
+
+        [JsonProperty(nameof(DisplaySettings))]
+        private readonly DisplaySettings displaySettings = new DisplaySettings();
+
+        public Inventor.LightingStyles LightingStyles => new Styles("lighting style", LightingStyleNames);
+        public Inventor.DrawingStandardStyles DrawingStandardStyles => new Styles("standard style", StandardStyleNames);
+        public Inventor.SketchSettings SketchSettings => sketchSettings;
+        public Inventor.DisplaySettings DisplaySettings => displaySettings;
+
+        public Inventor.LightingStyle ActiveLightingStyle
+        {
+            get => LightingStyles[activeLightingStyle];
+            set => activeLightingStyle = LightingStyles[value.Name].Name;
+        }
+
+        public Inventor.DrawingStandardStyle ActiveStandardStyle
+        {
+            get => DrawingStandardStyles[activeStandardStyle];
+            set => activeStandardStyle = DrawingStandardStyles[value.Name].Name;
+        }
+    }
+
+    public partial class Style : Inventor.LightingStyle, Inventor.DrawingStandardStyle
+    {
+        public Style(string name) => Name = name;
+
+        public string Name { get; }
+    }
+
+    public partial class Styles : Inventor.LightingStyles, Inventor.DrawingStandardStyles
+    {
+        private readonly string kind;
+        private readonly string[] names;
+
+        public Styles(string kind, string[] names)
+        {
+            this.kind = kind;
+            this.names = names;
+        }
+
+        /// <summary>The style of that name, or at that 1-based place; a missing one fails.</summary>
+        private Style Find(object index) =>
+            new Style(index is int place ? names[place - 1]
+                : names.Contains((string)index) ? (string)index : throw new ArgumentException($"No {kind} is named '{index}'."));
+
+        Inventor.LightingStyle Inventor.LightingStyles.this[object Index] => Find(Index);
+        Inventor.DrawingStandardStyle Inventor.DrawingStandardStyles.this[object Index] => Find(Index);
+
+        public IEnumerator GetEnumerator() => names.Select(name => new Style(name)).GetEnumerator();
+    }
+
+    public partial class PartDocument
+    {
+        [JsonProperty(nameof(ActiveMaterial))]
+        private string activeMaterial;
+
+        [JsonProperty(nameof(ActiveAppearance))]
+        private string activeAppearance;
+
+        public Inventor.Asset ActiveMaterial
+        {
+            get => Own(MaterialAssets, activeMaterial);
+            set => activeMaterial = OwnName(MaterialAssets, value);
+        }
+
+        public Inventor.Asset ActiveAppearance
+        {
+            get => Own(AppearanceAssets, activeAppearance);
+            set => activeAppearance = OwnName(AppearanceAssets, value);
+        }
+
+        private static Inventor.Asset Own(Inventor.Assets assets, string name) => ((Assets)assets).Items.FirstOrDefault(asset => asset.DisplayName == name);
+
+        /// <summary>Only an asset of the document's own is made active.</summary>
+        private static string OwnName(Inventor.Assets assets, Inventor.Asset asset) =>
+            ((Assets)assets).Items.Contains(asset) ? asset.DisplayName : throw new ArgumentException($"The asset '{asset?.DisplayName}' is not the document's own.");
+    }
+
+    public partial class PartComponentDefinition
+    {
+        [JsonProperty(nameof(BOMStructure))]
+        private BOMStructureEnum bomStructure = BOMStructureEnum.kNormalBOMStructure;
+
+        [JsonProperty(nameof(BOMQuantity))]
+        private readonly BOMQuantity bomQuantity = new BOMQuantity();
+
+        public BOMStructureEnum BOMStructure { get => bomStructure; set => bomStructure = InMemory.BOMQuantity.Settable(value); }
+        public Inventor.BOMQuantity BOMQuantity => bomQuantity.Of(parameters);
+    }
+
+    public partial class AssemblyComponentDefinition
+    {
+        [JsonProperty(nameof(BOMStructure))]
+        private BOMStructureEnum bomStructure = BOMStructureEnum.kNormalBOMStructure;
+
+        [JsonProperty(nameof(BOMQuantity))]
+        private readonly BOMQuantity bomQuantity = new BOMQuantity();
+
+        public BOMStructureEnum BOMStructure { get => bomStructure; set => bomStructure = InMemory.BOMQuantity.Settable(value); }
+        public Inventor.BOMQuantity BOMQuantity => bomQuantity.Of(parameters);
+    }
+
+    /// <summary>Each, or the value of a parameter of the definition in the base units.</summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    public partial class BOMQuantity : Inventor.BOMQuantity
+    {
+        [JsonProperty]
+        private BOMQuantityTypeEnum QuantityType;
+
+        [JsonProperty]
+        private string Parameter;
+
+        [JsonProperty(nameof(BaseUnits))]
+        private string baseUnits = "cm";
+
+        private Parameters parameters;
+
+        internal BOMQuantity Of(Parameters parameters)
+        {
+            this.parameters = parameters;
+            return this;
+        }
+
+        /// <summary>The default and the varying structure are what the host works out, never set.</summary>
+        internal static BOMStructureEnum Settable(BOMStructureEnum structure) =>
+            structure == BOMStructureEnum.kDefaultBOMStructure || structure == BOMStructureEnum.kVariesBOMStructure
+                ? throw new ArgumentException($"The BOM structure {structure} is not set.") : structure;
+
+        public void GetBaseQuantity(out BOMQuantityTypeEnum QuantityType, out object BaseQuantity)
+        {
+            QuantityType = this.QuantityType;
+            BaseQuantity = Parameter == null ? null : parameters[Parameter];
+        }
+
+        public void SetBaseQuantity(BOMQuantityTypeEnum QuantityType, object BaseQuantity = null)
+        {
+            if (QuantityType == BOMQuantityTypeEnum.kParameterBOMQuantity
+                && !(BaseQuantity is InMemory.Parameter parameter && parameter.Owner == parameters && parameter.Value is double))
+                throw new ArgumentException("The base quantity is a numeric parameter of the definition.");
+            this.QuantityType = QuantityType;
+            Parameter = (BaseQuantity as InMemory.Parameter)?.Name;
+        }
+
+        public string BaseUnits
+        {
+            get => baseUnits;
+            set => baseUnits = Parameters.IsUnits(value) ? value : throw new ArgumentException($"Unknown units '{value}'.");
+        }
+
+        public string UnitQuantity => QuantityType == BOMQuantityTypeEnum.kEachBOMQuantity ? "Each"
+            : Parameters.Format((double)parameters[Parameter].Value, baseUnits);
+    }
+
+    public partial class SketchSettings : Inventor.SketchSettings
+    {
+        private double xSnapSpacing = 0.1;
+        private double ySnapSpacing = 0.1;
+
+        public double XSnapSpacing { get => xSnapSpacing; set => xSnapSpacing = Positive(value); }
+        public double YSnapSpacing { get => ySnapSpacing; set => ySnapSpacing = Positive(value); }
+        public int MinorLinesPerMajorGridLine { get; set; } = 10;
+        public int SnapsPerMinor { get; set; } = 1;
+        public bool DisplayLineWeights { get; set; }
+        public LineWeightTypeEnum LineWeightType { get; set; }
+
+        private static double Positive(double spacing) => spacing > 0 ? spacing : throw new ArgumentException("A snap spacing is more than 0.");
+    }
+
+    public partial class DisplaySettings : Inventor.DisplaySettings
+    {
+        private int hiddenLineDimmingPercent = 30;
+
+        public DisplayModeEnum DisplayMode { get; set; } = DisplayModeEnum.kShadedWithEdgesRendering;
+        public ProjectionTypeEnum ProjectionType { get; set; } = ProjectionTypeEnum.kPerspectiveProjection;
+        public bool RayTracingEnabled { get; set; }
+        public RayTracingQualityEnum RayTracingQuality { get; set; } = RayTracingQualityEnum.kDraftRayTracingQuality;
+        public bool DepthDimmingEnabled { get; set; }
+        public bool ShowAmbientShadows { get; set; }
+        public bool ShowGroundPlane { get; set; }
+        public bool ShowGroundReflections { get; set; }
+        public bool ShowGroundShadows { get; set; }
+        public bool ShowObjectShadows { get; set; }
+        public bool TexturesEnabled { get; set; } = true;
+        public bool DisplaySilhouettes { get; set; }
+
+        [JsonProperty(nameof(EdgeColor))]
+        private Color edgeColor = Color.Of(0, 0, 0);
+
+        [JsonIgnore]
+        public Inventor.Color EdgeColor { get => edgeColor; set => edgeColor = Color.Of(value.Red, value.Green, value.Blue); }
+
+        public int HiddenLineDimmingPercent
+        {
+            get => hiddenLineDimmingPercent;
+            set => hiddenLineDimmingPercent = value >= 0 && value <= 100 ? value : throw new ArgumentException("The dimming is 0 to 100 percent.");
+        }
+    }
+
+    public partial class DrawingDocument
+    {
+        [JsonProperty(nameof(DrawingSettings))]
+        private readonly DrawingSettings drawingSettings = new DrawingSettings();
+
+        [JsonProperty(nameof(SheetSettings))]
+        private readonly SheetSettings sheetSettings = new SheetSettings();
+
+        public Inventor.DrawingSettings DrawingSettings => drawingSettings;
+        public Inventor.SheetSettings SheetSettings => sheetSettings;
+    }
+
+    public partial class DrawingSettings : Inventor.DrawingSettings
+    {
+        private int bitmapResolution = 100;
+
+        public bool AlwaysUseBitmapsForShadedViews { get; set; }
+        public bool ApplySpecularEffect { get; set; } = true;
+        public int BitmapResolution { get => bitmapResolution; set => bitmapResolution = value > 0 ? value : throw new ArgumentException("A resolution is more than 0 dpi."); }
+        public bool CrossHatchClipping { get; set; } = true;
+        public string CustomPropertySourceFile { get; set; } = "";
+        public bool DeferUpdates { get; set; }
+        public DimensionTextAlignmentEnum DimensionTextAlignment { get; set; }
+        public bool HighlightInvalidAnnotations { get; set; } = true;
+        public bool PreserveOrphanedAnnotations { get; set; }
+        public string ReflectionEnvironmentFilePath { get; set; } = "";
+        public bool ReflectionEnvironmentUseApplicationOptions { get; set; } = true;
+
+        [JsonProperty(nameof(InvalidFeatureBasedAnnotationsColor))]
+        private Color invalidColor = Color.Of(255, 0, 255);
+
+        [JsonIgnore]
+        public Inventor.Color InvalidFeatureBasedAnnotationsColor => invalidColor;
+    }
+
+    public partial class SheetSettings : Inventor.SheetSettings
+    {
+        public string SheetLabel { get; set; } = "Sheet";
+
+        [JsonProperty(nameof(SheetColor))]
+        private Color sheetColor = Color.Of(255, 255, 255);
+
+        [JsonProperty(nameof(SheetOutlineColor))]
+        private Color outlineColor = Color.Of(0, 0, 0);
+
+        [JsonProperty(nameof(SheetEntityHighlightColor))]
+        private Color highlightColor = Color.Of(255, 255, 0);
+
+        [JsonProperty(nameof(SheetEntitySelectionColor))]
+        private Color selectionColor = Color.Of(0, 128, 255);
+
+        [JsonIgnore]
+        public Inventor.Color SheetColor { get => sheetColor; set => sheetColor = Color.Of(value.Red, value.Green, value.Blue); }
+
+        [JsonIgnore]
+        public Inventor.Color SheetOutlineColor { get => outlineColor; set => outlineColor = Color.Of(value.Red, value.Green, value.Blue); }
+
+        [JsonIgnore]
+        public Inventor.Color SheetEntityHighlightColor { get => highlightColor; set => highlightColor = Color.Of(value.Red, value.Green, value.Blue); }
+
+        [JsonIgnore]
+        public Inventor.Color SheetEntitySelectionColor { get => selectionColor; set => selectionColor = Color.Of(value.Red, value.Green, value.Blue); }
+    }
+
+    public partial class Color
+    {
+        internal static Color Of(byte red, byte green, byte blue) => new Color { Red = red, Green = green, Blue = blue, Opacity = 1 };
+    }
+
+    public partial class Parameters
+    {
+        private int angularDimensionPrecision = 2;
+        private int linearDimensionPrecision = 2;
+
+        [JsonProperty]
+        public int AngularDimensionPrecision { get => angularDimensionPrecision; set => angularDimensionPrecision = DimensionPrecision(value); }
+
+        [JsonProperty]
+        public int LinearDimensionPrecision { get => linearDimensionPrecision; set => linearDimensionPrecision = DimensionPrecision(value); }
+
+        [JsonProperty]
+        public DimensionDisplayTypeEnum DimensionDisplayType { get; set; }
+
+        [JsonProperty]
+        public bool DisplayParameterAsExpression { get; set; }
+
+        [JsonProperty("Tables")]
+        private readonly List<string> tables = new List<string>();
+
+        [JsonProperty("CustomGroups")]
+        private readonly List<string> customGroups = new List<string>();
+
+        [JsonProperty("DerivedTables")]
+        private readonly List<string> derivedTables = new List<string>();
+
+        public Inventor.ParameterTables ParameterTables => new ParameterTables(tables);
+        public Inventor.CustomParameterGroups CustomParameterGroups => new ParameterTables(customGroups);
+        public Inventor.DerivedParameterTables DerivedParameterTables => new ParameterTables(derivedTables);
+
+        internal static bool IsUnits(string units) => UnitSizes.ContainsKey(units ?? "");
+
+        private static int DimensionPrecision(int places) =>
+            places >= 0 && places <= 8 ? places : throw new ArgumentException("A dimension precision is 0 to 8 places.");
+    }
+
+    public partial class ModelParameter : Inventor.ModelParameter
+    {
+    }
+
+    /// <summary>The parameter tables, custom groups or derived tables, each by its file or group name.</summary>
+    public partial class ParameterTables : Inventor.ParameterTables, Inventor.CustomParameterGroups, Inventor.DerivedParameterTables
+    {
+        private readonly List<string> names;
+
+        public ParameterTables(List<string> names) => this.names = names;
+
+        public int Count => names.Count;
+
+        public IEnumerator GetEnumerator() => names.Select(name => new ParameterTable(name)).GetEnumerator();
+    }
+
+    public partial class ParameterTable : Inventor.ParameterTable
+    {
+        public ParameterTable(string fileName) => FileName = fileName;
+
+        public string FileName { get; }
+    }
+}
