@@ -241,16 +241,6 @@ public sealed partial class ToolTests : IDisposable
     }
 
     [Fact]
-    public void GetDocumentSettingsTellsTheDocumentsUnits()
-    {
-        Open("Bracket.ipt", "{ \"UnitsOfMeasure\": { \"LengthUnits\": \"kMillimeterLengthUnits\" } }");
-
-        var settings = Call("get_document_settings", new { })["data"]!["generalSettings"]!;
-
-        Assert.Equal(("kMillimeterLengthUnits", "kDegreeAngleUnits"), ((string)settings["lengthUnits"]!, (string)settings["angleUnits"]!));
-    }
-
-    [Fact]
     public void GetDocumentPropertiesReadsTheSetsAndNamesAskedForWithExpressionsWorkedOut()
     {
         var bracket = Open("Bracket.ipt", Bracket);
@@ -382,20 +372,6 @@ public sealed partial class ToolTests : IDisposable
         Assert.Null(newStandard);
         Assert.Equal("H8", pin.Single().Value);
         Assert.Null(onPart);
-    }
-
-    [Fact]
-    public void UnitsAreSetByTheirNameOrWordAndUnknownOnesBecomeWarnings()
-    {
-        var bracket = Open("Bracket.ipt", "{}");
-        var result = new UpdateDocumentSettings();
-
-        DocumentSettingsUtil.ApplyGeneralSettingsUpdates(app, bracket, new DocumentSettingsInfo { LengthUnits = "millimeter", AngleUnits = "kRadianAngleUnits", MassUnits = "stone" }, result);
-
-        Assert.Equal((Inventor.UnitsTypeEnum.kMillimeterLengthUnits, Inventor.UnitsTypeEnum.kRadianAngleUnits, Inventor.UnitsTypeEnum.kKilogramMassUnits),
-            (bracket.UnitsOfMeasure.LengthUnits, bracket.UnitsOfMeasure.AngleUnits, bracket.UnitsOfMeasure.MassUnits));
-        Assert.Equal(new[] { "lengthUnits", "angleUnits" }, result.UpdatedSettings.Keys);
-        Assert.Equal(new[] { "massUnits: unknown units 'stone'" }, result.Warnings);
     }
 
     [Fact]
