@@ -1,7 +1,8 @@
 // Stand-in for the CAD host's API: the document settings that part 007's get_document_settings and
 // edit_document_settings read and set: lighting and standard styles, a part's active material and
 // appearance, the BOM structure and quantity of a part's or an assembly's definition, sketch,
-// display and parameter settings, and a drawing's own and sheet settings.
+// display and parameter settings, and a drawing's settings with its sheet settings. The settings
+// objects' members are named as the tools' fields, which reach them by name.
 using System.Collections;
 
 namespace Inventor
@@ -25,7 +26,6 @@ namespace Inventor
     public partial interface DrawingDocument
     {
         DrawingSettings DrawingSettings { get; }
-        SheetSettings SheetSettings { get; }
     }
 
     public partial interface LightingStyles : IEnumerable
@@ -92,7 +92,7 @@ namespace Inventor
         double XSnapSpacing { get; set; }
         double YSnapSpacing { get; set; }
         int MinorLinesPerMajorGridLine { get; set; }
-        int SnapsPerMinor { get; set; }
+        int SnapsPerMinorGrid { get; set; }
         bool DisplayLineWeights { get; set; }
         LineWeightTypeEnum LineWeightType { get; set; }
     }
@@ -202,6 +202,7 @@ namespace Inventor
         bool PreserveOrphanedAnnotations { get; set; }
         string ReflectionEnvironmentFilePath { get; }
         bool ReflectionEnvironmentUseApplicationOptions { get; }
+        SheetSettings SheetSettings { get; }
     }
 
     public enum DimensionTextAlignmentEnum

@@ -67,8 +67,9 @@ public sealed partial class ToolTests
     {
         Open("Layout.idw", """
             { "Sheets": [ { "Name": "Sheet:1" } ], "Parameters": { "User": [ { "Name": "Scale", "Expression": "2", "Units": "ul" } ] },
-              "SketchSettings": { "DisplayLineWeights": true }, "DrawingSettings": { "BitmapResolution": 200, "DimensionTextAlignment": "kMaintainCenteredTextAlignment" },
-              "SheetSettings": { "SheetLabel": "Blatt", "SheetColor": { "Red": 250, "Green": 250, "Blue": 240 } } }
+              "SketchSettings": { "DisplayLineWeights": true },
+              "DrawingSettings": { "BitmapResolution": 200, "DimensionTextAlignment": "kMaintainCenteredTextAlignment",
+                "SheetSettings": { "SheetLabel": "Blatt", "SheetColor": { "Red": 250, "Green": 250, "Blue": 240 } } } }
             """);
 
         var settings = Settings();

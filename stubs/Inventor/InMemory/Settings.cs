@@ -3,7 +3,7 @@
 //   "ActiveLightingStyle": "Studio", "ActiveStandardStyle": "ISO", "ActiveMaterial": "Bronze",
 //   "SketchSettings": { "XSnapSpacing": 0.1, "MinorLinesPerMajorGridLine": 10 },
 //   "DisplaySettings": { "DisplayMode": "kShadedRendering", "EdgeColor": { "Red": 0, "Green": 0, "Blue": 0 } },
-//   "DrawingSettings": { "BitmapResolution": 150 }, "SheetSettings": { "SheetLabel": "Sheet" },
+//   "DrawingSettings": { "BitmapResolution": 150, "SheetSettings": { "SheetLabel": "Sheet" } },
 // on a definition "BOMStructure": "kPhantomBOMStructure", "BOMQuantity": { "QuantityType":
 // "kParameterBOMQuantity", "Parameter": "Length", "BaseUnits": "mm" }, and beside the parameters
 // "LinearDimensionPrecision": 3, "Tables": [ "Sizes.xlsx" ], "CustomGroups": [ "Main" ].
@@ -192,7 +192,7 @@ namespace Inventor.InMemory
         public double XSnapSpacing { get => xSnapSpacing; set => xSnapSpacing = Positive(value); }
         public double YSnapSpacing { get => ySnapSpacing; set => ySnapSpacing = Positive(value); }
         public int MinorLinesPerMajorGridLine { get; set; } = 10;
-        public int SnapsPerMinor { get; set; } = 1;
+        public int SnapsPerMinorGrid { get; set; } = 1;
         public bool DisplayLineWeights { get; set; }
         public LineWeightTypeEnum LineWeightType { get; set; }
 
@@ -206,7 +206,7 @@ namespace Inventor.InMemory
         public DisplayModeEnum DisplayMode { get; set; } = DisplayModeEnum.kShadedWithEdgesRendering;
         public ProjectionTypeEnum ProjectionType { get; set; } = ProjectionTypeEnum.kPerspectiveProjection;
         public bool RayTracingEnabled { get; set; }
-        public RayTracingQualityEnum RayTracingQuality { get; set; } = RayTracingQualityEnum.kDraftRayTracingQuality;
+        public RayTracingQualityEnum RayTracingQuality { get; set; }
         public bool DepthDimmingEnabled { get; set; }
         public bool ShowAmbientShadows { get; set; }
         public bool ShowGroundPlane { get; set; }
@@ -215,12 +215,8 @@ namespace Inventor.InMemory
         public bool ShowObjectShadows { get; set; }
         public bool TexturesEnabled { get; set; } = true;
         public bool DisplaySilhouettes { get; set; }
-
-        [JsonProperty(nameof(EdgeColor))]
-        private Color edgeColor = Color.Of(0, 0, 0);
-
-        [JsonIgnore]
-        public Inventor.Color EdgeColor { get => edgeColor; set => edgeColor = Color.Of(value.Red, value.Green, value.Blue); }
+        public Color EdgeColor { get; set; } = Color.Of(0, 0, 0);
+        Inventor.Color Inventor.DisplaySettings.EdgeColor { get => EdgeColor; set => EdgeColor = Color.Of(value); }
 
         public int HiddenLineDimmingPercent
         {
@@ -234,11 +230,7 @@ namespace Inventor.InMemory
         [JsonProperty(nameof(DrawingSettings))]
         private readonly DrawingSettings drawingSettings = new DrawingSettings();
 
-        [JsonProperty(nameof(SheetSettings))]
-        private readonly SheetSettings sheetSettings = new SheetSettings();
-
         public Inventor.DrawingSettings DrawingSettings => drawingSettings;
-        public Inventor.SheetSettings SheetSettings => sheetSettings;
     }
 
     public partial class DrawingSettings : Inventor.DrawingSettings
@@ -253,49 +245,32 @@ namespace Inventor.InMemory
         public bool DeferUpdates { get; set; }
         public DimensionTextAlignmentEnum DimensionTextAlignment { get; set; }
         public bool HighlightInvalidAnnotations { get; set; } = true;
+        public Color InvalidFeatureBasedAnnotationsColor { get; set; } = Color.Of(255, 0, 255);
+        Inventor.Color Inventor.DrawingSettings.InvalidFeatureBasedAnnotationsColor => InvalidFeatureBasedAnnotationsColor;
         public bool PreserveOrphanedAnnotations { get; set; }
         public string ReflectionEnvironmentFilePath { get; set; } = "";
         public bool ReflectionEnvironmentUseApplicationOptions { get; set; } = true;
-
-        [JsonProperty(nameof(InvalidFeatureBasedAnnotationsColor))]
-        private Color invalidColor = Color.Of(255, 0, 255);
-
-        [JsonIgnore]
-        public Inventor.Color InvalidFeatureBasedAnnotationsColor => invalidColor;
+        public SheetSettings SheetSettings { get; set; } = new SheetSettings();
+        Inventor.SheetSettings Inventor.DrawingSettings.SheetSettings => SheetSettings;
     }
 
     public partial class SheetSettings : Inventor.SheetSettings
     {
         public string SheetLabel { get; set; } = "Sheet";
-
-        [JsonProperty(nameof(SheetColor))]
-        private Color sheetColor = Color.Of(255, 255, 255);
-
-        [JsonProperty(nameof(SheetOutlineColor))]
-        private Color outlineColor = Color.Of(0, 0, 0);
-
-        [JsonProperty(nameof(SheetEntityHighlightColor))]
-        private Color highlightColor = Color.Of(255, 255, 0);
-
-        [JsonProperty(nameof(SheetEntitySelectionColor))]
-        private Color selectionColor = Color.Of(0, 128, 255);
-
-        [JsonIgnore]
-        public Inventor.Color SheetColor { get => sheetColor; set => sheetColor = Color.Of(value.Red, value.Green, value.Blue); }
-
-        [JsonIgnore]
-        public Inventor.Color SheetOutlineColor { get => outlineColor; set => outlineColor = Color.Of(value.Red, value.Green, value.Blue); }
-
-        [JsonIgnore]
-        public Inventor.Color SheetEntityHighlightColor { get => highlightColor; set => highlightColor = Color.Of(value.Red, value.Green, value.Blue); }
-
-        [JsonIgnore]
-        public Inventor.Color SheetEntitySelectionColor { get => selectionColor; set => selectionColor = Color.Of(value.Red, value.Green, value.Blue); }
+        public Color SheetColor { get; set; } = Color.Of(255, 255, 255);
+        public Color SheetOutlineColor { get; set; } = Color.Of(0, 0, 0);
+        public Color SheetEntityHighlightColor { get; set; } = Color.Of(255, 255, 0);
+        public Color SheetEntitySelectionColor { get; set; } = Color.Of(0, 128, 255);
+        Inventor.Color Inventor.SheetSettings.SheetColor { get => SheetColor; set => SheetColor = Color.Of(value); }
+        Inventor.Color Inventor.SheetSettings.SheetOutlineColor { get => SheetOutlineColor; set => SheetOutlineColor = Color.Of(value); }
+        Inventor.Color Inventor.SheetSettings.SheetEntityHighlightColor { get => SheetEntityHighlightColor; set => SheetEntityHighlightColor = Color.Of(value); }
+        Inventor.Color Inventor.SheetSettings.SheetEntitySelectionColor { get => SheetEntitySelectionColor; set => SheetEntitySelectionColor = Color.Of(value); }
     }
 
     public partial class Color
     {
         internal static Color Of(byte red, byte green, byte blue) => new Color { Red = red, Green = green, Blue = blue, Opacity = 1 };
+        internal static Color Of(Inventor.Color color) => Of(color.Red, color.Green, color.Blue);
     }
 
     public partial class Parameters

@@ -1,6 +1,7 @@
 // This program's own helper of get_document_settings and edit_document_settings: a document's
 // settings as its type has them, read into DocumentSettingsInfo and applied from it field by field.
 using System.Globalization;
+using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
@@ -14,9 +15,10 @@ namespace JalbeMex.McpFramework.Utilities
    /// Units apply to every document; styles and BOM settings to parts and assemblies (the active
    /// material and appearance to parts); display settings to parts, assemblies and presentations;
    /// sketch and parameter settings to parts, assemblies and drawings (line weights to drawings);
-   /// drawing and sheet settings to drawings. Colours read "RGB(r,g,b)", snap spacings are in
-   /// centimetres, and an enumerated value is given by its name or by a word of it that no other
-   /// name holds ("Phantom" for kPhantomBOMStructure).
+   /// drawing and sheet settings to drawings. The sketch, display, parameter, drawing and sheet
+   /// settings are the host's settings objects' members of the fields' names. Colours read
+   /// "RGB(r,g,b)", snap spacings are in centimetres, and an enumerated value is given by its name
+   /// or by a word of it that no other name holds ("Phantom" for kPhantomBOMStructure).
    /// </summary>
    public static class DocumentSettingsUtil
    {
@@ -63,16 +65,29 @@ namespace JalbeMex.McpFramework.Utilities
          }
          if (_HasDisplay(doc))
          {
-            info.DisplaySettings = _GetDisplaySettings(doc.DisplaySettings);
+            info.DisplaySettings = (DisplaySettingsInfo)_Read(typeof(DisplaySettingsInfo), doc.DisplaySettings, typeof(DisplaySettings));
          }
          if (_Parameters(doc) is Parameters parameters)
          {
-            info.SketchSettings = _GetSketchSettings(doc.SketchSettings, doc is DrawingDocument);
-            info.ParameterSettings = _GetParameterSettings(parameters);
+            info.SketchSettings = (SketchSettingsInfo)_Read(typeof(SketchSettingsInfo), doc.SketchSettings, typeof(SketchSettings));
+            if (doc is not DrawingDocument)
+            {
+               info.SketchSettings.DisplayLineWeights = null;
+               info.SketchSettings.LineWeightType = null;
+            }
+            info.ParameterSettings = (ParameterSettingsInfo)_Read(typeof(ParameterSettingsInfo), parameters, typeof(Parameters));
+            info.ParameterSettings.TotalParameterCount = parameters.Count;
+            info.ParameterSettings.ModelParametersCount = parameters.OfType<ModelParameter>().Count();
+            info.ParameterSettings.ReferenceParametersCount = parameters.OfType<ReferenceParameter>().Count();
+            info.ParameterSettings.UserParametersCount = parameters.UserParameters.Cast<object>().Count();
+            info.ParameterSettings.ExternalParameterTableCount = parameters.ParameterTables.Count;
+            info.ParameterSettings.ExternalParameterTableFiles = parameters.ParameterTables.Cast<ParameterTable>().Select(table => table.FileName).ToList();
+            info.ParameterSettings.CustomParameterGroupsCount = parameters.CustomParameterGroups.Count;
+            info.ParameterSettings.DerivedParameterTablesCount = parameters.DerivedParameterTables.Count;
          }
          if (doc is DrawingDocument drawing)
          {
-            info.DrawingSettings = _GetDrawingSettings(drawing);
+            info.DrawingSettings = (DrawingSettingsInfo)_Read(typeof(DrawingSettingsInfo), drawing.DrawingSettings, typeof(DrawingSettings));
          }
          return info;
       }
@@ -91,77 +106,24 @@ namespace JalbeMex.McpFramework.Utilities
          };
       }
 
-      private static SketchSettingsInfo _GetSketchSettings(SketchSettings sketch, bool drawing) => new()
+      /// <summary>
+      /// The fields of a settings DTO read from the host's settings object (of that interface) by
+      /// name: enumerated values by name, colours as RGB(r,g,b), a nested settings object into its
+      /// own DTO; a field the host has no member for stays null.
+      /// </summary>
+      private static object _Read(Type infoType, object host, Type hostType)
       {
-         XSnapSpacing = sketch.XSnapSpacing,
-         YSnapSpacing = sketch.YSnapSpacing,
-         MinorLinesPerMajorGridLine = sketch.MinorLinesPerMajorGridLine,
-         SnapsPerMinorGrid = sketch.SnapsPerMinor,
-         DisplayLineWeights = drawing ? sketch.DisplayLineWeights : null,
-         LineWeightType = drawing ? sketch.LineWeightType.ToString() : null,
-      };
-
-      private static DisplaySettingsInfo _GetDisplaySettings(DisplaySettings display) => new()
-      {
-         DisplayMode = display.DisplayMode.ToString(),
-         ProjectionType = display.ProjectionType.ToString(),
-         RayTracingEnabled = display.RayTracingEnabled,
-         RayTracingQuality = display.RayTracingQuality.ToString(),
-         DepthDimmingEnabled = display.DepthDimmingEnabled,
-         ShowAmbientShadows = display.ShowAmbientShadows,
-         ShowGroundPlane = display.ShowGroundPlane,
-         ShowGroundReflections = display.ShowGroundReflections,
-         ShowGroundShadows = display.ShowGroundShadows,
-         ShowObjectShadows = display.ShowObjectShadows,
-         TexturesEnabled = display.TexturesEnabled,
-         DisplaySilhouettes = display.DisplaySilhouettes,
-         EdgeColor = _Text(display.EdgeColor),
-         HiddenLineDimmingPercent = display.HiddenLineDimmingPercent,
-      };
-
-      private static ParameterSettingsInfo _GetParameterSettings(Parameters parameters) => new()
-      {
-         TotalParameterCount = parameters.Count,
-         ModelParametersCount = parameters.OfType<ModelParameter>().Count(),
-         ReferenceParametersCount = parameters.OfType<ReferenceParameter>().Count(),
-         UserParametersCount = parameters.UserParameters.Cast<object>().Count(),
-         ExternalParameterTableCount = parameters.ParameterTables.Count,
-         ExternalParameterTableFiles = parameters.ParameterTables.Cast<ParameterTable>().Select(table => table.FileName).ToList(),
-         CustomParameterGroupsCount = parameters.CustomParameterGroups.Count,
-         DerivedParameterTablesCount = parameters.DerivedParameterTables.Count,
-         AngularDimensionPrecision = parameters.AngularDimensionPrecision,
-         LinearDimensionPrecision = parameters.LinearDimensionPrecision,
-         DimensionDisplayType = parameters.DimensionDisplayType.ToString(),
-         DisplayParameterAsExpression = parameters.DisplayParameterAsExpression,
-      };
-
-      private static DrawingSettingsInfo _GetDrawingSettings(DrawingDocument drawing)
-      {
-         DrawingSettings settings = drawing.DrawingSettings;
-         SheetSettings sheet = drawing.SheetSettings;
-         return new DrawingSettingsInfo
+         object info = Activator.CreateInstance(infoType);
+         foreach (PropertyInfo field in infoType.GetProperties())
          {
-            AlwaysUseBitmapsForShadedViews = settings.AlwaysUseBitmapsForShadedViews,
-            ApplySpecularEffect = settings.ApplySpecularEffect,
-            BitmapResolution = settings.BitmapResolution,
-            CrossHatchClipping = settings.CrossHatchClipping,
-            CustomPropertySourceFile = settings.CustomPropertySourceFile,
-            DeferUpdates = settings.DeferUpdates,
-            DimensionTextAlignment = settings.DimensionTextAlignment.ToString(),
-            HighlightInvalidAnnotations = settings.HighlightInvalidAnnotations,
-            InvalidFeatureBasedAnnotationsColor = _Text(settings.InvalidFeatureBasedAnnotationsColor),
-            PreserveOrphanedAnnotations = settings.PreserveOrphanedAnnotations,
-            ReflectionEnvironmentFilePath = settings.ReflectionEnvironmentFilePath,
-            ReflectionEnvironmentUseApplicationOptions = settings.ReflectionEnvironmentUseApplicationOptions,
-            SheetSettings = new SheetSettingsInfo
+            if (hostType.GetProperty(field.Name) is PropertyInfo member)
             {
-               SheetLabel = sheet.SheetLabel,
-               SheetColor = _Text(sheet.SheetColor),
-               SheetOutlineColor = _Text(sheet.SheetOutlineColor),
-               SheetEntityHighlightColor = _Text(sheet.SheetEntityHighlightColor),
-               SheetEntitySelectionColor = _Text(sheet.SheetEntitySelectionColor),
-            },
-         };
+               object value = member.GetValue(host);
+               field.SetValue(info, value is Enum or Color ? _Text(value)
+                  : member.PropertyType.IsInterface ? _Read(field.PropertyType, value, member.PropertyType) : value);
+            }
+         }
+         return info;
       }
 
       /// <summary>
@@ -194,22 +156,24 @@ namespace JalbeMex.McpFramework.Utilities
          }
          if (_HasDisplay(doc) && settings.DisplaySettings != null)
          {
-            _ApplyDisplaySettings(invApp, doc.DisplaySettings, settings.DisplaySettings, result);
+            _Write(invApp, doc.DisplaySettings, typeof(DisplaySettings), settings.DisplaySettings, "displaySettings.", result);
          }
          if (_Parameters(doc) is Parameters parameters)
          {
             if (settings.SketchSettings != null)
             {
-               _ApplySketchSettings(doc.SketchSettings, doc is DrawingDocument, settings.SketchSettings, result);
+               // the line weights are a drawing's
+               string[] skipped = doc is DrawingDocument ? [] : [nameof(SketchSettingsInfo.DisplayLineWeights), nameof(SketchSettingsInfo.LineWeightType)];
+               _Write(invApp, doc.SketchSettings, typeof(SketchSettings), settings.SketchSettings, "sketchSettings.", result, skipped);
             }
             if (settings.ParameterSettings != null)
             {
-               _ApplyParameterSettings(parameters, settings.ParameterSettings, result);
+               _Write(invApp, parameters, typeof(Parameters), settings.ParameterSettings, "parameterSettings.", result);
             }
          }
          if (doc is DrawingDocument drawing && settings.DrawingSettings != null)
          {
-            _ApplyDrawingSettings(invApp, drawing, settings.DrawingSettings, result);
+            _Write(invApp, drawing.DrawingSettings, typeof(DrawingSettings), settings.DrawingSettings, "drawingSettings.", result);
          }
          _WarnUnapplied(doc, settings, result);
       }
@@ -219,14 +183,14 @@ namespace JalbeMex.McpFramework.Utilities
          BOMQuantity quantity = definition.BOMQuantity;
          _Apply(result, "bomSettings.bomStructure", given.BOMStructure, () =>
          {
-            BOMStructureEnum structure = _Enum<BOMStructureEnum>(given.BOMStructure);
+            BOMStructureEnum structure = (BOMStructureEnum)_Enum(typeof(BOMStructureEnum), given.BOMStructure);
             definition.BOMStructure = structure;
             return structure;
          });
          // a parameter quantity takes the parameter given, else the one it had
          _Apply(result, "bomSettings.bomQuantityType", given.BOMQuantityType, () =>
          {
-            BOMQuantityTypeEnum type = _Enum<BOMQuantityTypeEnum>(given.BOMQuantityType);
+            var type = (BOMQuantityTypeEnum)_Enum(typeof(BOMQuantityTypeEnum), given.BOMQuantityType);
             quantity.GetBaseQuantity(out _, out object current);
             string? name = given.BOMBaseQuantity ?? (current as Parameter)?.Name;
             quantity.SetBaseQuantity(type, type == BOMQuantityTypeEnum.kEachBOMQuantity ? null
@@ -246,69 +210,35 @@ namespace JalbeMex.McpFramework.Utilities
          _Apply(result, "bomSettings.bomBaseUnits", given.BOMBaseUnits, () => quantity.BaseUnits = given.BOMBaseUnits);
       }
 
-      private static void _ApplySketchSettings(SketchSettings sketch, bool drawing, SketchSettingsInfo given, UpdateDocumentSettings result)
+      /// <summary>
+      /// Sets each field given on the host's settings object (of that interface) member of its name,
+      /// a nested settings DTO on the nested object; a field with no such member, or one that is
+      /// read-only, is left to the warnings of what was not applied.
+      /// </summary>
+      private static void _Write(Application invApp, object host, Type hostType, object given, string path, UpdateDocumentSettings result, params string[] skipped)
       {
-         const string at = "sketchSettings.";
-         _Apply(result, at + "xSnapSpacing", given.XSnapSpacing, () => sketch.XSnapSpacing = given.XSnapSpacing!.Value);
-         _Apply(result, at + "ySnapSpacing", given.YSnapSpacing, () => sketch.YSnapSpacing = given.YSnapSpacing!.Value);
-         _Apply(result, at + "minorLinesPerMajorGridLine", given.MinorLinesPerMajorGridLine, () => sketch.MinorLinesPerMajorGridLine = given.MinorLinesPerMajorGridLine!.Value);
-         _Apply(result, at + "snapsPerMinorGrid", given.SnapsPerMinorGrid, () => sketch.SnapsPerMinor = given.SnapsPerMinorGrid!.Value);
-         if (drawing)
+         foreach (PropertyInfo field in given.GetType().GetProperties().Where(field => !skipped.Contains(field.Name)))
          {
-            _Apply(result, at + "displayLineWeights", given.DisplayLineWeights, () => sketch.DisplayLineWeights = given.DisplayLineWeights!.Value);
-            _Apply(result, at + "lineWeightType", given.LineWeightType, () => sketch.LineWeightType = _Enum<LineWeightTypeEnum>(given.LineWeightType));
-         }
-      }
-
-      private static void _ApplyDisplaySettings(Application invApp, DisplaySettings display, DisplaySettingsInfo given, UpdateDocumentSettings result)
-      {
-         const string at = "displaySettings.";
-         _Apply(result, at + "displayMode", given.DisplayMode, () => display.DisplayMode = _Enum<DisplayModeEnum>(given.DisplayMode));
-         _Apply(result, at + "projectionType", given.ProjectionType, () => display.ProjectionType = _Enum<ProjectionTypeEnum>(given.ProjectionType));
-         _Apply(result, at + "rayTracingEnabled", given.RayTracingEnabled, () => display.RayTracingEnabled = given.RayTracingEnabled!.Value);
-         _Apply(result, at + "rayTracingQuality", given.RayTracingQuality, () => display.RayTracingQuality = _Enum<RayTracingQualityEnum>(given.RayTracingQuality));
-         _Apply(result, at + "depthDimmingEnabled", given.DepthDimmingEnabled, () => display.DepthDimmingEnabled = given.DepthDimmingEnabled!.Value);
-         _Apply(result, at + "showAmbientShadows", given.ShowAmbientShadows, () => display.ShowAmbientShadows = given.ShowAmbientShadows!.Value);
-         _Apply(result, at + "showGroundPlane", given.ShowGroundPlane, () => display.ShowGroundPlane = given.ShowGroundPlane!.Value);
-         _Apply(result, at + "showGroundReflections", given.ShowGroundReflections, () => display.ShowGroundReflections = given.ShowGroundReflections!.Value);
-         _Apply(result, at + "showGroundShadows", given.ShowGroundShadows, () => display.ShowGroundShadows = given.ShowGroundShadows!.Value);
-         _Apply(result, at + "showObjectShadows", given.ShowObjectShadows, () => display.ShowObjectShadows = given.ShowObjectShadows!.Value);
-         _Apply(result, at + "texturesEnabled", given.TexturesEnabled, () => display.TexturesEnabled = given.TexturesEnabled!.Value);
-         _Apply(result, at + "displaySilhouettes", given.DisplaySilhouettes, () => display.DisplaySilhouettes = given.DisplaySilhouettes!.Value);
-         _Apply(result, at + "edgeColor", given.EdgeColor, () => display.EdgeColor = _Color(invApp, given.EdgeColor));
-         _Apply(result, at + "hiddenLineDimmingPercent", given.HiddenLineDimmingPercent, () => display.HiddenLineDimmingPercent = given.HiddenLineDimmingPercent!.Value);
-      }
-
-      private static void _ApplyParameterSettings(Parameters parameters, ParameterSettingsInfo given, UpdateDocumentSettings result)
-      {
-         const string at = "parameterSettings.";
-         _Apply(result, at + "angularDimensionPrecision", given.AngularDimensionPrecision, () => parameters.AngularDimensionPrecision = given.AngularDimensionPrecision!.Value);
-         _Apply(result, at + "linearDimensionPrecision", given.LinearDimensionPrecision, () => parameters.LinearDimensionPrecision = given.LinearDimensionPrecision!.Value);
-         _Apply(result, at + "dimensionDisplayType", given.DimensionDisplayType, () => parameters.DimensionDisplayType = _Enum<DimensionDisplayTypeEnum>(given.DimensionDisplayType));
-         _Apply(result, at + "displayParameterAsExpression", given.DisplayParameterAsExpression, () => parameters.DisplayParameterAsExpression = given.DisplayParameterAsExpression!.Value);
-      }
-
-      private static void _ApplyDrawingSettings(Application invApp, DrawingDocument drawing, DrawingSettingsInfo given, UpdateDocumentSettings result)
-      {
-         DrawingSettings settings = drawing.DrawingSettings;
-         const string at = "drawingSettings.";
-         _Apply(result, at + "alwaysUseBitmapsForShadedViews", given.AlwaysUseBitmapsForShadedViews, () => settings.AlwaysUseBitmapsForShadedViews = given.AlwaysUseBitmapsForShadedViews!.Value);
-         _Apply(result, at + "applySpecularEffect", given.ApplySpecularEffect, () => settings.ApplySpecularEffect = given.ApplySpecularEffect!.Value);
-         _Apply(result, at + "bitmapResolution", given.BitmapResolution, () => settings.BitmapResolution = given.BitmapResolution!.Value);
-         _Apply(result, at + "crossHatchClipping", given.CrossHatchClipping, () => settings.CrossHatchClipping = given.CrossHatchClipping!.Value);
-         _Apply(result, at + "deferUpdates", given.DeferUpdates, () => settings.DeferUpdates = given.DeferUpdates!.Value);
-         _Apply(result, at + "dimensionTextAlignment", given.DimensionTextAlignment, () => settings.DimensionTextAlignment = _Enum<DimensionTextAlignmentEnum>(given.DimensionTextAlignment));
-         _Apply(result, at + "highlightInvalidAnnotations", given.HighlightInvalidAnnotations, () => settings.HighlightInvalidAnnotations = given.HighlightInvalidAnnotations!.Value);
-         _Apply(result, at + "preserveOrphanedAnnotations", given.PreserveOrphanedAnnotations, () => settings.PreserveOrphanedAnnotations = given.PreserveOrphanedAnnotations!.Value);
-         if (given.SheetSettings is SheetSettingsInfo sheetGiven)
-         {
-            SheetSettings sheet = drawing.SheetSettings;
-            const string sheetAt = at + "sheetSettings.";
-            _Apply(result, sheetAt + "sheetLabel", sheetGiven.SheetLabel, () => sheet.SheetLabel = sheetGiven.SheetLabel);
-            _Apply(result, sheetAt + "sheetColor", sheetGiven.SheetColor, () => sheet.SheetColor = _Color(invApp, sheetGiven.SheetColor));
-            _Apply(result, sheetAt + "sheetOutlineColor", sheetGiven.SheetOutlineColor, () => sheet.SheetOutlineColor = _Color(invApp, sheetGiven.SheetOutlineColor));
-            _Apply(result, sheetAt + "sheetEntityHighlightColor", sheetGiven.SheetEntityHighlightColor, () => sheet.SheetEntityHighlightColor = _Color(invApp, sheetGiven.SheetEntityHighlightColor));
-            _Apply(result, sheetAt + "sheetEntitySelectionColor", sheetGiven.SheetEntitySelectionColor, () => sheet.SheetEntitySelectionColor = _Color(invApp, sheetGiven.SheetEntitySelectionColor));
+            object? value = field.GetValue(given);
+            string fieldPath = path + (field.GetCustomAttribute<JsonPropertyNameAttribute>()?.Name ?? JsonNamingPolicy.CamelCase.ConvertName(field.Name));
+            if (value == null || hostType.GetProperty(field.Name) is not PropertyInfo member)
+            {
+               continue;
+            }
+            if (member.PropertyType.IsInterface && member.PropertyType != typeof(Color))
+            {
+               _Write(invApp, member.GetValue(host), member.PropertyType, value, fieldPath + ".", result);
+            }
+            else if (member.CanWrite)
+            {
+               _Apply(result, fieldPath, value, () =>
+               {
+                  object set = member.PropertyType.IsEnum ? _Enum(member.PropertyType, (string)value)
+                     : member.PropertyType == typeof(Color) ? _Color(invApp, (string)value) : value;
+                  member.SetValue(host, set);
+                  return set;
+               });
+            }
          }
       }
 
@@ -325,7 +255,8 @@ namespace JalbeMex.McpFramework.Utilities
          }
          catch (Exception ex)
          {
-            result.Warnings.Add($"{path}: {ex.Message}");
+            // a member set by name throws the host's refusal wrapped
+            result.Warnings.Add($"{path}: {(ex as TargetInvocationException)?.InnerException?.Message ?? ex.Message}");
          }
       }
 
@@ -353,16 +284,16 @@ namespace JalbeMex.McpFramework.Utilities
             && (string.Equals(unit, value, StringComparison.OrdinalIgnoreCase) || string.Equals(unit, $"k{value}{kind}Units", StringComparison.OrdinalIgnoreCase)))
             ?? throw new ArgumentException($"unknown units '{value}'"));
 
-      private static T _Enum<T>(string value) where T : struct, Enum
+      private static object _Enum(Type enumType, string value)
       {
          string word = value.Replace(" ", "");
-         string[] names = Enum.GetNames(typeof(T));
+         string[] names = Enum.GetNames(enumType);
          string[] matches = names.Where(name => string.Equals(name, word, StringComparison.OrdinalIgnoreCase)).ToArray();
          if (matches.Length == 0)
          {
             matches = names.Where(name => name.IndexOf(word, StringComparison.OrdinalIgnoreCase) >= 0).ToArray();
          }
-         return matches.Length == 1 ? (T)Enum.Parse(typeof(T), matches[0])
+         return matches.Length == 1 ? Enum.Parse(enumType, matches[0])
             : throw new ArgumentException($"unknown value '{value}' (one of {string.Join(", ", names)})");
       }
 
