@@ -151,8 +151,6 @@ namespace Inventor
         DimensionDisplayTypeEnum DimensionDisplayType { get; set; }
         bool DisplayParameterAsExpression { get; set; }
         ParameterTables ParameterTables { get; }
-        CustomParameterGroups CustomParameterGroups { get; }
-        DerivedParameterTables DerivedParameterTables { get; }
     }
 
     public partial interface ModelParameter
@@ -176,16 +174,6 @@ namespace Inventor
     public partial interface ParameterTable
     {
         string FileName { get; }
-    }
-
-    public partial interface CustomParameterGroups : IEnumerable
-    {
-        int Count { get; }
-    }
-
-    public partial interface DerivedParameterTables : IEnumerable
-    {
-        int Count { get; }
     }
 
     public partial interface DrawingSettings

@@ -49,7 +49,7 @@ public sealed partial class ToolTests
     {
         Open("Frame.iam", """
             { "DisplaySettings": { "DisplayMode": "kWireframeRendering" }, "ComponentDefinition": { "BOMStructure": "kPhantomBOMStructure",
-              "Parameters": { "Reference": [ { "Name": "d5", "Expression": "5 mm", "Units": "mm" } ], "CustomGroups": [ "Main" ] } } }
+              "Parameters": { "Reference": [ { "Name": "d5", "Expression": "5 mm", "Units": "mm" } ] } } }
             """);
 
         var settings = Settings();
@@ -57,7 +57,7 @@ public sealed partial class ToolTests
         Assert.Equal(("kPhantomBOMStructure", "kEachBOMQuantity", "Each"), ((string)settings["bomSettings"]!["bomStructure"]!,
             (string)settings["bomSettings"]!["bomQuantityType"]!, (string)settings["bomSettings"]!["bomUnitQuantity"]!));
         Assert.Equal(("Default", "kWireframeRendering"), ((string)settings["activeLightingStyle"]!, (string)settings["displaySettings"]!["displayMode"]!));
-        Assert.Equal((1, 1), ((int)settings["parameterSettings"]!["referenceParametersCount"]!, (int)settings["parameterSettings"]!["customParameterGroupsCount"]!));
+        Assert.Equal(1, (int)settings["parameterSettings"]!["referenceParametersCount"]!);
         Assert.Null(settings["activeMaterial"]);
         Assert.Null(settings["drawingSettings"]);
     }

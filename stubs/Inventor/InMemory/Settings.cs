@@ -1,15 +1,14 @@
 // Stand-in for the CAD host: a document's settings (part 007's document settings tools), kept in
 // the document file's JSON, each section optional, e.g.
-//   "ActiveLightingStyle": "Studio", "ActiveStandardStyle": "ISO", "ActiveMaterial": "Bronze",
-//   "SketchSettings": { "XSnapSpacing": 0.1, "MinorLinesPerMajorGridLine": 10 },
+//   "ActiveLightingStyle": "Studio", "ActiveMaterial": "Bronze", "SketchSettings": { "XSnapSpacing": 0.1 },
 //   "DisplaySettings": { "DisplayMode": "kShadedRendering", "EdgeColor": { "Red": 0, "Green": 0, "Blue": 0 } },
 //   "DrawingSettings": { "BitmapResolution": 150, "SheetSettings": { "SheetLabel": "Sheet" } },
 // on a definition "BOMStructure": "kPhantomBOMStructure", "BOMQuantity": { "QuantityType":
 // "kParameterBOMQuantity", "Parameter": "Length", "BaseUnits": "mm" }, and beside the parameters
-// "LinearDimensionPrecision": 3, "Tables": [ "Sizes.xlsx" ], "CustomGroups": [ "Main" ].
-// The lighting and standard styles are the host's few; a part's active material and appearance
-// are assets of the document's own. A value out of its range, units or a style that the host does
-// not know, and a parameter of another definition as a BOM quantity are refused.
+// "LinearDimensionPrecision": 3, "Tables": [ "Sizes.xlsx" ]. The lighting and standard styles are
+// the host's few; a part's active material and appearance are assets of its own. Unknown styles
+// and units, a precision out of 0-8 and a BOM quantity of no numeric parameter of the definition
+// are refused.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -71,10 +70,9 @@ namespace Inventor.InMemory
             this.names = names;
         }
 
-        /// <summary>The style of that name, or at that 1-based place; a missing one fails.</summary>
-        private Style Find(object index) =>
-            new Style(index is int place ? names[place - 1]
-                : names.Contains((string)index) ? (string)index : throw new ArgumentException($"No {kind} is named '{index}'."));
+        /// <summary>The style of that name; a missing one fails.</summary>
+        private Style Find(object name) =>
+            new Style(names.Contains((string)name) ? (string)name : throw new ArgumentException($"No {kind} is named '{name}'."));
 
         Inventor.LightingStyle Inventor.LightingStyles.this[object Index] => Find(Index);
         Inventor.DrawingStandardStyle Inventor.DrawingStandardStyles.this[object Index] => Find(Index);
@@ -186,23 +184,16 @@ namespace Inventor.InMemory
 
     public partial class SketchSettings : Inventor.SketchSettings
     {
-        private double xSnapSpacing = 0.1;
-        private double ySnapSpacing = 0.1;
-
-        public double XSnapSpacing { get => xSnapSpacing; set => xSnapSpacing = Positive(value); }
-        public double YSnapSpacing { get => ySnapSpacing; set => ySnapSpacing = Positive(value); }
+        public double XSnapSpacing { get; set; } = 0.1;
+        public double YSnapSpacing { get; set; } = 0.1;
         public int MinorLinesPerMajorGridLine { get; set; } = 10;
         public int SnapsPerMinorGrid { get; set; } = 1;
         public bool DisplayLineWeights { get; set; }
         public LineWeightTypeEnum LineWeightType { get; set; }
-
-        private static double Positive(double spacing) => spacing > 0 ? spacing : throw new ArgumentException("A snap spacing is more than 0.");
     }
 
     public partial class DisplaySettings : Inventor.DisplaySettings
     {
-        private int hiddenLineDimmingPercent = 30;
-
         public DisplayModeEnum DisplayMode { get; set; } = DisplayModeEnum.kShadedWithEdgesRendering;
         public ProjectionTypeEnum ProjectionType { get; set; } = ProjectionTypeEnum.kPerspectiveProjection;
         public bool RayTracingEnabled { get; set; }
@@ -217,12 +208,7 @@ namespace Inventor.InMemory
         public bool DisplaySilhouettes { get; set; }
         public Color EdgeColor { get; set; } = Color.Of(0, 0, 0);
         Inventor.Color Inventor.DisplaySettings.EdgeColor { get => EdgeColor; set => EdgeColor = Color.Of(value); }
-
-        public int HiddenLineDimmingPercent
-        {
-            get => hiddenLineDimmingPercent;
-            set => hiddenLineDimmingPercent = value >= 0 && value <= 100 ? value : throw new ArgumentException("The dimming is 0 to 100 percent.");
-        }
+        public int HiddenLineDimmingPercent { get; set; } = 30;
     }
 
     public partial class DrawingDocument
@@ -235,11 +221,9 @@ namespace Inventor.InMemory
 
     public partial class DrawingSettings : Inventor.DrawingSettings
     {
-        private int bitmapResolution = 100;
-
         public bool AlwaysUseBitmapsForShadedViews { get; set; }
         public bool ApplySpecularEffect { get; set; } = true;
-        public int BitmapResolution { get => bitmapResolution; set => bitmapResolution = value > 0 ? value : throw new ArgumentException("A resolution is more than 0 dpi."); }
+        public int BitmapResolution { get; set; } = 100;
         public bool CrossHatchClipping { get; set; } = true;
         public string CustomPropertySourceFile { get; set; } = "";
         public bool DeferUpdates { get; set; }
@@ -293,15 +277,7 @@ namespace Inventor.InMemory
         [JsonProperty("Tables")]
         private readonly List<string> tables = new List<string>();
 
-        [JsonProperty("CustomGroups")]
-        private readonly List<string> customGroups = new List<string>();
-
-        [JsonProperty("DerivedTables")]
-        private readonly List<string> derivedTables = new List<string>();
-
         public Inventor.ParameterTables ParameterTables => new ParameterTables(tables);
-        public Inventor.CustomParameterGroups CustomParameterGroups => new ParameterTables(customGroups);
-        public Inventor.DerivedParameterTables DerivedParameterTables => new ParameterTables(derivedTables);
 
         internal static bool IsUnits(string units) => UnitSizes.ContainsKey(units ?? "");
 
@@ -313,8 +289,8 @@ namespace Inventor.InMemory
     {
     }
 
-    /// <summary>The parameter tables, custom groups or derived tables, each by its file or group name.</summary>
-    public partial class ParameterTables : Inventor.ParameterTables, Inventor.CustomParameterGroups, Inventor.DerivedParameterTables
+    /// <summary>The parameter tables, by their files' names.</summary>
+    public partial class ParameterTables : Inventor.ParameterTables
     {
         private readonly List<string> names;
 

@@ -82,8 +82,6 @@ namespace JalbeMex.McpFramework.Utilities
             info.ParameterSettings.UserParametersCount = parameters.UserParameters.Cast<object>().Count();
             info.ParameterSettings.ExternalParameterTableCount = parameters.ParameterTables.Count;
             info.ParameterSettings.ExternalParameterTableFiles = parameters.ParameterTables.Cast<ParameterTable>().Select(table => table.FileName).ToList();
-            info.ParameterSettings.CustomParameterGroupsCount = parameters.CustomParameterGroups.Count;
-            info.ParameterSettings.DerivedParameterTablesCount = parameters.DerivedParameterTables.Count;
          }
          if (doc is DrawingDocument drawing)
          {
