@@ -12,7 +12,6 @@ using Autodesk.Forge.Dm.Client.Entities;
 using Autodesk.Forge.Dm.Client.Entities.Generic;
 using Autodesk.Forge.Dm.Client.Entities.Requests;
 using Autodesk.Forge.Dm.Client.Entities.Responses;
-using Autodesk.Http;
 using Autodesk.Http.Local;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -30,11 +29,8 @@ namespace Autodesk.Forge.Dm.Client
         Task<CheckPermissionsResponse> CheckPermissions(CheckPermissionsRequest request);
     }
 
-    public class ForgeDmThreeLeggedOptions
+    public class ForgeDmThreeLeggedOptions : ThreeLeggedOptions
     {
-        public RestClientOptions RestClientOptions { get; set; }
-        public Func<CancellationToken, Task<string>> DesktopTokenProvider { get; set; }
-        public Action DesktopTokenInvalidate { get; set; }
     }
 
     public static class ForgeDmServiceCollectionExtensions
@@ -52,11 +48,8 @@ namespace Autodesk.Forge.Dm.Client
     {
         private readonly LocalDataService service;
 
-        public ForgeDmClient(IOptions<ForgeDmThreeLeggedOptions> options, IServiceProvider services)
-        {
-            var o = options.Value;
-            service = new LocalDataService(o.RestClientOptions, o.DesktopTokenProvider, o.DesktopTokenInvalidate, services);
-        }
+        public ForgeDmClient(IOptions<ForgeDmThreeLeggedOptions> options, IServiceProvider services) =>
+            service = new LocalDataService(options.Value, services);
 
         private async Task<T> Call<T>(CancellationToken ct, Func<DataStore, T> call)
         {

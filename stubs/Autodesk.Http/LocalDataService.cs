@@ -208,7 +208,7 @@ namespace Autodesk.Http.Local
             var version = Version(versionUrn);
             Versions.Remove(version);
             var lineage = Lineage(version.LineageUrn);
-            lineage.TipVersionUrn = Versions.Where(v => v.LineageUrn == lineage.Urn && v.Committed).OrderBy(v => v.Number).LastOrDefault()?.Urn;
+            lineage.TipVersionUrn = CommittedVersions(lineage.Urn).LastOrDefault()?.Urn;
             if (!Versions.Any(v => v.LineageUrn == lineage.Urn))
                 Lineages.Remove(lineage);
         }
@@ -225,6 +225,14 @@ namespace Autodesk.Http.Local
                 throw new DataServiceException(HttpStatusCode.BadRequest, "BAD_INPUT", $"{storageUrn} names no stored object.");
             return LocalDataService.ObjectPath(WebUtility.UrlDecode(parts[0]), WebUtility.UrlDecode(parts[1]));
         }
+    }
+
+    /// <summary>What a client of the services is built from: its REST options and the desktop token.</summary>
+    public class ThreeLeggedOptions
+    {
+        public RestClientOptions RestClientOptions { get; set; }
+        public Func<CancellationToken, Task<string>> DesktopTokenProvider { get; set; }
+        public Action DesktopTokenInvalidate { get; set; }
     }
 
     /// <summary>
@@ -244,12 +252,11 @@ namespace Autodesk.Http.Local
         private readonly Action tokenInvalidate;
         private readonly LocalPipeline pipeline = new LocalPipeline();
 
-        public LocalDataService(RestClientOptions options, Func<CancellationToken, Task<string>> tokenProvider, Action tokenInvalidate,
-            IServiceProvider services)
+        public LocalDataService(ThreeLeggedOptions options, IServiceProvider services)
         {
-            this.tokenProvider = tokenProvider;
-            this.tokenInvalidate = tokenInvalidate;
-            foreach (var modifier in options?.PipelineModifiers ?? new List<Action<IRestClientPipeline, IServiceProvider>>())
+            tokenProvider = options.DesktopTokenProvider;
+            tokenInvalidate = options.DesktopTokenInvalidate;
+            foreach (var modifier in options.RestClientOptions?.PipelineModifiers ?? new List<Action<IRestClientPipeline, IServiceProvider>>())
                 modifier(pipeline, services);
         }
 

@@ -30,11 +30,8 @@ namespace Autodesk.Storage.Client
         Task DownloadToAsync(DownloadRequest request, Stream stream, IProgress<DownloadProgress> progress, CancellationToken ct);
     }
 
-    public class StorageThreeLeggedOptions
+    public class StorageThreeLeggedOptions : ThreeLeggedOptions
     {
-        public RestClientOptions RestClientOptions { get; set; }
-        public Func<CancellationToken, Task<string>> DesktopTokenProvider { get; set; }
-        public Action DesktopTokenInvalidate { get; set; }
     }
 
     public static class StorageServiceCollectionExtensions
@@ -60,11 +57,8 @@ namespace Autodesk.Storage.Client
 
         private readonly LocalDataService service;
 
-        public StorageClient(IOptions<StorageThreeLeggedOptions> options, IServiceProvider services)
-        {
-            var o = options.Value;
-            service = new LocalDataService(o.RestClientOptions, o.DesktopTokenProvider, o.DesktopTokenInvalidate, services);
-        }
+        public StorageClient(IOptions<StorageThreeLeggedOptions> options, IServiceProvider services) =>
+            service = new LocalDataService(options.Value, services);
 
         /// <summary>The object's file, once the request is let through.</summary>
         private Task<string> ObjectPath(string bucket, string key, CancellationToken ct) =>

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Autodesk.Http;
 using Autodesk.Http.Local;
 using Autodesk.WipDm.Client.Entities;
 using Microsoft.Extensions.DependencyInjection;
@@ -33,11 +32,8 @@ namespace Autodesk.WipDm.Client
         Task<WipDmResponse<List<Folder>>> CreateFolders(CreateFoldersRequest request, CancellationToken ct = default);
     }
 
-    public class WipDmThreeLeggedOptions
+    public class WipDmThreeLeggedOptions : ThreeLeggedOptions
     {
-        public RestClientOptions RestClientOptions { get; set; }
-        public Func<CancellationToken, Task<string>> DesktopTokenProvider { get; set; }
-        public System.Action DesktopTokenInvalidate { get; set; }
     }
 
     public static class WipDmServiceCollectionExtensions
@@ -55,11 +51,8 @@ namespace Autodesk.WipDm.Client
     {
         private readonly LocalDataService service;
 
-        public WipDmClient(IOptions<WipDmThreeLeggedOptions> options, IServiceProvider services)
-        {
-            var o = options.Value;
-            service = new LocalDataService(o.RestClientOptions, o.DesktopTokenProvider, o.DesktopTokenInvalidate, services);
-        }
+        public WipDmClient(IOptions<WipDmThreeLeggedOptions> options, IServiceProvider services) =>
+            service = new LocalDataService(options.Value, services);
 
         private async Task<WipDmResponse<T>> Call<T>(CancellationToken ct, Func<DataStore, T> call)
         {
