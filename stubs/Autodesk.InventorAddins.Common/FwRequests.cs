@@ -157,10 +157,7 @@ namespace Autodesk.InventorAddins.Common
 
         public static ObjectCollection CreateObjectCollection() => Application.TransientObjects.CreateObjectCollection();
     }
-}
 
-namespace Autodesk.InventorAddins.Common
-{
     public static class FwDocumentExtensions
     {
         public static bool isPartDocument(this _Document document) => document.DocumentType == DocumentTypeEnum.kPartDocumentObject;

@@ -7,10 +7,6 @@ using System.Windows.Controls;
 
 namespace JalbeMex.WebBrowser
 {
-    public partial interface IWebBrowser
-    {
-    }
-
     public partial interface IWebBrowserTextEvents
     {
         void OnBrowserTitleChanged(string newTitle);

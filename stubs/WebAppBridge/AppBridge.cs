@@ -172,7 +172,7 @@ namespace WebAppBridge
 
             public void Send(IMessage message)
             {
-                var text = "data: " + Json.Serialize(new Dictionary<string, object> { { "event", message.Event }, { "data", message.Data } }) + "\n\n";
+                var text = "data: " + new Message(message.Event, message.Data) + "\n\n";
                 lock (gate)
                 {
                     if (!Deliver(text))
