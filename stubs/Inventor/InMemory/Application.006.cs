@@ -41,8 +41,8 @@ namespace Inventor.InMemory
 
     public partial class ColorScheme
     {
-        public Inventor.Color HighlightColor { get; } = new Color { Opacity = 1, Red = 255, Green = 255, Blue = 0 };
-        public Inventor.Color PrimarySelectColor { get; } = new Color { Opacity = 1, Red = 0, Green = 0, Blue = 255 };
+        public Inventor.Color HighlightColor { get; } = Color.Of(255, 255, 0);
+        public Inventor.Color PrimarySelectColor { get; } = Color.Of(0, 0, 255);
     }
 
     public partial class ColorSchemes : Inventor.ColorSchemes

@@ -60,7 +60,7 @@ namespace Inventor.InMemory
 
     public partial class ColorScheme : Inventor.ColorScheme
     {
-        public Inventor.Color ScreenColor { get; } = new Color { Opacity = 1, Red = 255, Green = 255, Blue = 255 };
+        public Inventor.Color ScreenColor { get; } = Color.Of(255, 255, 255);
     }
 
     public partial class Color : Inventor.Color
