@@ -41,8 +41,8 @@ namespace Inventor.InMemory
 
     public partial class ColorScheme
     {
-        public Inventor.Color HighlightColor { get; } = new Color { Opacity = 1, Red = 255, Green = 255, Blue = 0 };
-        public Inventor.Color PrimarySelectColor { get; } = new Color { Opacity = 1, Red = 0, Green = 0, Blue = 255 };
+        public Inventor.Color HighlightColor { get; } = Color.Of(255, 255, 0);
+        public Inventor.Color PrimarySelectColor { get; } = Color.Of(0, 0, 255);
     }
 
     public partial class ColorSchemes : Inventor.ColorSchemes
@@ -82,26 +82,17 @@ namespace Inventor.InMemory
         public bool EnablePrehighlight { get; set; } = true;
     }
 
-    /// <summary>A collection the add-in fills; it is read as the host's object lists are, 1-based.</summary>
-    public partial class ObjectCollection : Inventor.ObjectsEnumerator
-    {
-        public object this[int Index] => items[Index - 1];
-    }
-
     public partial class ObjectsEnumerator
     {
         public void Add(object Item) => items.Add(Item);
 
         internal void RemoveItem(object item) => items.Remove(item);
-
-        internal void ClearItems() => items.Clear();
     }
 
     public partial class TransactionManager
     {
         /// <summary>A transaction around a document's creation: on no document yet, so it records nothing.</summary>
-        public Inventor.Transaction StartTransactionForDocumentOpen(string DisplayName) =>
-            new Transaction(this, ++lastId, null, DisplayName);
+        public Inventor.Transaction StartTransactionForDocumentOpen(string DisplayName) => StartTransaction(null, DisplayName);
     }
 
     public partial class NameValueMap

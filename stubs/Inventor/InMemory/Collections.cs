@@ -1,5 +1,5 @@
-// Stand-in for the CAD host: the in-memory name-value map and the read-only object list that the
-// host hands to add-ins (1-based, as the host's collections are).
+// Stand-in for the CAD host: the in-memory name-value map and the object list that the host hands
+// to add-ins (1-based, as the host's collections are), which the stand-in's other lists build on.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,6 +41,11 @@ namespace Inventor.InMemory
         private readonly List<object> items;
 
         public ObjectsEnumerator(IEnumerable items) => this.items = items.Cast<object>().ToList();
+
+        /// <summary>An empty list, for the collections that the stand-in or an add-in fills.</summary>
+        protected ObjectsEnumerator() : this(new object[0])
+        {
+        }
 
         public int Count => items.Count;
         public object this[int Index] => items[Index - 1];

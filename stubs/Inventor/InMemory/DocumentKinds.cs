@@ -78,7 +78,9 @@ namespace Inventor.InMemory
         public new PartComponentDefinition ComponentDefinition => componentDefinition;
     }
 
-    public partial class PartComponentDefinition
+    /// <summary>What the definitions of a part and of an assembly have alike.</summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    public abstract partial class ModelComponentDefinition : Inventor.ComponentDefinition
     {
         internal Document Owner { get; set; }
     }
@@ -86,7 +88,7 @@ namespace Inventor.InMemory
     public partial class Document
     {
         /// <summary>
-        /// The representations of a part's or an assembly's definition: the design views (see
+        /// The representations of the document's definition: the design views (see
         /// Document.Export001.cs) and the positional representations (see Representations.cs).
         /// </summary>
         internal RepresentationsManager DesignViews =>
@@ -142,15 +144,14 @@ namespace Inventor.InMemory
         public void SaveAsBitmapWithOptions(string FullFileName, int Width, int Height, Inventor.NameValueMap Options)
         {
             var options = (NameValueMap)Options ?? new NameValueMap();
-            System.Drawing.Color Option(string name, System.Drawing.Color defaultColor) =>
-                options.Contains(name) && options[name] is Inventor.Color color
-                    ? System.Drawing.Color.FromArgb(color.Red, color.Green, color.Blue) : defaultColor;
+            System.Drawing.Color Option(string name, System.Drawing.Color defaultColor) => options.ValueOr(name, null) is Inventor.Color color
+                ? System.Drawing.Color.FromArgb(color.Red, color.Green, color.Blue) : defaultColor;
             var top = Option("TopBackgroundColor", System.Drawing.Color.White);
             var bottom = Option("BottomBackgroundColor", top);
             using (var bitmap = new Bitmap(Width, Height, PixelFormat.Format32bppArgb))
             using (var graphics = Graphics.FromImage(bitmap))
             {
-                if (options.Contains("TransparentBackground") && (bool)options["TransparentBackground"])
+                if ((bool)options.ValueOr("TransparentBackground", false))
                     graphics.Clear(System.Drawing.Color.Transparent);
                 else
                     using (var brush = new LinearGradientBrush(new Rectangle(0, 0, Width, Height), top, bottom, LinearGradientMode.Vertical))
@@ -181,8 +182,7 @@ namespace Inventor.InMemory
         public void SelectMultiple(Inventor.ObjectCollection Entities)
         {
             foreach (var entity in Entities)
-                if (!selected.Contains(entity))
-                    selected.Add(entity);
+                Select(entity);
         }
 
         public void Clear() => selected.Clear();

@@ -53,9 +53,6 @@ namespace Inventor.InMemory
 
         public void RaiseOnApplicationOptionChange(EventTimingEnum timing) =>
             OnApplicationOptionChange?.Invoke(timing, new NameValueMap(), out _);
-
-        public void RaiseOnUndoOpenDocument(_Document document) =>
-            OnUndoOpenDocument?.Invoke(document, EventTimingEnum.kAfter, new NameValueMap(), out _);
     }
 
     public partial class Documents
@@ -82,12 +79,7 @@ namespace Inventor.InMemory
             var document = DocumentType == DocumentTypeEnum.kAssemblyDocumentObject
                 ? (Document)new AssemblyDocument(this)
                 : new PartDocument(this);
-            documents.Add(document);
-            if (CreateVisible)
-            {
-                document.Views.Add();
-                document.Activate();
-            }
+            AddOpen(document, CreateVisible);
             return document;
         }
     }
@@ -139,17 +131,16 @@ namespace Inventor.InMemory
             switch (parts[0])
             {
                 case "Occurrence": return (this as AssemblyDocument)?.ComponentDefinition.AllOccurrences.FirstOrDefault(o => o.Name == parts[1]);
-                case "ModelState": return ModelStateList.FirstOrDefault(m => m.Name == parts[1]);
+                case "ModelState": return ModelDefinition?.ModelStateList.FirstOrDefault(m => m.Name == parts[1]);
                 case "DesignView": return designViewRepresentations.FirstOrDefault(v => v.Name == parts[1]);
                 case "PositionalRep": return positionalRepresentations.FirstOrDefault(p => p.Name == parts[1]);
                 default: return null;
             }
         }
 
-        /// <summary>The model states of a part's or an assembly's definition; none for other documents.</summary>
-        private IEnumerable<ModelState> ModelStateList =>
-            (this as PartDocument)?.ComponentDefinition.ModelStateList ?? (this as AssemblyDocument)?.ComponentDefinition.ModelStateList
-            ?? Enumerable.Empty<ModelState>();
+        /// <summary>The definition of a part or an assembly; none for other documents.</summary>
+        internal ModelComponentDefinition ModelDefinition =>
+            (this as PartDocument)?.ComponentDefinition ?? (ModelComponentDefinition)(this as AssemblyDocument)?.ComponentDefinition;
     }
 
     public partial class PartDocument
@@ -184,9 +175,6 @@ namespace Inventor.InMemory
 
     public partial class DocumentDescriptorsEnumerator : ObjectsEnumerator, Inventor.DocumentDescriptorsEnumerator
     {
-        public DocumentDescriptorsEnumerator() : base(new object[0])
-        {
-        }
     }
 
     public partial class Views
@@ -209,10 +197,6 @@ namespace Inventor.InMemory
 
     public partial class HighlightSets : ObjectsEnumerator, Inventor.HighlightSets
     {
-        public HighlightSets() : base(new object[0])
-        {
-        }
-
         public Inventor.HighlightSet Add()
         {
             var set = new HighlightSet(this);
@@ -232,8 +216,6 @@ namespace Inventor.InMemory
 
         public List<object> Items { get; } = new List<object>();
         public Inventor.Color Color { get; set; }
-
-        public void AddItem(object Item) => Items.Add(Item);
 
         public void AddMultipleItems(Inventor.ObjectCollection Items) => this.Items.AddRange(Items.Cast<object>());
 

@@ -8,7 +8,6 @@
 // occurrences of a sub-assembly are seen from the assembly above it through proxies, whose parent
 // is the sub-assembly's occurrence. An occurrence's instance properties (its one occurrence
 // property set) exist once they are enabled.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +17,7 @@ using Newtonsoft.Json;
 
 namespace Inventor.InMemory
 {
-    public partial class PartComponentDefinition
+    public partial class ModelComponentDefinition
     {
         [JsonProperty(nameof(Parameters))]
         private readonly Parameters parameters = new Parameters();
@@ -43,33 +42,25 @@ namespace Inventor.InMemory
     }
 
     [JsonObject(MemberSerialization.OptIn)]
-    public partial class AssemblyComponentDefinition : Inventor.AssemblyComponentDefinition
+    public partial class AssemblyComponentDefinition : ModelComponentDefinition, Inventor.AssemblyComponentDefinition
     {
         [JsonProperty(nameof(Occurrences))]
         private readonly List<ComponentOccurrence> occurrences = new List<ComponentOccurrence>();
 
-        [JsonProperty(nameof(Parameters))]
-        private readonly Parameters parameters = new Parameters();
-
-        private AssemblyDocument owner;
-
-        internal AssemblyDocument Owner
+        internal new AssemblyDocument Owner
         {
-            get => owner;
+            get => (AssemblyDocument)base.Owner;
             set
             {
-                owner = value;
+                base.Owner = value;
                 foreach (var occurrence in occurrences)
                     occurrence.Assembly = value;
             }
         }
 
-        public object Document => Owner;
         public Inventor.ComponentOccurrences Occurrences => new ComponentOccurrences(occurrences);
-        public Inventor.Parameters Parameters => parameters;
 
         // iAssembly factories and model states: see Representations.cs
-        public Inventor.RepresentationsManager RepresentationsManager => Owner.DesignViews;
     }
 
     [JsonObject(MemberSerialization.OptIn)]
@@ -99,29 +90,10 @@ namespace Inventor.InMemory
         public Inventor.ComponentOccurrence ParentOccurrence => null;
 
         /// <summary>The component's document, opened invisibly if need be; null for a file that is missing.</summary>
-        internal Document ComponentDocument
-        {
-            get
-            {
-                var path = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.FullFileName), File ?? ""));
-                var documents = Assembly.Documents;
-                return documents.Cast<Document>().FirstOrDefault(document => string.Equals(document.FullFileName, path, StringComparison.OrdinalIgnoreCase))
-                    ?? (System.IO.File.Exists(path) ? (Document)documents.Open(path, false) : null);
-            }
-        }
+        internal Document ComponentDocument =>
+            Assembly.Documents.FindOrOpen(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.FullFileName), File ?? "")));
 
-        public Inventor.ComponentDefinition Definition
-        {
-            get
-            {
-                switch (ComponentDocument)
-                {
-                    case PartDocument part: return ((Inventor.PartDocument)part).ComponentDefinition;
-                    case AssemblyDocument assembly: return ((Inventor.AssemblyDocument)assembly).ComponentDefinition;
-                    default: return null;
-                }
-            }
-        }
+        public Inventor.ComponentDefinition Definition => ComponentDocument?.ModelDefinition;
 
         public Inventor.ComponentOccurrencesEnumerator SubOccurrences => SubOccurrencesOf(this, this);
 

@@ -128,44 +128,40 @@ namespace Inventor.InMemory
         public void Delete() => Owner.Remove(this);
     }
 
-    public partial class PartComponentDefinition
+    public partial class ModelComponentDefinition
     {
         [JsonProperty(nameof(ModelStateTable))]
         private readonly ModelStateTable modelStateTable = new ModelStateTable();
 
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool IsModelStateMember { get; set; }
+
+        public Inventor.ModelStates ModelStates => new ModelStates(ModelStateList, modelStateTable, Owner);
+        public bool IsModelStateFactory => ModelStateList.Count > 1;
+    }
+
+    public partial class PartComponentDefinition
+    {
         [JsonProperty(nameof(iPartFactory), NullValueHandling = NullValueHandling.Ignore)]
         private iPartFactory factory;
 
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public bool IsiPartMember { get; set; }
 
-        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
-        public bool IsModelStateMember { get; set; }
-
         public bool IsiPartFactory => factory != null;
         public Inventor.iPartFactory iPartFactory => factory;
-        public Inventor.ModelStates ModelStates => new ModelStates(ModelStateList, modelStateTable, Owner);
-        public bool IsModelStateFactory => ModelStateList.Count > 1;
     }
 
     public partial class AssemblyComponentDefinition
     {
-        [JsonProperty(nameof(ModelStateTable))]
-        private readonly ModelStateTable modelStateTable = new ModelStateTable();
-
         [JsonProperty(nameof(iAssemblyFactory), NullValueHandling = NullValueHandling.Ignore)]
         private iAssemblyFactory factory;
 
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public bool IsiAssemblyMember { get; set; }
 
-        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
-        public bool IsModelStateMember { get; set; }
-
         public bool IsiAssemblyFactory => factory != null;
         public Inventor.iAssemblyFactory iAssemblyFactory => factory;
-        public Inventor.ModelStates ModelStates => new ModelStates(ModelStateList, modelStateTable, Owner);
-        public bool IsModelStateFactory => ModelStateList.Count > 1;
     }
 
     /// <summary>The model states of a definition, with their table.</summary>
@@ -194,7 +190,7 @@ namespace Inventor.InMemory
             : States.FirstOrDefault(state => string.Equals(state.Name, (string)Index, StringComparison.OrdinalIgnoreCase))
                 ?? throw new ArgumentException($"No model state is named '{Index}'.");
 
-        public Inventor.ModelState ActiveModelState => States.FirstOrDefault(state => state.Active) ?? States.FirstOrDefault();
+        public Inventor.ModelState ActiveModelState => Representation.Active(States);
 
         /// <summary>A new model state with the active one's cells; none is added while a substitute is active.</summary>
         public Inventor.ModelState Add(string Name = null)
@@ -214,8 +210,7 @@ namespace Inventor.InMemory
 
         internal void Activate(ModelState state)
         {
-            foreach (var other in States)
-                other.Active = other == state;
+            Representation.Activate(States, state);
             if (owner != null)
                 owner.ModelStateName = state.Name;
         }
@@ -236,14 +231,8 @@ namespace Inventor.InMemory
         /// <summary>The states that an edit changes: the active one, all, or the ones chosen (the active one with them).</summary>
         public Inventor.ObjectCollection ModelStatesInEdit
         {
-            get
-            {
-                var inEdit = new ObjectCollection();
-                foreach (var state in TableRows.Where(state => MemberEditScope == MemberEditScopeEnum.kEditAllMembers
-                    || state == ActiveModelState || MemberEditScope == MemberEditScopeEnum.kEditMultipleMembers && state.InEdit))
-                    inEdit.Add(state);
-                return inEdit;
-            }
+            get => new ObjectCollection(TableRows.Where(state => MemberEditScope == MemberEditScopeEnum.kEditAllMembers
+                || state == ActiveModelState || MemberEditScope == MemberEditScopeEnum.kEditMultipleMembers && state.InEdit));
             set
             {
                 var chosen = value.Cast<object>().ToList();
@@ -269,7 +258,7 @@ namespace Inventor.InMemory
 
     /// <summary>A model state, which is also its row of the model states' table.</summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public partial class ModelState : Inventor.ModelState, Inventor.ModelStateTableRow
+    public partial class ModelState : Inventor.ModelState, Inventor.ModelStateTableRow, IRepresentation
     {
         private string name;
 
@@ -298,7 +287,7 @@ namespace Inventor.InMemory
         }
 
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
-        internal bool Active { get; set; }
+        public bool Active { get; set; }
 
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         internal bool InEdit { get; set; }

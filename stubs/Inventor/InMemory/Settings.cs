@@ -107,19 +107,7 @@ namespace Inventor.InMemory
             ((Assets)assets).Items.Contains(asset) ? asset.DisplayName : throw new ArgumentException($"The asset '{asset?.DisplayName}' is not the document's own.");
     }
 
-    public partial class PartComponentDefinition
-    {
-        [JsonProperty(nameof(BOMStructure))]
-        private BOMStructureEnum bomStructure = BOMStructureEnum.kNormalBOMStructure;
-
-        [JsonProperty(nameof(BOMQuantity))]
-        private readonly BOMQuantity bomQuantity = new BOMQuantity();
-
-        public BOMStructureEnum BOMStructure { get => bomStructure; set => bomStructure = InMemory.BOMQuantity.Settable(value); }
-        public Inventor.BOMQuantity BOMQuantity => bomQuantity.Of(parameters);
-    }
-
-    public partial class AssemblyComponentDefinition
+    public partial class ModelComponentDefinition
     {
         [JsonProperty(nameof(BOMStructure))]
         private BOMStructureEnum bomStructure = BOMStructureEnum.kNormalBOMStructure;
