@@ -118,14 +118,12 @@ namespace RalleVan
        }
 
         /// <summary>
-        /// Returns quietly on any early exit. logMessage stays null unless corewrapper actually
-        /// ran.
+        /// On an early exit logMessage is the message of that exit; otherwise it is corewrapper's
+        /// log, empty on success.
         /// </summary>
         public void Publish(bool saveOptionsToPreferences, StepOptionsViewModel stepOptionsViewModel, out string logMessage)
         {
-            logMessage = null;
-            
-            string activeFileFullPath = MakeSureFileExists();
+            string activeFileFullPath = MakeSureFileExists(out logMessage);
             if (activeFileFullPath == null)
                 return;
 
@@ -145,7 +143,7 @@ namespace RalleVan
                 // through and publishing goes on.
                 if (ex.HResult == unchecked((int)0x80070020))
                 {
-                    ShowUserInfoMessage(Resources.It_appears_that_the_output_file_is_already_open__If_you_are_viewing_it_with_Adobe_Reader__please_close_the_document_);
+                    ShowUserInfoMessage(logMessage = Resources.It_appears_that_the_output_file_is_already_open__If_you_are_viewing_it_with_Adobe_Reader__please_close_the_document_);
                     return;
                 }
             }
@@ -342,8 +340,9 @@ namespace RalleVan
         /// Only the full Inventor edition offers to save a dirty document. Declining cancels the
         /// publish.
         /// </summary>
-        private string MakeSureFileExists() // returns file path, null if unable to
+        private string MakeSureFileExists(out string message) // returns file path, null if unable to, message then says why
         {
+            message = Resources.The_file_must_be_saved_first_before_it_can_be_exported_to_3D_PDF_;
             if (inventorApplication.SoftwareVersion.ProductEdition == ProductEditionEnum.kProductEditionInventor &&
                 IsActiveDocumentDirty)
             {
@@ -354,16 +353,17 @@ namespace RalleVan
             var activeFileFullPath = InventorUtils.GetActiveFileFullPath(inventorApplication);
             if (string.IsNullOrEmpty(activeFileFullPath))
             {
-                ShowUserInfoMessage(Resources.The_file_must_be_saved_first_before_it_can_be_exported_to_3D_PDF_);
+                ShowUserInfoMessage(message);
                 return null;
             }
 
             if (!File.Exists(activeFileFullPath))
             {
-                ShowUserInfoMessage(string.Format(Resources.The_saved_file_is_missing_from_the_storage_location___0___, activeFileFullPath));
+                ShowUserInfoMessage(message = string.Format(Resources.The_saved_file_is_missing_from_the_storage_location___0___, activeFileFullPath));
                 return null;
             }
 
+            message = null;
             return activeFileFullPath;
         }
 
@@ -463,7 +463,8 @@ namespace RalleVan
             automationInterface.AllowOnce();
             var process = StartCoreProcess(
                 GetCoreWrapperPath(),
-                $"-recipeFile \"{corewrapperRecipeFileName}\" -logFile \"{corewrapperLogFileName}\" -id 1 -deletecax False -deletecad False -progressPipe {progressPipe} -callerlocation \"{assembly.Location}\"");
+                $"-recipeFile \"{corewrapperRecipeFileName}\" -logFile \"{corewrapperLogFileName}\" -id 1 -deletecax False -deletecad False -progressPipe {progressPipe} -callerlocation \"{assembly.Location}\"",
+                out var startMessage);
             // The reader thread polls CoreProcess and reads nothing until it is set, so it must be
             // assigned even though the process is already running.
             if (process != null)
@@ -519,6 +520,10 @@ namespace RalleVan
                     logWindow.ShowDialog();
                 }
             }
+
+            // Corewrapper did not run: its log is empty, and the message of the failed start stands.
+            if (process == null)
+                logMessage = startMessage;
 
             // A cookie of 0 means the registration never happened, so there is nothing to revoke.
             if (table != null && cookie != 0)
@@ -639,11 +644,12 @@ namespace RalleVan
             }
         }
 
-        private System.Diagnostics.Process StartCoreProcess(string executablePath, string commandLineArguments)
+        private System.Diagnostics.Process StartCoreProcess(string executablePath, string commandLineArguments, out string message)
         {
+            message = null;
             if (!File.Exists(executablePath))
             {
-                ShowUserInfoMessage(string.Format(Resources.It_appears_that_Selmevex_Core_is_missing_from_the_previously_installed_location___0____You_may_need_to_reinstall_Selmevex_Core_, executablePath));
+                ShowUserInfoMessage(message = string.Format(Resources.It_appears_that_Selmevex_Core_is_missing_from_the_previously_installed_location___0____You_may_need_to_reinstall_Selmevex_Core_, executablePath));
                 return null;
             }
 
@@ -653,7 +659,7 @@ namespace RalleVan
             }
             catch (Exception)
             {
-                ShowUserInfoMessage(Resources.Unable_to_start_Selmevex_Core_);
+                ShowUserInfoMessage(message = Resources.Unable_to_start_Selmevex_Core_);
             }
 
             return null;
