@@ -451,7 +451,7 @@ namespace RalleVan
             var progressPipe = "InventorAddIn" + System.Diagnostics.Process.GetCurrentProcess().Id;
 
             var progressTaskData = new ProgressTaskData(progressBar, progressPipe );
-            var thread = new Thread(UpdateProgressBar);
+            var thread = new Thread(UpdateProgressBar) { IsBackground = true };
             // The reader thread has to be listening on the pipe before the core process starts and
             // tries to connect.
             thread.Start(progressTaskData);
@@ -482,7 +482,7 @@ namespace RalleVan
 
                 // Waits at most 10 seconds in 100 ms steps, and only when a process was started.
                 // If no process started, the thread may stay blocked waiting for a pipe
-                // connection.
+                // connection; a background thread, it does not keep the host alive.
                 while (process != null && thread.IsAlive && (DateTime.Now - start) < wait)
                 {
                     // core.exe process closed but the UpdateProgressBar thread did not exit yet. Wait 10 secs for
