@@ -122,9 +122,9 @@ public sealed class AutomationInterface
         var publishCommand = new PublishCommand(null, viewModel, InventorApplication, this);
         publishCommand.Publish(false, stepOptions, out var error);
 
-        // Runs even when publishing reported an error, and passes the output path to the shell, so
-        // the default PDF viewer opens it; with no FileOutputLocation the path is empty.
-        if (NameValueMapHelpers.Get(options, ViewPDFWhenFinished, false))
+        // Only after a publish without error, passes the output path to the shell, so the default
+        // PDF viewer opens it.
+        if (string.IsNullOrEmpty(error) && NameValueMapHelpers.Get(options, ViewPDFWhenFinished, false))
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(viewModel.OutputPath) { UseShellExecute = true });
 
         // An empty message is turned into null so callers see null for success, as the summary
