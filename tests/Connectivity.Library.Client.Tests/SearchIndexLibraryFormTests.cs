@@ -89,6 +89,24 @@ namespace Connectivity.Library.Client.Tests
             Assert.Equal(saved ? newIds : "abc;d", cols);
         }
 
+        // Switching to "specify columns" is a change, even to the column list stored with "off".
+        [Fact]
+        public void OkSavesAChangeOfModeWithTheStoredColumns()
+        {
+            Store(Guid.Empty, ("ExtSearchIdxGenerate", "0"), ("ExtSearchIdxCols_0", "abc;d"));
+
+            using (var form = Open())
+            {
+                Get<RadioButton>(form, "radBtnSpecifyCols").PerformClick();
+                Type(form, "abc", "d");
+                Click(form, "btnOK");
+                Assert.Empty(m_messageBoxes);
+            }
+
+            Assert.Contains(ContentServiceMethods.GetLibraryInfo(m_sc, Library).Attributes,
+                a => a.Name == "ExtSearchIdxGenerate" && a.Value == "2");
+        }
+
         // Ids are joined into chunks of at most 2000 characters, ExtSearchIdxCols_0.._N, and read
         // back from all of them.
         [Fact]

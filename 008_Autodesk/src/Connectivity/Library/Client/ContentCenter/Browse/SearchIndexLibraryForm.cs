@@ -42,6 +42,7 @@ public class SearchIndexLibraryForm : Form
     private ToolTip toolTip;
     private ResourceManagerUtil m_res = new ResourceManagerUtil();
     private string m_oldColumns = string.Empty;
+    private string m_oldGenerate = string.Empty;
 
     #endregion
 
@@ -137,6 +138,7 @@ public class SearchIndexLibraryForm : Form
             radSearchindexOff.Checked = oriCreateLibSerachValue == "0" ? true : false;
             radBtnAllColumns.Checked = oriCreateLibSerachValue == "1" ? true : false;
             radBtnSpecifyCols.Checked = oriCreateLibSerachValue == "2" ? true : false;
+            m_oldGenerate = oriCreateLibSerachValue;
 
             var res = new ComponentResourceManager(typeof(SearchIndexLibraryForm));
             toolTip.SetToolTip(radSearchindexOff, res.GetString("Tooltip.radSearchindexOff"));
@@ -200,7 +202,9 @@ public class SearchIndexLibraryForm : Form
 
             System.Collections.Generic.List<string> colArray = new System.Collections.Generic.List<string>();
             var strCols = "";
-            var bChanged = false;
+            // A mode other than the loaded one is a change; the columns are checked below only for
+            // "specify columns", so the loaded mode counts as changed unless it was "2".
+            var bChanged = m_oldGenerate != "2";
             int chunkIndex = 0;
             // The grid is enabled only for "specify columns" on a writable library. Otherwise no
             // ExtSearchIdxCols_N attribute is written and ExtSearchIdxColsIndex is saved as "0".
@@ -247,8 +251,8 @@ public class SearchIndexLibraryForm : Form
                 // The last chunk is always appended, even when it is empty.
                 colArray.Add(strCols);
                 var newColArray = colArray.ToArray();
-                // When the list is unchanged, an error is shown and the dialog stays open without
-                // saving.
+                // When neither the mode nor the list changed, an error is shown and the dialog stays
+                // open without saving.
                 if (bChanged == false || newColArray.Length == 0)
                 {
                     var strTitle = m_res.GetString("Title.CreateLibSearchIndex");
