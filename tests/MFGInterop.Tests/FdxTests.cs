@@ -77,6 +77,9 @@ public sealed class FdxTests
         ((TransactionManager)addIn.App.TransactionManager).UndoTransaction();
         Assert.Equal(0, assembly.ComponentDefinition.ImportedComponents.Count);
         Assert.Same(assembly, addIn.App.ActiveDocument);
+
+        command.Import(item!, editData!); // a new transaction after the undo ends
+        Assert.Equal(1, ((AssemblyDocument)addIn.App.ActiveDocument).ComponentDefinition.ImportedComponents.Count);
     }
 
     [Fact]

@@ -43,7 +43,10 @@ namespace Inventor.InMemory
         {
             undoStack.Push(transaction);
             while (redoStack.Count > 0)
-                TransactionDeleted?.Invoke(redoStack.Pop());
+            {
+                var deleted = redoStack.Pop();
+                TransactionDeleted?.Invoke(deleted);
+            }
         }
 
         /// <summary>Undoes the last transaction; false when there is none.</summary>
