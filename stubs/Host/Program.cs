@@ -1,6 +1,7 @@
 // Stand-in for the CAD host program: it creates the in-memory application (stubs/Inventor),
-// loads one add-in, activates it, runs the steps given on the command line in order, and
-// deactivates the add-in at the end.
+// writes the user's "Current Version" key with the version it reports, loads one add-in,
+// activates it, runs the steps given on the command line in order, and deactivates the add-in at
+// the end.
 //
 //   Host.exe [STEP]... ADDIN.dll [STEP]...
 //
@@ -38,6 +39,9 @@ namespace Host
             }
 
             var application = new Application();
+            // the version under which the host keeps the user's settings, as its install writes it
+            using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Autodesk\Inventor\Current Version"))
+                key.SetValue("RegistryVersion", $"{application.SoftwareVersion.Major}.{application.SoftwareVersion.Minor}");
             RunSteps(application, args.Take(addInIndex).ToArray());
 
             var server = CreateAddInServer(Path.GetFullPath(args[addInIndex]));
