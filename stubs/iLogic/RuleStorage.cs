@@ -1,8 +1,8 @@
 // Stand-in for the rules engine (namespace iLogic): the rules stored in a document. The engine keeps
 // them in the document's add-in data, under "iLogicRules" in the in-memory host's document file:
 //   { "AddInData": { "iLogicRules": [ { "Name": "Rule0", "Text": "...", "CodeblocksData": "..." } ] } }
-// so that the host's transactions undo and redo them. A rule object holds what was read; its
-// setters write through to the document. Rule names are compared without case.
+// so that the host's transactions undo and redo them. A rule object reads and writes what the
+// document stores under its name (nothing once the rule is gone). Rule names are compared without case.
 using System;
 using System.Linq;
 using Inventor;
@@ -16,15 +16,10 @@ namespace iLogic
 
         public class RuleInDocument : ILmiRule
         {
-            private string _text;
-            private string _codeblocksData;
-
             internal RuleInDocument(Document document, JObject stored)
             {
                 Document = document;
                 Name = (string)stored["Name"];
-                _text = (string)stored["Text"] ?? string.Empty;
-                _codeblocksData = (string)stored["CodeblocksData"] ?? string.Empty;
             }
 
             public Document Document { get; }
@@ -33,8 +28,8 @@ namespace iLogic
 
             public string RuleText
             {
-                get { return _text; }
-                set { Store("Text", value); _text = value; }
+                get { return Read("Text"); }
+                set { Store("Text", value); }
             }
 
             public string RawRuleText
@@ -44,13 +39,18 @@ namespace iLogic
 
             public string CodeblocksData
             {
-                get { return _codeblocksData; }
-                set { Store("CodeblocksData", value); _codeblocksData = value; }
+                get { return Read("CodeblocksData"); }
+                set { Store("CodeblocksData", value); }
             }
 
             /// <summary>The stand-in reads no parameter sets from the code, so there are none to drop.</summary>
             public void ClearParamSets()
             {
+            }
+
+            private string Read(string key)
+            {
+                return (string)new DocumentRuleList(Document).Find(Name)?[key] ?? string.Empty;
             }
 
             private void Store(string key, string value)

@@ -67,7 +67,8 @@ namespace Autodesk.iLogic.Codeblocks.Tests
             Edit(document, rule);
             EditBlocks("blocks", "edited text");
 
-            iLogicAddInConnector.RunRule(document, rule);
+            // The rules browser runs its own object of the rule, read before the editor saves.
+            iLogicAddInConnector.RunRule(document, Stored(document, "Rule0"));
 
             Assert.Equal("edited text", Stored(document, "Rule0").RuleText);
             Assert.Contains("\n  edited text", Reported.ToString());
