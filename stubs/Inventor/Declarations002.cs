@@ -36,6 +36,14 @@ namespace Inventor
         void Delete();
     }
 
+    public delegate void ApplicationEventsSink_OnQuitApplicationEventHandler(EventTimingEnum BeforeOrAfter, NameValueMap Context,
+        out HandlingCodeEnum HandlingCode);
+
+    public partial interface ApplicationEventsSink_Event
+    {
+        event ApplicationEventsSink_OnQuitApplicationEventHandler OnQuitApplication;
+    }
+
     public enum PromptMessageRestrictionsEnum
     {
         kNoRestriction,

@@ -35,8 +35,17 @@ namespace Inventor.InMemory
         public Inventor.ProgressBar CreateProgressBar(bool DisplayInStatusBar, int NumberOfSteps, string Title,
             bool AllowCancel = false, int HWND = 0) => new ProgressBar(NumberOfSteps, Title);
 
-        /// <summary>Asks the host to end; stubs/Host waits for this after its --wait step.</summary>
-        public void Quit() => quit.Set();
+        /// <summary>
+        /// Asks the host to end, unless an add-in cancels it: the documents are closed, and stubs/Host,
+        /// which waits for this after its --wait step, goes on.
+        /// </summary>
+        public void Quit()
+        {
+            if (((ApplicationEvents)ApplicationEvents).RaiseOnQuitApplication())
+                return;
+            ((Documents)Documents).CloseAll();
+            quit.Set();
+        }
 
         public void WaitForQuit() => quit.WaitOne();
     }

@@ -22,6 +22,7 @@ namespace Inventor.InMemory
         public event ApplicationEventsSink_OnCloseDocumentEventHandler OnCloseDocument;
         public event ApplicationEventsSink_OnCloseViewEventHandler OnCloseView;
         public event ApplicationEventsSink_OnApplicationOptionChangeEventHandler OnApplicationOptionChange;
+        public event ApplicationEventsSink_OnQuitApplicationEventHandler OnQuitApplication;
 
         /// <summary>Returns whether an add-in cancelled the deactivation.</summary>
         public bool RaiseOnDeactivateDocument(_Document document)
@@ -43,12 +44,23 @@ namespace Inventor.InMemory
                 OnOpenDocument?.Invoke(document, document.FullFileName, timing, new NameValueMap(), out _);
         }
 
-        public void RaiseOnCloseDocument(_Document document)
+        /// <summary>Returns whether an add-in cancelled the close; before a close that goes on, its views are told too.</summary>
+        public bool RaiseOnCloseDocument(_Document document, EventTimingEnum timing)
         {
-            foreach (var view in ((Document)document).OpenViews)
-                OnCloseView?.Invoke(view, EventTimingEnum.kBefore, new NameValueMap(), out _);
-            foreach (var timing in new[] { EventTimingEnum.kBefore, EventTimingEnum.kAfter })
-                OnCloseDocument?.Invoke(document, document.FullFileName, timing, new NameValueMap(), out _);
+            var handlingCode = HandlingCodeEnum.kEventNotHandled;
+            OnCloseDocument?.Invoke(document, document.FullFileName, timing, new NameValueMap(), out handlingCode);
+            if (timing == EventTimingEnum.kBefore && handlingCode != HandlingCodeEnum.kEventCanceled)
+                foreach (var view in ((Document)document).OpenViews)
+                    OnCloseView?.Invoke(view, EventTimingEnum.kBefore, new NameValueMap(), out _);
+            return handlingCode == HandlingCodeEnum.kEventCanceled;
+        }
+
+        /// <summary>Returns whether an add-in cancelled the quit.</summary>
+        public bool RaiseOnQuitApplication()
+        {
+            var handlingCode = HandlingCodeEnum.kEventNotHandled;
+            OnQuitApplication?.Invoke(EventTimingEnum.kBefore, new NameValueMap(), out handlingCode);
+            return handlingCode == HandlingCodeEnum.kEventCanceled;
         }
 
         public void RaiseOnApplicationOptionChange(EventTimingEnum timing) =>

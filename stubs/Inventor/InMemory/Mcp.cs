@@ -25,12 +25,16 @@ namespace Inventor.InMemory
                 document.Close(true);
         }
 
+        /// <summary>Closes the document unless an add-in cancels it before.</summary>
         internal void Remove(Document document)
         {
-            ((ApplicationEvents)Application.ApplicationEvents).RaiseOnCloseDocument(document);
+            var events = (ApplicationEvents)Application.ApplicationEvents;
+            if (events.RaiseOnCloseDocument(document, EventTimingEnum.kBefore))
+                return;
             documents.Remove(document);
             if (Active == document)
                 Active = documents.LastOrDefault();
+            events.RaiseOnCloseDocument(document, EventTimingEnum.kAfter);
         }
     }
 
