@@ -94,6 +94,43 @@ namespace Autodesk.iLogic.Codeblocks.Tests
         }
 
         [Fact]
+        public void ClosingTheEditedDocument_AsksFirst_CancelKeepsItOpen_OkDropsTheEditsAndClearsTheEditor()
+        {
+            var document = Open("Bracket.ipt", "Rule0");
+            Edit(document, Stored(document, "Rule0"));
+            EditBlocks("unsaved blocks", "unsaved text");
+            Answer("c");
+
+            document.Close();
+
+            Assert.True(((Inventor.InMemory.Document)document).Open);
+            Assert.Equal("Codeblocks - Rule0", Window.Title);
+            Assert.Contains("Codeblocks - Rule0: The rule open in the Codeblocks editor has changes", Reported.ToString());
+
+            Answer("o");
+            document.Close();
+
+            Assert.False(((Inventor.InMemory.Document)document).Open);
+            Assert.Equal("Codeblocks", Window.Title);
+            Page.CallCommand("CloseRule", "");
+            Assert.DoesNotContain("The rule has changes", Reported.ToString());
+        }
+
+        [Fact]
+        public void QuittingTheHost_ClosesTheEditedDocumentAskingNothing()
+        {
+            var document = Open("Bracket.ipt", "Rule0");
+            Edit(document, Stored(document, "Rule0"));
+            EditBlocks("unsaved blocks", "unsaved text");
+
+            App.Quit();
+            Page.CallCommand("CloseRule", "");
+
+            Assert.False(((Inventor.InMemory.Document)document).Open);
+            Assert.DoesNotContain("[Warning]", Reported.ToString());
+        }
+
+        [Fact]
         public void ActivatingADocument_BringsBackItsLastRule_WhichTheEditorThenReports()
         {
             var part = Open("Bracket.ipt", "Rule0");

@@ -27,6 +27,7 @@ namespace Autodesk.iLogic.Codeblocks.Client
         private string _currentRuleName;
         private Document _currentDocument;
         private _JavascriptCallEvents _Events;
+        private ApplicationEvents _applicationEvents;
 
         internal CurrentRuleCache CurrentRuleCache { get; private set; }
         internal event EventHandler RuleLoadAcknowledged;
@@ -49,6 +50,9 @@ namespace Autodesk.iLogic.Codeblocks.Client
             IlogicBrowserRuleDataEvents.DocumentActivated += BrowserDocumentActivated;
             InventorEvents.RuleTransactionEvents.GeneralRuleTransaction += OnGeneralRuleTransaction;
             iLogicCentral.Instance.TransactionEventsManager.OnDelete += OnDeleteTransaction;
+            _applicationEvents = iLogicAddInConnector.Application.ApplicationEvents;
+            _applicationEvents.OnCloseDocument += ApplicationEvents_OnCloseDocument;
+            _applicationEvents.OnQuitApplication += ApplicationEvents_OnQuitApplication;
 
             // Pre-cache installed fonts off the UI thread
             Task.Run(() =>
@@ -82,7 +86,38 @@ namespace Autodesk.iLogic.Codeblocks.Client
             IlogicBrowserRuleDataEvents.DocumentActivated -= BrowserDocumentActivated;
             InventorEvents.RuleTransactionEvents.GeneralRuleTransaction -= OnGeneralRuleTransaction;
             iLogicCentral.Instance.TransactionEventsManager.OnDelete -= OnDeleteTransaction;
+            _applicationEvents.OnCloseDocument -= ApplicationEvents_OnCloseDocument;
+            _applicationEvents.OnQuitApplication -= ApplicationEvents_OnQuitApplication;
             CurrentRuleCache.Detach();
+        }
+
+        /// <summary>
+        /// Before the editor's document closes with unsaved edits, the user may cancel the close; OK
+        /// drops the edits. After it closes, the editor lets go of it. Nothing is asked while the host
+        /// quits.
+        /// </summary>
+        private void ApplicationEvents_OnCloseDocument(_Document documentObject, string fullDocumentName,
+            EventTimingEnum beforeOrAfter, NameValueMap context, out HandlingCodeEnum handlingCode)
+        {
+            handlingCode = HandlingCodeEnum.kEventNotHandled;
+            if (beforeOrAfter == EventTimingEnum.kAfter)
+            {
+                OnCloseDocument(documentObject);
+            }
+            else if (documentObject == CurrentDocument && CurrentRuleCache.HasUnsavedChanges && !CurrentRuleCache.ApplicationIsClosing)
+            {
+                if (SavePrompts.AllowCloseDocument(CurrentRule?.Name))
+                    CurrentRuleCache.ClearCache();
+                else
+                    handlingCode = HandlingCodeEnum.kEventCanceled;
+            }
+        }
+
+        private void ApplicationEvents_OnQuitApplication(EventTimingEnum beforeOrAfter, NameValueMap context, out HandlingCodeEnum handlingCode)
+        {
+            handlingCode = HandlingCodeEnum.kEventNotHandled;
+            if (beforeOrAfter == EventTimingEnum.kBefore)
+                CurrentRuleCache.ApplicationIsClosing = true;
         }
 
         private void OnRuleRenamed(object sender, RuleRenamedEventArgs e)
