@@ -305,12 +305,13 @@ namespace Autodesk.JalbeMex.StyleManager
 				_names.Add(ref localizedString) ;
 			}
 			Style self = this ;
-			// This detaches this style from its old substyles' superstyle lists, but _substyles
-			// itself is not cleared here.
+			// This detaches this style from its old substyles' superstyle lists and then clears
+			// _substyles, so only the source's substyles are linked below.
 			foreach (Style substyle in _substyles)
 			{
 				substyle.RemoveSuperstyle(ref self) ;
 			}
+			_substyles.Clear() ;
 			foreach (Style sourceSubstyle in theSourceStyle.Substyles)
 			{
 				string internalName = sourceSubstyle.StyleCollection.InternalName ;

@@ -292,6 +292,21 @@ namespace Autodesk.JalbeMex.StyleManager.Tests
         }
 
         [Fact]
+        public void ImportStyle_OverAStyleLinksOnlyTheSourcesSubstyles()
+        {
+            string source = CopyOf("SampleLibrary");
+            string fileName = Path.Combine(source, "Dimension.xml");
+            File.WriteAllText(fileName, File.ReadAllText(fileName).Replace(">Note Text (ISO)<", ">Label Text<"));
+            Style iso = GetStyle(Open(source), "Dimension", "Default (ISO)");
+            StyleLibrary library = Open(CopyOf("SampleLibrary"));
+            bool shallow = false;
+
+            Assert.True(library.ImportStyle(ref iso, ref shallow));
+
+            Assert.Equal(new[] { GetStyle(library, "Text", "Label Text") }, GetStyle(library, "Dimension", "Default (ISO)").Substyles.Cast<Style>());
+        }
+
+        [Fact]
         public void Migrate_AsksAndThenBringsAnOlderLibraryToTheCurrentVersion()
         {
             string path = CopyOf("OlderLibrary");
