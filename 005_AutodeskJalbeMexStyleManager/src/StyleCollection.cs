@@ -319,19 +319,9 @@ namespace Autodesk.JalbeMex.StyleManager
                 substyle.RemoveSuperstyle(ref theStyle);
             }
 
-            // Remove the styles from the style collection.
+            // Remove the style's own element from the XmlDocument, then the style from the list.
+            theStyle.XmlElement.ParentNode.RemoveChild(theStyle.XmlElement);
             this._styles.Remove(theStyle);
-
-            // Remove the styles from the XmlDocument.
-            XmlNode nodeStyleCollection = this._xml.SelectSingleNode(this._internalName);
-            foreach (XmlNode nodeStyle in nodeStyleCollection.SelectNodes(StyleElementName)) {
-                // Only the first Style element whose Name text equals the default name is removed;
-                // names containing a double quote would break this XPath.
-                if (nodeStyle.SelectSingleNode(String.Format("{0}[. = \"{1}\"]", NameElementName, theStyle[0].Text)) != null) {
-                    nodeStyleCollection.RemoveChild(nodeStyle);
-                    break;
-                }
-            }
 
             this._edited = true;
             return true;
@@ -363,15 +353,17 @@ namespace Autodesk.JalbeMex.StyleManager
                 // Update all dependents in XmlDocument - i.e. those styles which have this style as a substyle.
                 foreach (Style cStyle in theStyle.Superstyles) {
                     XmlElement xmlStyleElement = cStyle.XmlElement;
-                    foreach (XmlNode nodeSubstyle in xmlStyleElement.SelectNodes(string.Format(".//{0}[@{1}=\"{2}\" and @{3}=\"{4}\" and .=\"{5}\"]",
+                    foreach (XmlNode nodeSubstyle in xmlStyleElement.SelectNodes(string.Format(".//{0}[@{1}=\"{2}\" and @{3}=\"{4}\"]",
                                                                                                 SubstyleElementName,
                                                                                                 CollectionAttributeName,
                                                                                                 theStyle.StyleCollection.InternalName,
                                                                                                 LanguageAttributeName,
-                                                                                                theStyle[0].Locale.ToString(),
-                                                                                                theStyle[0].Text)
+                                                                                                theStyle[0].Locale.ToString())
                                                                                                 )) {
-                        nodeSubstyle.InnerText = theNewName;
+                        // Compared here: a quote in the name would break an XPath.
+                        if (nodeSubstyle.InnerText == theStyle[0].Text) {
+                            nodeSubstyle.InnerText = theNewName;
+                        }
                     }
                     // The superstyle may live in another collection, which is marked edited so its
                     // own Save writes the change.

@@ -266,6 +266,25 @@ namespace Autodesk.JalbeMex.StyleManager.Tests
         }
 
         [Fact]
+        public void DeleteAndRenameStyle_TakeNamesWithAQuote()
+        {
+            string path = CopyOf("SampleLibrary");
+            foreach (string fileName in new[] { Path.Combine(path, "Text.xml"), Path.Combine(path, "Dimension.xml") })
+                File.WriteAllText(fileName, File.ReadAllText(fileName).Replace("Label Text", "Quote \"X\"").Replace("Note Text (ISO)", "Say \"Hi\""));
+            StyleLibrary library = Open(path);
+            Style quote = GetStyle(library, "Text", "Quote \"X\"");
+            Style say = GetStyle(library, "Text", "Say \"Hi\"");
+            string newName = "Greeting";
+
+            Assert.True(library.DeleteStyle(ref quote));
+            Assert.True(library.RenameStyle(ref say, ref newName));
+
+            StyleLibrary reopened = Open(path);
+            Assert.Equal(new[] { "Note Text (ANSI)", newName }, StyleNames(reopened, "Text"));
+            Assert.Equal(new[] { GetStyle(reopened, "Text", newName) }, GetStyle(reopened, "Dimension", "Default (ISO)").Substyles.Cast<Style>());
+        }
+
+        [Fact]
         public void ImportStyle_BringsItsSubstylesAlongAndGuardsThem()
         {
             string path = CopyOf("SampleLibrary");
