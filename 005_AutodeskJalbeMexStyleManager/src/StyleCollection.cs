@@ -426,14 +426,8 @@ namespace Autodesk.JalbeMex.StyleManager
                 }
             } else {
 
-                // Find the existing style node.
-                XmlNode oldStyle = null;
-                foreach (XmlNode node in this._xml.SelectNodes(string.Format(".//{0}", StyleElementName))) {
-                    if (node.SelectSingleNode(string.Format("{0}[@{1}=\"{2}\" and .=\"{3}\"]", NameElementName, LanguageAttributeName, theStyle[0].Locale.ToString(), theStyle[0].Text)) != null) {
-                        oldStyle = node;
-                        break;
-                    }
-                }
+                // The existing style's own node, found by name in any case as GetStyle finds it.
+                XmlNode oldStyle = style.XmlElement;
 
                 // Okay, now overwrite the style.
                 if (oldStyle != null) {

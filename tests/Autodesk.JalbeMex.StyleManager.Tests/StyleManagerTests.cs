@@ -326,6 +326,21 @@ namespace Autodesk.JalbeMex.StyleManager.Tests
         }
 
         [Fact]
+        public void ImportStyle_OverwritesAStyleNamedInAnotherCase()
+        {
+            string path = CopyOf("SampleLibrary");
+            string fileName = Path.Combine(path, "Text.xml");
+            File.WriteAllText(fileName, File.ReadAllText(fileName).Replace("Label Text", "label text").Replace("<Height>5<", "<Height>9<"));
+            Style label = GetStyle(Open(CopyOf("SampleLibrary")), "Text", "Label Text");
+            StyleLibrary library = Open(path);
+            bool shallow = false;
+
+            Assert.True(library.ImportStyle(ref label, ref shallow));
+
+            Assert.Equal("5", GetStyle(Open(path), "Text", "Label Text").XmlElement["Height"].InnerText);
+        }
+
+        [Fact]
         public void Migrate_AsksAndThenBringsAnOlderLibraryToTheCurrentVersion()
         {
             string path = CopyOf("OlderLibrary");
