@@ -577,12 +577,12 @@ namespace Autodesk.JalbeMex.StyleManager
 			{
 				checked
 				{
-					// If no library info matches the collection's internal name, 0 is passed as
-					// the default version.
+					// The library info is matched by the collection's file name, so a missing file
+					// (version 0) rates older. If none matches, 0 is passed as the default version.
 					int theDefaultVersion = 0;
 					foreach (StyleLibraryInfo styleLibraryInfo in StyleLibraryInfos)
 					{
-						if (string.CompareOrdinal(styleLibraryInfo.InternalName, styleCollection.InternalName) == 0)
+						if (string.CompareOrdinal(styleLibraryInfo.FileName, System.IO.Path.GetFileName(styleCollection.Path)) == 0)
 						{
 							theDefaultVersion = styleLibraryInfo.Version;
 							break;

@@ -178,6 +178,19 @@ namespace Autodesk.JalbeMex.StyleManager.Tests
         }
 
         [Fact]
+        public void StyleLibrary_WithoutACollectionFileRatesOlderAndOffersMigration()
+        {
+            string path = CopyOf("SampleLibrary");
+            File.Delete(Path.Combine(path, "Text.xml"));
+
+            StyleLibrary library = Open(path);
+
+            Assert.Equal(StyleLibrary.VersionStatusEnum.OlderVersion, library.VersionStatus);
+            Assert.False(library.EditingAllowed);
+            Assert.True(library.MigrationAllowed);
+        }
+
+        [Fact]
         public void Styles_LoadWithTheirNamesAndSubstyleLinks()
         {
             StyleLibrary library = Open(CopyOf("SampleLibrary"));
