@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Autodesk.InventorBuilder;
 using Autodesk.JalbeMex.StyleManager;
 using Xunit;
 
@@ -409,8 +410,9 @@ namespace Autodesk.JalbeMex.StyleManager.Tests
                 Console.SetError(standardError);
             }
 
-            Assert.Equal("StyleLibraryManager1.0.chm", fileName);
-            Assert.Contains("[help] StyleLibraryManager1.0.chm", error.ToString());
+            string expected = $"StyleLibraryManager{new Version(VersionInfo.AssemblyVersion).Major}.0.chm";
+            Assert.Equal(expected, fileName);
+            Assert.Contains("[help] " + expected, error.ToString());
         }
 
         [Fact]
