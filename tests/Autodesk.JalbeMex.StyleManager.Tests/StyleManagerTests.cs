@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Autodesk.InventorBuilder;
 using Autodesk.JalbeMex.StyleManager;
 using Xunit;
 
@@ -178,6 +179,19 @@ namespace Autodesk.JalbeMex.StyleManager.Tests
         }
 
         [Fact]
+        public void StyleLibrary_WithoutACollectionFileRatesOlderAndOffersMigration()
+        {
+            string path = CopyOf("SampleLibrary");
+            File.Delete(Path.Combine(path, "Text.xml"));
+
+            StyleLibrary library = Open(path);
+
+            Assert.Equal(StyleLibrary.VersionStatusEnum.OlderVersion, library.VersionStatus);
+            Assert.False(library.EditingAllowed);
+            Assert.True(library.MigrationAllowed);
+        }
+
+        [Fact]
         public void Styles_LoadWithTheirNamesAndSubstyleLinks()
         {
             StyleLibrary library = Open(CopyOf("SampleLibrary"));
@@ -266,6 +280,25 @@ namespace Autodesk.JalbeMex.StyleManager.Tests
         }
 
         [Fact]
+        public void DeleteAndRenameStyle_TakeNamesWithAQuote()
+        {
+            string path = CopyOf("SampleLibrary");
+            foreach (string fileName in new[] { Path.Combine(path, "Text.xml"), Path.Combine(path, "Dimension.xml") })
+                File.WriteAllText(fileName, File.ReadAllText(fileName).Replace("Label Text", "Quote \"X\"").Replace("Note Text (ISO)", "Say \"Hi\""));
+            StyleLibrary library = Open(path);
+            Style quote = GetStyle(library, "Text", "Quote \"X\"");
+            Style say = GetStyle(library, "Text", "Say \"Hi\"");
+            string newName = "Greeting";
+
+            Assert.True(library.DeleteStyle(ref quote));
+            Assert.True(library.RenameStyle(ref say, ref newName));
+
+            StyleLibrary reopened = Open(path);
+            Assert.Equal(new[] { "Note Text (ANSI)", newName }, StyleNames(reopened, "Text"));
+            Assert.Equal(new[] { GetStyle(reopened, "Text", newName) }, GetStyle(reopened, "Dimension", "Default (ISO)").Substyles.Cast<Style>());
+        }
+
+        [Fact]
         public void ImportStyle_BringsItsSubstylesAlongAndGuardsThem()
         {
             string path = CopyOf("SampleLibrary");
@@ -289,6 +322,36 @@ namespace Autodesk.JalbeMex.StyleManager.Tests
             bool deleted = true;
             Assert.Equal(new[] { "Delete Style" }, Answering(() => deleted = library.DeleteStyle(ref dinText), DialogResult.OK));
             Assert.False(deleted);
+        }
+
+        [Fact]
+        public void ImportStyle_OverAStyleLinksOnlyTheSourcesSubstyles()
+        {
+            string source = CopyOf("SampleLibrary");
+            string fileName = Path.Combine(source, "Dimension.xml");
+            File.WriteAllText(fileName, File.ReadAllText(fileName).Replace(">Note Text (ISO)<", ">Label Text<"));
+            Style iso = GetStyle(Open(source), "Dimension", "Default (ISO)");
+            StyleLibrary library = Open(CopyOf("SampleLibrary"));
+            bool shallow = false;
+
+            Assert.True(library.ImportStyle(ref iso, ref shallow));
+
+            Assert.Equal(new[] { GetStyle(library, "Text", "Label Text") }, GetStyle(library, "Dimension", "Default (ISO)").Substyles.Cast<Style>());
+        }
+
+        [Fact]
+        public void ImportStyle_OverwritesAStyleNamedInAnotherCase()
+        {
+            string path = CopyOf("SampleLibrary");
+            string fileName = Path.Combine(path, "Text.xml");
+            File.WriteAllText(fileName, File.ReadAllText(fileName).Replace("Label Text", "label text").Replace("<Height>5<", "<Height>9<"));
+            Style label = GetStyle(Open(CopyOf("SampleLibrary")), "Text", "Label Text");
+            StyleLibrary library = Open(path);
+            bool shallow = false;
+
+            Assert.True(library.ImportStyle(ref label, ref shallow));
+
+            Assert.Equal("5", GetStyle(Open(path), "Text", "Label Text").XmlElement["Height"].InnerText);
         }
 
         [Fact]
@@ -347,8 +410,9 @@ namespace Autodesk.JalbeMex.StyleManager.Tests
                 Console.SetError(standardError);
             }
 
-            Assert.Equal("StyleLibraryManager1.0.chm", fileName);
-            Assert.Contains("[help] StyleLibraryManager1.0.chm", error.ToString());
+            string expected = $"StyleLibraryManager{new Version(VersionInfo.AssemblyVersion).Major}.0.chm";
+            Assert.Equal(expected, fileName);
+            Assert.Contains("[help] " + expected, error.ToString());
         }
 
         [Fact]
