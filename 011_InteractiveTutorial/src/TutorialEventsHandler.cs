@@ -12,8 +12,9 @@ namespace InteractiveTutorial
     /// <summary>
     /// Carries out the events that the pages ask of the host. The host's main pane, side pane and
     /// dialog show pages of the web app: the events go on to them through the bridge, a
-    /// navigation telling a pane which page to show. Loading a step's model and capturing the
-    /// active document as a step's model are the host's own and are done here.
+    /// navigation telling a pane which page to show. Loading a step's model, capturing the active
+    /// document as a step's model, checking and saving the active document are the host's own and
+    /// are done here.
     /// </summary>
     internal class TutorialEventsHandler
     {
@@ -40,6 +41,12 @@ namespace InteractiveTutorial
                     return;
                 case TEEvents.CaptureData:
                     CaptureActiveDocument(((TutorialPacketBase)packet).Data);
+                    return;
+                case TEEvents.IsActiveDocumentValid:
+                    SendActiveDocumentValid();
+                    return;
+                case TEEvents.SaveActiveDocument:
+                    SaveActiveDocument();
                     return;
                 case TEEvents.NavigateSidePane:
                     SidePanelModeIsPlay = ((NavigatePane)packet).Data.DestUrl.Contains("/TutorialPlayer");
@@ -78,6 +85,25 @@ namespace InteractiveTutorial
                 DefaultActiveSketchName = stepProps.DefaultActiveSketchName,
                 VideoPath = stepProps.VideoPath
             }));
+        }
+
+        /// <summary>Sends whether the active document is a part or an assembly saved to its file.</summary>
+        private void SendActiveDocumentValid()
+        {
+            Document document = InteractiveTutorialServer.InventorApplication.ActiveDocument;
+            bool isModel = document?.DocumentType == DocumentTypeEnum.kPartDocumentObject || document?.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject;
+            InteractiveTutorialServer.AppBridgeManager.SendMessage(new OnActiveDocumentValidPayload(new ActiveDocument
+            {
+                IsValid = isModel && !string.IsNullOrEmpty(document.FullFileName) && !document.Dirty
+            }));
+        }
+
+        /// <summary>Saves the active document and sends its full file name.</summary>
+        private void SaveActiveDocument()
+        {
+            Document document = InteractiveTutorialServer.InventorApplication.ActiveDocument;
+            document?.Save();
+            InteractiveTutorialServer.AppBridgeManager.SendMessage(new OnActiveDocumentSavedPayload(new ActiveDoc { FullFileName = document?.FullFileName }));
         }
 
         /// <summary>The bridge to the web app could not be started.</summary>

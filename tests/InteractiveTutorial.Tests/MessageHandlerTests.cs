@@ -293,14 +293,12 @@ public class MessageHandlerTests
     [InlineData("ShowMarkers", "{\"data\":[{\"title\":\"h\",\"val\":\"Extrude\"}]}", "ShowMarkers", "Extrude")]
     [InlineData("ClearMarkers", "", "HideMarkers", null)]
     [InlineData("NavigateDialog", "{\"Destination\":\"http://127.0.0.1/help\"}", "NavigateDialog", "http://127.0.0.1/help")]
-    [InlineData("IsActiveDocumentValid", "", "IsActiveDocumentValid", null)]
     [InlineData("BrowseForFile", "{\"TutorialId\":\"T1\",\"StepNo\":2}", "DatasetSelect", "\"StepNo\":2")]
     [InlineData("SaveTaskDocument", "{\"TutorialId\":\"T1\",\"StepNo\":2}", "SaveTaskDocument", "\"StepNo\":2")]
     [InlineData("StartHighlightCapture", "", "StartHighlightCapture", null)]
     [InlineData("CancelHighlightCapture", "", "CancelHighlightCapture", null)]
     [InlineData("LoadTaskForEdit", "\"T1\"", "LoadTaskForEdit", "T1")]
     [InlineData("CloseStep", "", "CloseStep", null)]
-    [InlineData("SaveActiveDocument", "", "SaveActiveDocumentCommand", null)]
     public void EventsGoToTheHandlerUnderTheirEventNames(string commandId, string args, string lwsEvent, string data)
     {
         using var page = host.Connect();
@@ -311,6 +309,26 @@ public class MessageHandlerTests
         Assert.Equal(lwsEvent, packet.GetProperty("LwsEvent").GetString());
         if (data != null)
             Assert.Contains(data, packet.GetProperty("data").GetRawText());
+    }
+
+    [Fact]
+    public void TheActiveDocumentIsValidWhenASavedPartOrAssemblyAndSavingItAnswersItsName()
+    {
+        using var page = host.Connect();
+        host.Open("Sheet.idw", "{ }");
+        page.Command("IsActiveDocumentValid");
+        Assert.False(page.Next("OnActiveDocumentValid").GetProperty("IsValid").GetBoolean());
+        var part = host.Open("Unsaved.ipt", "{ }");
+        part.Dirty = true;
+        page.Command("IsActiveDocumentValid");
+        Assert.False(page.Next("OnActiveDocumentValid").GetProperty("IsValid").GetBoolean());
+
+        page.Command("SaveActiveDocument");
+
+        Assert.Equal(part.FullFileName, page.Next("OnActiveDocumentSaved").GetProperty("FullFileName").GetString());
+        Assert.NotEqual("{ }", File.ReadAllText(part.FullFileName));
+        page.Command("IsActiveDocumentValid");
+        Assert.True(page.Next("OnActiveDocumentValid").GetProperty("IsValid").GetBoolean());
     }
 
     [Fact]

@@ -68,18 +68,22 @@ namespace InteractiveTutorial.DataContracts
         [DataMember] public string VideoPath { get; set; }
     }
 
-    // The data of the events whose sender, the host's document and marker capture, is not in
-    // this code; their members are unknown.
-
+    /// <summary>The host's active document, saved: its full file name.</summary>
     [DataContract]
     public class ActiveDoc
     {
+        [DataMember] public string FullFileName { get; set; }
     }
 
+    /// <summary>Whether the host's active document is a part or an assembly saved to its file.</summary>
     [DataContract]
     public class ActiveDocument
     {
+        [DataMember] public bool IsValid { get; set; }
     }
+
+    // The data of the events whose sender, the host's marker capture, is not in this code; their
+    // members are unknown.
 
     [DataContract]
     public class PropVal
