@@ -72,7 +72,7 @@ namespace InteractiveTutorial
                 Data = new ModelDocsData
                 {
                     Value = string.IsNullOrEmpty(modelState) ? document.FullFileName : $"{document.FullFileName}<{modelState}>",
-                    Dependencies = new List<string>()
+                    Dependencies = (document as AssemblyDocument)?.ReferencedDocuments.Cast<Document>().Select(referenced => referenced.FullFileName).ToList() ?? new List<string>()
                 }
             };
             tutorial = CaptureDocuments.CopyDocuments(tutorial, modelData.StepNo, modelDocs);

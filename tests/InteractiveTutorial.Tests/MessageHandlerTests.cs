@@ -237,6 +237,20 @@ public class MessageHandlerTests
     }
 
     [Fact]
+    public void ACapturedAssemblyTakesItsPartsIntoTheSharedFiles()
+    {
+        using var page = host.Connect();
+        var id = page.CreateTutorial();
+        File.WriteAllText(Path.Combine(host.Documents, "Pin.ipt"), "{ }");
+        host.Open("Hinge.iam", "{ \"ComponentDefinition\": { \"Occurrences\": [ { \"Name\": \"Pin:1\", \"File\": \"Pin.ipt\" } ] } }");
+
+        page.Command("CopyActiveDocument", Json(new { TutorialId = id, StepNo = 1 }));
+
+        page.Next("OnCaptureModelDataEvent");
+        Assert.True(File.Exists(Path.Combine(host.Tutorials, id, "TutorialModelPath", "SharedFiles", "Pin.ipt")));
+    }
+
+    [Fact]
     public void DeleteRemovesALocalTutorialAndRefusesAnIdOutsideItsFolder()
     {
         using var page = host.Connect();
