@@ -488,10 +488,10 @@ namespace InteractiveTutorial
                 // Check if there is a PlanarSketch.
                 if (compDef.Sketches.Count > 0)
                 {
-                    // A name that matches no planar sketch may throw rather than return null. The
-                    // catch below swallows that, so an unmatched name never reaches the 3D sketch
-                    // lookup.
-                    PlanarSketch sketch = compDef.Sketches[sketchToActivate];
+                    // A name that matches no planar sketch may throw rather than return null; it
+                    // is then looked up among the 3D sketches.
+                    PlanarSketch sketch = null;
+                    try { sketch = compDef.Sketches[sketchToActivate]; } catch { }
 
                     if (sketch != null)
                     {

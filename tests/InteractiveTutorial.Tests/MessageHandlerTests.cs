@@ -185,6 +185,18 @@ public class MessageHandlerTests
     }
 
     [Fact]
+    public void A3DSketchIsEditedInAPartThatAlsoHasPlanarSketches()
+    {
+        using var page = host.Connect();
+        page.CreateTutorial();
+        host.Open("Mixed.ipt", "{ \"ComponentDefinition\": { \"Sketches\": [ { \"Name\": \"Sketch1\" }, { \"Name\": \"Sketch2\" } ], \"Sketches3D\": [ { \"Name\": \"3D Sketch1\" } ] } }");
+
+        page.Command("LoadActiveSketch", "\"3D Sketch1\"");
+
+        Assert.Equal("3D Sketch1", ((Sketch3D)host.Application.ActiveEditObject).Name);
+    }
+
+    [Fact]
     public void WithParallelViewTheSketchIsSelectedAndLookedAtOnce()
     {
         using var page = host.Connect();
