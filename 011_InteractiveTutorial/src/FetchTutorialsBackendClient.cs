@@ -49,9 +49,7 @@ namespace InteractiveTutorial
                     TutorialProgress thisTutorialProgress = InteractiveTutorialServer.Instance.DocStore.GetTutorialProgress(thisTutorial.Id, thisTutorial.Product, thisTutorial.Release, thisTutorial.Lang);
 
                     t.Installed = "Downloaded";
-                    // This is integer division, so the value is 0 unless the last completed step
-                    // index is at least the step count. For example, step 3 of 5 gives 0.
-                    t.TutorialProgress = thisTutorial.Steps.Length > 0 && thisTutorialProgress != null && thisTutorialProgress.CompletedSteps.Length > 0 ? thisTutorialProgress.CompletedSteps[thisTutorialProgress.CompletedSteps.Length - 1] / thisTutorial.Steps.Length : 0;
+                    t.TutorialProgress = thisTutorial.Steps.Length > 0 && thisTutorialProgress != null && thisTutorialProgress.CompletedSteps.Length > 0 ? (double)thisTutorialProgress.CompletedSteps[thisTutorialProgress.CompletedSteps.Length - 1] / thisTutorial.Steps.Length : 0;
                 }
 
                 if (fetchData.Location == TutorialType.MyTutorials)

@@ -200,6 +200,32 @@ public class ServiceTests : IClassFixture<ServiceStandIn>
     }
 
     [Fact]
+    public void ACloudTutorialsProgressIsTheShareOfItsStepsDone()
+    {
+        using var page = host.Connect();
+        var settings = page.Next("OnUserSettingsChange").GetRawText();
+        var (id, cloudId) = Published(page);
+        var tutorial = JsonSerializer.Deserialize<DataContracts.Tutorial>(Manifest(id).GetRawText());
+        tutorial.Steps = new[] { tutorial.Steps[0], tutorial.Steps[0] };
+        page.Command("UpdateTutorial", Json(tutorial));
+        SaveSettings(page, settings, "\"type\":[]", "\"type\":[1]");
+        try
+        {
+            page.Next("OnFetchTutorialsChange");
+            page.Command("CompleteTutorialStep", Json(new { TutorialId = id, ProductLine = "INVNTOR", Release = "2025", LangCode = "ENU", StepNumber = 1 }));
+
+            page.Command("FetchTutorials");
+
+            var metadata = JsonDocument.Parse(page.Next("OnFetchTutorialsChange").GetProperty("metadata").GetString()).RootElement.GetProperty("GTShortMetadataList");
+            Assert.Equal(0.5, metadata.EnumerateArray().Single(t => t.GetProperty("Id").GetString() == cloudId).GetProperty("TutorialProgress").GetDouble());
+        }
+        finally
+        {
+            page.Command("SaveUserSettings", settings);
+        }
+    }
+
+    [Fact]
     public void DownloadUnpacksThePublishedTutorialUnderItsOwnId()
     {
         using var page = host.Connect();
