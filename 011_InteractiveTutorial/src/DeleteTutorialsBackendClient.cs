@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using InteractiveTutorial.DataContracts;
+using InteractiveTutorial.Utility;
 
 namespace InteractiveTutorial
 {
@@ -49,7 +50,7 @@ namespace InteractiveTutorial
 
             string pDocStoreRoot = InteractiveTutorialServer.Instance.TEEventsHandler.TutorialsApiHelper.GetPlugInDocStorePath();
 
-            string tutorialPath = TEUtil.MakeTutorialPath(tutorialIdMetaData.Upi_line, tutorialIdMetaData.Upi_release, tutorialIdMetaData.Language);
+            string tutorialPath = TEUtil.MakeTutorialPath(tutorialIdMetaData.Upi_line, tutorialIdMetaData.Upi_release, LanguageDescriptions.GetCode(tutorialIdMetaData.Language));
 
             // step, tutorial json and zip location
             string currentTutorialPath = Path.Combine(tutorialPath, tutorialIdMetaData.ClientId);

@@ -283,6 +283,19 @@ public class MessageHandlerTests
     }
 
     [Fact]
+    public void DeleteFindsTheTutorialByTheGallerysLanguageName()
+    {
+        using var page = host.Connect();
+        var id = page.CreateTutorial();
+
+        page.Command("DeleteTutorial", Json(new { Upi_line = "INVNTOR", Upi_release = "2025", Language = "English", ClientId = id, Type = "local" }));
+
+        Assert.Equal("True", page.Next("OnDeleteTutorialChange").GetProperty("metadata").GetString());
+        Assert.False(File.Exists(Path.Combine(host.Tutorials, id + ".json")));
+        Assert.False(Directory.Exists(Path.Combine(host.Tutorials, id)));
+    }
+
+    [Fact]
     public void UpdateRewritesTheTutorialAndEchoesIt()
     {
         using var page = host.Connect();
