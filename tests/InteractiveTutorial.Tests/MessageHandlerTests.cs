@@ -185,6 +185,18 @@ public class MessageHandlerTests
     }
 
     [Fact]
+    public void A3DSketchIsEditedInAPartThatAlsoHasPlanarSketches()
+    {
+        using var page = host.Connect();
+        page.CreateTutorial();
+        host.Open("Mixed.ipt", "{ \"ComponentDefinition\": { \"Sketches\": [ { \"Name\": \"Sketch1\" }, { \"Name\": \"Sketch2\" } ], \"Sketches3D\": [ { \"Name\": \"3D Sketch1\" } ] } }");
+
+        page.Command("LoadActiveSketch", "\"3D Sketch1\"");
+
+        Assert.Equal("3D Sketch1", ((Sketch3D)host.Application.ActiveEditObject).Name);
+    }
+
+    [Fact]
     public void WithParallelViewTheSketchIsSelectedAndLookedAtOnce()
     {
         using var page = host.Connect();
@@ -237,6 +249,20 @@ public class MessageHandlerTests
     }
 
     [Fact]
+    public void ACapturedAssemblyTakesItsPartsIntoTheSharedFiles()
+    {
+        using var page = host.Connect();
+        var id = page.CreateTutorial();
+        File.WriteAllText(Path.Combine(host.Documents, "Pin.ipt"), "{ }");
+        host.Open("Hinge.iam", "{ \"ComponentDefinition\": { \"Occurrences\": [ { \"Name\": \"Pin:1\", \"File\": \"Pin.ipt\" } ] } }");
+
+        page.Command("CopyActiveDocument", Json(new { TutorialId = id, StepNo = 1 }));
+
+        page.Next("OnCaptureModelDataEvent");
+        Assert.True(File.Exists(Path.Combine(host.Tutorials, id, "TutorialModelPath", "SharedFiles", "Pin.ipt")));
+    }
+
+    [Fact]
     public void DeleteRemovesALocalTutorialAndRefusesAnIdOutsideItsFolder()
     {
         using var page = host.Connect();
@@ -254,6 +280,19 @@ public class MessageHandlerTests
         page.Command("DeleteTutorial", Json(new { Upi_line = "INVNTOR", Upi_release = "2025", Language = "ENU", ClientId = "../ENU", Type = "local" }));
         Assert.Equal("False", page.Next("OnDeleteTutorialChange").GetProperty("metadata").GetString());
         Assert.True(Directory.Exists(host.Tutorials));
+    }
+
+    [Fact]
+    public void DeleteFindsTheTutorialByTheGallerysLanguageName()
+    {
+        using var page = host.Connect();
+        var id = page.CreateTutorial();
+
+        page.Command("DeleteTutorial", Json(new { Upi_line = "INVNTOR", Upi_release = "2025", Language = "English", ClientId = id, Type = "local" }));
+
+        Assert.Equal("True", page.Next("OnDeleteTutorialChange").GetProperty("metadata").GetString());
+        Assert.False(File.Exists(Path.Combine(host.Tutorials, id + ".json")));
+        Assert.False(Directory.Exists(Path.Combine(host.Tutorials, id)));
     }
 
     [Fact]
@@ -293,14 +332,12 @@ public class MessageHandlerTests
     [InlineData("ShowMarkers", "{\"data\":[{\"title\":\"h\",\"val\":\"Extrude\"}]}", "ShowMarkers", "Extrude")]
     [InlineData("ClearMarkers", "", "HideMarkers", null)]
     [InlineData("NavigateDialog", "{\"Destination\":\"http://127.0.0.1/help\"}", "NavigateDialog", "http://127.0.0.1/help")]
-    [InlineData("IsActiveDocumentValid", "", "IsActiveDocumentValid", null)]
     [InlineData("BrowseForFile", "{\"TutorialId\":\"T1\",\"StepNo\":2}", "DatasetSelect", "\"StepNo\":2")]
     [InlineData("SaveTaskDocument", "{\"TutorialId\":\"T1\",\"StepNo\":2}", "SaveTaskDocument", "\"StepNo\":2")]
     [InlineData("StartHighlightCapture", "", "StartHighlightCapture", null)]
     [InlineData("CancelHighlightCapture", "", "CancelHighlightCapture", null)]
     [InlineData("LoadTaskForEdit", "\"T1\"", "LoadTaskForEdit", "T1")]
     [InlineData("CloseStep", "", "CloseStep", null)]
-    [InlineData("SaveActiveDocument", "", "SaveActiveDocumentCommand", null)]
     public void EventsGoToTheHandlerUnderTheirEventNames(string commandId, string args, string lwsEvent, string data)
     {
         using var page = host.Connect();
@@ -311,6 +348,26 @@ public class MessageHandlerTests
         Assert.Equal(lwsEvent, packet.GetProperty("LwsEvent").GetString());
         if (data != null)
             Assert.Contains(data, packet.GetProperty("data").GetRawText());
+    }
+
+    [Fact]
+    public void TheActiveDocumentIsValidWhenASavedPartOrAssemblyAndSavingItAnswersItsName()
+    {
+        using var page = host.Connect();
+        host.Open("Sheet.idw", "{ }");
+        page.Command("IsActiveDocumentValid");
+        Assert.False(page.Next("OnActiveDocumentValid").GetProperty("IsValid").GetBoolean());
+        var part = host.Open("Unsaved.ipt", "{ }");
+        part.Dirty = true;
+        page.Command("IsActiveDocumentValid");
+        Assert.False(page.Next("OnActiveDocumentValid").GetProperty("IsValid").GetBoolean());
+
+        page.Command("SaveActiveDocument");
+
+        Assert.Equal(part.FullFileName, page.Next("OnActiveDocumentSaved").GetProperty("FullFileName").GetString());
+        Assert.NotEqual("{ }", File.ReadAllText(part.FullFileName));
+        page.Command("IsActiveDocumentValid");
+        Assert.True(page.Next("OnActiveDocumentValid").GetProperty("IsValid").GetBoolean());
     }
 
     [Fact]
