@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading;
 using Autodesk.iLogic.Codeblocks.RuleEditor;
@@ -52,9 +53,10 @@ namespace Autodesk.iLogic.Codeblocks.Tests
             Edit(document, Stored(document, "Rule0"));
             Page.CallCommand("UpdateRuleDataCache", "blocks without text");
 
-            Page.CallCommand("SaveRule", "");
+            Assert.ThrowsAny<ArgumentException>(() => Page.CallCommand("SaveRule", ""));
 
             Assert.Equal("blocks of Rule0", Stored(document, "Rule0").CodeblocksData);
+            Assert.True(Host.CurrentRuleCache.HasUnsavedChanges);
             Assert.DoesNotContain("iLogic.setRuleSavedStatus(true);", Page.ExecutedScripts);
             Assert.False(Transactions.UndoTransaction());
         }

@@ -141,6 +141,7 @@ namespace Autodesk.iLogic.Codeblocks.RuleEditor
             {
                 transaction.Abort();
                 transaction = null;
+                throw;
             }
             if (transaction != null)
             {
