@@ -221,6 +221,7 @@ namespace Autodesk.JalbeMex.StyleManager
                 int intVersion = 0;
                 this.GetInternalNameAndVersion(ref strDummy, ref intVersion);
                 this._version = intVersion;
+                this._styles.Clear();
                 this._loadStatus = LoadStatusEnum.LoadedStyleCollection;
             }
         }
@@ -350,6 +351,9 @@ namespace Autodesk.JalbeMex.StyleManager
             } else {
  
             try {
+                // Update this style in the XmlDocument.
+                theStyle.XmlElement.SelectSingleNode(string.Format("{0}[@{1}=\"{2}\"]", NameElementName, LanguageAttributeName, theStyle[0].Locale)).InnerText = theNewName;
+
                 // Update all dependents in XmlDocument - i.e. those styles which have this style as a substyle.
                 foreach (Style cStyle in theStyle.Superstyles) {
                     XmlElement xmlStyleElement = cStyle.XmlElement;
@@ -369,9 +373,6 @@ namespace Autodesk.JalbeMex.StyleManager
                     // own Save writes the change.
                     cStyle.StyleCollection._edited = true;
                 }
-
-                // Update this style in the XmlDocument.
-                theStyle.XmlElement.SelectSingleNode(string.Format("{0}[@{1}=\"{2}\"]", NameElementName, LanguageAttributeName, theStyle[0].Locale)).InnerText = theNewName;
 
                 // Update the LocalizedString style object.
                 theStyle[0].Text = theNewName;
@@ -436,7 +437,14 @@ namespace Autodesk.JalbeMex.StyleManager
                         _xml.DocumentElement.AppendChild(nodeLocal);
                         result = style.CloneFromSource(ref theStyle, ref nodeLocal);
                     } catch (Exception e) {
-                        // Do nothing.
+                        // Put the old style node back.
+                        if (nodeLocal.ParentNode != null) {
+                            _xml.DocumentElement.RemoveChild(nodeLocal);
+                        }
+                        if (oldStyle.ParentNode == null) {
+                            _xml.DocumentElement.AppendChild(oldStyle);
+                        }
+                        return false;
                     }
                 }
             }
