@@ -242,7 +242,7 @@ namespace Autodesk.JalbeMex.StyleManager
 						}
 					}
 					// A newer collection zeroes the migratable count, so the "can migrate" line is
-					// added whenever any collection is older.
+					// then left out.
 					if (flag)
 					{
 						num2 = 0;
@@ -250,7 +250,7 @@ namespace Autodesk.JalbeMex.StyleManager
 					if (num != 0)
 					{
 						result += SafeLoadString("RequireMigrationStatus");
-						if (num != num2 || ReadWriteStatus == ReadWriteStatusEnum.ReadOnlyFiles)
+						if (num == num2 && ReadWriteStatus == ReadWriteStatusEnum.ReadWriteFiles)
 						{
 							result = result + Environment.NewLine + SafeLoadString("CanMigrateStatus");
 						}

@@ -172,7 +172,8 @@ namespace Autodesk.JalbeMex.StyleManager.Tests
             Assert.Equal("", current.StatusText);
             Assert.False(older.EditingAllowed);
             Assert.True(older.MigrationAllowed);
-            Assert.Equal("The style library comes from an earlier version." + Environment.NewLine + "Migrate it before its styles are edited.", older.StatusText);
+            Assert.Equal("The style library comes from an earlier version." + Environment.NewLine + "It can be migrated."
+                + Environment.NewLine + "Migrate it before its styles are edited.", older.StatusText);
             Assert.Equal(StyleLibrary.ReadWriteStatusEnum.ReadOnlyFiles, readOnly.ReadWriteStatus);
             Assert.False(readOnly.EditingAllowed);
             Assert.Equal(Environment.NewLine + "The style library is read-only.", readOnly.StatusText);
