@@ -300,9 +300,12 @@ public partial class Utilities {
 				string RelativePath = System.IO.Path.GetFileName(Element);
 				string completePath = System.IO.Path.Combine(destinationDirectory, RelativePath);
 				if ((recursive && System.IO.Directory.Exists(Element))) {
-					// The result of the nested copy is ignored, so a failed subfolder still lets
-					// this level return true.
-					SafeCopyDirectory(ref Element, ref completePath, ref originalDestDirectory, ref recursive);
+					// A failed subfolder copy stops the copy and returns false from this level; the
+					// original destination itself is skipped, not failed.
+					if (!SafeCopyDirectory(ref Element, ref completePath, ref originalDestDirectory, ref recursive)
+						&& !object.Equals(Strings.LCase(Element), Strings.LCase(originalDestDirectory))) {
+						return false;
+					}
 				} else {
 					// Existing files are overwritten; any failure stops the copy and returns
 					// false, leaving files already copied in place.
