@@ -381,18 +381,12 @@ namespace MFGInterop
                 // add individual or assemblies
                 foreach (var obj in ad.SelectSet)
                 {
-                    switch (obj)
-                    {
-                        case ComponentOccurrence occ:
-                            Interaction.AddSelection(occ);
-                            break;
-                        case OccurrencePattern pattern:
-                            Interaction.AddSelection(pattern);
-                            break;
-                        case OccurrencePatternElement element:
-                            Interaction.AddSelection(element);
-                            break;
-                    }
+                    if (obj is ComponentOccurrence occ && occ.IsPartOccurrence())
+                        Interaction.AddSelection(occ);
+                    else
+                        // Compound objects are replaced by the part occurrences they contain.
+                        foreach (var foundOccurrence in GetPartsFromCompoundObject(obj))
+                            Interaction.AddSelection(foundOccurrence);
                 }
 
                 // The document's own selection is cleared once its items are moved into the
