@@ -17,6 +17,13 @@ namespace MFGInterop
         /// </summary>
         private readonly Dictionary<Document, HashSet<string>> _derivedDocumentPaths = new();
 
+        /// <summary>
+        /// Order in which each derived part was last added, so lookups can pick the newest one.
+        /// </summary>
+        private readonly Dictionary<PartDocument, long> _addedOrder = new();
+
+        private long _addCounter;
+
         public void AddDerivedDocument(Document editingDoc, string ifiNodeKey, PartDocument derivedDoc)
         {
             if (derivedDoc == null || editingDoc == null || string.IsNullOrEmpty(ifiNodeKey))
@@ -27,6 +34,7 @@ namespace MFGInterop
                 return;
 
             string derivedDocPath = derivedDoc.FullDocumentName;
+            _addedOrder[derivedDoc] = ++_addCounter;
 
             if (ContainsKey(editingDoc))
             {
@@ -62,13 +70,16 @@ namespace MFGInterop
             {
                 if (this[editingDoc].ContainsKey(ifiNodeKey))
                 {
-                    // HashSet keeps no insertion order, so this is only whichever entry the set
-                    // enumerates last.
-                    PartDocument derivedDoc = this[editingDoc][ifiNodeKey].LastOrDefault();
+                    // HashSet keeps no insertion order, so the recorded add order picks the newest
+                    // entry that is still open.
+                    PartDocument? derivedDoc = this[editingDoc][ifiNodeKey]
+                        .Where(d => !FwDocumentUtils.IsClosed(d as Document))
+                        .OrderBy(d => _addedOrder.TryGetValue(d, out long order) ? order : 0)
+                        .LastOrDefault();
 
-                    // A cached document may have been closed since it was added, and then it
-                    // counts as a miss.
-                    if (!FwDocumentUtils.IsClosed(derivedDoc as Document))
+                    // Cached documents closed since they were added are skipped; if none is open
+                    // it counts as a miss.
+                    if (derivedDoc != null)
                         return derivedDoc;
                 }
             }
@@ -96,6 +107,7 @@ namespace MFGInterop
                                 // The method returns at once after this removal, so editing the
                                 // set inside its own foreach never reaches the next MoveNext.
                                 pair.Value.Remove(derivedDoc);
+                                _addedOrder.Remove(derivedDoc);
                                 CommandUtil.DeleteFile(derivedPartFileName);
                                 _derivedDocumentPaths[parentDoc].Remove(derivedPartFileName);
                             }
@@ -122,6 +134,7 @@ namespace MFGInterop
                 {
                     foreach (PartDocument derivedDoc in pair.Value)
                     {
+                        _addedOrder.Remove(derivedDoc);
                         if (!FwDocumentUtils.IsClosed(derivedDoc as Document))
                         {
                             try
@@ -191,6 +204,7 @@ namespace MFGInterop
             // clear the cache.
             Clear();
             _derivedDocumentPaths.Clear();
+            _addedOrder.Clear();
         }
     }
 }
