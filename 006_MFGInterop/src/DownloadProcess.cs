@@ -78,7 +78,7 @@ namespace MFGInterop
             }, (CloudServiceResult str, Exception ex) =>
             {
                 // Runs the completion action on the dialog's thread.
-                Dlg.Invoke(_action, str,ex);
+                Dlg.Invoke(_action, Convert.ToString(str), ex);
             });
 
             // The dialog closes only after the awaited download has finished.
