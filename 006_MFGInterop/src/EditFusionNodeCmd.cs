@@ -170,7 +170,7 @@ namespace MFGInterop
 
         /// <summary>
         /// Puts back the model state, design view and positional representation recorded by
-        /// SwitchMSDVForEdit; it does nothing if no data model was stored or the active document is
+        /// SwitchMSDVForEdit; it does nothing if no data model was stored or the edited document is
         /// not an assembly.
         /// </summary>
         public override void RestoreMSDV()
@@ -180,7 +180,7 @@ namespace MFGInterop
                 return;
             }
 
-            Document doc = Application.ActiveDocument;
+            Document doc = OriginalActiveDocument;
             AssemblyDocument asmDoc = doc as AssemblyDocument;
 
             if (asmDoc == null)
