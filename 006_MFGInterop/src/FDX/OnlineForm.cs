@@ -58,7 +58,7 @@ namespace MFGInterop.FDX
                 Interval = 100
             };
             // Polls every 100 ms until the browser reports it is initialized. The timer keeps
-            // running until the CEF window is found in the host's window tree.
+            // running until the CEF window is found in the host's window tree or the form is disposed.
             timer.Tick += (_, _) =>
             {
                 if (Browser.IsBrowserInitialized)
@@ -72,6 +72,7 @@ namespace MFGInterop.FDX
                 }
             };
             timer.Start();
+            Disposed += (_, _) => timer.Dispose();
         }
 
         private void SizeTimer_Tick(object? sender, EventArgs? e)
