@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Inventor;
 using File = System.IO.File;
 
@@ -289,7 +290,10 @@ public sealed class InventorEventHandler
         // Reset context menu
         if (MFGInteropAddInServer.Instance.ActiveCommand != null)
         {
+            List<CommandBarControl> controls = new List<CommandBarControl>();
             foreach (CommandBarControl control in commandBar.Controls)
+                controls.Add(control);
+            foreach (CommandBarControl control in controls)
             {
                 // While a command of this add-in runs, every entry but "AppHowToCmd" is removed.
                 if (control.InternalName != "AppHowToCmd")
