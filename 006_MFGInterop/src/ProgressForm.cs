@@ -141,7 +141,13 @@ namespace MFGInterop
             base.OnShown(e);
             // call delay to show formrefresh before starting processbase
             // ReSharper disable once UnusedVariable
-            var task = Task.Delay(1).ContinueWith(_ => _process.StartAction());
+            var task = Task.Delay(1).ContinueWith(_ => _process.StartAction())
+                .ContinueWith(t =>
+                {
+                    var message = t.Exception?.GetBaseException().Message;
+                    SafeClose();
+                    CommandUtil.ShowIFIErrorMessageBox(message);
+                }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private void ProgressForm_Load(object sender, EventArgs e)
