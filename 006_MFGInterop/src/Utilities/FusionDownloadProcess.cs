@@ -69,9 +69,9 @@ namespace MFGInterop.Utilities
 
         private void DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            // A download that failed without being cancelled is still reported as Complete here,
-            // since e.Error isn't checked.
-            OnStatusChange(e.Cancelled ? Status.Cancelled : Status.Complete);
+            // A download that failed without being cancelled is reported as CantDownloadStreamer.
+            OnStatusChange(e.Cancelled ? Status.Cancelled
+                : e.Error != null ? Status.CantDownloadStreamer : Status.Complete);
         }
 
         private static string GetTemporaryDirectory()
