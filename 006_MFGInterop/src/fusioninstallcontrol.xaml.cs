@@ -15,17 +15,19 @@ namespace MFGInterop
 
         private void CmdLink_Click(object sender, RoutedEventArgs e)
         {
-            // The host closes this pane first. Show does not block, so Ready is read as soon as
-            // the install window opens, not after the user finishes with it.
+            // The host closes this pane first. Show does not block, so Ready is read when
+            // the install window closes, after the user finishes with it.
             this.CloseRequested?.Invoke();
 
             var fusionInstallWindow = new FusionInstallWindow();
-            fusionInstallWindow.Show();
-
-            if (fusionInstallWindow.Ready)
+            fusionInstallWindow.Closed += (s, args) =>
             {
-                ADPUtil.CreateWaypoint(ADPUtil.ADPWaypointName.WMFGIFusionInstall);
-            }
+                if (fusionInstallWindow.Ready)
+                {
+                    ADPUtil.CreateWaypoint(ADPUtil.ADPWaypointName.WMFGIFusionInstall);
+                }
+            };
+            fusionInstallWindow.Show();
         }
 
         void CmdCancel_Click(object sender, RoutedEventArgs e)
