@@ -103,7 +103,7 @@ namespace JalbeMex.Mcp
       {
          // Acts only when the provider returns server options; any other result leaves the tool
          // collection untouched.
-         if (sp.GetService(typeof(McpServer)) is SMcpService options)
+         if (sp.GetService(typeof(SMcpService)) is SMcpService options)
          {
             // Replaces every registered tool with just the file tools.
             options.ToolCollection.Clear();
