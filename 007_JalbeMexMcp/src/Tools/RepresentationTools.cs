@@ -2976,7 +2976,10 @@ internal sealed class RepresentationTools
 
             if (newSheet != null)
             {
-                newSheet.Name = name;
+                // The new sheet's own instance index, such as ':2', is left off, because Inventor
+                // keeps it; a name with another index fails as before.
+                var indexStr = newSheet.Name.Substring(newSheet.Name.LastIndexOf(':'));
+                newSheet.Name = name.EndsWith(indexStr) ? name.Substring(0, name.Length - indexStr.Length) : name;
                 message = $"Created drawing sheet '{name}'";
                 return true;
             }
