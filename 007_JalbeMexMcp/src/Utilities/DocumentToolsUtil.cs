@@ -34,7 +34,7 @@ public static class DocumentToolsUtil
                     if (partCompDef != null)
                     {
                         // Check if active model state is not null (IsModelStateDoc)
-                        dynamic dynPart = partCompDef;
+                        dynamic dynPart = partCompDef.ModelStates;
                         dynamic? activeModelState = dynPart.ActiveModelState;
 
                         if (activeModelState != null)
@@ -52,7 +52,7 @@ public static class DocumentToolsUtil
                     if (asmCompDef != null)
                     {
                         // Check if active model state is not null (IsModelStateDoc)
-                        dynamic dynAsm = asmCompDef;
+                        dynamic dynAsm = asmCompDef.ModelStates;
                         dynamic? activeModelState = dynAsm.ActiveModelState;
 
                         if (activeModelState != null)
@@ -102,7 +102,7 @@ public static class DocumentToolsUtil
                 if (partCompDef != null)
                 {
                     // Check if model states exist
-                    dynamic dynPart = partCompDef;
+                    dynamic dynPart = partCompDef.ModelStates;
                     dynamic? modelStates = dynPart.ModelStates;
 
                     if (modelStates != null)
@@ -126,7 +126,7 @@ public static class DocumentToolsUtil
                 if (asmCompDef != null)
                 {
                     // Check if model states exist
-                    dynamic dynAsm = asmCompDef;
+                    dynamic dynAsm = asmCompDef.ModelStates;
                     dynamic? modelStates = dynAsm.ModelStates;
 
                     if (modelStates != null)
@@ -393,10 +393,15 @@ public static class DocumentToolsUtil
                                 }
                                 break;
 
+                            // Sheet bounds are stored as integers whatever order the keys arrive in.
+                            case "Custom_Begin_Sheet":
+                            case "Custom_End_Sheet":
+                                if (int.TryParse(kvp.Value, out int sheetBound))
+                                    options.Value[kvp.Key] = sheetBound;
+                                break;
+
                             // Unrecognised keys are passed to the add-in as raw strings without
-                            // validation. This includes Custom_Begin_Sheet and Custom_End_Sheet,
-                            // so when they arrive before "Select" their parsed integer values are
-                            // overwritten with strings.
+                            // validation.
                             default:
                                 // Try to set as a value if it matches a known option
                                 options.Value[kvp.Key] = kvp.Value;
