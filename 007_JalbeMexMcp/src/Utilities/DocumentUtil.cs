@@ -214,7 +214,7 @@ namespace JalbeMex.Mcp.Utilities
                         {
                             // The property is read through late binding, so a missing property
                             // becomes a runtime error that the inner catch turns into null.
-                            dynamic modelStates = compDef;
+                            dynamic modelStates = compDef.ModelStates;
                             dynamic activeMs = modelStates.ActiveModelState;
                             if (activeMs != null)
                             {
@@ -227,7 +227,7 @@ namespace JalbeMex.Mcp.Utilities
                         Inventor.AssemblyComponentDefinition assyDef = (doc as Inventor.AssemblyDocument)?.ComponentDefinition;
                         if (assyDef != null)
                         {
-                            dynamic modelStates = assyDef;
+                            dynamic modelStates = assyDef.ModelStates;
                             dynamic activeMs = modelStates.ActiveModelState;
                             if (activeMs != null)
                             {
@@ -435,6 +435,10 @@ namespace JalbeMex.Mcp.Utilities
                                             pdfOptions.set_Value("Custom_End_Sheet", end);
                                         }
                                     }
+                                    break;
+                                case "Custom_Begin_Sheet":
+                                case "Custom_End_Sheet":
+                                    if (int.TryParse(kvp.Value, out int sheet)) pdfOptions.set_Value(kvp.Key, sheet);
                                     break;
                                 default:
                                     // Unknown keys are passed through unchanged as strings.
