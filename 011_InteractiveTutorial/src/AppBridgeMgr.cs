@@ -41,7 +41,8 @@ namespace InteractiveTutorial
 
         internal virtual string GetAppUrl()
         {
-            EnsureStarted();
+            if (!EnsureStarted() && appBridge == null)
+                return null;
             return appBridge.GetAppUrl(APP_ID);
         }
 
@@ -59,8 +60,9 @@ namespace InteractiveTutorial
         }
 
         /// <summary>
-        /// Returns false after showing the connection-failed message; callers of GetAppUrl and
-        /// SendMessage ignore that result and go on to use the bridge.
+        /// Returns false after showing the connection-failed message; the parameterless GetAppUrl
+        /// returns null when no bridge could be built, the other callers ignore that result and go
+        /// on to use the bridge.
         /// </summary>
         private bool EnsureStarted()
         {
