@@ -43,7 +43,7 @@ namespace InteractiveTutorial
             m_tutorial.Product = product;
             m_tutorial.Release = version;
             m_tutorial.Lang = language;
-            m_tutorial.CreatedOn = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+            m_tutorial.CreatedOn = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
             m_tutorial.CreatorName = user.Id;
             m_tutorial.CreatorEmail = user.Email;
 
