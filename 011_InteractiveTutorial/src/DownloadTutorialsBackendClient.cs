@@ -76,11 +76,15 @@ namespace InteractiveTutorial
             }
 
             // A tutorial with the same local id is replaced entirely, not merged.
-            if (Directory.Exists(actualId))
+            bool samePath = string.Equals(Path.GetFullPath(tempId), Path.GetFullPath(actualId), StringComparison.OrdinalIgnoreCase);
+            if (!samePath && Directory.Exists(actualId))
             {
                 Directory.Delete(actualId, true);
             }
-            Directory.Move(tempId, actualId);
+            if (!samePath)
+            {
+                Directory.Move(tempId, actualId);
+            }
 
             string tutorialJson = JsonParser.Stringify(tutorialTemp);
             File.WriteAllText(Path.Combine(tutorialPath, tutorialTemp.Id + ".json"), tutorialJson);
