@@ -71,7 +71,11 @@ namespace InteractiveTutorial
                     response.StatusCode == HttpStatusCode.Created || response.StatusCode == HttpStatusCode.PartialContent)
                     return response;
                 else
-                    throw new WebException(response.StatusDescription);
+                {
+                    var description = response.StatusDescription;
+                    response.Close();
+                    throw new WebException(description);
+                }
             }
             catch (WebException exc)
             {
@@ -91,6 +95,8 @@ namespace InteractiveTutorial
                         throw;
                 }
                 Console.WriteLine("Unable to get response from Data API! " + exc.Message + " " + statusDescription + " " + responseStatus);
+                if (exc.Response != null)
+                    exc.Response.Close();
                 InteractiveTutorialServer.Instance.TEEventsHandler.ShowGeneralError();
             }
             catch (Exception exc)
