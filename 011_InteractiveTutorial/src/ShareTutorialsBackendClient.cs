@@ -75,7 +75,7 @@ namespace InteractiveTutorial
                     Request(editUrl, WebRequestMethods.Http.Get)?.Close();
 
                     // Update permissions if private
-                    if (shareTutorialMetaData.privacy == "Private")
+                    if (String.Equals(shareTutorialMetaData.privacy, "Private", StringComparison.OrdinalIgnoreCase))
                     {
                         // Share with create, edit, or clear
                         string shareUrl = shareTutorialMetaData.BuildShareList(GetBaseUrl() + "/Authorize/" + tutorial.CloudId);

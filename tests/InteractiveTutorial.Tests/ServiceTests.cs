@@ -166,6 +166,11 @@ public class ServiceTests : IClassFixture<ServiceStandIn>
         Assert.Equal(cloudId, list.GetProperty("id").GetString());
         Assert.Equal("ann@example.com", list.GetProperty("sharedList").EnumerateArray().Single().GetString());
         Assert.Equal("ann@example.com", Manifest(id).GetProperty("SharedWith").EnumerateArray().Single().GetString());
+
+        // the privacy as the page may send it, in lower case
+        var (_, lowerCaseCloudId) = Published(page, "private", "bob@example.com");
+        page.Command("GetSharedList", Json(lowerCaseCloudId));
+        Assert.Equal("bob@example.com", page.Next("OnGetSharedListFinished").GetProperty("sharedList").EnumerateArray().Single().GetString());
     }
 
     [Fact]
