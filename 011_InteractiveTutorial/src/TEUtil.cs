@@ -29,7 +29,7 @@ namespace InteractiveTutorial
         {
             // Only the UI culture of the current thread changes, so formatting culture stays as it
             // was.
-            if (CultureInfo.CurrentCulture.LCID != InteractiveTutorialServer.Instance.InventorApplication.Locale)
+            if (CultureInfo.CurrentUICulture.LCID != InteractiveTutorialServer.Instance.InventorApplication.Locale)
             {
                 // Change the culture if it is not the same as Inventor.                
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo(InteractiveTutorialServer.Instance.InventorApplication.Locale);
