@@ -447,12 +447,14 @@ namespace JalbeMex.Dialogs.FileDialog
                         else if (!string.IsNullOrEmpty(shellLinkItem.TargetFullPath) && shellLinkItem.TargetPIDL != IntPtr.Zero)
                         {
                             fullFilePathList.Add(shellLinkItem.TargetFullPath);
+                            // On an open dialog the shortcut's target stands in for the file that
+                            // was not found.
+                            if (_IsOpenFileDialog) result = EPathNameResult.OK;
                             PathListForHistory.Add(shellLinkItem.LinkFullPath);
                         }
                     }
                 }
-                // Returns the first error, after any shortcut target for the same entry has
-                // already been added.
+                // Returns the first error for an entry that no shortcut target resolved.
                 if (result != EPathNameResult.OK)
                 {
                     return result;
