@@ -21,7 +21,16 @@ namespace JalbeMex.Dialogs
             // attributes are not used afterwards.
             NativeMethods.SHParseDisplayName(filePath, IntPtr.Zero, out pidl, NativeMethods.SFGAOF.SFGAO_FILESYSANCESTOR | NativeMethods.SFGAOF.SFGAO_FOLDER | NativeMethods.SFGAOF.SFGAO_STREAM, out attributes);
             if (pidl != IntPtr.Zero)
-                FileDialogUtil.GetIcon(pidl, out icon);
+            {
+                try
+                {
+                    FileDialogUtil.GetIcon(pidl, out icon);
+                }
+                finally
+                {
+                    NativeMethods.ILFree(pidl);
+                }
+            }
             return icon;
         }
 
