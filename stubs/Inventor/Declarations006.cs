@@ -1,5 +1,5 @@
 // Stand-in for the CAD host's API: the members that part 006 (MFGInterop) calls. Enum values are
-// plain; CommandTypesEnum (Declarations001.cs) is a set of flags.
+// plain; CommandTypesEnum (Declarations.CommandBarsAndExport.cs) is a set of flags.
 using System.Collections;
 
 namespace Inventor
