@@ -1,5 +1,5 @@
 // Stand-in for the CAD host's API: the further members that part 007's tools on files, projects,
-// documents, properties, parameters and materials call (issue "Part 007 tools, first half").
+// documents, properties, parameters and materials call.
 using System.Collections;
 
 namespace Inventor
