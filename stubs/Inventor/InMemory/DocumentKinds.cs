@@ -3,7 +3,7 @@
 // part 007 asks of every document: its views (a document opened visibly has one, and is then one of
 // the visible documents), each with a camera that saves a picture of the view (the in-memory
 // documents have no geometry: the picture shows the background), the selection, the model browser
-// (it keeps no nodes of objects; its folders: Definitions.006.cs), the materials and appearances
+// (it keeps no nodes of objects; its folders: AttributesAndBrowserFolders.cs), the materials and appearances
 // that a part or an assembly holds, and the document's state as a transaction keeps it (its JSON).
 // Materials and appearances are JSON sections of the document file, e.g.
 //   "MaterialAssets": [ { "DisplayName": "Steel", "CategoryName": "Metal" } ],

@@ -1,5 +1,5 @@
 // Stand-in for the CAD host: the representations of a part or an assembly, kept in the document
-// file's JSON (with part 006's format, see Definitions.006.cs and Documents.006.cs). The model
+// file's JSON (with part 006's format, see AttributesAndBrowserFolders.cs and Documents.EventsAndReferences.cs). The model
 // states are listed on the ComponentDefinition, "[Primary]" when the file lists none; the first is
 // the primary one unless the file gives a "ModelStateType". Their table has the columns that
 // "ModelStateTable" names, each state's "Cells", and no substitutes; e.g.

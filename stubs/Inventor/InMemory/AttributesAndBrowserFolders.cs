@@ -4,7 +4,7 @@
 //   { "ComponentDefinition": { "ModelStates": [ { "Name": "Substitute1", "ModelStateType": "kSubstituteModelStateType" } ],
 //                              "AttributeSets": { "Sets": [ { "Name": "Folder1", "Attributes": [ ... ] } ] } } }
 // of the occurrences, and the model browser's folders (in memory only). Imported components:
-// DataExchange.006.cs; derived parts: DerivedParts.006.cs.
+// ImportedComponents.cs; derived parts: DerivedParts.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
