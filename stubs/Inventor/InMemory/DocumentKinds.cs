@@ -89,7 +89,7 @@ namespace Inventor.InMemory
     {
         /// <summary>
         /// The representations of the document's definition: the design views (see
-        /// Document.Export001.cs) and the positional representations (see Representations.cs).
+        /// PropertySetsAndDesignViews.cs) and the positional representations (see Representations.cs).
         /// </summary>
         internal RepresentationsManager DesignViews =>
             new RepresentationsManager(new DesignViewRepresentations(designViewRepresentations)) { Positional = positionalRepresentations };

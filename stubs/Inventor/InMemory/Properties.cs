@@ -1,5 +1,5 @@
 // Stand-in for the CAD host: a document's properties as part 007 reads and edits them, kept in the
-// document file's "PropertySets" section (see Document.Export001.cs). Every document has the set
+// document file's "PropertySets" section (see PropertySetsAndDesignViews.cs). Every document has the set
 // of custom properties, "Inventor User Defined Properties", whose internal name is the OLE id of
 // user-defined properties. A value that starts with '=' is an expression in which <Name> stands for
 // the value of another property of the set, e.g. "=<Part Number>-<Revision Number>".
