@@ -161,10 +161,10 @@ namespace RalleVan
 
                 // Load starts from the list already held in preferences, so setting LatestUsedFile
                 // moves the template to the end of that list instead of replacing it.
-                var rmu = new RecentlyUsedFiles();
-                rmu.Load(pref.RecentTemplateFiles);
-                rmu.LatestUsedFile = viewModel.TemplateFile;
-                pref.RecentTemplateFiles = rmu.Serialize();
+                var recentTemplateFiles = new RecentlyUsedFiles();
+                recentTemplateFiles.Load(pref.RecentTemplateFiles);
+                recentTemplateFiles.LatestUsedFile = viewModel.TemplateFile;
+                pref.RecentTemplateFiles = recentTemplateFiles.Serialize();
 
                 pref.Save();
 
