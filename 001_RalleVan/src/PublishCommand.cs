@@ -604,9 +604,9 @@ namespace RalleVan
                                 break;
 
                             // A line shorter than three characters throws here and ends the loop
-                            // through the catch. A prefix that does not parse leaves message at 0,
+                            // through the catch. A prefix that does not parse leaves percent at 0,
                             // which leaves the bar where it is.
-                            int.TryParse(lineRead.Substring(0, 3), NumberStyles.Integer, CultureInfo.InvariantCulture, out var message);
+                            int.TryParse(lineRead.Substring(0, 3), NumberStyles.Integer, CultureInfo.InvariantCulture, out var percent);
 
                             var output = lineRead.Substring(3);
 
@@ -621,7 +621,7 @@ namespace RalleVan
                             {
                                 progressBar.Message = output;
 
-                                while (progress < message)
+                                while (progress < percent)
                                 {
                                     progressBar.UpdateProgress();
                                     progress++;
