@@ -218,13 +218,13 @@ namespace RalleVan
 
             // True means corewrapper logged something, i.e. a problem was reported, so the PDF is
             // opened automatically only when the log was empty.
-            var result = RunCoreWrapper(recipe, out logMessage);
+            var problemLogged = RunCoreWrapper(recipe, out logMessage);
 
             // An empty string means no STEP file was made, so there is nothing to delete.
             if (step != "")
                 File.Delete(step);
 
-            if (!result && viewModel.OpenPdfAutomatically)
+            if (!problemLogged && viewModel.OpenPdfAutomatically)
             {
                 try
                 {
@@ -433,7 +433,7 @@ namespace RalleVan
                 // Ignore exceptions that occur registering the object source.
             }
 
-            bool result = false;
+            bool problemLogged = false;
             string corewrapperRecipeFileName = Path.GetTempFileName();
             File.AppendAllText(corewrapperRecipeFileName, recipe);
 
@@ -505,7 +505,7 @@ namespace RalleVan
 
             if (logMessage.Length > 0)
             {
-                result = true;
+                problemLogged = true;
                 if (window != null)
                 {
                     var logWindow = new Window
@@ -541,7 +541,7 @@ namespace RalleVan
             File.Delete(corewrapperLogFileName);
             File.Delete(corewrapperRecipeFileName);
 
-            return result;
+            return problemLogged;
         }
 
         [DllImport("ole32.dll")]
