@@ -280,15 +280,15 @@ namespace RalleVan
                 return "";
 
             var activeFileFullPath = InventorUtils.GetActiveFileFullPath(inventorApplication);
-            var tempFile = Path.GetFileNameWithoutExtension(activeFileFullPath);
+            var documentName = Path.GetFileNameWithoutExtension(activeFileFullPath);
 
-            if (tempFile == null)
+            if (documentName == null)
             {
                 ShowUserInfoMessage(Resources.Unable_to_get_active_file_path_for_step_file_);
                 return "";
             }
 
-            var tempFilePath = Path.Combine(Path.GetTempPath(), tempFile);
+            var tempFilePath = Path.Combine(Path.GetTempPath(), documentName);
 
             var index = 1;
             // Appends a growing counter until the name is free. Suffixes build on each other, so
