@@ -254,8 +254,8 @@ namespace RalleVan
         /// </summary>
         private string[] BuildSuppressedAttributes(IEnumerable<AttributeTreeItem> attributeTree)
         {
-            return attributeTree.Cast<AttributeTreeItem>()
-                .SelectMany(parent => parent.Children.Cast<AttributeTreeItem>(), (parent, child) => new {parent, child})
+            return attributeTree
+                .SelectMany(parent => parent.Children, (parent, child) => new {parent, child})
                 .Where(c => !c.child.IsIncluded.HasValue || c.child.IsIncluded.Value == false)
                 .Select(c => c.child.Name)
                 .Concat(new[]{"BOM Structure"})
