@@ -281,7 +281,7 @@ namespace RalleVan
                 {
                     // Every special section adds the same placeholder name, so the number and
                     // position of placeholders follow pdfSectionOrder.
-                    AppendToFiles(ref embeddedFiles, "PDF Template Placeholder");
+                    AppendToFiles(ref embeddedFiles, ReservedWords.Pdf3DAndTemplateContentFile);
                     continue;
                 }
 
