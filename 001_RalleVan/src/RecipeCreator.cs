@@ -209,7 +209,7 @@ namespace RalleVan
             // Three AND groups, one per object type (instance, gd&t, supplemental geometry), each
             // made of one negated TEST per kept view. An entity is deleted only when none of the
             // kept view names appears in its VisibleInImportedViews value.
-            var models = queryPrefix +
+            return queryPrefix +
                 DeleteNonVisible(viewNamesToKeep, @"  <TEST ObjectTypeId=""eb7f11ae-387c-4bba-9a8b-f9c2c46ca7e3 (instance)"" Lbaid=""1eaf4d09-18e5-43b0-85b0-2c86a6f6648f (VisibleInImportedViews),,"" Not=""True"" Operator=""RegularExpression"">") +
             "            </AND>\r\n" +
             "            <AND>\r\n" +
@@ -219,8 +219,6 @@ namespace RalleVan
                 DeleteNonVisible(viewNamesToKeep, @"  <TEST ObjectTypeId=""0b4e2f50-7b50-4bda-9687-91ee4daa24c0 (supplementalgeometry)"" Lbaid=""1eaf4d09-18e5-43b0-85b0-2c86a6f6648f (VisibleInImportedViews),,"" Not=""True"" Operator=""RegularExpression"">") +
             "            </AND" + "\r\n>" +
                 querySuffix;
-
-            return models;
         }
 
         private static string DeleteNonVisible(IEnumerable<string> viewNamesToKeep, string objectTypeMatch)
