@@ -37,7 +37,7 @@ namespace RalleVan
 
         // Constant the PMxPartSketchEnvironment, this is the original
         // name since the file was originally named PMxPartSketchAddIn
-        private const string Pmxpartsketchenvironment = "PMxPartSketchEnvironment";
+        private const string PartSketchEnvironmentInternalName = "PMxPartSketchEnvironment";
 
         // Button on the File>Export 3d PDF... panel
         private const string Pdf3DButtonName = "RalleVan:Export3dPdfBtn";
@@ -148,7 +148,7 @@ namespace RalleVan
                 for (int environmentNum = 1; environmentNum <= environments.Count; ++environmentNum)
                 {
                     var environment = (Inventor.Environment)environments[environmentNum];
-                    if (environment.InternalName == Pmxpartsketchenvironment)
+                    if (environment.InternalName == PartSketchEnvironmentInternalName)
                     {
                         // Only the environment whose internal name matches gets the command bar,
                         // and the loop stops at the first match.
