@@ -53,7 +53,7 @@ namespace RalleVan
 
         private void AddToExportMenu(string addInClsidString, System.Drawing.Icon? publishIconSmall, System.Drawing.Icon? publishIconBig)
         {
-            var fileExportCC = inventorApplication!.UserInterfaceManager.FileBrowserControls["Export"];
+            var fileExportControl = inventorApplication!.UserInterfaceManager.FileBrowserControls["Export"];
 
             // Create an Inventor menu request button
             publishButton = new(inventorApplication!, addInClsidString, Pdf3DButtonName,
@@ -61,10 +61,10 @@ namespace RalleVan
                 publishIconSmall, publishIconBig, automationInterface);
 
             // Add a request button to the toolbar after Drawing > Export PDF...
-            fileExportCC.ChildControls.AddButton(publishButton.ButtonDefinition, false, true, "AppFileExportPDFCmd");
+            fileExportControl.ChildControls.AddButton(publishButton.ButtonDefinition, false, true, "AppFileExportPDFCmd");
             // The lookup by Pdf3DButtonName requires the button to have been added just before, in
             // the same collection.
-            fileExportCC.ChildControls[Pdf3DButtonName].KeyTip = "3";
+            fileExportControl.ChildControls[Pdf3DButtonName].KeyTip = "3";
         }
 
         private void RemoveFromExportMenu()
