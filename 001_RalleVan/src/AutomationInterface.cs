@@ -70,7 +70,7 @@ public sealed class AutomationInterface
         // With ExportAllProperties true (the default) every attribute is included and
         // ExportProperties is ignored; otherwise only attributes whose Id is listed are included.
         InventorMenuPublishButton.DoAttributeTreeOperation(attributeTree, static parent => { },
-            att => att.IsIncluded = exportAllAttributes || includedAttributeIds.Contains(att.Id));
+            child => child.IsIncluded = exportAllAttributes || includedAttributeIds.Contains(child.Id));
 
         var desiredViews = NameValueMapHelpers.Get(options, ExportDesignViewRepresentations, (string[])[]);
         var views = InventorMenuPublishButton.BuildViewsList(InventorApplication);
