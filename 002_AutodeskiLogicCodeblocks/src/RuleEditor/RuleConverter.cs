@@ -28,11 +28,11 @@ namespace Autodesk.iLogic.Codeblocks.RuleEditor
 
             if (CodeblocksWebView.HasInstance)
             {
-                var _hostObject = CodeblocksWebView.Instance.GetHostObject();
-                var hostObjectRule = _hostObject.CurrentRuleCache.CurrentRule;
+                var hostObject = CodeblocksWebView.Instance.GetHostObject();
+                var hostObjectRule = hostObject.CurrentRuleCache.CurrentRule;
 
                 // If this rule is current in the host (i.e., editor), clear out the editor and it's cached data.
-                if (_hostObject != null)
+                if (hostObject != null)
                 {
                     foreach(var rule in codeBlocksRules)
                     {
@@ -42,8 +42,8 @@ namespace Autodesk.iLogic.Codeblocks.RuleEditor
                         {
                             // Pending editor changes are saved first so the rule text converted
                             // below holds them; clearing the editor before this would lose them.
-                            _hostObject.CurrentRuleCache.EnsureSaved();
-                            _hostObject.ClearEditorRule();
+                            hostObject.CurrentRuleCache.EnsureSaved();
+                            hostObject.ClearEditorRule();
                             ActiveRuleTracker.Instance.ClearActiveRuleName(doc);
                         }
                     }
