@@ -83,12 +83,10 @@ namespace Autodesk.iLogic.Codeblocks.RuleEditor
         internal static bool ConfirmWithUser()
         {
             // The default button is No, so pressing Enter does not convert.
-            bool confirm = PromptUtil.ShowPrompt(ResourceStrings.ConvertToTextConfirm,
+            return PromptUtil.ShowPrompt(ResourceStrings.ConvertToTextConfirm,
                 ResourceStrings.DockableWindowTitleNoRule,
                 MessageBoxButtons.YesNo, MessageBoxIcon.Warning,
-                MessageBoxDefaultButton.Button2, PromptMessageRestrictionsEnum.kNoRestriction) == DialogResult.Yes ? true : false;
-
-            return confirm;
+                MessageBoxDefaultButton.Button2, PromptMessageRestrictionsEnum.kNoRestriction) == DialogResult.Yes;
         }
     }
 }
