@@ -26,7 +26,7 @@ namespace Autodesk.iLogic.Codeblocks.Client
         private ILmiRule _currentRule;
         private string _currentRuleName;
         private Document _currentDocument;
-        private _JavascriptCallEvents _Events;
+        private _JavascriptCallEvents _callHandler;
         private ApplicationEvents _applicationEvents;
 
         internal CurrentRuleCache CurrentRuleCache { get; private set; }
@@ -404,13 +404,13 @@ namespace Autodesk.iLogic.Codeblocks.Client
         {
             // A single handler instance is reused, so repeated registration does not create new
             // handler objects.
-            if (_Events == null)
+            if (_callHandler == null)
             {
-                _Events = new _JavascriptCallEvents(this);
+                _callHandler = new _JavascriptCallEvents(this);
             }
             if (_webView != null && _webView.WebBrowser != null)
             {
-                _webView.WebBrowser.RegisterCallHandler(_Events);
+                _webView.WebBrowser.RegisterCallHandler(_callHandler);
             }
         }
 
