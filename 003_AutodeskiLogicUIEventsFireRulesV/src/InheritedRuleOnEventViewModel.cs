@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using Autodesk.iLogic.Core.EventsFireRules.Model;
 using Autodesk.iLogic.UI.EventsFireRules.Resources;
-using CommonUI = Autodesk.iLogic.CommonUI.UI;
 
 namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
 {

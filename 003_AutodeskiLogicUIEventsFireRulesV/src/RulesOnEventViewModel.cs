@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows.Data;
 using System.Windows.Media;
-using CommonUI = Autodesk.iLogic.CommonUI.UI;
 using Autodesk.iLogic.Core.EventsFireRules;
 using Autodesk.iLogic.Core.EventsFireRules.Model;
 using iLogic;

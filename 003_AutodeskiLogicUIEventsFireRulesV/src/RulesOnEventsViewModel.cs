@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using CommonUI = Autodesk.iLogic.CommonUI.UI;
 using iLogic;
 
 namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
