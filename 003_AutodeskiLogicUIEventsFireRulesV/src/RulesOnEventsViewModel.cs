@@ -260,16 +260,16 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
 
             // Maps events to their parent rows because the parent may offer events this list
             // lacks; those events are skipped.
-            var dictionary = new Dictionary<InventorEventCode, RulesOnEventViewModel>();
+            var parentRowsByEvent = new Dictionary<InventorEventCode, RulesOnEventViewModel>();
             foreach (var otherOnEvents in parent.RulesOnEvents)
             {
-                dictionary[otherOnEvents.EventType] = otherOnEvents;
+                parentRowsByEvent[otherOnEvents.EventType] = otherOnEvents;
             }
 
             foreach (var item in RulesOnEvents)
             {
                 RulesOnEventViewModel otherOnEvents;
-                if (dictionary.TryGetValue(item.EventType, out otherOnEvents))
+                if (parentRowsByEvent.TryGetValue(item.EventType, out otherOnEvents))
                     item.AddInheritedRules(otherOnEvents, parent.DocumentTypes);
             }
         }
