@@ -195,9 +195,8 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
 
                 if (ExternalRulesFolderIsUndefined)
                 {
-                    string nl = Environment.NewLine;
                     return DialogResources.YouHaventConfiguredExternalRules
-                        + nl + DialogResources.PleaseUseiLogicConfigurationDialog;
+                        + Environment.NewLine + DialogResources.PleaseUseiLogicConfigurationDialog;
                 }
 
                 // A lock holder means another user is editing the shared file; with no lock
