@@ -50,8 +50,6 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
         /// </summary>
         private void InitializeView()
         {
-            var useRulesInDocument = UseRulesInDocument;
-
             AddEvent(InventorEventCode.OnOpenDocument);
             AddEvent(InventorEventCode.OnNewDocument);
             AddEvent(InventorEventCode.OnSaveDocument);
@@ -70,7 +68,7 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
 
             AddEvent(InventorEventCode.OnInventorStartup);
 
-            if (useRulesInDocument)
+            if (UseRulesInDocument)
             {
                 AddEvent(InventorEventCode.OnDeleteDocument);
             }
@@ -79,7 +77,7 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
             {
                 AddEvent(InventorEventCode.OnRefreshView);
 
-                if (useRulesInDocument)
+                if (UseRulesInDocument)
                 {
                     AddEvent(InventorEventCode.OnRenameDocument);
                 }
@@ -87,13 +85,13 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
                 AddEvent(InventorEventCode.OnClientEvent);
             }
 
-            if (rulesModel.DocumentTypes == InventorDocumentTypes.Assembly && useRulesInDocument)
+            if (rulesModel.DocumentTypes == InventorDocumentTypes.Assembly && UseRulesInDocument)
             {
                 AddEvent(InventorEventCode.OnOccurrenceAdd);
                 AddEvent(InventorEventCode.OnOccurrenceDelete);
             }
 
-            if (rulesModel.DocumentTypes == InventorDocumentTypes.Drawing && useRulesInDocument)
+            if (rulesModel.DocumentTypes == InventorDocumentTypes.Drawing && UseRulesInDocument)
             {
                 AddEvent(InventorEventCode.OnPrintDocument);
             }
