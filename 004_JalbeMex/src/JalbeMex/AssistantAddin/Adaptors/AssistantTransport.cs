@@ -57,8 +57,8 @@ namespace JalbeMex.AssistantAddin.Adaptors
         {
             // Truncates the logged text to the first 200 characters so large payloads do not flood
             // the trace.
-            string debug = JsonMessage?.Length > 200 ? JsonMessage.Substring(0, 200) + "..." : JsonMessage;
-            LoggerService.Trace(nameof(AssistantTransport), $"SendMessageAsync: {debug}");
+            string loggedMessage = JsonMessage?.Length > 200 ? JsonMessage.Substring(0, 200) + "..." : JsonMessage;
+            LoggerService.Trace(nameof(AssistantTransport), $"SendMessageAsync: {loggedMessage}");
             JsonValue JsonObj = JsonValue.FromJsonString(JsonMessage);
             // A message with an id is treated as the reply to a pending request; one without an id
             // is a notification for the panel.
