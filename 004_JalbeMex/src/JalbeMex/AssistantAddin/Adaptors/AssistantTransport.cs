@@ -59,15 +59,15 @@ namespace JalbeMex.AssistantAddin.Adaptors
             // the trace.
             string loggedMessage = JsonMessage?.Length > 200 ? JsonMessage.Substring(0, 200) + "..." : JsonMessage;
             LoggerService.Trace(nameof(AssistantTransport), $"SendMessageAsync: {loggedMessage}");
-            JsonValue JsonObj = JsonValue.FromJsonString(JsonMessage);
+            JsonValue parsedMessage = JsonValue.FromJsonString(JsonMessage);
             // A message with an id is treated as the reply to a pending request; one without an id
             // is a notification for the panel.
-            string messageId = JsonObj.ExtractId();
+            string messageId = parsedMessage.ExtractId();
             if (messageId == null)
             {
                 // Notification message - send to UI frontend
                 LoggerService.Trace(nameof(AssistantTransport), "Sending notification message to UI");
-                _NotifyAssistant(JsonObj);
+                _NotifyAssistant(parsedMessage);
             }
             else
             {
