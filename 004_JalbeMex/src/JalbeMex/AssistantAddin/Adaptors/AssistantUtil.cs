@@ -13,9 +13,9 @@ namespace JalbeMex.AssistantAddin.Adaptors
         /// </summary>
         public static JsonValue BuildAvailableMcpServers()
         {
-            var availableMCPServer = new JsonValue();
+            var availableMcpServers = new JsonValue();
             var mcpServers = new JsonValue();
-            availableMCPServer["mcpServers"] = mcpServers;
+            availableMcpServers["mcpServers"] = mcpServers;
 
             if (MCPServer.IsAvailable)
             {
@@ -28,7 +28,7 @@ namespace JalbeMex.AssistantAddin.Adaptors
                     "available");
             }
 
-            return availableMCPServer;
+            return availableMcpServers;
         }
         
         /// <summary>
