@@ -48,8 +48,7 @@ namespace JalbeMex.AssistantAddin.Adaptors
         /// </summary>
         public static void NotifyMcpServerAvailability()
         {
-            JsonValue availableMcpServer = BuildAvailableMcpServers();
-            AssistantSDK.UpdateMCPServer(availableMcpServer);
+            AssistantSDK.UpdateMCPServer(BuildAvailableMcpServers());
         }
 
         /// <summary>
