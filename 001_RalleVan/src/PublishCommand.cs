@@ -267,7 +267,7 @@ namespace RalleVan
         private System.Drawing.Color InventorColorToDrawingColor(Color color)
         {
             // Opacity is taken as a 0 to 1 fraction, e.g. 0.5 becomes alpha 127 after truncation.
-            return System.Drawing.Color.FromArgb((int)(color.Opacity * 255), (int)color.Red, (int)color.Green, (int)color.Blue);
+            return System.Drawing.Color.FromArgb((int)(color.Opacity * 255), color.Red, color.Green, color.Blue);
         }
 
         /// <summary>
