@@ -161,10 +161,10 @@ namespace RalleVan
 
                 // Load starts from the list already held in preferences, so setting LatestUsedFile
                 // moves the template to the end of that list instead of replacing it.
-                var rmu = new RecentlyUsedFiles();
-                rmu.Load(pref.RecentTemplateFiles);
-                rmu.LatestUsedFile = viewModel.TemplateFile;
-                pref.RecentTemplateFiles = rmu.Serialize();
+                var recentTemplateFiles = new RecentlyUsedFiles();
+                recentTemplateFiles.Load(pref.RecentTemplateFiles);
+                recentTemplateFiles.LatestUsedFile = viewModel.TemplateFile;
+                pref.RecentTemplateFiles = recentTemplateFiles.Serialize();
 
                 pref.Save();
 
@@ -218,13 +218,13 @@ namespace RalleVan
 
             // True means corewrapper logged something, i.e. a problem was reported, so the PDF is
             // opened automatically only when the log was empty.
-            var result = RunCoreWrapper(recipe, out logMessage);
+            var problemLogged = RunCoreWrapper(recipe, out logMessage);
 
             // An empty string means no STEP file was made, so there is nothing to delete.
             if (step != "")
                 File.Delete(step);
 
-            if (!result && viewModel.OpenPdfAutomatically)
+            if (!problemLogged && viewModel.OpenPdfAutomatically)
             {
                 try
                 {
@@ -254,8 +254,8 @@ namespace RalleVan
         /// </summary>
         private string[] BuildSuppressedAttributes(IEnumerable<AttributeTreeItem> attributeTree)
         {
-            return attributeTree.Cast<AttributeTreeItem>()
-                .SelectMany(parent => parent.Children.Cast<AttributeTreeItem>(), (parent, child) => new {parent, child})
+            return attributeTree
+                .SelectMany(parent => parent.Children, (parent, child) => new {parent, child})
                 .Where(c => !c.child.IsIncluded.HasValue || c.child.IsIncluded.Value == false)
                 .Select(c => c.child.Name)
                 .Concat(new[]{"BOM Structure"})
@@ -267,7 +267,7 @@ namespace RalleVan
         private System.Drawing.Color InventorColorToDrawingColor(Color color)
         {
             // Opacity is taken as a 0 to 1 fraction, e.g. 0.5 becomes alpha 127 after truncation.
-            return System.Drawing.Color.FromArgb((int)(color.Opacity * 255), (int)color.Red, (int)color.Green, (int)color.Blue);
+            return System.Drawing.Color.FromArgb((int)(color.Opacity * 255), color.Red, color.Green, color.Blue);
         }
 
         /// <summary>
@@ -280,15 +280,15 @@ namespace RalleVan
                 return "";
 
             var activeFileFullPath = InventorUtils.GetActiveFileFullPath(inventorApplication);
-            var tempFile = Path.GetFileNameWithoutExtension(activeFileFullPath);
+            var documentName = Path.GetFileNameWithoutExtension(activeFileFullPath);
 
-            if (tempFile == null)
+            if (documentName == null)
             {
                 ShowUserInfoMessage(Resources.Unable_to_get_active_file_path_for_step_file_);
                 return "";
             }
 
-            var tempFilePath = Path.Combine(Path.GetTempPath(), tempFile);
+            var tempFilePath = Path.Combine(Path.GetTempPath(), documentName);
 
             var index = 1;
             // Appends a growing counter until the name is free. Suffixes build on each other, so
@@ -433,7 +433,7 @@ namespace RalleVan
                 // Ignore exceptions that occur registering the object source.
             }
 
-            bool result = false;
+            bool problemLogged = false;
             string corewrapperRecipeFileName = Path.GetTempFileName();
             File.AppendAllText(corewrapperRecipeFileName, recipe);
 
@@ -505,7 +505,7 @@ namespace RalleVan
 
             if (logMessage.Length > 0)
             {
-                result = true;
+                problemLogged = true;
                 if (window != null)
                 {
                     var logWindow = new Window
@@ -541,7 +541,7 @@ namespace RalleVan
             File.Delete(corewrapperLogFileName);
             File.Delete(corewrapperRecipeFileName);
 
-            return result;
+            return problemLogged;
         }
 
         [DllImport("ole32.dll")]
@@ -604,9 +604,9 @@ namespace RalleVan
                                 break;
 
                             // A line shorter than three characters throws here and ends the loop
-                            // through the catch. A prefix that does not parse leaves message at 0,
+                            // through the catch. A prefix that does not parse leaves percent at 0,
                             // which leaves the bar where it is.
-                            int.TryParse(lineRead.Substring(0, 3), NumberStyles.Integer, CultureInfo.InvariantCulture, out var message);
+                            int.TryParse(lineRead.Substring(0, 3), NumberStyles.Integer, CultureInfo.InvariantCulture, out var percent);
 
                             var output = lineRead.Substring(3);
 
@@ -621,7 +621,7 @@ namespace RalleVan
                             {
                                 progressBar.Message = output;
 
-                                while (progress < message)
+                                while (progress < percent)
                                 {
                                     progressBar.UpdateProgress();
                                     progress++;

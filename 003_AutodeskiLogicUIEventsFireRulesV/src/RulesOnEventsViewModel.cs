@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using CommonUI = Autodesk.iLogic.CommonUI.UI;
 using iLogic;
 
 namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
@@ -51,8 +50,6 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
         /// </summary>
         private void InitializeView()
         {
-            var useRulesInDocument = UseRulesInDocument;
-
             AddEvent(InventorEventCode.OnOpenDocument);
             AddEvent(InventorEventCode.OnNewDocument);
             AddEvent(InventorEventCode.OnSaveDocument);
@@ -71,7 +68,7 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
 
             AddEvent(InventorEventCode.OnInventorStartup);
 
-            if (useRulesInDocument)
+            if (UseRulesInDocument)
             {
                 AddEvent(InventorEventCode.OnDeleteDocument);
             }
@@ -80,7 +77,7 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
             {
                 AddEvent(InventorEventCode.OnRefreshView);
 
-                if (useRulesInDocument)
+                if (UseRulesInDocument)
                 {
                     AddEvent(InventorEventCode.OnRenameDocument);
                 }
@@ -88,13 +85,13 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
                 AddEvent(InventorEventCode.OnClientEvent);
             }
 
-            if (rulesModel.DocumentTypes == InventorDocumentTypes.Assembly && useRulesInDocument)
+            if (rulesModel.DocumentTypes == InventorDocumentTypes.Assembly && UseRulesInDocument)
             {
                 AddEvent(InventorEventCode.OnOccurrenceAdd);
                 AddEvent(InventorEventCode.OnOccurrenceDelete);
             }
 
-            if (rulesModel.DocumentTypes == InventorDocumentTypes.Drawing && useRulesInDocument)
+            if (rulesModel.DocumentTypes == InventorDocumentTypes.Drawing && UseRulesInDocument)
             {
                 AddEvent(InventorEventCode.OnPrintDocument);
             }
@@ -196,9 +193,8 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
 
                 if (ExternalRulesFolderIsUndefined)
                 {
-                    string nl = Environment.NewLine;
                     return DialogResources.YouHaventConfiguredExternalRules
-                        + nl + DialogResources.PleaseUseiLogicConfigurationDialog;
+                        + Environment.NewLine + DialogResources.PleaseUseiLogicConfigurationDialog;
                 }
 
                 // A lock holder means another user is editing the shared file; with no lock
@@ -261,16 +257,16 @@ namespace Autodesk.iLogic.UI.EventsFireRules.ViewModel
 
             // Maps events to their parent rows because the parent may offer events this list
             // lacks; those events are skipped.
-            var dictionary = new Dictionary<InventorEventCode, RulesOnEventViewModel>();
+            var parentRowsByEvent = new Dictionary<InventorEventCode, RulesOnEventViewModel>();
             foreach (var otherOnEvents in parent.RulesOnEvents)
             {
-                dictionary[otherOnEvents.EventType] = otherOnEvents;
+                parentRowsByEvent[otherOnEvents.EventType] = otherOnEvents;
             }
 
             foreach (var item in RulesOnEvents)
             {
                 RulesOnEventViewModel otherOnEvents;
-                if (dictionary.TryGetValue(item.EventType, out otherOnEvents))
+                if (parentRowsByEvent.TryGetValue(item.EventType, out otherOnEvents))
                     item.AddInheritedRules(otherOnEvents, parent.DocumentTypes);
             }
         }
