@@ -169,11 +169,11 @@ namespace Autodesk.JalbeMex.StyleManager
 		{
 			get
 			{
-				bool num = _versionStatus == VersionStatusEnum.CurrentVersion;
-				bool flag = ReadWriteStatus == ReadWriteStatusEnum.ReadWriteFiles;
-				if (num)
+				bool isCurrentVersion = _versionStatus == VersionStatusEnum.CurrentVersion;
+				bool isReadWrite = ReadWriteStatus == ReadWriteStatusEnum.ReadWriteFiles;
+				if (isCurrentVersion)
 				{
-					return flag;
+					return isReadWrite;
 				}
 				return false;
 			}
@@ -190,8 +190,8 @@ namespace Autodesk.JalbeMex.StyleManager
 			{
 				checked
 				{
-					int num = 0;
-					int num2 = 0;
+					int olderCount = 0;
+					int migratableCount = 0;
 					foreach (StyleCollection styleCollection in _styleCollections)
 					{
 						if (styleCollection.VersionStatus == StyleCollection.VersionStatusEnum.NewerVersion)
@@ -200,14 +200,14 @@ namespace Autodesk.JalbeMex.StyleManager
 						}
 						if (styleCollection.VersionStatus == StyleCollection.VersionStatusEnum.OlderVersion)
 						{
-							num++;
+							olderCount++;
 						}
 						if (styleCollection.MigrationAllowed)
 						{
-							num2++;
+							migratableCount++;
 						}
 					}
-					if (num != 0 && num == num2 && ReadWriteStatus == ReadWriteStatusEnum.ReadWriteFiles)
+					if (olderCount != 0 && olderCount == migratableCount && ReadWriteStatus == ReadWriteStatusEnum.ReadWriteFiles)
 					{
 						return true;
 					}
@@ -223,34 +223,34 @@ namespace Autodesk.JalbeMex.StyleManager
 				string result = string.Empty;
 				checked
 				{
-					int num = 0;
-					int num2 = 0;
-					bool flag = false;
+					int olderCount = 0;
+					int migratableCount = 0;
+					bool hasNewerCollection = false;
 					foreach (StyleCollection styleCollection in _styleCollections)
 					{
 						if (styleCollection.VersionStatus == StyleCollection.VersionStatusEnum.OlderVersion)
 						{
-							num++;
+							olderCount++;
 						}
 						if (styleCollection.MigrationAllowed)
 						{
-							num2++;
+							migratableCount++;
 						}
 						if (styleCollection.VersionStatus == StyleCollection.VersionStatusEnum.NewerVersion)
 						{
-							flag = true;
+							hasNewerCollection = true;
 						}
 					}
 					// A newer collection zeroes the migratable count, so the "can migrate" line is
 					// then left out.
-					if (flag)
+					if (hasNewerCollection)
 					{
-						num2 = 0;
+						migratableCount = 0;
 					}
-					if (num != 0)
+					if (olderCount != 0)
 					{
 						result += SafeLoadString("RequireMigrationStatus");
-						if (num == num2 && ReadWriteStatus == ReadWriteStatusEnum.ReadWriteFiles)
+						if (olderCount == migratableCount && ReadWriteStatus == ReadWriteStatusEnum.ReadWriteFiles)
 						{
 							result = result + Environment.NewLine + SafeLoadString("CanMigrateStatus");
 						}
@@ -259,7 +259,7 @@ namespace Autodesk.JalbeMex.StyleManager
 					{
 						result = result + Environment.NewLine + SafeLoadString("ReadOnlyLiteral");
 					}
-					if (num != 0)
+					if (olderCount != 0)
 					{
 						result = result + Environment.NewLine + SafeLoadString("MigrateBeforeEditingStatus");
 					}
