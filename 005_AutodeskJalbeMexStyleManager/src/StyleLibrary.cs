@@ -424,19 +424,19 @@ namespace Autodesk.JalbeMex.StyleManager
 
 		public bool Migrate()
 		{
-			string text = SafeLoadString("ConfirmStyleLibraryMigrateMessage1");
+			string confirmMessage = SafeLoadString("ConfirmStyleLibraryMigrateMessage1");
 			foreach (StyleCollection styleCollection in _styleCollections)
 			{
 				if (styleCollection.MigrationAllowed)
 				{
-					text = text + Environment.NewLine + styleCollection[0].Text;
+					confirmMessage = confirmMessage + Environment.NewLine + styleCollection[0].Text;
 				}
 			}
-			text = text + Environment.NewLine + Environment.NewLine;
-			text += SafeLoadString("ConfirmStyleLibraryMigrateMessage2");
-			string text2 = SafeLoadString("ConfirmStyleLibraryMigrateCaption");
+			confirmMessage = confirmMessage + Environment.NewLine + Environment.NewLine;
+			confirmMessage += SafeLoadString("ConfirmStyleLibraryMigrateMessage2");
+			string confirmCaption = SafeLoadString("ConfirmStyleLibraryMigrateCaption");
 			// Declining is not a failure, so true is returned and nothing on disk is touched.
-			if (MessageBox.Show(text, text2, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
+			if (MessageBox.Show(confirmMessage, confirmCaption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
 			{
 				return true;
 			}
@@ -447,12 +447,12 @@ namespace Autodesk.JalbeMex.StyleManager
 			{
 				return false;
 			}
-			string management = SafeLoadString("StyleLibraryMigrateFailedMessageN", _path) + Environment.NewLine + Environment.NewLine;
-			string text3 = SafeLoadString("StyleLibraryMigrationResultCaption");
+			string resultMessage = SafeLoadString("StyleLibraryMigrateFailedMessageN", _path) + Environment.NewLine + Environment.NewLine;
+			string resultCaption = SafeLoadString("StyleLibraryMigrationResultCaption");
 			Inventor.Application app = (Inventor.Application)Utilities.GetRunningInventor();
 			string recoveryFile = string.Empty;
 			long styleCollectionMigrationSuccessCount = 0L;
-			bool flag = false;
+			bool failureShown = false;
 			try
 			{
 				while (!app.Ready)
@@ -469,9 +469,9 @@ namespace Autodesk.JalbeMex.StyleManager
 			catch (Exception ex)
 			{
 				_ = ex;
-				management = management + SafeLoadString("StyleCollectionsMigrateSuccessMessageN", "0") ?? "";
-				MessageBox.Show(management, text3, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-				flag = true;
+				resultMessage = resultMessage + SafeLoadString("StyleCollectionsMigrateSuccessMessageN", "0") ?? "";
+				MessageBox.Show(resultMessage, resultCaption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				failureShown = true;
 			}
 			finally
 			{
@@ -493,45 +493,45 @@ namespace Autodesk.JalbeMex.StyleManager
 			// text. For example, 5 collections with 3 migrated reports 2.
 			if (styleCollectionMigrationSuccessCount == 0)
 			{
-				if (!flag)
+				if (!failureShown)
 				{
-					management = management + SafeLoadString("StyleCollectionsMigrateErrorMessageN", _styleCollections.Count.ToString()) ?? "";
-					management = management + Environment.NewLine + recoveryFile;
-					MessageBox.Show(management, text3, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+					resultMessage = resultMessage + SafeLoadString("StyleCollectionsMigrateErrorMessageN", _styleCollections.Count.ToString()) ?? "";
+					resultMessage = resultMessage + Environment.NewLine + recoveryFile;
+					MessageBox.Show(resultMessage, resultCaption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
 			}
 			else if (styleCollectionMigrationSuccessCount >= _styleCollections.Count)
 			{
-				management = SafeLoadString("StyleLibraryMigrateCompleteMessageN", _path) + Environment.NewLine + Environment.NewLine;
-				management = management + SafeLoadString("StyleCollectionsMigrateSuccessMessageN", _styleCollections.Count.ToString());
-				foreach (StyleCollection styleCollection2 in _styleCollections)
+				resultMessage = SafeLoadString("StyleLibraryMigrateCompleteMessageN", _path) + Environment.NewLine + Environment.NewLine;
+				resultMessage = resultMessage + SafeLoadString("StyleCollectionsMigrateSuccessMessageN", _styleCollections.Count.ToString());
+				foreach (StyleCollection styleCollection in _styleCollections)
 				{
-					management = management + Environment.NewLine + styleCollection2[0].Text;
+					resultMessage = resultMessage + Environment.NewLine + styleCollection[0].Text;
 				}
-				MessageBox.Show(management, text3, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+				MessageBox.Show(resultMessage, resultCaption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				_versionStatus = VersionStatusEnum.CurrentVersion;
 			}
 			else if (string.CompareOrdinal(recoveryFile, string.Empty) != 0)
 			{
-				management = management + SafeLoadString("StyleCollectionsMigrateErrorMessageN", checked(_styleCollections.Count - styleCollectionMigrationSuccessCount).ToString()) ?? "";
-				management = management + Environment.NewLine + recoveryFile;
-				MessageBox.Show(management, text3, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+				resultMessage = resultMessage + SafeLoadString("StyleCollectionsMigrateErrorMessageN", checked(_styleCollections.Count - styleCollectionMigrationSuccessCount).ToString()) ?? "";
+				resultMessage = resultMessage + Environment.NewLine + recoveryFile;
+				MessageBox.Show(resultMessage, resultCaption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 			}
 			else
 			{
-				management = management + SafeLoadString("StyleCollectionsMigrateAddInMessageN", checked(_styleCollections.Count - styleCollectionMigrationSuccessCount).ToString()) ?? "";
-				MessageBox.Show(management, text3, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+				resultMessage = resultMessage + SafeLoadString("StyleCollectionsMigrateAddInMessageN", checked(_styleCollections.Count - styleCollectionMigrationSuccessCount).ToString()) ?? "";
+				MessageBox.Show(resultMessage, resultCaption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 			}
 			// All collections are unloaded before any is reloaded, so each one rereads the
 			// migrated files from disk. Afterwards only the collection level counts as loaded, and
 			// the version status is recomputed.
-			foreach (StyleCollection styleCollection3 in _styleCollections)
+			foreach (StyleCollection styleCollection in _styleCollections)
 			{
-				styleCollection3.Unload();
+				styleCollection.Unload();
 			}
-			foreach (StyleCollection styleCollection4 in _styleCollections)
+			foreach (StyleCollection styleCollection in _styleCollections)
 			{
-				styleCollection4.Reload();
+				styleCollection.Reload();
 			}
 			_loadStatus = LoadStatusEnum.LoadedStyleCollections;
 			DetectVersionStatus();
