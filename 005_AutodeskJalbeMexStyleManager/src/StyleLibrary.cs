@@ -571,8 +571,8 @@ namespace Autodesk.JalbeMex.StyleManager
 
 		private void DetectVersionStatus()
 		{
-			bool flag = false;
-			bool flag2 = false;
+			bool hasOlder = false;
+			bool hasNewer = false;
 			foreach (StyleCollection styleCollection in _styleCollections)
 			{
 				checked
@@ -591,27 +591,27 @@ namespace Autodesk.JalbeMex.StyleManager
 					StyleCollection.VersionStatusEnum versionStatusEnum = styleCollection.DetectVersionStatus(ref theDefaultVersion);
 					if (versionStatusEnum == StyleCollection.VersionStatusEnum.OlderVersion)
 					{
-						flag = true;
+						hasOlder = true;
 					}
 					else if (versionStatusEnum == StyleCollection.VersionStatusEnum.NewerVersion)
 					{
-						flag2 = true;
+						hasNewer = true;
 					}
 				}
 			}
 			// Status rules: only older gives OlderVersion, neither gives CurrentVersion, only
 			// newer gives NewerVersion, and both give MixedVersion.
-			if (flag && !flag2)
+			if (hasOlder && !hasNewer)
 			{
 				_versionStatus = VersionStatusEnum.OlderVersion;
 				return;
 			}
-			if (!flag && !flag2)
+			if (!hasOlder && !hasNewer)
 			{
 				_versionStatus = VersionStatusEnum.CurrentVersion;
 				return;
 			}
-			if (!flag && flag2)
+			if (!hasOlder && hasNewer)
 			{
 				_versionStatus = VersionStatusEnum.NewerVersion;
 				return;
@@ -622,7 +622,7 @@ namespace Autodesk.JalbeMex.StyleManager
 		private bool LoadAllStyles()
 		{
 			bool result = true;
-			string text = string.Empty;
+			string errorTexts = string.Empty;
 			foreach (StyleCollection styleCollection in _styleCollections)
 			{
 				// Per-collection error dialogs are suppressed so that every failure is gathered
@@ -630,7 +630,7 @@ namespace Autodesk.JalbeMex.StyleManager
 				styleCollection.DisplayLoadErrors = false;
 				if (styleCollection.LoadStyles() == StyleCollection.LoadStatusEnum.Unloaded)
 				{
-					text = text + styleCollection.ErrorText + "\r\n";
+					errorTexts = errorTexts + styleCollection.ErrorText + "\r\n";
 					result = false;
 				}
 				styleCollection.DisplayLoadErrors = true;
@@ -641,9 +641,9 @@ namespace Autodesk.JalbeMex.StyleManager
 			}
 			else
 			{
-				string text2 = SafeLoadString("FailedToLoadStyleLibraryN", _path) + "\r\n\r\n" + text + "\r\n" + SafeLoadString("RemoveXmlFile");
-				string text3 = SafeLoadString("StyleLibraryErrorCaption");
-				MessageBox.Show(text2, text3, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				string message = SafeLoadString("FailedToLoadStyleLibraryN", _path) + "\r\n\r\n" + errorTexts + "\r\n" + SafeLoadString("RemoveXmlFile");
+				string caption = SafeLoadString("StyleLibraryErrorCaption");
+				MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 			return result;
 		}
@@ -654,12 +654,12 @@ namespace Autodesk.JalbeMex.StyleManager
 		/// </summary>
 		private bool Lock()
 		{
-			string text = SafeLoadString("StyleLibraryLockedMessageN", _path);
+			string message = SafeLoadString("StyleLibraryLockedMessageN", _path);
 			string caption = SafeLoadString("StyleLibraryLockedCaption");
 			DialogResult dialogResult = DialogResult.Retry;
 			while (((Inventor.ApprenticeServer)Utilities.oApprentice)._GetStylesLibraryLockStatus(_path) && dialogResult == DialogResult.Retry)
 			{
-				dialogResult = MessageBox.Show(text, caption, MessageBoxButtons.RetryCancel, MessageBoxIcon.Asterisk);
+				dialogResult = MessageBox.Show(message, caption, MessageBoxButtons.RetryCancel, MessageBoxIcon.Asterisk);
 			}
 			if (dialogResult == DialogResult.Cancel)
 			{
@@ -671,23 +671,23 @@ namespace Autodesk.JalbeMex.StyleManager
 
 		private bool Save()
 		{
-			bool flag = true;
+			bool allSaved = true;
 			// Every collection is saved even after one fails. A single message then reports the
 			// failure.
 			foreach (StyleCollection styleCollection in _styleCollections)
 			{
 				if (!styleCollection.Save())
 				{
-					flag = false;
+					allSaved = false;
 				}
 			}
-			if (!flag)
+			if (!allSaved)
 			{
-				string text = SafeLoadString("StyleLibrarySaveFailureMessageN", _path);
+				string message = SafeLoadString("StyleLibrarySaveFailureMessageN", _path);
 				string caption = SafeLoadString("SaveStyleLibraryFailedCaption");
-				MessageBox.Show(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			}
-			return flag;
+			return allSaved;
 		}
 
 		/// <summary>
@@ -712,12 +712,12 @@ namespace Autodesk.JalbeMex.StyleManager
 			{
 				if (!string.IsNullOrEmpty(styleLibraryInfo.FileName))
 				{
-					string text = System.IO.Path.Combine(_path, styleLibraryInfo.FileName);
-					if (!File.Exists(text))
+					string filePath = System.IO.Path.Combine(_path, styleLibraryInfo.FileName);
+					if (!File.Exists(filePath))
 					{
-						string text2 = string.Format(_templateStyleFileContentFormat, styleLibraryInfo.InternalName, styleLibraryInfo.Version);
-						Microsoft.VisualBasic.FileIO.FileSystem.WriteAllText(text, text2, append: false);
-						File.SetAttributes(text, File.GetAttributes(text) & ~FileAttributes.ReadOnly);
+						string content = string.Format(_templateStyleFileContentFormat, styleLibraryInfo.InternalName, styleLibraryInfo.Version);
+						Microsoft.VisualBasic.FileIO.FileSystem.WriteAllText(filePath, content, append: false);
+						File.SetAttributes(filePath, File.GetAttributes(filePath) & ~FileAttributes.ReadOnly);
 					}
 				}
 			}
@@ -733,10 +733,10 @@ namespace Autodesk.JalbeMex.StyleManager
 			{
 				if (!string.IsNullOrEmpty(styleLibraryInfo.FileName))
 				{
-					string text = System.IO.Path.Combine(destStyleLibraryDir, styleLibraryInfo.FileName);
-					string text2 = string.Format(_templateStyleFileContentFormat, styleLibraryInfo.InternalName, styleLibraryInfo.Version);
-					Microsoft.VisualBasic.FileIO.FileSystem.WriteAllText(text, text2, append: false);
-					File.SetAttributes(text, File.GetAttributes(text) & ~FileAttributes.ReadOnly);
+					string filePath = System.IO.Path.Combine(destStyleLibraryDir, styleLibraryInfo.FileName);
+					string content = string.Format(_templateStyleFileContentFormat, styleLibraryInfo.InternalName, styleLibraryInfo.Version);
+					Microsoft.VisualBasic.FileIO.FileSystem.WriteAllText(filePath, content, append: false);
+					File.SetAttributes(filePath, File.GetAttributes(filePath) & ~FileAttributes.ReadOnly);
 				}
 			}
 		}
