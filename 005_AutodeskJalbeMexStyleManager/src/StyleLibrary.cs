@@ -64,10 +64,9 @@ namespace Autodesk.JalbeMex.StyleManager
 			{
 				try
 				{
-					string result = string.Empty;
-					string text = string.Empty;
-					text = ((!Utilities.IsDevelopment) ? System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) : TemplateStyleLibraryDevelopmentPath);
-					return System.IO.Path.Combine(text, _templateStyleLibraryFolderName);
+					string folder = string.Empty;
+					folder = ((!Utilities.IsDevelopment) ? System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) : TemplateStyleLibraryDevelopmentPath);
+					return System.IO.Path.Combine(folder, _templateStyleLibraryFolderName);
 				}
 				catch (Exception ex)
 				{
@@ -98,16 +97,15 @@ namespace Autodesk.JalbeMex.StyleManager
 								{
 									int numberOfStyleLibraries;
 									stylesManager.GetStyleLibraryCount(out numberOfStyleLibraries);
-									int num = numberOfStyleLibraries;
 									// Library indices on the styles manager are 1-based, from 1 to
 									// the count inclusive.
-									for (int i = 1; i <= num; i++)
+									for (int i = 1; i <= numberOfStyleLibraries; i++)
 									{
 										string StyleLibraryInternalName = null;
-										string StyleLibraryDisplayName = null;
+										string StyleLibraryFileName = null;
 										int StyleLibraryVersion = 0;
-										stylesManager.GetStyleLibraryMetaInfo(i, out StyleLibraryInternalName, out StyleLibraryDisplayName, out StyleLibraryVersion);
-										_styleLibraryInfos.Add(new StyleLibraryInfo(ref StyleLibraryDisplayName, ref StyleLibraryInternalName, StyleLibraryVersion));
+										stylesManager.GetStyleLibraryMetaInfo(i, out StyleLibraryInternalName, out StyleLibraryFileName, out StyleLibraryVersion);
+										_styleLibraryInfos.Add(new StyleLibraryInfo(ref StyleLibraryFileName, ref StyleLibraryInternalName, StyleLibraryVersion));
 									}
 								}
 							}
