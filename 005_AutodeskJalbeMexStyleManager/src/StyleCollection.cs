@@ -52,7 +52,7 @@ namespace Autodesk.JalbeMex.StyleManager
             _path = System.IO.Path.GetFullPath(thePath).TrimEnd(System.IO.Path.DirectorySeparatorChar);
 
             try {
-                int theLocale = ((Inventor.ApprenticeServer)Utilities.oApprentice).Locale;
+                int theLocale = Utilities.oApprentice.Locale;
                 string strDefault = System.IO.Path.GetFileName(_path);
                 string strTemp;
                 string item0 = "";
@@ -576,9 +576,9 @@ namespace Autodesk.JalbeMex.StyleManager
         private bool GetInternalNameAndVersion(ref string theInternalName, ref int theVersion)
         {
             try {
-                if ((object)Utilities.oInventorServer != null) {
+                if (Utilities.oInventorServer != null) {
                     Inventor.StylesManager stylesManager = Utilities.oInventorServer.StylesManager;
-                    if ((object)stylesManager != null) {
+                    if (stylesManager != null) {
                         stylesManager.GetStyleLibraryInfo(this._path, out theInternalName, out theVersion);
                         return true;
                     }

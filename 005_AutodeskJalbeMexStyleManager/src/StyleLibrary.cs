@@ -655,7 +655,7 @@ namespace Autodesk.JalbeMex.StyleManager
 			string message = SafeLoadString("StyleLibraryLockedMessageN", _path);
 			string caption = SafeLoadString("StyleLibraryLockedCaption");
 			DialogResult dialogResult = DialogResult.Retry;
-			while (((Inventor.ApprenticeServer)Utilities.oApprentice)._GetStylesLibraryLockStatus(_path) && dialogResult == DialogResult.Retry)
+			while (Utilities.oApprentice._GetStylesLibraryLockStatus(_path) && dialogResult == DialogResult.Retry)
 			{
 				dialogResult = MessageBox.Show(message, caption, MessageBoxButtons.RetryCancel, MessageBoxIcon.Asterisk);
 			}
@@ -663,7 +663,7 @@ namespace Autodesk.JalbeMex.StyleManager
 			{
 				return false;
 			}
-			((Inventor.ApprenticeServer)Utilities.oApprentice)._SetStylesLibraryLockStatus(_path, true);
+			Utilities.oApprentice._SetStylesLibraryLockStatus(_path, true);
 			return true;
 		}
 
@@ -693,9 +693,9 @@ namespace Autodesk.JalbeMex.StyleManager
 		/// </summary>
 		private void Unlock()
 		{
-			if (((Inventor.ApprenticeServer)Utilities.oApprentice)._GetStylesLibraryLockStatus(_path))
+			if (Utilities.oApprentice._GetStylesLibraryLockStatus(_path))
 			{
-				((Inventor.ApprenticeServer)Utilities.oApprentice)._SetStylesLibraryLockStatus(_path, false);
+				Utilities.oApprentice._SetStylesLibraryLockStatus(_path, false);
 			}
 		}
 
