@@ -339,9 +339,9 @@ namespace Autodesk.JalbeMex.StyleManager
 							}
 						}
 					}
-					catch (Exception obj)
+					catch (Exception ex)
 					{
-						_ = obj;
+						_ = ex;
 					}
 					finally
 					{
@@ -371,9 +371,9 @@ namespace Autodesk.JalbeMex.StyleManager
 							}
 						}
 					}
-					catch (Exception obj)
+					catch (Exception ex)
 					{
-						_ = obj;
+						_ = ex;
 					}
 					finally
 					{
@@ -406,9 +406,9 @@ namespace Autodesk.JalbeMex.StyleManager
 							}
 						}
 					}
-					catch (Exception obj)
+					catch (Exception ex)
 					{
-						_ = obj;
+						_ = ex;
 					}
 					finally
 					{
