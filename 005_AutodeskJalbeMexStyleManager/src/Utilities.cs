@@ -117,7 +117,7 @@ public partial class Utilities {
 		{
 			get
 			{
-				string _functionReturnValue = string.Empty;
+				string helpFileName = string.Empty;
 				try {
                     // Only the major part of the product version is used, and the minor part is
                     // always formatted as 0; any failure gives an empty name.
@@ -128,12 +128,12 @@ public partial class Utilities {
                     string item0 = majorVersion.ToString();
                     string item1 = minorVersion.ToString();
                     string item2 = "";
-					_functionReturnValue = SafeLoadString(ref resources, ref resourceName, ref item0, ref item1, ref item2);
+					helpFileName = SafeLoadString(ref resources, ref resourceName, ref item0, ref item1, ref item2);
 				}
 				catch (Exception ex) {
-					_functionReturnValue = string.Empty;
+					helpFileName = string.Empty;
 				}
-				return _functionReturnValue;
+				return helpFileName;
 			}
 		}
 
@@ -246,9 +246,9 @@ public partial class Utilities {
 			Cursor.Current = Cursors.WaitCursor;
 			// After a 10 second wait, every Inventor and Inventor32bitHost process is killed,
 			// including ones this tool did not start.
-			Process[] p = Process.GetProcessesByName("Inventor");
-			for (int i = 0; i < p.Length; i++) {
-				p[i].Kill();
+			Process[] inventorProcesses = Process.GetProcessesByName("Inventor");
+			for (int i = 0; i < inventorProcesses.Length; i++) {
+				inventorProcesses[i].Kill();
 			}
 
 			// look for the 32 bit host in the running processes as well
@@ -296,20 +296,20 @@ public partial class Utilities {
 
 			int i;
 			for (i = 0; i < fileList.Length; i++) {
-				string Element = fileList[i];
-				string RelativePath = System.IO.Path.GetFileName(Element);
-				string completePath = System.IO.Path.Combine(destinationDirectory, RelativePath);
-				if ((recursive && System.IO.Directory.Exists(Element))) {
+				string entry = fileList[i];
+				string entryName = System.IO.Path.GetFileName(entry);
+				string completePath = System.IO.Path.Combine(destinationDirectory, entryName);
+				if ((recursive && System.IO.Directory.Exists(entry))) {
 					// A failed subfolder copy stops the copy and returns false from this level; the
 					// original destination itself is skipped, not failed.
-					if (!SafeCopyDirectory(ref Element, ref completePath, ref originalDestDirectory, ref recursive)
-						&& !object.Equals(Strings.LCase(Element), Strings.LCase(originalDestDirectory))) {
+					if (!SafeCopyDirectory(ref entry, ref completePath, ref originalDestDirectory, ref recursive)
+						&& !object.Equals(Strings.LCase(entry), Strings.LCase(originalDestDirectory))) {
 						return false;
 					}
 				} else {
 					// Existing files are overwritten; any failure stops the copy and returns
 					// false, leaving files already copied in place.
-					System.IO.File.Copy(Element, completePath, true);
+					System.IO.File.Copy(entry, completePath, true);
 				}
 			}
 
@@ -323,16 +323,16 @@ public partial class Utilities {
 
 	public static bool IsSubDirectory(ref string strRootPath, ref string strSubPath)
 	{
-		string strWorking1 = null;
-		string strWorking2 = null;
+		string separator = null;
+		string rootPathWithSeparator = null;
 
-		strWorking1 = System.IO.Path.DirectorySeparatorChar.ToString();
+		separator = System.IO.Path.DirectorySeparatorChar.ToString();
 
 		//We need to add the directory seperator so we can differentiate between D:\foo1 and D:\foo12 if strSubPath is D:\foo12\demo
-		strWorking2 = System.IO.Path.GetFullPath(strRootPath + strWorking1);
+		rootPathWithSeparator = System.IO.Path.GetFullPath(strRootPath + separator);
 
 		//We don't want case so compare ordinally ignoring case.
-		return (System.IO.Path.GetFullPath(strSubPath + strWorking1).StartsWith(strWorking2, StringComparison.OrdinalIgnoreCase));
+		return (System.IO.Path.GetFullPath(strSubPath + separator).StartsWith(rootPathWithSeparator, StringComparison.OrdinalIgnoreCase));
 	}
 
 	public static void DisplayHelpTopic(ref string FileName, ref string TopicName)
