@@ -189,7 +189,7 @@ namespace Autodesk.JalbeMex.StyleManager
 						theSubstyleLanguage = (int)System.Math.Round(Conversion.Val(xmlLanguageAttribute.InnerText)) ;
 						// An empty name, an empty collection or a locale of 0 counts as malformed
 						// and is turned into the failure message below.
-						if ((theStyleName == string.Empty) || (theSubstyleInternalName == string.Empty) || (theSubstyleLanguage == 0))
+						if ((theStyleName == string.Empty) || (theSubstyleInternalName == string.Empty) || (theSubstyleLanguage == GlobalizedString.InvalidLocale))
 						{
 							throw new XmlException() ;
 						}
