@@ -644,8 +644,8 @@ namespace Autodesk.JalbeMex.StyleManager
         #region Support Functions
         private static String SafeLoadString(ref string strName, [Optional, DefaultParameterValue("")]  ref string item0, [Optional, DefaultParameterValue("")]  ref string item1, [Optional, DefaultParameterValue("")]  ref string item2)
         {
-            var resourceString1 = StyleManager.StyleResources; 
-            return Utilities.SafeLoadString(ref resourceString1, ref strName, ref item0, ref item1, ref item2);
+            var resources = StyleManager.StyleResources; 
+            return Utilities.SafeLoadString(ref resources, ref strName, ref item0, ref item1, ref item2);
         }
         #endregion
     }
