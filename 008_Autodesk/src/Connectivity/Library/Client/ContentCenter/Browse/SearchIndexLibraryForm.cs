@@ -285,10 +285,10 @@ public class SearchIndexLibraryForm : Form
             foreach (var subString in colArray)
             {
                 j++;
-                var atrColCnt = new CategoryAttribute();
-                atrColCnt.Name = string.Format("ExtSearchIdxCols_{0}", j);
-                atrColCnt.Value = subString;
-                list.Add(atrColCnt);
+                var atrCols = new CategoryAttribute();
+                atrCols.Name = string.Format("ExtSearchIdxCols_{0}", j);
+                atrCols.Value = subString;
+                list.Add(atrCols);
             }
 
             var newAttrArray = list.ToArray();
