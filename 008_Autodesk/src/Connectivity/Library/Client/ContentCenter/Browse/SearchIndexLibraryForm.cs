@@ -291,8 +291,7 @@ public class SearchIndexLibraryForm : Form
                 list.Add(atrCols);
             }
 
-            var newAttrArray = list.ToArray();
-            ccLib.Attributes = newAttrArray;
+            ccLib.Attributes = list.ToArray();
             ccLib.RevisionId = Guid.NewGuid(); // to allow refresh
             ContentServiceMethods.UpdateLibraryInfo(m_sc, m_lib.AttachName, ccLib);
             // Reached only when the update call returns. On any exception, the dialog stays open.
