@@ -586,12 +586,12 @@ namespace Autodesk.JalbeMex.StyleManager
 							break;
 						}
 					}
-					StyleCollection.VersionStatusEnum versionStatusEnum = styleCollection.DetectVersionStatus(ref theDefaultVersion);
-					if (versionStatusEnum == StyleCollection.VersionStatusEnum.OlderVersion)
+					StyleCollection.VersionStatusEnum collectionVersionStatus = styleCollection.DetectVersionStatus(ref theDefaultVersion);
+					if (collectionVersionStatus == StyleCollection.VersionStatusEnum.OlderVersion)
 					{
 						hasOlder = true;
 					}
-					else if (versionStatusEnum == StyleCollection.VersionStatusEnum.NewerVersion)
+					else if (collectionVersionStatus == StyleCollection.VersionStatusEnum.NewerVersion)
 					{
 						hasNewer = true;
 					}
