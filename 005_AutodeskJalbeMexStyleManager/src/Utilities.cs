@@ -54,9 +54,9 @@ public partial class Utilities {
 			if (CLSIDFromProgID(progId, ref clsid) < 0)
 				return null;
 
-			object obj = null;
+			object activeObject = null;
 			try {
-					GetActiveObject(ref clsid, IntPtr.Zero, ref obj);
+					GetActiveObject(ref clsid, IntPtr.Zero, ref activeObject);
 			}
 			catch (COMException e) {
 					return null;
@@ -65,7 +65,7 @@ public partial class Utilities {
 					return null;
 			}
 
-			return obj;
+			return activeObject;
 	}
 
 
