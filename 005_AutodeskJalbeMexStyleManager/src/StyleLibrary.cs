@@ -64,10 +64,9 @@ namespace Autodesk.JalbeMex.StyleManager
 			{
 				try
 				{
-					string result = string.Empty;
-					string text = string.Empty;
-					text = ((!Utilities.IsDevelopment) ? System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) : TemplateStyleLibraryDevelopmentPath);
-					return System.IO.Path.Combine(text, _templateStyleLibraryFolderName);
+					string folder = string.Empty;
+					folder = ((!Utilities.IsDevelopment) ? System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) : TemplateStyleLibraryDevelopmentPath);
+					return System.IO.Path.Combine(folder, _templateStyleLibraryFolderName);
 				}
 				catch (Exception ex)
 				{
@@ -98,16 +97,15 @@ namespace Autodesk.JalbeMex.StyleManager
 								{
 									int numberOfStyleLibraries;
 									stylesManager.GetStyleLibraryCount(out numberOfStyleLibraries);
-									int num = numberOfStyleLibraries;
 									// Library indices on the styles manager are 1-based, from 1 to
 									// the count inclusive.
-									for (int i = 1; i <= num; i++)
+									for (int i = 1; i <= numberOfStyleLibraries; i++)
 									{
 										string StyleLibraryInternalName = null;
-										string StyleLibraryDisplayName = null;
+										string StyleLibraryFileName = null;
 										int StyleLibraryVersion = 0;
-										stylesManager.GetStyleLibraryMetaInfo(i, out StyleLibraryInternalName, out StyleLibraryDisplayName, out StyleLibraryVersion);
-										_styleLibraryInfos.Add(new StyleLibraryInfo(ref StyleLibraryDisplayName, ref StyleLibraryInternalName, StyleLibraryVersion));
+										stylesManager.GetStyleLibraryMetaInfo(i, out StyleLibraryInternalName, out StyleLibraryFileName, out StyleLibraryVersion);
+										_styleLibraryInfos.Add(new StyleLibraryInfo(ref StyleLibraryFileName, ref StyleLibraryInternalName, StyleLibraryVersion));
 									}
 								}
 							}
@@ -169,11 +167,11 @@ namespace Autodesk.JalbeMex.StyleManager
 		{
 			get
 			{
-				bool num = _versionStatus == VersionStatusEnum.CurrentVersion;
-				bool flag = ReadWriteStatus == ReadWriteStatusEnum.ReadWriteFiles;
-				if (num)
+				bool isCurrentVersion = _versionStatus == VersionStatusEnum.CurrentVersion;
+				bool isReadWrite = ReadWriteStatus == ReadWriteStatusEnum.ReadWriteFiles;
+				if (isCurrentVersion)
 				{
-					return flag;
+					return isReadWrite;
 				}
 				return false;
 			}
@@ -190,8 +188,8 @@ namespace Autodesk.JalbeMex.StyleManager
 			{
 				checked
 				{
-					int num = 0;
-					int num2 = 0;
+					int olderCount = 0;
+					int migratableCount = 0;
 					foreach (StyleCollection styleCollection in _styleCollections)
 					{
 						if (styleCollection.VersionStatus == StyleCollection.VersionStatusEnum.NewerVersion)
@@ -200,14 +198,14 @@ namespace Autodesk.JalbeMex.StyleManager
 						}
 						if (styleCollection.VersionStatus == StyleCollection.VersionStatusEnum.OlderVersion)
 						{
-							num++;
+							olderCount++;
 						}
 						if (styleCollection.MigrationAllowed)
 						{
-							num2++;
+							migratableCount++;
 						}
 					}
-					if (num != 0 && num == num2 && ReadWriteStatus == ReadWriteStatusEnum.ReadWriteFiles)
+					if (olderCount != 0 && olderCount == migratableCount && ReadWriteStatus == ReadWriteStatusEnum.ReadWriteFiles)
 					{
 						return true;
 					}
@@ -223,34 +221,34 @@ namespace Autodesk.JalbeMex.StyleManager
 				string result = string.Empty;
 				checked
 				{
-					int num = 0;
-					int num2 = 0;
-					bool flag = false;
+					int olderCount = 0;
+					int migratableCount = 0;
+					bool hasNewerCollection = false;
 					foreach (StyleCollection styleCollection in _styleCollections)
 					{
 						if (styleCollection.VersionStatus == StyleCollection.VersionStatusEnum.OlderVersion)
 						{
-							num++;
+							olderCount++;
 						}
 						if (styleCollection.MigrationAllowed)
 						{
-							num2++;
+							migratableCount++;
 						}
 						if (styleCollection.VersionStatus == StyleCollection.VersionStatusEnum.NewerVersion)
 						{
-							flag = true;
+							hasNewerCollection = true;
 						}
 					}
 					// A newer collection zeroes the migratable count, so the "can migrate" line is
 					// then left out.
-					if (flag)
+					if (hasNewerCollection)
 					{
-						num2 = 0;
+						migratableCount = 0;
 					}
-					if (num != 0)
+					if (olderCount != 0)
 					{
 						result += SafeLoadString("RequireMigrationStatus");
-						if (num == num2 && ReadWriteStatus == ReadWriteStatusEnum.ReadWriteFiles)
+						if (olderCount == migratableCount && ReadWriteStatus == ReadWriteStatusEnum.ReadWriteFiles)
 						{
 							result = result + Environment.NewLine + SafeLoadString("CanMigrateStatus");
 						}
@@ -259,7 +257,7 @@ namespace Autodesk.JalbeMex.StyleManager
 					{
 						result = result + Environment.NewLine + SafeLoadString("ReadOnlyLiteral");
 					}
-					if (num != 0)
+					if (olderCount != 0)
 					{
 						result = result + Environment.NewLine + SafeLoadString("MigrateBeforeEditingStatus");
 					}
@@ -341,9 +339,9 @@ namespace Autodesk.JalbeMex.StyleManager
 							}
 						}
 					}
-					catch (Exception obj)
+					catch (Exception ex)
 					{
-						_ = obj;
+						_ = ex;
 					}
 					finally
 					{
@@ -373,9 +371,9 @@ namespace Autodesk.JalbeMex.StyleManager
 							}
 						}
 					}
-					catch (Exception obj)
+					catch (Exception ex)
 					{
-						_ = obj;
+						_ = ex;
 					}
 					finally
 					{
@@ -408,9 +406,9 @@ namespace Autodesk.JalbeMex.StyleManager
 							}
 						}
 					}
-					catch (Exception obj)
+					catch (Exception ex)
 					{
-						_ = obj;
+						_ = ex;
 					}
 					finally
 					{
@@ -424,19 +422,19 @@ namespace Autodesk.JalbeMex.StyleManager
 
 		public bool Migrate()
 		{
-			string text = SafeLoadString("ConfirmStyleLibraryMigrateMessage1");
+			string confirmMessage = SafeLoadString("ConfirmStyleLibraryMigrateMessage1");
 			foreach (StyleCollection styleCollection in _styleCollections)
 			{
 				if (styleCollection.MigrationAllowed)
 				{
-					text = text + Environment.NewLine + styleCollection[0].Text;
+					confirmMessage = confirmMessage + Environment.NewLine + styleCollection[0].Text;
 				}
 			}
-			text = text + Environment.NewLine + Environment.NewLine;
-			text += SafeLoadString("ConfirmStyleLibraryMigrateMessage2");
-			string text2 = SafeLoadString("ConfirmStyleLibraryMigrateCaption");
+			confirmMessage = confirmMessage + Environment.NewLine + Environment.NewLine;
+			confirmMessage += SafeLoadString("ConfirmStyleLibraryMigrateMessage2");
+			string confirmCaption = SafeLoadString("ConfirmStyleLibraryMigrateCaption");
 			// Declining is not a failure, so true is returned and nothing on disk is touched.
-			if (MessageBox.Show(text, text2, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
+			if (MessageBox.Show(confirmMessage, confirmCaption, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
 			{
 				return true;
 			}
@@ -447,12 +445,12 @@ namespace Autodesk.JalbeMex.StyleManager
 			{
 				return false;
 			}
-			string management = SafeLoadString("StyleLibraryMigrateFailedMessageN", _path) + Environment.NewLine + Environment.NewLine;
-			string text3 = SafeLoadString("StyleLibraryMigrationResultCaption");
+			string resultMessage = SafeLoadString("StyleLibraryMigrateFailedMessageN", _path) + Environment.NewLine + Environment.NewLine;
+			string resultCaption = SafeLoadString("StyleLibraryMigrationResultCaption");
 			Inventor.Application app = (Inventor.Application)Utilities.GetRunningInventor();
 			string recoveryFile = string.Empty;
 			long styleCollectionMigrationSuccessCount = 0L;
-			bool flag = false;
+			bool failureShown = false;
 			try
 			{
 				while (!app.Ready)
@@ -469,9 +467,9 @@ namespace Autodesk.JalbeMex.StyleManager
 			catch (Exception ex)
 			{
 				_ = ex;
-				management = management + SafeLoadString("StyleCollectionsMigrateSuccessMessageN", "0") ?? "";
-				MessageBox.Show(management, text3, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-				flag = true;
+				resultMessage = resultMessage + SafeLoadString("StyleCollectionsMigrateSuccessMessageN", "0") ?? "";
+				MessageBox.Show(resultMessage, resultCaption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				failureShown = true;
 			}
 			finally
 			{
@@ -493,45 +491,45 @@ namespace Autodesk.JalbeMex.StyleManager
 			// text. For example, 5 collections with 3 migrated reports 2.
 			if (styleCollectionMigrationSuccessCount == 0)
 			{
-				if (!flag)
+				if (!failureShown)
 				{
-					management = management + SafeLoadString("StyleCollectionsMigrateErrorMessageN", _styleCollections.Count.ToString()) ?? "";
-					management = management + Environment.NewLine + recoveryFile;
-					MessageBox.Show(management, text3, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+					resultMessage = resultMessage + SafeLoadString("StyleCollectionsMigrateErrorMessageN", _styleCollections.Count.ToString()) ?? "";
+					resultMessage = resultMessage + Environment.NewLine + recoveryFile;
+					MessageBox.Show(resultMessage, resultCaption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
 			}
 			else if (styleCollectionMigrationSuccessCount >= _styleCollections.Count)
 			{
-				management = SafeLoadString("StyleLibraryMigrateCompleteMessageN", _path) + Environment.NewLine + Environment.NewLine;
-				management = management + SafeLoadString("StyleCollectionsMigrateSuccessMessageN", _styleCollections.Count.ToString());
-				foreach (StyleCollection styleCollection2 in _styleCollections)
+				resultMessage = SafeLoadString("StyleLibraryMigrateCompleteMessageN", _path) + Environment.NewLine + Environment.NewLine;
+				resultMessage = resultMessage + SafeLoadString("StyleCollectionsMigrateSuccessMessageN", _styleCollections.Count.ToString());
+				foreach (StyleCollection styleCollection in _styleCollections)
 				{
-					management = management + Environment.NewLine + styleCollection2[0].Text;
+					resultMessage = resultMessage + Environment.NewLine + styleCollection[0].Text;
 				}
-				MessageBox.Show(management, text3, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+				MessageBox.Show(resultMessage, resultCaption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				_versionStatus = VersionStatusEnum.CurrentVersion;
 			}
 			else if (string.CompareOrdinal(recoveryFile, string.Empty) != 0)
 			{
-				management = management + SafeLoadString("StyleCollectionsMigrateErrorMessageN", checked(_styleCollections.Count - styleCollectionMigrationSuccessCount).ToString()) ?? "";
-				management = management + Environment.NewLine + recoveryFile;
-				MessageBox.Show(management, text3, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+				resultMessage = resultMessage + SafeLoadString("StyleCollectionsMigrateErrorMessageN", checked(_styleCollections.Count - styleCollectionMigrationSuccessCount).ToString()) ?? "";
+				resultMessage = resultMessage + Environment.NewLine + recoveryFile;
+				MessageBox.Show(resultMessage, resultCaption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 			}
 			else
 			{
-				management = management + SafeLoadString("StyleCollectionsMigrateAddInMessageN", checked(_styleCollections.Count - styleCollectionMigrationSuccessCount).ToString()) ?? "";
-				MessageBox.Show(management, text3, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+				resultMessage = resultMessage + SafeLoadString("StyleCollectionsMigrateAddInMessageN", checked(_styleCollections.Count - styleCollectionMigrationSuccessCount).ToString()) ?? "";
+				MessageBox.Show(resultMessage, resultCaption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 			}
 			// All collections are unloaded before any is reloaded, so each one rereads the
 			// migrated files from disk. Afterwards only the collection level counts as loaded, and
 			// the version status is recomputed.
-			foreach (StyleCollection styleCollection3 in _styleCollections)
+			foreach (StyleCollection styleCollection in _styleCollections)
 			{
-				styleCollection3.Unload();
+				styleCollection.Unload();
 			}
-			foreach (StyleCollection styleCollection4 in _styleCollections)
+			foreach (StyleCollection styleCollection in _styleCollections)
 			{
-				styleCollection4.Reload();
+				styleCollection.Reload();
 			}
 			_loadStatus = LoadStatusEnum.LoadedStyleCollections;
 			DetectVersionStatus();
@@ -571,8 +569,8 @@ namespace Autodesk.JalbeMex.StyleManager
 
 		private void DetectVersionStatus()
 		{
-			bool flag = false;
-			bool flag2 = false;
+			bool hasOlder = false;
+			bool hasNewer = false;
 			foreach (StyleCollection styleCollection in _styleCollections)
 			{
 				checked
@@ -588,30 +586,30 @@ namespace Autodesk.JalbeMex.StyleManager
 							break;
 						}
 					}
-					StyleCollection.VersionStatusEnum versionStatusEnum = styleCollection.DetectVersionStatus(ref theDefaultVersion);
-					if (versionStatusEnum == StyleCollection.VersionStatusEnum.OlderVersion)
+					StyleCollection.VersionStatusEnum collectionVersionStatus = styleCollection.DetectVersionStatus(ref theDefaultVersion);
+					if (collectionVersionStatus == StyleCollection.VersionStatusEnum.OlderVersion)
 					{
-						flag = true;
+						hasOlder = true;
 					}
-					else if (versionStatusEnum == StyleCollection.VersionStatusEnum.NewerVersion)
+					else if (collectionVersionStatus == StyleCollection.VersionStatusEnum.NewerVersion)
 					{
-						flag2 = true;
+						hasNewer = true;
 					}
 				}
 			}
 			// Status rules: only older gives OlderVersion, neither gives CurrentVersion, only
 			// newer gives NewerVersion, and both give MixedVersion.
-			if (flag && !flag2)
+			if (hasOlder && !hasNewer)
 			{
 				_versionStatus = VersionStatusEnum.OlderVersion;
 				return;
 			}
-			if (!flag && !flag2)
+			if (!hasOlder && !hasNewer)
 			{
 				_versionStatus = VersionStatusEnum.CurrentVersion;
 				return;
 			}
-			if (!flag && flag2)
+			if (!hasOlder && hasNewer)
 			{
 				_versionStatus = VersionStatusEnum.NewerVersion;
 				return;
@@ -622,7 +620,7 @@ namespace Autodesk.JalbeMex.StyleManager
 		private bool LoadAllStyles()
 		{
 			bool result = true;
-			string text = string.Empty;
+			string errorTexts = string.Empty;
 			foreach (StyleCollection styleCollection in _styleCollections)
 			{
 				// Per-collection error dialogs are suppressed so that every failure is gathered
@@ -630,7 +628,7 @@ namespace Autodesk.JalbeMex.StyleManager
 				styleCollection.DisplayLoadErrors = false;
 				if (styleCollection.LoadStyles() == StyleCollection.LoadStatusEnum.Unloaded)
 				{
-					text = text + styleCollection.ErrorText + "\r\n";
+					errorTexts = errorTexts + styleCollection.ErrorText + "\r\n";
 					result = false;
 				}
 				styleCollection.DisplayLoadErrors = true;
@@ -641,9 +639,9 @@ namespace Autodesk.JalbeMex.StyleManager
 			}
 			else
 			{
-				string text2 = SafeLoadString("FailedToLoadStyleLibraryN", _path) + "\r\n\r\n" + text + "\r\n" + SafeLoadString("RemoveXmlFile");
-				string text3 = SafeLoadString("StyleLibraryErrorCaption");
-				MessageBox.Show(text2, text3, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				string message = SafeLoadString("FailedToLoadStyleLibraryN", _path) + "\r\n\r\n" + errorTexts + "\r\n" + SafeLoadString("RemoveXmlFile");
+				string caption = SafeLoadString("StyleLibraryErrorCaption");
+				MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 			return result;
 		}
@@ -654,40 +652,40 @@ namespace Autodesk.JalbeMex.StyleManager
 		/// </summary>
 		private bool Lock()
 		{
-			string text = SafeLoadString("StyleLibraryLockedMessageN", _path);
+			string message = SafeLoadString("StyleLibraryLockedMessageN", _path);
 			string caption = SafeLoadString("StyleLibraryLockedCaption");
 			DialogResult dialogResult = DialogResult.Retry;
-			while (((Inventor.ApprenticeServer)Utilities.oApprentice)._GetStylesLibraryLockStatus(_path) && dialogResult == DialogResult.Retry)
+			while (Utilities.oApprentice._GetStylesLibraryLockStatus(_path) && dialogResult == DialogResult.Retry)
 			{
-				dialogResult = MessageBox.Show(text, caption, MessageBoxButtons.RetryCancel, MessageBoxIcon.Asterisk);
+				dialogResult = MessageBox.Show(message, caption, MessageBoxButtons.RetryCancel, MessageBoxIcon.Asterisk);
 			}
 			if (dialogResult == DialogResult.Cancel)
 			{
 				return false;
 			}
-			((Inventor.ApprenticeServer)Utilities.oApprentice)._SetStylesLibraryLockStatus(_path, true);
+			Utilities.oApprentice._SetStylesLibraryLockStatus(_path, true);
 			return true;
 		}
 
 		private bool Save()
 		{
-			bool flag = true;
+			bool allSaved = true;
 			// Every collection is saved even after one fails. A single message then reports the
 			// failure.
 			foreach (StyleCollection styleCollection in _styleCollections)
 			{
 				if (!styleCollection.Save())
 				{
-					flag = false;
+					allSaved = false;
 				}
 			}
-			if (!flag)
+			if (!allSaved)
 			{
-				string text = SafeLoadString("StyleLibrarySaveFailureMessageN", _path);
+				string message = SafeLoadString("StyleLibrarySaveFailureMessageN", _path);
 				string caption = SafeLoadString("SaveStyleLibraryFailedCaption");
-				MessageBox.Show(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			}
-			return flag;
+			return allSaved;
 		}
 
 		/// <summary>
@@ -695,9 +693,9 @@ namespace Autodesk.JalbeMex.StyleManager
 		/// </summary>
 		private void Unlock()
 		{
-			if (((Inventor.ApprenticeServer)Utilities.oApprentice)._GetStylesLibraryLockStatus(_path))
+			if (Utilities.oApprentice._GetStylesLibraryLockStatus(_path))
 			{
-				((Inventor.ApprenticeServer)Utilities.oApprentice)._SetStylesLibraryLockStatus(_path, false);
+				Utilities.oApprentice._SetStylesLibraryLockStatus(_path, false);
 			}
 		}
 
@@ -712,12 +710,12 @@ namespace Autodesk.JalbeMex.StyleManager
 			{
 				if (!string.IsNullOrEmpty(styleLibraryInfo.FileName))
 				{
-					string text = System.IO.Path.Combine(_path, styleLibraryInfo.FileName);
-					if (!File.Exists(text))
+					string filePath = System.IO.Path.Combine(_path, styleLibraryInfo.FileName);
+					if (!File.Exists(filePath))
 					{
-						string text2 = string.Format(_templateStyleFileContentFormat, styleLibraryInfo.InternalName, styleLibraryInfo.Version);
-						Microsoft.VisualBasic.FileIO.FileSystem.WriteAllText(text, text2, append: false);
-						File.SetAttributes(text, File.GetAttributes(text) & ~FileAttributes.ReadOnly);
+						string content = string.Format(_templateStyleFileContentFormat, styleLibraryInfo.InternalName, styleLibraryInfo.Version);
+						Microsoft.VisualBasic.FileIO.FileSystem.WriteAllText(filePath, content, append: false);
+						File.SetAttributes(filePath, File.GetAttributes(filePath) & ~FileAttributes.ReadOnly);
 					}
 				}
 			}
@@ -733,10 +731,10 @@ namespace Autodesk.JalbeMex.StyleManager
 			{
 				if (!string.IsNullOrEmpty(styleLibraryInfo.FileName))
 				{
-					string text = System.IO.Path.Combine(destStyleLibraryDir, styleLibraryInfo.FileName);
-					string text2 = string.Format(_templateStyleFileContentFormat, styleLibraryInfo.InternalName, styleLibraryInfo.Version);
-					Microsoft.VisualBasic.FileIO.FileSystem.WriteAllText(text, text2, append: false);
-					File.SetAttributes(text, File.GetAttributes(text) & ~FileAttributes.ReadOnly);
+					string filePath = System.IO.Path.Combine(destStyleLibraryDir, styleLibraryInfo.FileName);
+					string content = string.Format(_templateStyleFileContentFormat, styleLibraryInfo.InternalName, styleLibraryInfo.Version);
+					Microsoft.VisualBasic.FileIO.FileSystem.WriteAllText(filePath, content, append: false);
+					File.SetAttributes(filePath, File.GetAttributes(filePath) & ~FileAttributes.ReadOnly);
 				}
 			}
 		}

@@ -285,14 +285,13 @@ public class SearchIndexLibraryForm : Form
             foreach (var subString in colArray)
             {
                 j++;
-                var atrColCnt = new CategoryAttribute();
-                atrColCnt.Name = string.Format("ExtSearchIdxCols_{0}", j);
-                atrColCnt.Value = subString;
-                list.Add(atrColCnt);
+                var atrCols = new CategoryAttribute();
+                atrCols.Name = string.Format("ExtSearchIdxCols_{0}", j);
+                atrCols.Value = subString;
+                list.Add(atrCols);
             }
 
-            var newAttrArray = list.ToArray();
-            ccLib.Attributes = newAttrArray;
+            ccLib.Attributes = list.ToArray();
             ccLib.RevisionId = Guid.NewGuid(); // to allow refresh
             ContentServiceMethods.UpdateLibraryInfo(m_sc, m_lib.AttachName, ccLib);
             // Reached only when the update call returns. On any exception, the dialog stays open.
