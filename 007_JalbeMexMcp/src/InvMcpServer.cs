@@ -11,8 +11,6 @@ using ModelContextProtocol.Server;
 
 namespace JalbeMex.Mcp
 {
-   using SMcpService = ModelContextProtocol.Server.McpServerOptions;
-
    internal class InvMcpServer : McpDefinition.ICustomMcpAbstraction
    {
       private ModelContextProtocol.Server.McpServer _InvMcp = null;
@@ -103,7 +101,7 @@ namespace JalbeMex.Mcp
       {
          // Acts only when the provider returns server options; any other result leaves the tool
          // collection untouched.
-         if (sp.GetService(typeof(SMcpService)) is SMcpService options)
+         if (sp.GetService(typeof(McpServerOptions)) is McpServerOptions options)
          {
             // Replaces every registered tool with just the file tools.
             options.ToolCollection.Clear();
@@ -219,7 +217,7 @@ namespace JalbeMex.Mcp
          }
       }
 
-      private SMcpService _BuildServerOptions()
+      private McpServerOptions _BuildServerOptions()
       {
          // Tools come from the constructor's array, not from attribute scanning, so the initial
          // set ignores environment qualifiers.
@@ -228,7 +226,7 @@ namespace JalbeMex.Mcp
          {
             primitiveCollection.RegisterInvMcpServerToolsFrom(tool);
          }
-         return new SMcpService { ToolCollection = primitiveCollection };
+         return new McpServerOptions { ToolCollection = primitiveCollection };
       }
    }
 }
