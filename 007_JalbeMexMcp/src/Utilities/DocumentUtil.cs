@@ -72,8 +72,8 @@ namespace JalbeMex.Mcp.Utilities
                     // handler, which returns null.
                     try
                     {
-                        Inventor.NameValueMap optionsArray = InventorContext.InventorApplication.TransientObjects.CreateNameValueMap();
-                        doc = InventorContext.InventorApplication.Documents.OpenWithOptions(filePath, optionsArray, openVisible);
+                        Inventor.NameValueMap openOptions = InventorContext.InventorApplication.TransientObjects.CreateNameValueMap();
+                        doc = InventorContext.InventorApplication.Documents.OpenWithOptions(filePath, openOptions, openVisible);
                     }
                     catch (Exception ex)
                     {
@@ -268,15 +268,15 @@ namespace JalbeMex.Mcp.Utilities
                     Inventor.PartComponentDefinition compDef = (doc as Inventor.PartDocument)?.ComponentDefinition;
                     if (compDef != null)
                     {
-                        dynamic modelStates = compDef;
-                        dynamic msCollection = modelStates.ModelStates;
-                        if (msCollection != null)
+                        dynamic definition = compDef;
+                        dynamic modelStates = definition.ModelStates;
+                        if (modelStates != null)
                         {
-                            foreach (dynamic ms in msCollection)
+                            foreach (dynamic modelState in modelStates)
                             {
-                                if (ms != null)
+                                if (modelState != null)
                                 {
-                                    names.Add(ms.Name);
+                                    names.Add(modelState.Name);
                                 }
                             }
                         }
@@ -287,15 +287,15 @@ namespace JalbeMex.Mcp.Utilities
                     Inventor.AssemblyComponentDefinition assyDef = (doc as Inventor.AssemblyDocument)?.ComponentDefinition;
                     if (assyDef != null)
                     {
-                        dynamic modelStates = assyDef;
-                        dynamic msCollection = modelStates.ModelStates;
-                        if (msCollection != null)
+                        dynamic definition = assyDef;
+                        dynamic modelStates = definition.ModelStates;
+                        if (modelStates != null)
                         {
-                            foreach (dynamic ms in msCollection)
+                            foreach (dynamic modelState in modelStates)
                             {
-                                if (ms != null)
+                                if (modelState != null)
                                 {
-                                    names.Add(ms.Name);
+                                    names.Add(modelState.Name);
                                 }
                             }
                         }
@@ -403,13 +403,13 @@ namespace JalbeMex.Mcp.Utilities
                             switch (kvp.Key)
                             {
                                 case "All_Color_AS_Black":
-                                    if (bool.TryParse(kvp.Value, out bool b)) pdfOptions.set_Value(kvp.Key, b);
+                                    if (bool.TryParse(kvp.Value, out bool allColorAsBlack)) pdfOptions.set_Value(kvp.Key, allColorAsBlack);
                                     break;
                                 case "Remove_Line_Weights":
-                                    if (bool.TryParse(kvp.Value, out bool b2)) pdfOptions.set_Value(kvp.Key, b2);
+                                    if (bool.TryParse(kvp.Value, out bool removeLineWeights)) pdfOptions.set_Value(kvp.Key, removeLineWeights);
                                     break;
                                 case "Vector_Resolution":
-                                    if (int.TryParse(kvp.Value, out int i)) pdfOptions.set_Value(kvp.Key, i);
+                                    if (int.TryParse(kvp.Value, out int vectorResolution)) pdfOptions.set_Value(kvp.Key, vectorResolution);
                                     break;
                                 case "Sheet_Range":
                                     if (string.Equals(kvp.Value, "All", StringComparison.OrdinalIgnoreCase))
@@ -507,10 +507,10 @@ namespace JalbeMex.Mcp.Utilities
 
             // The pane is looked up by the name "Model"; if that lookup throws, the exception
             // leaves this method, because it is not caught here.
-            Inventor.BrowserPane objBrowser = doc.BrowserPanes["Model"];
-            if (objBrowser != null)
+            Inventor.BrowserPane browserPane = doc.BrowserPanes["Model"];
+            if (browserPane != null)
             {
-                objBrowser.Activate();
+                browserPane.Activate();
 
                 // Throws if objectsToSelect is null, since only the document is checked first.
                 foreach (object item in objectsToSelect)
@@ -518,7 +518,7 @@ namespace JalbeMex.Mcp.Utilities
                     Inventor.BrowserNode node = null;
                     try
                     {
-                        node = objBrowser.GetBrowserNodeFromObject(item);
+                        node = browserPane.GetBrowserNodeFromObject(item);
                     }
                     catch
                     {
