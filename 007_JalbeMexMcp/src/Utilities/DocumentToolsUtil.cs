@@ -34,8 +34,8 @@ public static class DocumentToolsUtil
                     if (partCompDef != null)
                     {
                         // Check if active model state is not null (IsModelStateDoc)
-                        dynamic dynPart = partCompDef.ModelStates;
-                        dynamic? activeModelState = dynPart.ActiveModelState;
+                        dynamic partModelStates = partCompDef.ModelStates;
+                        dynamic? activeModelState = partModelStates.ActiveModelState;
 
                         if (activeModelState != null)
                         {
@@ -52,8 +52,8 @@ public static class DocumentToolsUtil
                     if (asmCompDef != null)
                     {
                         // Check if active model state is not null (IsModelStateDoc)
-                        dynamic dynAsm = asmCompDef.ModelStates;
-                        dynamic? activeModelState = dynAsm.ActiveModelState;
+                        dynamic asmModelStates = asmCompDef.ModelStates;
+                        dynamic? activeModelState = asmModelStates.ActiveModelState;
 
                         if (activeModelState != null)
                         {
@@ -102,8 +102,8 @@ public static class DocumentToolsUtil
                 if (partCompDef != null)
                 {
                     // Check if model states exist
-                    dynamic dynPart = partCompDef.ModelStates;
-                    dynamic? modelStates = dynPart.ModelStates;
+                    dynamic partModelStates = partCompDef.ModelStates;
+                    dynamic? modelStates = partModelStates.ModelStates;
 
                     if (modelStates != null)
                     {
@@ -126,8 +126,8 @@ public static class DocumentToolsUtil
                 if (asmCompDef != null)
                 {
                     // Check if model states exist
-                    dynamic dynAsm = asmCompDef.ModelStates;
-                    dynamic? modelStates = dynAsm.ModelStates;
+                    dynamic asmModelStates = asmCompDef.ModelStates;
+                    dynamic? modelStates = asmModelStates.ModelStates;
 
                     if (modelStates != null)
                     {
@@ -344,9 +344,9 @@ public static class DocumentToolsUtil
             global::Inventor.NameValueMap options = InvApp.TransientObjects.CreateNameValueMap();
 
             // Create DataMedium for output file
-            global::Inventor.DataMedium oDataMedium = InvApp.TransientObjects.CreateDataMedium();
+            global::Inventor.DataMedium dataMedium = InvApp.TransientObjects.CreateDataMedium();
 
-            oDataMedium.FileName = outputPdfPath;
+            dataMedium.FileName = outputPdfPath;
 
             // Set export options for drawing
             if (doc.DocumentType == DocumentTypeEnum.kDrawingDocumentObject)
@@ -420,7 +420,7 @@ public static class DocumentToolsUtil
             }
 
             // Save the document as PDF
-            pdfAddIn.SaveCopyAs(doc, context, options, oDataMedium);
+            pdfAddIn.SaveCopyAs(doc, context, options, dataMedium);
 
             // Check if file was created
             return System.IO.File.Exists(outputPdfPath);
