@@ -828,8 +828,8 @@ internal sealed class RepresentationTools
                 success = ActivateDrawingSheet(doc, representationName, out message);
                 break;
             default:
-                var unknownMessageSwitch = $"Unknown representation type: {representationType}";
-                return (ETxnStatus.Error, new Result<bool> { Success = false, Message = unknownMessageSwitch, Data = false });
+                var unknownMessage = $"Unknown representation type: {representationType}";
+                return (ETxnStatus.Error, new Result<bool> { Success = false, Message = unknownMessage, Data = false });
         }
 
         if (!success)
@@ -957,22 +957,22 @@ internal sealed class RepresentationTools
             });
         }
 
-        string? message2 = null;
-        bool success2 = false;
+        string? message = null;
+        bool success = false;
 
         switch (representationType)
         {
             case RepresentationType.ModelState:
-                success2 = RenameModelState(doc, currentName, newName, out message2);
+                success = RenameModelState(doc, currentName, newName, out message);
                 break;
             case RepresentationType.PositionalRepresentation:
-                success2 = RenamePositionalRepresentation(doc, currentName, newName, out message2);
+                success = RenamePositionalRepresentation(doc, currentName, newName, out message);
                 break;
             case RepresentationType.DesignViewRepresentation:
-                success2 = RenameDesignViewRepresentation(doc, currentName, newName, out message2);
+                success = RenameDesignViewRepresentation(doc, currentName, newName, out message);
                 break;
             case RepresentationType.DrawingSheet:
-                success2 = RenameDrawingSheet(doc, currentName, newName, out message2);
+                success = RenameDrawingSheet(doc, currentName, newName, out message);
                 break;
             default:
                 var unknownMessage = $"Cannot rename representation type: {representationType}";
@@ -984,12 +984,12 @@ internal sealed class RepresentationTools
                 });
         }
 
-        if (!success2)
+        if (!success)
         {
             return (ETxnStatus.Error, new Result<bool>
             {
                 Success = false,
-                Message = message2 ?? "Failed to rename representation",
+                Message = message ?? "Failed to rename representation",
                 Data = false
             });
         }
@@ -1000,7 +1000,7 @@ internal sealed class RepresentationTools
         return (ETxnStatus.Commit, new Result<bool>
         {
             Success = true,
-            Message = message2,
+            Message = message,
             Data = true
         });
     }
@@ -1081,12 +1081,12 @@ internal sealed class RepresentationTools
 
             // The target state is looked up by representationName. An empty name fails the lookup
             // and is reported as not found.
-            if (!TryGetComponentModelStates(doc, out var ms, out var err2))
+            if (!TryGetComponentModelStates(doc, out var ms, out var err))
             {
                 return (ETxnStatus.Error, new Result<bool>
                 {
                     Success = false,
-                    Message = err2,
+                    Message = err,
                     Data = false
                 });
             }
@@ -1105,12 +1105,12 @@ internal sealed class RepresentationTools
                 });
             }
 
-            if (SetModelStateBomDelegation(ms!, target, parentNameForBom!, out var msg2))
+            if (SetModelStateBomDelegation(ms!, target, parentNameForBom!, out var delegationMessage))
             {
                 return (ETxnStatus.Commit, new Result<bool>
                 {
                     Success = true,
-                    Message = msg2 ?? "BOM reference updated successfully.",
+                    Message = delegationMessage ?? "BOM reference updated successfully.",
                     Data = true
                 });
             }
@@ -1118,7 +1118,7 @@ internal sealed class RepresentationTools
             return (ETxnStatus.Error, new Result<bool>
             {
                 Success = false,
-                Message = msg2 ?? "Failed to update BOM reference.",
+                Message = delegationMessage ?? "Failed to update BOM reference.",
                 Data = false
             });
         }
@@ -1138,8 +1138,8 @@ internal sealed class RepresentationTools
             bool generateOnSave = false;
             // A JSON boolean arrives either as a bool or as text such as "true"/"false". Anything
             // else is rejected, and a null value fails TryParse.
-            if (generateOnSaveObj is bool b0)
-                generateOnSave = b0;
+            if (generateOnSaveObj is bool boolValue)
+                generateOnSave = boolValue;
             else if (!bool.TryParse(generateOnSaveObj?.ToString(), out generateOnSave))
             {
                 return (ETxnStatus.Error, new Result<bool>
@@ -1370,10 +1370,10 @@ internal sealed class RepresentationTools
 
         foreach (object obj in inEdit)
         {
-            var m = (ModelState)obj;
+            var modelState = (ModelState)obj;
             // Matching here is ordinal and case-sensitive, unlike the case-insensitive row lookups
             // used for edits.
-            if (string.Equals(m?.Name, rowMemberName, StringComparison.Ordinal))
+            if (string.Equals(modelState?.Name, rowMemberName, StringComparison.Ordinal))
                 return true;
         }
 
@@ -4277,9 +4277,9 @@ internal sealed class RepresentationTools
                             Data = false
                         });
                     }
-                    var partDocEdit = doc as PartDocument;
-                    var partCompDefEdit = partDocEdit?.ComponentDefinition;
-                    if (partCompDefEdit == null || !partCompDefEdit.IsiPartFactory)
+                    var partDoc = doc as PartDocument;
+                    var partCompDef = partDoc?.ComponentDefinition;
+                    if (partCompDef == null || !partCompDef.IsiPartFactory)
                     {
                         return (ETxnStatus.Error, new Result<bool>
                         {
@@ -4290,7 +4290,7 @@ internal sealed class RepresentationTools
                     }
                     // The factory was confirmed just above, so the null-forgiving operator relies
                     // on that check.
-                    partCompDefEdit.iPartFactory!.MemberEditScope = scopeType.Value;
+                    partCompDef.iPartFactory!.MemberEditScope = scopeType.Value;
                     return (ETxnStatus.Commit, new Result<bool>
                     {
                         Success = true,
@@ -4308,9 +4308,9 @@ internal sealed class RepresentationTools
                             Data = false
                         });
                     }
-                    var asmDocEdit = doc as AssemblyDocument;
-                    var asmCompDefEdit = asmDocEdit?.ComponentDefinition;
-                    if (asmCompDefEdit == null || !asmCompDefEdit.IsiAssemblyFactory)
+                    var asmDoc = doc as AssemblyDocument;
+                    var asmCompDef = asmDoc?.ComponentDefinition;
+                    if (asmCompDef == null || !asmCompDef.IsiAssemblyFactory)
                     {
                         return (ETxnStatus.Error, new Result<bool>
                         {
@@ -4319,7 +4319,7 @@ internal sealed class RepresentationTools
                             Data = false
                         });
                     }
-                    asmCompDefEdit.iAssemblyFactory!.MemberEditScope = scopeType.Value;
+                    asmCompDef.iAssemblyFactory!.MemberEditScope = scopeType.Value;
                     return (ETxnStatus.Commit, new Result<bool>
                     {
                         Success = true,
