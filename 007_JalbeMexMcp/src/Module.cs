@@ -64,12 +64,12 @@ namespace JalbeMex.Mcp
       /// Loads a WPF resource dictionary once and caches it in the given field; a non-dictionary
       /// result stays null and is retried on the next access.
       /// </summary>
-      private static ResourceDictionary _LoadResourcesIfNull(ref ResourceDictionary input, string resourePath)
+      private static ResourceDictionary _LoadResourcesIfNull(ref ResourceDictionary input, string resourcePath)
       {
          if (input == null)
          {
-            Uri actions = new(resourePath, UriKind.RelativeOrAbsolute);
-            input = Application.LoadComponent(actions) as ResourceDictionary;
+            Uri resourceUri = new(resourcePath, UriKind.RelativeOrAbsolute);
+            input = Application.LoadComponent(resourceUri) as ResourceDictionary;
          }
          return input;
       }
