@@ -416,11 +416,11 @@ internal sealed class ParameterTools
                         parameters = invDrwDoc.Parameters;
                         break;
                     default:
-                        var errorMessageGD = $"Document type does not support parameters: {invDoc.DocumentType}";
-                        LoggerService.Get("ParameterTools").LogError(errorMessageGD);
+                        var errorMessage = $"Document type does not support parameters: {invDoc.DocumentType}";
+                        LoggerService.Get("ParameterTools").LogError(errorMessage);
                         return new Result<ParameterInfo>
                         {
-                            Success = false, Message = errorMessageGD, Data = null
+                            Success = false, Message = errorMessage, Data = null
                         };
                 }
 
@@ -502,7 +502,7 @@ internal sealed class ParameterTools
                     {
                         // Units are changed only on user parameters; other kinds are skipped with
                         // a note rather than failing the call.
-                        if (foundParameter is Inventor.UserParameter invUserParam)
+                        if (foundParameter is Inventor.UserParameter)
                         {
                             foundParameter.Units = units;
                         }
