@@ -273,7 +273,7 @@ Returns a ResultWithPages object containing pagination metadata and a GetOpenDoc
                             continue;
                         }
 
-                        DocumentInfo? docInfo = (DocumentInfo?)ObjectInfoUtil.CreateDocumentInfo(InvApp, doc);
+                        DocumentInfo? docInfo = ObjectInfoUtil.CreateDocumentInfo(InvApp, doc);
                         // Documents whose info could not be built are left out, so the total can
                         // be less than Documents.Count.
                         if (docInfo != null)

@@ -298,11 +298,9 @@ Returns a ResultWithPages object containing pagination metadata and a GetFilesDa
                 GetFilesCache.Set(cacheKey, cachedFileInfos);
             }
 
-            var fileInfos = cachedFileInfos;
-            
             // Page size is fixed at 50 whatever the caller asks for, e.g. 120 files give pages of
             // 50, 50 and 20.
-            var paginated = PaginationUtil.Paginate(fileInfos, new PaginationRequest(pageNumber, 50));
+            var paginated = PaginationUtil.Paginate(cachedFileInfos, new PaginationRequest(pageNumber, 50));
             
             var paginationStatus = paginated.Pagination.HasNextPage
                 ? $"More file details available on next pages (totalCount above is already COMPLETE for this query). Call get_files with pageNumber={paginated.Pagination.NextPageNumber} ONLY if per-file details are needed. Remaining: {paginated.Pagination.RemainingCount}."

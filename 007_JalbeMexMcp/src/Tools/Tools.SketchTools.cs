@@ -734,7 +734,7 @@ Ends sketch editing mode and returns to the 3D modeling environment. Think of it
                 circle.CenterSketchPoint.Geometry.X + circle.Radius + 0.5,
                 circle.CenterSketchPoint.Geometry.Y);
 
-            sketch.DimensionConstraints.AddDiameter(circle as SketchEntity, dimensionPoint);
+            sketch.DimensionConstraints.AddDiameter(circle, dimensionPoint);
         }
         catch (Exception ex)
         {
@@ -781,7 +781,7 @@ Ends sketch editing mode and returns to the 3D modeling environment. Think of it
                 arc.CenterSketchPoint.Geometry.X + arc.Radius / 2,
                 arc.CenterSketchPoint.Geometry.Y + arc.Radius / 2);
 
-            sketch.DimensionConstraints.AddRadius(arc as SketchEntity, dimensionPoint);
+            sketch.DimensionConstraints.AddRadius(arc, dimensionPoint);
         }
         catch (Exception ex)
         {
