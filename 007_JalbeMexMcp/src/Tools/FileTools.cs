@@ -234,7 +234,7 @@ Returns a ResultWithPages object containing pagination metadata and a GetFilesDa
 
             // Default to all files when pattern list is empty/null
             var patterns = (extensions == null || extensions.Length == 0)
-                ? new[] { "*" }
+                ? new[] { DefaultFileFilter }
                 : extensions.Where(e => !string.IsNullOrWhiteSpace(e)).Select(e => e.Trim()).ToArray();
 
             // Reached when every supplied pattern was blank, e.g. [" ", ""], which the filter
@@ -242,12 +242,12 @@ Returns a ResultWithPages object containing pagination metadata and a GetFilesDa
             // at all.
             if (patterns.Length == 0)
             {
-                patterns = new[] { "*" };
+                patterns = new[] { DefaultFileFilter };
             }
 
             // Only a lone "*" counts as unfiltered; the flag merely decides whether the pattern
             // list appears in the message and never alters which files are returned.
-            var hasFilter = patterns.Length > 1 || (patterns.Length == 1 && patterns[0] != "*");
+            var hasFilter = patterns.Length > 1 || (patterns.Length == 1 && patterns[0] != DefaultFileFilter);
             // The key holds the trimmed patterns sorted case-insensitively, so ["*.IAM", "*.ipt"]
             // and ["*.ipt", "*.iam"] map to one entry, while the folder path is used as given, so
             // "C:\A" and "C:\A\" are cached apart.
