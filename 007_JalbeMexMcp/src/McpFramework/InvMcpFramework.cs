@@ -15,12 +15,12 @@ namespace JalbeMex.McpFramework
    public static class InvMcpFramework
    {
       private static readonly Dictionary<string, (string Title, ICustomMcpAbstraction Server)> _Servers = new();
-      private static Func<string, string> _NotifyAA;
+      private static Func<string, string> _NotifyAssistant;
 
       public static void Initialize(Inventor.Application invApp, Func<string, string> func_NotifyAA)
       {
          InventorContext.InventorApplication = invApp;
-         _NotifyAA = func_NotifyAA;
+         _NotifyAssistant = func_NotifyAA;
       }
 
       public static void Uninitialize()
@@ -29,7 +29,7 @@ namespace JalbeMex.McpFramework
          {
             UnregisterMcpServer(name);
          }
-         _NotifyAA = null;
+         _NotifyAssistant = null;
          InventorContext.InventorApplication = null;
       }
 
@@ -60,7 +60,7 @@ namespace JalbeMex.McpFramework
          {
             servers[entry.Key] = new JsonObject { ["title"] = entry.Value.Title };
          }
-         _NotifyAA?.Invoke(new JsonObject { ["mcpServers"] = servers }.ToJsonString());
+         _NotifyAssistant?.Invoke(new JsonObject { ["mcpServers"] = servers }.ToJsonString());
       }
    }
 
