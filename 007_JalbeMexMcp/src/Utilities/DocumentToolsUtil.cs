@@ -102,8 +102,8 @@ public static class DocumentToolsUtil
                 if (partCompDef != null)
                 {
                     // Check if model states exist
-                    dynamic partModelStates = partCompDef.ModelStates;
-                    dynamic? modelStates = partModelStates.ModelStates;
+                    dynamic dynPart = partCompDef;
+                    dynamic? modelStates = dynPart.ModelStates;
 
                     if (modelStates != null)
                     {
@@ -126,8 +126,8 @@ public static class DocumentToolsUtil
                 if (asmCompDef != null)
                 {
                     // Check if model states exist
-                    dynamic asmModelStates = asmCompDef.ModelStates;
-                    dynamic? modelStates = asmModelStates.ModelStates;
+                    dynamic dynAsm = asmCompDef;
+                    dynamic? modelStates = dynAsm.ModelStates;
 
                     if (modelStates != null)
                     {
