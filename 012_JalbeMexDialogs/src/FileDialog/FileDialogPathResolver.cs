@@ -576,7 +576,7 @@ namespace JalbeMex.Dialogs.FileDialog
             //
             if (false == IsCanceled()) DispatcherMain?.Invoke((Action)(() =>
             {
-                FileDialogTerm.x.ResolveFileExtension(_FileDialogInterface, filePath, out resolvedFullFilePath);
+                FileDialogTerm.Instance.ResolveFileExtension(_FileDialogInterface, filePath, out resolvedFullFilePath);
             }));
 
             fullFilePath = resolvedFullFilePath;

@@ -6,7 +6,7 @@ namespace JalbeMex.Dialogs.FileDialog
     /// </summary>
     internal sealed class FileDialogTerm
     {
-        public static readonly FileDialogTerm x = new FileDialogTerm();
+        public static readonly FileDialogTerm Instance = new FileDialogTerm();
 
         /// <summary>
         /// The save dialog keeps the extension as typed: the suitable one is added by the program
