@@ -496,7 +496,7 @@ namespace JalbeMex.Dialogs.FileDialog
             FileDialogUtil.GetShellLinkInfo(ref shellLinkItem);
 
             // Verify valid shell link
-            if (!FileDialogUtil.IsFlagOn(shellLinkItem.Flag, 0x00010000))
+            if (!FileDialogUtil.IsFlagOn(shellLinkItem.Flag, (int)NativeMethods.SFGAOF.SFGAO_LINK))
             {
                 shellLinkItem.ResetResult();
                 return EPathNameResult.OK;
