@@ -93,7 +93,7 @@ namespace JalbeMex.Dialogs.FileDialog
         }
 
         // Resolve 0..1 directory PIDL
-        public Task ParseAsDirectoryAsync(bool bForAddressCB, string inputtedText)
+        public Task ParseAsDirectoryAsync(bool fromAddressBox, string inputtedText)
         {
             return Task.Run(() =>
             {
@@ -104,7 +104,7 @@ namespace JalbeMex.Dialogs.FileDialog
 
                 // The folder PIDL in the event args is allocated by the shell (SHParseDisplayName
                 // or ILClone), so whoever handles the event owns it and must free it.
-                result = ParseAsDirectory(bForAddressCB, inputtedText, out resolvedPIDL, out resolvedFullPath, out resolvedFilterSpec);
+                result = ParseAsDirectory(fromAddressBox, inputtedText, out resolvedPIDL, out resolvedFullPath, out resolvedFilterSpec);
 
                 //construct event args
                 var args = new PathResolverFinishedEventArgs(_Owner)
@@ -122,7 +122,7 @@ namespace JalbeMex.Dialogs.FileDialog
         }
 
         // Resolve 0..1 directory PIDL && 0..N full file path name
-        public Task ParseAsDirectoryFileAsync(bool bForAddressCB, List<string> pathList)
+        public Task ParseAsDirectoryFileAsync(bool fromAddressBox, List<string> pathList)
         {
             return Task.Run(() =>
             {
@@ -137,7 +137,7 @@ namespace JalbeMex.Dialogs.FileDialog
                 {
                     // A single entry is tried as a folder first so that typing a folder name
                     // navigates instead of failing as a missing file.
-                    result = ParseAsDirectory(bForAddressCB, pathList[0], out resolvedPIDL, out resolvedFullPath, out resolvedFilterSpec);
+                    result = ParseAsDirectory(fromAddressBox, pathList[0], out resolvedPIDL, out resolvedFullPath, out resolvedFilterSpec);
                 }
 
                 // resolve failed as directory, try to resolve as file
@@ -163,7 +163,7 @@ namespace JalbeMex.Dialogs.FileDialog
         }
 
         // Resolve as directory first if user doesn't input file extension
-        private EPathNameResult ParseAsDirectory(bool bForAddressCB, string inputtedText, out IntPtr resolvedPIDL, out string resolvedFullPath, out string filterSpec)
+        private EPathNameResult ParseAsDirectory(bool fromAddressBox, string inputtedText, out IntPtr resolvedPIDL, out string resolvedFullPath, out string filterSpec)
         {
             // Clear shell link history
             PathListForHistory.Clear();
@@ -189,7 +189,7 @@ namespace JalbeMex.Dialogs.FileDialog
             // Wildcards are treated as a filter only outside the address box. For "C:\a\*.zip",
             // parentPath is "C:\a\" and filterSpec is "*.zip"; with no separator, parentPath is
             // empty and so resolves to the current directory.
-            if (!bForAddressCB && FileDialogUtil.HasWildChar(pathName))
+            if (!fromAddressBox && FileDialogUtil.HasWildChar(pathName))
             {
                 // Filter path
                 // Try resolving containing folder (parent of filter spec)
@@ -226,7 +226,7 @@ namespace JalbeMex.Dialogs.FileDialog
 
             // search-ms locations only resolve when they equal the current directory; otherwise
             // parsing falls through to path handling.
-            ParseAsSearchProtocol(bForAddressCB, pathName, out resolvedPIDL, out resolvedFullPath);
+            ParseAsSearchProtocol(fromAddressBox, pathName, out resolvedPIDL, out resolvedFullPath);
             if (!string.IsNullOrEmpty(resolvedFullPath) && (resolvedPIDL != IntPtr.Zero))
             {
                 return EPathNameResult.OK;
@@ -285,12 +285,12 @@ namespace JalbeMex.Dialogs.FileDialog
             fullPath = System.IO.Path.GetFullPath(fullPath);
 
             // resolve PIDL
-            var nSFGAO = NativeMethods.SFGAOF.SFGAO_NONE;
+            var attributes = NativeMethods.SFGAOF.SFGAO_NONE;
             // A non-zero HRESULT or a non-folder item is treated as failure below.
-            var interResult = NativeMethods.SHParseDisplayName(fullPath, IntPtr.Zero, out resolvedPIDL, (NativeMethods.SFGAOF.SFGAO_FILESYSANCESTOR | NativeMethods.SFGAOF.SFGAO_FOLDER | NativeMethods.SFGAOF.SFGAO_STREAM), out nSFGAO);
-            var result = interResult == 0;
+            var hresult = NativeMethods.SHParseDisplayName(fullPath, IntPtr.Zero, out resolvedPIDL, (NativeMethods.SFGAOF.SFGAO_FILESYSANCESTOR | NativeMethods.SFGAOF.SFGAO_FOLDER | NativeMethods.SFGAOF.SFGAO_STREAM), out attributes);
+            var result = hresult == 0;
 
-            if ((result == false) || (FileDialogUtil.IsFolder((int)nSFGAO) == false))
+            if ((result == false) || (FileDialogUtil.IsFolder((int)attributes) == false))
             {
                 // Frees any PIDL the shell returned even on failure, so that nothing leaks and
                 // callers see Zero.
@@ -542,7 +542,7 @@ namespace JalbeMex.Dialogs.FileDialog
         }
 
         // Resolve path which includes search-ms protocol, eg: "search-ms:path=&crumb=" and search-ms://displayname=&crumb=
-        private void ParseAsSearchProtocol(bool bForAddressCB, string pathName, out IntPtr resolvedPIDL, out string resolvedFullPath)
+        private void ParseAsSearchProtocol(bool fromAddressBox, string pathName, out IntPtr resolvedPIDL, out string resolvedFullPath)
         {
             resolvedPIDL = IntPtr.Zero;
             resolvedFullPath = string.Empty;
@@ -556,8 +556,8 @@ namespace JalbeMex.Dialogs.FileDialog
             if (string.Compare(pathName, _CurrentDir, true) == 0)
             {
                 resolvedFullPath = pathName;
-                var nSFGAO = NativeMethods.SFGAOF.SFGAO_NONE;
-                NativeMethods.SHParseDisplayName(pathName, IntPtr.Zero, out resolvedPIDL, (NativeMethods.SFGAOF.SFGAO_NONE), out nSFGAO);
+                var attributes = NativeMethods.SFGAOF.SFGAO_NONE;
+                NativeMethods.SHParseDisplayName(pathName, IntPtr.Zero, out resolvedPIDL, (NativeMethods.SFGAOF.SFGAO_NONE), out attributes);
             }
         }
 
@@ -592,24 +592,24 @@ namespace JalbeMex.Dialogs.FileDialog
                 // "name.ipt", and the first existing file wins.
                 foreach (string filter in filterSpec)
                 {
-                    string filterExtension = fullFilePath;
+                    string pathWithExtension = fullFilePath;
 
-                    if (!FileDialogUtil.IsMatchFilterSpecItem(filterExtension, filter))
+                    if (!FileDialogUtil.IsMatchFilterSpecItem(pathWithExtension, filter))
                     {
                         // The leading "*" is dropped and the rest is appended, so "*.ipt" adds
                         // ".ipt"; a one-character filter adds nothing.
                         if (filter.Length > 1)
                         {
-                            filterExtension += filter.Substring(1);
+                            pathWithExtension += filter.Substring(1);
                         }
                         //
                         // at least the seleted filter is enabled
                         //
-                        if ((!FileDialogUtil.HasWildChar(filterExtension))
-                            && File.Exists(filterExtension))
+                        if ((!FileDialogUtil.HasWildChar(pathWithExtension))
+                            && File.Exists(pathWithExtension))
                         {
                             resolved = true;
-                            fullFilePath = filterExtension;
+                            fullFilePath = pathWithExtension;
                             return resolved;
                         }
                     }
@@ -617,23 +617,23 @@ namespace JalbeMex.Dialogs.FileDialog
             }
             else
             {
-                string filterExtension = fullFilePath;
+                string pathWithExtension = fullFilePath;
 
                 // Check filterSpec.Length to solve possible parameter issue
-                if (!FileDialogUtil.IsMatchFilterSpecItems(filterExtension, filterSpec) &&
+                if (!FileDialogUtil.IsMatchFilterSpecItems(pathWithExtension, filterSpec) &&
                     filterSpec.Length > 0)
                 {
                     if (filterSpec[0].Length > 1)
                     {
-                        filterExtension += filterSpec[0].Substring(1);
+                        pathWithExtension += filterSpec[0].Substring(1);
                     }
                     //
                     // at least the seleted filter is enabled
                     //
-                    if (false == FileDialogUtil.HasWildChar(filterExtension))
+                    if (false == FileDialogUtil.HasWildChar(pathWithExtension))
                     {
-                        resolved = File.Exists(filterExtension);
-                        fullFilePath = filterExtension;
+                        resolved = File.Exists(pathWithExtension);
+                        fullFilePath = pathWithExtension;
                     }
                 }
             }
