@@ -10,11 +10,8 @@ using JalbeMex.Dialogs.FileDialog;
 using JalbeMex.Dialogs.FileDialog.Control;
 using JalbeMex.Dialogs.FileDialog.Pressetter;
 
-using Colrect = System.Drawing.Rectangle;
+using Rectangle = System.Drawing.Rectangle;
 using Color = System.Drawing.Color;
-using Figure = System.Windows.Media.GeometryDrawing;
-using AccCol = System.Windows.Media.Color;
-using AccBrush = System.Windows.Media.SolidColorBrush;
 
 namespace JalbeMex.Dialogs.FileDialog
 {
@@ -96,15 +93,15 @@ namespace JalbeMex.Dialogs.FileDialog
             {
                 try
                 {
-                    string xml_path = _GetXMLPath(settingsFolder);
-                    if (false == File.Exists(xml_path))
+                    string xmlPath = _GetXMLPath(settingsFolder);
+                    if (false == File.Exists(xmlPath))
                     {
                         return null;
                     }
                     XmlSerializer serializer = new XmlSerializer(typeof(FileDialogPresetter));
-                    using (FileStream fs = new FileStream(xml_path, FileMode.Open))
+                    using (FileStream stream = new FileStream(xmlPath, FileMode.Open))
                     {
-                        return (FileDialogPresetter)serializer.Deserialize(fs);
+                        return (FileDialogPresetter)serializer.Deserialize(stream);
                     }
                 }
                 catch (Exception)
@@ -277,7 +274,7 @@ namespace JalbeMex.Dialogs.FileDialog
             dlg.FileDialogData.LastSelectedTabItemIndex = LastTabItem;
         }
 
-        private static void _EnsureRectVisible(DialogWindow wndInfo)
+        private static void _EnsureRectVisible(DialogWindow windowInfo)
         {
             int left;
             int top;
@@ -286,13 +283,13 @@ namespace JalbeMex.Dialogs.FileDialog
 
             // Converts WPF units to device pixels for the screen check, then converts the adjusted
             // point back; width and height are left unchanged.
-            InterOper.WPFPointToGDIPoint(new System.Windows.Point((int)wndInfo.Left, (int)wndInfo.Top), out left, out top);
-            InterOper.WPFSizeToGDISize(new System.Windows.Size((int)wndInfo.Width, (int)wndInfo.Height), out width, out height);
+            InterOper.WPFPointToGDIPoint(new System.Windows.Point((int)windowInfo.Left, (int)windowInfo.Top), out left, out top);
+            InterOper.WPFSizeToGDISize(new System.Windows.Size((int)windowInfo.Width, (int)windowInfo.Height), out width, out height);
 
-            var ret = EnsureRectVisible(new Colrect(left, top, (int)width, (int)height));
-            var ptWPF = InterOper.GDIPointToWPFPoint(ret.X, ret.Y);
-            wndInfo.Left = ptWPF.X;
-            wndInfo.Top = ptWPF.Y;
+            var visibleRect = EnsureRectVisible(new Rectangle(left, top, (int)width, (int)height));
+            var wpfPoint = InterOper.GDIPointToWPFPoint(visibleRect.X, visibleRect.Y);
+            windowInfo.Left = wpfPoint.X;
+            windowInfo.Top = wpfPoint.Y;
         }
         #endregion
 
