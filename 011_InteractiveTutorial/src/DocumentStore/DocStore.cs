@@ -110,8 +110,8 @@ namespace InteractiveTutorial.DocumentStore
             string serialized = Json.Serialize(typeof(UserSettings), user);
             // Writes into DocstorePath, not the path built from the arguments, so DocstorePath
             // must still point at the right release and language.
-            var userDir = fileSystem.Path.Combine(user.DocstorePath, user.Id + ".json");
-            fileSystem.File.WriteAllText(userDir, serialized);
+            var userFile = fileSystem.Path.Combine(user.DocstorePath, user.Id + ".json");
+            fileSystem.File.WriteAllText(userFile, serialized);
         }
 
         internal Tutorial[] GetTutorials(string upi_line)
@@ -132,8 +132,8 @@ namespace InteractiveTutorial.DocumentStore
                         // Every file in a language folder, user settings files included, goes
                         // through ReadTutorial; settings files are dropped because they have no
                         // CloudId.
-                        var Tutorials = Directory.EnumerateFiles(languageLocation);
-                        foreach (var tutorialPath in Tutorials)
+                        var tutorialFiles = Directory.EnumerateFiles(languageLocation);
+                        foreach (var tutorialPath in tutorialFiles)
                         {
                             var tutorial = ReadTutorial(tutorialPath);
                             if (tutorial != null)
@@ -218,16 +218,16 @@ namespace InteractiveTutorial.DocumentStore
                 return null;
 
             tutorial.Steps = tutorial.Steps != null ? tutorial.Steps : new Step[] { };
-            foreach (Step stp in tutorial.Steps)
+            foreach (Step step in tutorial.Steps)
             {
                 // Null step strings become empty strings so later code can use them without null
                 // checks.
-                if (stp.StepProps.DefaultActiveSketchName == null)
-                    stp.StepProps.DefaultActiveSketchName = "";
-                if (stp.StepProps.TutorialModelPath == null)
-                    stp.StepProps.TutorialModelPath = "";
-                if (stp.StepProps.VideoPath == null)
-                    stp.StepProps.VideoPath = "";
+                if (step.StepProps.DefaultActiveSketchName == null)
+                    step.StepProps.DefaultActiveSketchName = "";
+                if (step.StepProps.TutorialModelPath == null)
+                    step.StepProps.TutorialModelPath = "";
+                if (step.StepProps.VideoPath == null)
+                    step.StepProps.VideoPath = "";
             }
             //Fix for Savane 559444 - default size to 1 cm for old tutorials       
             if (!tutorial.Size.HasValue)
