@@ -229,7 +229,7 @@ namespace InteractiveTutorial.DocumentStore
                 if (step.StepProps.VideoPath == null)
                     step.StepProps.VideoPath = "";
             }
-            //Fix for Savane 559444 - default size to 1 cm for old tutorials       
+            // Default size to 1 cm for old tutorials
             if (!tutorial.Size.HasValue)
                 tutorial.Size = 0.01;
 
