@@ -48,20 +48,20 @@ namespace InteractiveTutorial
                 return false;
             }
 
-            string pDocStoreRoot = InteractiveTutorialServer.Instance.TEEventsHandler.TutorialsApiHelper.GetPlugInDocStorePath();
+            string docStoreRoot = InteractiveTutorialServer.Instance.TEEventsHandler.TutorialsApiHelper.GetPlugInDocStorePath();
 
             string tutorialPath = TEUtil.MakeTutorialPath(tutorialIdMetaData.Upi_line, tutorialIdMetaData.Upi_release, LanguageDescriptions.GetCode(tutorialIdMetaData.Language));
 
             // step, tutorial json and zip location
             string currentTutorialPath = Path.Combine(tutorialPath, tutorialIdMetaData.ClientId);
             string currentTutorialJson = Path.Combine(tutorialPath, tutorialIdMetaData.ClientId) + kJsonExt;
-            string currentTutorialDocStoreZip = Path.Combine(pDocStoreRoot, tutorialIdMetaData.ClientId) + kZipExt;
+            string currentTutorialDocStoreZip = Path.Combine(docStoreRoot, tutorialIdMetaData.ClientId) + kZipExt;
 
             // Refuses any client id that resolves outside its root, such as one containing "..",
             // before anything is deleted.
             if (!IsInsideFolder(tutorialPath, currentTutorialPath)
                 || !IsInsideFolder(tutorialPath, currentTutorialJson)
-                || !IsInsideFolder(pDocStoreRoot, currentTutorialDocStoreZip))
+                || !IsInsideFolder(docStoreRoot, currentTutorialDocStoreZip))
             {
                 return false;
             }

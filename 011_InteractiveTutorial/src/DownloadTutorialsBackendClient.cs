@@ -20,13 +20,13 @@ namespace InteractiveTutorial
         /// </summary>
         internal bool DownloadTutorialPackage(string id, string productLine, string release, string langCode)
         {
-            string pDocStoreRoot = InteractiveTutorialServer.Instance.TEEventsHandler.TutorialsApiHelper.GetPlugInDocStorePath();
-            string zipFilePath = Path.Combine(pDocStoreRoot, id + ".zip");
-            string tutorialPath = Path.Combine(pDocStoreRoot, productLine, release, langCode);
-            string tempId = Path.Combine(tutorialPath, id);
+            string docStoreRoot = InteractiveTutorialServer.Instance.TEEventsHandler.TutorialsApiHelper.GetPlugInDocStorePath();
+            string zipFilePath = Path.Combine(docStoreRoot, id + ".zip");
+            string tutorialPath = Path.Combine(docStoreRoot, productLine, release, langCode);
+            string tempFolder = Path.Combine(tutorialPath, id);
             // Both the cloud id and, below, the manifest id are checked to stay inside their
             // roots, as both come from outside.
-            if (!IsInsideFolder(pDocStoreRoot, zipFilePath) || !IsInsideFolder(tutorialPath, tempId))
+            if (!IsInsideFolder(docStoreRoot, zipFilePath) || !IsInsideFolder(tutorialPath, tempFolder))
             {
                 return false;
             }
@@ -41,57 +41,57 @@ namespace InteractiveTutorial
             using (Stream stream = response.GetResponseStream())
             {
                 byte[] buffer = new byte[1024];
-                FileStream fos = File.Create(zipFilePath);
+                FileStream fileStream = File.Create(zipFilePath);
                 int bytesRead = stream.Read(buffer, 0, buffer.Length);
                 while (bytesRead > 0)
                 {
-                    fos.Write(buffer, 0, bytesRead);
+                    fileStream.Write(buffer, 0, bytesRead);
                     bytesRead = stream.Read(buffer, 0, buffer.Length);
                 }
 
-                fos.Flush();
-                fos.Close();
+                fileStream.Flush();
+                fileStream.Close();
             }
 
             // Clears an earlier partial extraction; ExtractToDirectory fails if it would overwrite
             // existing files.
-            if (Directory.Exists(tempId))
+            if (Directory.Exists(tempFolder))
             {
-                Directory.Delete(tempId, true);
+                Directory.Delete(tempFolder, true);
             }
-            ZipFile.ExtractToDirectory(zipFilePath, tempId);
+            ZipFile.ExtractToDirectory(zipFilePath, tempFolder);
 
-            string manifestJson = File.ReadAllText(Path.Combine(tempId, "manifest.json"));
-            Tutorial tutorialTemp = (Tutorial)Json.Deserialize(typeof(Tutorial), manifestJson);
+            string manifestJson = File.ReadAllText(Path.Combine(tempFolder, "manifest.json"));
+            Tutorial tutorial = (Tutorial)Json.Deserialize(typeof(Tutorial), manifestJson);
             // Keeps the cloud id in the saved tutorial json so later share and delete calls can
             // address the cloud copy.
-            tutorialTemp.CloudId = id;
+            tutorial.CloudId = id;
 
-            string actualId = Path.Combine(tutorialPath, tutorialTemp.Id);
-            if (!IsInsideFolder(tutorialPath, actualId)
-                || !IsInsideFolder(tutorialPath, Path.Combine(tutorialPath, tutorialTemp.Id + ".json")))
+            string tutorialFolder = Path.Combine(tutorialPath, tutorial.Id);
+            if (!IsInsideFolder(tutorialPath, tutorialFolder)
+                || !IsInsideFolder(tutorialPath, Path.Combine(tutorialPath, tutorial.Id + ".json")))
             {
-                Directory.Delete(tempId, true);
+                Directory.Delete(tempFolder, true);
                 return false;
             }
 
             // A tutorial with the same local id is replaced entirely, not merged.
-            bool samePath = string.Equals(Path.GetFullPath(tempId), Path.GetFullPath(actualId), StringComparison.OrdinalIgnoreCase);
-            if (!samePath && Directory.Exists(actualId))
+            bool samePath = string.Equals(Path.GetFullPath(tempFolder), Path.GetFullPath(tutorialFolder), StringComparison.OrdinalIgnoreCase);
+            if (!samePath && Directory.Exists(tutorialFolder))
             {
-                Directory.Delete(actualId, true);
+                Directory.Delete(tutorialFolder, true);
             }
             if (!samePath)
             {
-                Directory.Move(tempId, actualId);
+                Directory.Move(tempFolder, tutorialFolder);
             }
 
-            string tutorialJson = JsonParser.Stringify(tutorialTemp);
-            File.WriteAllText(Path.Combine(tutorialPath, tutorialTemp.Id + ".json"), tutorialJson);
+            string tutorialJson = JsonParser.Stringify(tutorial);
+            File.WriteAllText(Path.Combine(tutorialPath, tutorial.Id + ".json"), tutorialJson);
 
             // The manifest content now lives in the sibling .json file, so the copy inside the
             // folder is removed.
-            File.Delete(Path.Combine(actualId, "manifest.json"));
+            File.Delete(Path.Combine(tutorialFolder, "manifest.json"));
             return true;
         }
 
