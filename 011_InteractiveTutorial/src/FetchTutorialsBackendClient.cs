@@ -19,13 +19,13 @@ namespace InteractiveTutorial
         /// </summary>
         internal TutorialMetaDataResponse GetTutorialMetaData(FetchTutorialsData fetchData)
         {
-            string res = GetTutorialMetaDataRequest(fetchData);
+            string responseJson = GetTutorialMetaDataRequest(fetchData);
 
-            TutorialMetaDataResponse tutorialMetaDataResponse = Json.Deserialize<TutorialMetaDataResponse>(res);
+            TutorialMetaDataResponse tutorialMetaDataResponse = Json.Deserialize<TutorialMetaDataResponse>(responseJson);
 
             if (fetchData.Location == TutorialType.SharedWithMe)
             {
-                tutorialMetaDataResponse = Json.Deserialize<TutorialMetaDataResponse>(res);
+                tutorialMetaDataResponse = Json.Deserialize<TutorialMetaDataResponse>(responseJson);
 
                 // PageNumber and PaginationSize on the caller's fetchData are overwritten here.
                 if (tutorialMetaDataResponse.TotalCount > tutorialMetaDataResponse.GTShortMetadataList.Length)
@@ -37,7 +37,7 @@ namespace InteractiveTutorial
 
                 tutorialMetaDataResponse.GTShortMetadataList = tutorialMetaDataResponse.GTShortMetadataList.Where(t => t.Author != InteractiveTutorialServer.Instance.AutodeskUser.UserName).ToArray();
                 tutorialMetaDataResponse.TotalCount = tutorialMetaDataResponse.GTShortMetadataList.Length;
-                res = Json.Serialize(tutorialMetaDataResponse);
+                responseJson = Json.Serialize(tutorialMetaDataResponse);
             }
 
             (tutorialMetaDataResponse.GTShortMetadataList).ToList().ForEach(t =>
@@ -58,8 +58,8 @@ namespace InteractiveTutorial
                     // local tutorial.
                     if (t.Privacy == "Private")//this API Supports only Private.
                     {
-                        var GTPClient = new GetTutorialPermissionsClient();
-                        t.SharedWith = GTPClient.GetSharedWith(t.Id).Length;
+                        var permissionsClient = new GetTutorialPermissionsClient();
+                        t.SharedWith = permissionsClient.GetSharedWith(t.Id).Length;
                     }
                 }
 
@@ -101,14 +101,14 @@ namespace InteractiveTutorial
         {
             try
             {
-                List<string> pr = new List<string>();
+                List<string> releases = new List<string>();
                 int version = int.Parse(InteractiveTutorialServer.Instance.TEEventsHandler.TutorialsApiHelper.GetVersion());
-                for (int r = 2017; r <= version; r++)
+                for (int release = 2017; release <= version; release++)
                 {
-                    pr.Add($"INVNTOR:{r}");
+                    releases.Add($"INVNTOR:{release}");
                 }
 
-                return string.Join(",", pr);
+                return string.Join(",", releases);
             }
             catch
             {
@@ -119,50 +119,50 @@ namespace InteractiveTutorial
         private string GetTutorialsUrl(FetchTutorialsData fetchData)
         {
             // Converts the page number to an item offset: page 2 of size 20 gives offset 40.
-            int p = fetchData.PaginationSize * fetchData.PageNumber;
-            string url = $"{GetBaseUrl()}/ShortMetadata/List/{fetchData.PaginationSize}/{p}/{fetchData.SortBy}";
+            int offset = fetchData.PaginationSize * fetchData.PageNumber;
+            string url = $"{GetBaseUrl()}/ShortMetadata/List/{fetchData.PaginationSize}/{offset}/{fetchData.SortBy}";
 
-            var p1 = new Dictionary<string, string>()
+            var parameters = new Dictionary<string, string>()
             {
                 {"upi_ProductLine_Release", GetProductReleaseParam() }
             };
 
             if (fetchData.Location == TutorialType.MyTutorials)
             {
-                p1["UserName"] = InteractiveTutorialServer.Instance.AutodeskUser.UserName;
+                parameters["UserName"] = InteractiveTutorialServer.Instance.AutodeskUser.UserName;
             }
 
             if (fetchData.Location == TutorialType.Community)
             {
-                p1["Privacy"] = "Public";
+                parameters["Privacy"] = "Public";
             }
 
             if (fetchData.Location == TutorialType.SharedWithMe)
             {
-                p1["Privacy"] = "Private";
+                parameters["Privacy"] = "Private";
             }
 
             if (fetchData.SkillLevel.Length > 0)
             {
-                p1["SkillLevel"] = string.Join(",", GetSkillLevels(fetchData.SkillLevel));
+                parameters["SkillLevel"] = string.Join(",", GetSkillLevels(fetchData.SkillLevel));
             }
 
             if (fetchData.Langauges.Length > 0)
             {
-                p1["Language"] = string.Join(",", fetchData.Langauges);
+                parameters["Language"] = string.Join(",", fetchData.Langauges);
             }
 
             if (fetchData.Keywords != string.Empty)
             {
-                p1["Keyword"] = fetchData.Keywords;
+                parameters["Keyword"] = fetchData.Keywords;
             }
 
             // Always true, because the release parameter is always added. Values are joined
             // without URL escaping.
-            if (p1.Count > 0)
+            if (parameters.Count > 0)
             {
-                var pa = string.Join("&", p1.Select(kv => kv.Key + "=" + kv.Value).ToArray());
-                url = string.Format("{0}?{1}", url, pa);
+                var query = string.Join("&", parameters.Select(kv => kv.Key + "=" + kv.Value).ToArray());
+                url = string.Format("{0}?{1}", url, query);
             }
 
             return url;
@@ -174,26 +174,26 @@ namespace InteractiveTutorial
         /// </summary>
         private string[] GetSkillLevels(SkillLevel[] skillLevels)
         {
-            List<string> v = new List<string>();
-            foreach (SkillLevel p in skillLevels)
+            List<string> levels = new List<string>();
+            foreach (SkillLevel skillLevel in skillLevels)
             {
-                switch (p)
+                switch (skillLevel)
                 {
                     case SkillLevel.All:
                         return new string[] { }; // Skip the parameter altogether if all supported
                     case SkillLevel.Basic:
-                        v.AddRange(new string[] { "Basic", "Novice" });
+                        levels.AddRange(new string[] { "Basic", "Novice" });
                         break;
                     case SkillLevel.Intermediate:
-                        v.AddRange(new string[] { "Advanced", "Intermediate" });
+                        levels.AddRange(new string[] { "Advanced", "Intermediate" });
                         break;
                     case SkillLevel.QuickStart:
-                        v.AddRange(new string[] { "QuickStart" });
+                        levels.AddRange(new string[] { "QuickStart" });
                         break;
                 }
             }
 
-            return v.ToArray();
+            return levels.ToArray();
         }
     }
 }
