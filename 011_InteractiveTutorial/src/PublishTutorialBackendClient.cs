@@ -102,10 +102,10 @@ namespace InteractiveTutorial
 
         private bool GetUploadUrlAndId()
         {
-            string pProductionUrl = "api.tutorials-upload.example";
+            string productionHost = "api.tutorials-upload.example";
             // The domain prefix selects the backend environment in front of the fixed upload host.
             string domainPrefix = GetDomainPrefix();
-            string url = ServiceAddress("https://" + domainPrefix + pProductionUrl) + "/GTUpload/v2";
+            string url = ServiceAddress("https://" + domainPrefix + productionHost) + "/GTUpload/v2";
 
             HttpWebResponse response = Request(url, WebRequestMethods.Http.Get);
             if(response != null)
@@ -197,12 +197,12 @@ namespace InteractiveTutorial
 
         private bool StartUploadTutorial()
         {
-            FileInfo f = new FileInfo(m_zipFullPathFile);
-            int chunk = 512 * 1024;
-            long size = f.Length;
+            FileInfo zipFileInfo = new FileInfo(m_zipFullPathFile);
+            int chunkSize = 512 * 1024;
+            long size = zipFileInfo.Length;
             // As many chunks as UploadTutorialChunks sends: a 1 MiB file gives 2, 600 KiB gives 2.
             // Upload must use the same 512 KiB chunk size.
-            long number = (size + chunk - 1) / chunk;
+            long chunkCount = (size + chunkSize - 1) / chunkSize;
 
             WebRequest request = CreateWebRequest(m_uploadUrl, WebRequestMethods.Http.Post);
             request.Headers.Add("X-Upload-Authorization: " + InteractiveTutorialServer.Instance.AutodeskUser.AuthToken);
@@ -210,8 +210,8 @@ namespace InteractiveTutorial
             request.Headers.Add("Accept-Encoding: gzip");
             request.Headers.Add("Accept-Language:en-US,*");
             request.Headers.Add("X-Upload-Size: " + size);
-            request.Headers.Add("X-Upload-Chunks: " + number);
-            request.Headers.Add("X-Upload-Chunk-Size: " + chunk);
+            request.Headers.Add("X-Upload-Chunks: " + chunkCount);
+            request.Headers.Add("X-Upload-Chunk-Size: " + chunkSize);
             request.Headers.Add("X-Upload-GT-Id: " + m_tutorial.CloudId);
             request.Timeout = 90000;
             // An empty body is still written, because a POST with no request stream may not be
@@ -239,36 +239,36 @@ namespace InteractiveTutorial
         /// </summary>
         private bool UploadTutorialChunks()
         {
-            FileInfo f = new FileInfo(m_zipFullPathFile);
-            int chunk = 512 * 1024;
-            long sz = f.Length;
-            long count = sz / chunk;
+            FileInfo zipFileInfo = new FileInfo(m_zipFullPathFile);
+            int chunkSize = 512 * 1024;
+            long size = zipFileInfo.Length;
+            long count = size / chunkSize;
 
             string hash = null;
             long offset = 0;
-            int cindex = 1;
+            int chunkIndex = 1;
 
             // Send each chunk in order
-            while (offset < sz)
+            while (offset < size)
             {
                 long end = 0;
                 byte[] data;
-                if (offset + chunk > sz)
+                if (offset + chunkSize > size)
                 {
-                    end = sz - 1;   // end needs to account for 0 index of bytes
-                    data = GetChunk(f.FullName, offset, sz - offset, out hash);
+                    end = size - 1;   // end needs to account for 0 index of bytes
+                    data = GetChunk(zipFileInfo.FullName, offset, size - offset, out hash);
                 }
                 else
                 {
-                    end = offset + chunk - 1;
-                    data = GetChunk(f.FullName, offset, chunk, out hash);
+                    end = offset + chunkSize - 1;
+                    data = GetChunk(zipFileInfo.FullName, offset, chunkSize, out hash);
                 }
 
-                string range = offset + "-" + end + "/" + sz;
-                string response = UploadFile(cindex + "", range, hash, data);
+                string range = offset + "-" + end + "/" + size;
+                string response = UploadFile(chunkIndex + "", range, hash, data);
 
-                offset += chunk;
-                cindex++;
+                offset += chunkSize;
+                chunkIndex++;
             }
 
             return true;
@@ -339,8 +339,8 @@ namespace InteractiveTutorial
         {
             try
             {
-                var GTPClient = new GetPendingTutorialsClient();
-                PendingTutorialsResponse pendingTutorialsResponse = GTPClient.GetPending();
+                var pendingClient = new GetPendingTutorialsClient();
+                PendingTutorialsResponse pendingTutorialsResponse = pendingClient.GetPending();
                 if (pendingTutorialsResponse != null)
                 {
                     return pendingTutorialsResponse.GT_Pending.FirstOrDefault(p => p.Id == m_tutorial.CloudId) != null;

@@ -62,10 +62,10 @@ namespace InteractiveTutorial
                             tutorial.SharedWith = tutorial.Privacy.ToLower() == "private" ? shareTutorialMetaData.SharedList : new string[] { };
                             TutorialWriter.SaveTutorial(tutorial);
 
-                            PublishTutorialBackendClient PTClient = new PublishTutorialBackendClient(tutorial);
+                            PublishTutorialBackendClient publishClient = new PublishTutorialBackendClient(tutorial);
                             // PublishTutorial returns null on failure, so the CloudId read below
                             // then throws and the method returns false.
-                            tutorial = PTClient.PublishTutorial();
+                            tutorial = publishClient.PublishTutorial();
                         }
                     }
 
