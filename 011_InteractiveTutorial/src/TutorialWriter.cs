@@ -122,21 +122,21 @@ namespace InteractiveTutorial
         /// <summary>
         /// Recursively sums the lengths of all files in the folder and its subfolders.
         /// </summary>
-        private static long DirSize(DirectoryInfo d) 
+        private static long DirSize(DirectoryInfo directory) 
         {    
             long size = 0;    
-            FileInfo[] fis = d.GetFiles();
+            FileInfo[] files = directory.GetFiles();
             
-            foreach (FileInfo fi in fis) 
+            foreach (FileInfo file in files) 
             {      
-                size += fi.Length;    
+                size += file.Length;    
             }
             
-            DirectoryInfo[] dis = d.GetDirectories();
+            DirectoryInfo[] subdirectories = directory.GetDirectories();
             
-            foreach (DirectoryInfo di in dis) 
+            foreach (DirectoryInfo subdirectory in subdirectories) 
             {
-                size+= DirSize(di);   
+                size+= DirSize(subdirectory);   
             }
             return size;  
         }
