@@ -113,13 +113,13 @@ namespace InteractiveTutorial
             // therefore holds one model, and recapturing replaces it.
             m_tutorialFile = TutorialFile + ext;
 
-            string targentPath = Path.Combine(m_stepDir, m_tutorialFile);
-            if (targentPath == null) return false;
+            string tutorialFilePath = Path.Combine(m_stepDir, m_tutorialFile);
+            if (tutorialFilePath == null) return false;
 
             // File.Copy without overwrite throws when the target exists, so the old file is
             // removed first.
-            if (File.Exists(targentPath)) File.Delete(targentPath);
-            File.Copy(sourcePath, targentPath);
+            if (File.Exists(tutorialFilePath)) File.Delete(tutorialFilePath);
+            File.Copy(sourcePath, tutorialFilePath);
 
             // Dependencies from all steps go into one SharedFiles folder keyed by file name only.
             // Two files with the same name from different folders overwrite each other, and the
