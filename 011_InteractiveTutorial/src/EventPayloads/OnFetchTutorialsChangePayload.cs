@@ -106,8 +106,8 @@ namespace InteractiveTutorial.EventPayloads
         /// </summary>
         private TutorialMetaDataResponse GetLocalTutorials()
         {
-            var productMetaData = InteractiveTutorialServer.Instance.TEEventsHandler.TutorialsApiHelper.GetProduct();
-            var localTutorials = InteractiveTutorialServer.Instance.DocStore.GetTutorials(productMetaData);
+            var product = InteractiveTutorialServer.Instance.TEEventsHandler.TutorialsApiHelper.GetProduct();
+            var localTutorials = InteractiveTutorialServer.Instance.DocStore.GetTutorials(product);
 
             var localTutorialMeta = new TutorialMetaDataResponse
             {
