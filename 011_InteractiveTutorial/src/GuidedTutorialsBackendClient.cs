@@ -40,7 +40,7 @@ namespace InteractiveTutorial
 
         internal HttpWebRequest CreateWebRequest(string url, string method)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.CreateHttp(url);
+            HttpWebRequest request = WebRequest.CreateHttp(url);
             request.Method = method;
             // The token is read on every call, so each request carries whatever token the
             // signed-in user holds at that moment.
