@@ -114,13 +114,13 @@ namespace InteractiveTutorial
                     break;
                 case "EditTutorial":
                     // Navigate the main view back to gallery
-                    string destinationHome2 = eventsHandler.InteractiveTutorialServer.AppBridgeManager.GetAppUrl("TutorialLearningPage");
+                    string destinationHomeForEdit = eventsHandler.InteractiveTutorialServer.AppBridgeManager.GetAppUrl("TutorialLearningPage");
 
                     // The gallery navigation happens before the lookup, so the main pane changes
                     // even when the requested tutorial cannot be found in the doc store.
-                    NavigatePane navToHomePane2 = CreateNavigationPane("NavigateMainPane", kGallery, destinationHome2);
+                    NavigatePane navToHomePaneForEdit = CreateNavigationPane("NavigateMainPane", kGallery, destinationHomeForEdit);
 
-                    eventsHandler.HandleEvent(navToHomePane2);
+                    eventsHandler.HandleEvent(navToHomePaneForEdit);
 
                     // Load the tutorial to edit
                     TutorialMetadata metadata = Json.Deserialize<TutorialMetadata>(args);
@@ -132,20 +132,20 @@ namespace InteractiveTutorial
                         string langString = LanguageDescriptions.GetDescription(editableTutorial.Lang);
                         string urlParams = $"?product={editableTutorial.Product}&release={editableTutorial.Release}&language={langString}&id={editableTutorial.Id}";
 
-                        navToHomePane2.LwsEvent = "NavigateSidePane";
-                        navToHomePane2.Data.DestUrl = eventsHandler.InteractiveTutorialServer.AppBridgeManager.GetAppUrl("TutorialEditor") + urlParams;
+                        navToHomePaneForEdit.LwsEvent = "NavigateSidePane";
+                        navToHomePaneForEdit.Data.DestUrl = eventsHandler.InteractiveTutorialServer.AppBridgeManager.GetAppUrl("TutorialEditor") + urlParams;
 
-                        eventsHandler.HandleEvent(navToHomePane2);
+                        eventsHandler.HandleEvent(navToHomePaneForEdit);
                     }
 
                     break;
                 case "DuplicateTutorial":
                     // Navigate the main view back to gallery
-                    string destinationHome3 = eventsHandler.InteractiveTutorialServer.AppBridgeManager.GetAppUrl("TutorialLearningPage");
+                    string destinationHomeForDuplicate = eventsHandler.InteractiveTutorialServer.AppBridgeManager.GetAppUrl("TutorialLearningPage");
 
-                    NavigatePane navToHomePane3 = CreateNavigationPane("NavigateMainPane", kGallery, destinationHome3);
+                    NavigatePane navToHomePaneForDuplicate = CreateNavigationPane("NavigateMainPane", kGallery, destinationHomeForDuplicate);
 
-                    eventsHandler.HandleEvent(navToHomePane3);
+                    eventsHandler.HandleEvent(navToHomePaneForDuplicate);
 
                     // Call command to process args and duplicate tutorial
                     DuplicateTutorialMetaData dupMetadata = Json.Deserialize<DuplicateTutorialMetaData>(args);
@@ -156,20 +156,20 @@ namespace InteractiveTutorial
                     // either is missing, only the gallery navigation above takes effect.
                     if (oldTutorialData != null)
                     {
-                        Tutorial sourceTuttorial = InteractiveTutorialServer.Instance.DocStore.GetTutorial(oldTutorialData);
+                        Tutorial sourceTutorial = InteractiveTutorialServer.Instance.DocStore.GetTutorial(oldTutorialData);
 
-                        if (sourceTuttorial != null)
+                        if (sourceTutorial != null)
                         {
-                           Tutorial duplicateTutorial = DuplicateTutorial.DuplicateTutorialData(sourceTuttorial, dupLangCode, nameSuffix);
+                           Tutorial duplicateTutorial = DuplicateTutorial.DuplicateTutorialData(sourceTutorial, dupLangCode, nameSuffix);
 
                             // Load the tutorial editor for the new tutorial
                             string langString = LanguageDescriptions.GetDescription(duplicateTutorial.Lang);
                             string urlParams = $"?product={duplicateTutorial.Product}&release={duplicateTutorial.Release}&language={langString}&id={duplicateTutorial.Id}";
 
-                            navToHomePane3.LwsEvent = "NavigateSidePane";
-                            navToHomePane3.Data.DestUrl = eventsHandler.InteractiveTutorialServer.AppBridgeManager.GetAppUrl("TutorialEditor") + urlParams;
+                            navToHomePaneForDuplicate.LwsEvent = "NavigateSidePane";
+                            navToHomePaneForDuplicate.Data.DestUrl = eventsHandler.InteractiveTutorialServer.AppBridgeManager.GetAppUrl("TutorialEditor") + urlParams;
 
-                            eventsHandler.HandleEvent(navToHomePane3);
+                            eventsHandler.HandleEvent(navToHomePaneForDuplicate);
                         }
                     }
 
@@ -337,9 +337,9 @@ namespace InteractiveTutorial
 
                     // The source is marked as the player, unlike the other navigations, which
                     // report the gallery as their source.
-                    NavigatePane navToHomePane4 = CreateNavigationPane("NavigateMainPane", kPlayer, destinationGalleryUrl);
+                    NavigatePane navToGalleryPane = CreateNavigationPane("NavigateMainPane", kPlayer, destinationGalleryUrl);
 
-                    eventsHandler.HandleEvent(navToHomePane4);
+                    eventsHandler.HandleEvent(navToGalleryPane);
 
                     break;
                 case "RestartTutorial":
