@@ -60,7 +60,7 @@ namespace JalbeMex.Dialogs.FileDialog
             {
                 // Invoke blocks the worker until handlers finish on the main thread; a null
                 // dispatcher means no event is raised at all.
-                DispatcherMain?.Invoke((Action)(() => { ResolverFinished?.Invoke(this, e); }));
+                DispatcherMain?.Invoke(() => { ResolverFinished?.Invoke(this, e); });
             }
         }
 
@@ -574,10 +574,10 @@ namespace JalbeMex.Dialogs.FileDialog
             //Don't replace the file name extension, when the file is created in save-as dialog .
             //The suitable file extension will be added before the file save.
             //
-            if (false == IsCanceled()) DispatcherMain?.Invoke((Action)(() =>
+            if (false == IsCanceled()) DispatcherMain?.Invoke(() =>
             {
                 FileDialogTerm.Instance.ResolveFileExtension(_FileDialogInterface, filePath, out resolvedFullFilePath);
-            }));
+            });
 
             fullFilePath = resolvedFullFilePath;
         }
