@@ -269,8 +269,8 @@ namespace MFGInterop
 
         public static bool IsInSubstitute(Document document)
         {
-            if (document is AssemblyDocument document2) {
-                var activeModelState = document2.ComponentDefinition.ModelStates.ActiveModelState;
+            if (document is AssemblyDocument assembly) {
+                var activeModelState = assembly.ComponentDefinition.ModelStates.ActiveModelState;
                 // Non-assembly documents, and assemblies with no active model state, are never
                 // treated as substitutes.
                 if (activeModelState == null) {
