@@ -82,17 +82,17 @@ namespace MFGInterop
                         parent = folder.Parent as BrowserNode;
                     }
 
-                    if (o is BrowserFolder folder1)
+                    if (o is BrowserFolder folderOfSet)
                     {
                         // The attribute set is keyed by the folder's internal name. It is removed
                         // while the folder still exists and that name can still be read.
-                        var set = DocumentUtils.FindAttributeSet(doc, folder1.InternalName, false);
+                        var set = DocumentUtils.FindAttributeSet(doc, folderOfSet.InternalName, false);
                         set?.Delete();
                     }
 
-                    if (o is BrowserFolder folder2)
+                    if (o is BrowserFolder folderToDelete)
                     {
-                        folder2.Delete(true);
+                        folderToDelete.Delete(true);
                     }
                 }
             }
