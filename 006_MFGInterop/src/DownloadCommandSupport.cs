@@ -133,7 +133,7 @@ internal sealed class DownloadCommandSupport
         // Blocks until the download completes; the callback sets either wipMissing or
         // errorMessage.
         var fileResult = Task.Run(() => CloudService.Instance().DownloadFile(fileInfo,
-            new ProgCallback(dq), afterDownload)).GetAwaiter().GetResult();
+            new ProgCallback(IgnoreProgress), afterDownload)).GetAwaiter().GetResult();
         
         // if we fail the first time around, try tip (for now, always)
         if (wipMissing)
@@ -159,7 +159,7 @@ internal sealed class DownloadCommandSupport
         resultMessage = errorMessage;
         return fileResult;
     }
-    internal static void dq(Category cat, double val)
+    internal static void IgnoreProgress(Category cat, double val)
     {
     }
 }
