@@ -1580,18 +1580,18 @@ namespace MFGInterop
             var controlTemplate = (ControlTemplate)radioButton.Template;
             // The names "CheckMark" and "Border" come from SelectionRadioButtonStyle; renaming
             // them there silently disables this recolouring.
-            var ellipse = controlTemplate.FindName("CheckMark", radioButton) as Ellipse;
-            if (ellipse != null)
+            var checkMark = controlTemplate.FindName("CheckMark", radioButton) as Ellipse;
+            if (checkMark != null)
             {
                 if (radioButton.IsChecked.Value)
-                    ellipse.Fill = new BrushConverter().ConvertFrom(isDarkMode ? "#808080" : "#D3DEEC") as SolidColorBrush;
+                    checkMark.Fill = new BrushConverter().ConvertFrom(isDarkMode ? "#808080" : "#D3DEEC") as SolidColorBrush;
                 else
-                    ellipse.Fill = new SolidColorBrush(Colors.Transparent);
+                    checkMark.Fill = new SolidColorBrush(Colors.Transparent);
             }
-            var ellipse2 = controlTemplate.FindName("Border", radioButton) as Ellipse;
-            if (ellipse2 != null)
+            var border = controlTemplate.FindName("Border", radioButton) as Ellipse;
+            if (border != null)
             {
-                ellipse2.Stroke = new BrushConverter().ConvertFrom(isDarkMode ? "#D9D9D9" : "#88919F") as SolidColorBrush;
+                border.Stroke = new BrushConverter().ConvertFrom(isDarkMode ? "#D9D9D9" : "#88919F") as SolidColorBrush;
             }
         }
 
