@@ -324,13 +324,13 @@ namespace MFGInterop
         /// </summary>
         static void OnSaveDataModel(UpdateRequestData updateData)
         {
-            WIPFileMetaData meta_data = updateData.FileInfo._invFileMetaData;
+            WIPFileMetaData metaData = updateData.FileInfo._invFileMetaData;
             UploadDestinationInfo destination = updateData.FileInfo._destination;
 
-            if (meta_data != null)
+            if (metaData != null)
             {
-                updateData.PersistData.VersionUrn = meta_data.VersionUrn;
-                updateData.PersistData.LineageUrn = meta_data.LineageUrn;
+                updateData.PersistData.VersionUrn = metaData.VersionUrn;
+                updateData.PersistData.LineageUrn = metaData.LineageUrn;
                 if (destination != null)
                     updateData.PersistData.ParentFolderUrn = destination._folderUrn;
             }
@@ -365,38 +365,38 @@ namespace MFGInterop
 
             // A missing key leaves the name null; that null is passed on to the lookup and to
             // IFINodePersistData.
-            deserializedJson.TryGetValue("IFINodeInternalName", out var IFINodeInternalName);
+            deserializedJson.TryGetValue("IFINodeInternalName", out var nodeInternalName);
 
-            // IFINodeInternalName may be an index into the browser nodes
+            // nodeInternalName may be an index into the browser nodes
             // if recording a script. Get the browser node if it is.
-            var brNode = DocModelBrowser.FindIFINodeByName(doc, IFINodeInternalName);
+            var brNode = DocModelBrowser.FindIFINodeByName(doc, nodeInternalName);
             // When no node matches, the recorded value is kept as the internal name.
             if (brNode != null)
-                IFINodeInternalName = brNode.InternalName;
+                nodeInternalName = brNode.InternalName;
 
 
             #region read file info 
             var fileInfo = new FileToUploadInfo();
-            if (deserializedJson.TryGetValue("FileInfo", out var FileInfo))
+            if (deserializedJson.TryGetValue("FileInfo", out var fileInfoString))
             {
-                fileInfo.InitFromString(FileInfo);
+                fileInfo.InitFromString(fileInfoString);
             }
             #endregion
 
             #region read persist data
             // persist data
-            var persistData = new IFINodePersistData(doc, IFINodeInternalName);
-            if (deserializedJson.TryGetValue("PersistData", out var PersistData))
+            var persistData = new IFINodePersistData(doc, nodeInternalName);
+            if (deserializedJson.TryGetValue("PersistData", out var persistDataString))
             {
-                persistData.InitFromString(PersistData);
+                persistData.InitFromString(persistDataString);
             }
             #endregion
 
             var openInFusionAfterUpload = false;
-            if (deserializedJson.TryGetValue("OpenInFusionAfterUpload", out var string_openInFusionAfterUpload))
+            if (deserializedJson.TryGetValue("OpenInFusionAfterUpload", out var openInFusionAfterUploadString))
             {
                 // Unparseable text leaves the value false.
-                bool.TryParse(string_openInFusionAfterUpload, out openInFusionAfterUpload);
+                bool.TryParse(openInFusionAfterUploadString, out openInFusionAfterUpload);
             }
 
             UpdateData = new UpdateRequestData(doc, fileInfo._update, persistData, false)
