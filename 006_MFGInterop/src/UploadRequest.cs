@@ -130,9 +130,9 @@ namespace MFGInterop
                 _deriveInfo = new DeriveInfo();
                 deserializedJson.TryGetValue("FullDocumentName", out _deriveInfo.FullDocumentName);
 
-                if (deserializedJson.TryGetValue("SelectedOccs", out var SelectedOccs))
+                if (deserializedJson.TryGetValue("SelectedOccs", out var selectedOccsKeys))
                 {
-                    _deriveInfo.SelectedOccs = DocumentUtils.GetObjectsFromRefKeys(doc, SelectedOccs);
+                    _deriveInfo.SelectedOccs = DocumentUtils.GetObjectsFromRefKeys(doc, selectedOccsKeys);
                 }
             }
 
@@ -260,8 +260,8 @@ namespace MFGInterop
         /// </summary>
         public static IFINodePersistData CreatePersistData(Document doc, UploadRequestData uploadData)
         {
-            WIPFileMetaData meta_data = uploadData.FileInfo._invFileMetaData;
-            UploadRequestData.DeriveInfo derive_info = uploadData._deriveInfo;
+            WIPFileMetaData metaData = uploadData.FileInfo._invFileMetaData;
+            UploadRequestData.DeriveInfo deriveInfo = uploadData._deriveInfo;
             UploadDestinationInfo destination = uploadData.FileInfo._destination;
 
             var nodePersistData = new IFINodePersistData(doc, uploadData.IFINodeInternalName)
@@ -272,11 +272,11 @@ namespace MFGInterop
             };
 
 
-            if (meta_data != null)
+            if (metaData != null)
             {
-                nodePersistData.VersionUrn = meta_data.VersionUrn;
-                nodePersistData.LineageUrn = meta_data.LineageUrn;
-                nodePersistData.DerivedF3dGuid = meta_data.DerivedF3dGuid;
+                nodePersistData.VersionUrn = metaData.VersionUrn;
+                nodePersistData.LineageUrn = metaData.LineageUrn;
+                nodePersistData.DerivedF3dGuid = metaData.DerivedF3dGuid;
                 if (destination != null)
                 {
                     nodePersistData.HubId = destination._hubId;
@@ -286,9 +286,9 @@ namespace MFGInterop
 
             //the date should be universal time as the last modified date of the file.
             nodePersistData.LastModifiedTime = DateTime.Now.ToUniversalTime();
-            if (derive_info?.SelectedOccs != null)
+            if (deriveInfo?.SelectedOccs != null)
             {
-                string selectedKeys = DocumentUtils.CreateRefKeys(doc, derive_info.SelectedOccs);
+                string selectedKeys = DocumentUtils.CreateRefKeys(doc, deriveInfo.SelectedOccs);
                 nodePersistData.SelectedOccsKeys = selectedKeys;
             }
 
@@ -536,8 +536,8 @@ namespace MFGInterop
                 PositionalRepresentation positionalRep = positionalRepsMgr[i];
                 if (positionalRep.Primary)
                 {
-                    var primary_rep = assy.ComponentDefinition.RepresentationsManager.PositionalRepresentations[positionalRep.Name];
-                    primary_rep.Activate();
+                    var primaryRep = assy.ComponentDefinition.RepresentationsManager.PositionalRepresentations[positionalRep.Name];
+                    primaryRep.Activate();
                     return;
                 }
             }
