@@ -288,8 +288,7 @@ namespace MFGInterop
             nodePersistData.LastModifiedTime = DateTime.Now.ToUniversalTime();
             if (deriveInfo?.SelectedOccs != null)
             {
-                string selectedKeys = DocumentUtils.CreateRefKeys(doc, deriveInfo.SelectedOccs);
-                nodePersistData.SelectedOccsKeys = selectedKeys;
+                nodePersistData.SelectedOccsKeys = DocumentUtils.CreateRefKeys(doc, deriveInfo.SelectedOccs);
             }
 
             if (doc.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject)
