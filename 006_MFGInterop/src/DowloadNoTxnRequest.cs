@@ -90,26 +90,26 @@ namespace MFGInterop
                 // Keys that are absent leave the matching field null. The booleans accept
                 // "True"/"False" as written by OnWriteToScript. Convert.ToBoolean throws on any
                 // other non-null text.
-                FileToDownloadInfo file_to_download = new FileToDownloadInfo();
-                dict.TryGetValue("IfiNodeId", out file_to_download.IfiNodeId);
-                dict.TryGetValue("LineageUrn", out file_to_download.LineageUrn);
-                dict.TryGetValue("VersionUrn", out file_to_download.VersionUrn);
-                if (dict.TryGetValue("IsDownloadTipVersion", out var IsDownloadTipVersion))
+                FileToDownloadInfo fileToDownload = new FileToDownloadInfo();
+                dict.TryGetValue("IfiNodeId", out fileToDownload.IfiNodeId);
+                dict.TryGetValue("LineageUrn", out fileToDownload.LineageUrn);
+                dict.TryGetValue("VersionUrn", out fileToDownload.VersionUrn);
+                if (dict.TryGetValue("IsDownloadTipVersion", out var isDownloadTipVersion))
                 {
-                    file_to_download.IsDownloadTipVersion = Convert.ToBoolean(IsDownloadTipVersion);
+                    fileToDownload.IsDownloadTipVersion = Convert.ToBoolean(isDownloadTipVersion);
                 }
 
-                if (dict.TryGetValue("IsUseCache", out var IsUseCache))
+                if (dict.TryGetValue("IsUseCache", out var isUseCache))
                 {
-                    file_to_download.IsUseCache = Convert.ToBoolean(IsUseCache);
+                    fileToDownload.IsUseCache = Convert.ToBoolean(isUseCache);
                 }
 
                 // FullFilePath is not taken from the inputs. Each replay gets a fresh temporary
                 // name, and that name is also stored in DownloadCommandSupport.DownloadedFilePath.
-                file_to_download.FullFilePath = CommandUtil.CreateTempIptFileName();
-                DownloadCommandSupport.DownloadedFilePath = file_to_download.FullFilePath;
+                fileToDownload.FullFilePath = CommandUtil.CreateTempIptFileName();
+                DownloadCommandSupport.DownloadedFilePath = fileToDownload.FullFilePath;
 
-                DownloadData = new DownloadRequestData(doc, file_to_download);
+                DownloadData = new DownloadRequestData(doc, fileToDownload);
             }
         }
 
