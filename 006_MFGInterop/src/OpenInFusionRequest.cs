@@ -108,14 +108,14 @@ namespace MFGInterop
             {
                 // The persisted file name is used unless it is blank. Otherwise the document's
                 // file name without extension is used. This is null when there is no document.
-                var model_name = string.IsNullOrWhiteSpace(RequestData.PersistData.FileName)
+                var modelName = string.IsNullOrWhiteSpace(RequestData.PersistData.FileName)
                     ? System.IO.Path.GetFileNameWithoutExtension(document?.FullFileName)
                     : RequestData.PersistData.FileName;
 
                 //Opening from the fusion hub root node, so we need the info from the IFI node.
                 var properties = new IPC.Properties()
                 {
-                    f3ddisplayname = model_name,
+                    f3ddisplayname = modelName,
                     openAction = IPC.Properties.FusionWorkspaceToOpenAction((FusionWorkspace)RequestData.PersistData.TargetWorkspace),
                     f3dfolder = RequestData.PersistData.ParentFolderUrn,
                     f3dguid = RequestData.PersistData.DerivedF3dGuid,

@@ -36,16 +36,16 @@ namespace MFGInterop
             _process.SetProgressForm(this);
             _process.ProgressChange += ProgressChanged;
             InitializeComponent();
-            var form_width = this.Width;
+            var width = this.Width;
             var height = this.Height;
-            DPI.Scale(ref form_width, ref height);
-            if (this.Width < form_width * 0.8)
+            DPI.Scale(ref width, ref height);
+            if (this.Width < width * 0.8)
             {
-                this.Width = (int)(form_width * 0.8);
+                this.Width = (int)(width * 0.8);
             }
             else
             {
-                this.Width = form_width;
+                this.Width = width;
             }
             this.Height = height;
             Text = title;
