@@ -85,29 +85,29 @@ namespace MFGInterop
             fileinfo.TryGetValue("_filename", out _filename);
             // A missing boolean key keeps the current value; a value other than true/false makes
             // Convert.ToBoolean throw FormatException.
-            if (fileinfo.TryGetValue("_update", out string r))
+            if (fileinfo.TryGetValue("_update", out string update))
             {
-                _update = Convert.ToBoolean(r);
+                _update = Convert.ToBoolean(update);
             }
             fileinfo.TryGetValue("_lineage", out _lineage);
-            if (fileinfo.TryGetValue("_deleteInputFileAfterwards", out string s))
+            if (fileinfo.TryGetValue("_deleteInputFileAfterwards", out string deleteInputFileAfterwards))
             {
-                _deleteInputFileAfterwards = Convert.ToBoolean(s);
+                _deleteInputFileAfterwards = Convert.ToBoolean(deleteInputFileAfterwards);
             }
 
-            if (fileinfo.TryGetValue("_hubId", out string hi))
+            if (fileinfo.TryGetValue("_hubId", out string hubId))
             {
                 // An existing destination is reused, so fields missing from the input become null
                 // while the object stays.
                 if (_destination == null) _destination = new();
-                _destination._hubId = hi;
+                _destination._hubId = hubId;
                 fileinfo.TryGetValue("_projectId", out _destination._projectId);
                 fileinfo.TryGetValue("_folderUrn", out _destination._folderUrn);
             }
-            if (fileinfo.TryGetValue("VersionUrn", out string v))
+            if (fileinfo.TryGetValue("VersionUrn", out string versionUrn))
             {
                 if (_invFileMetaData == null) _invFileMetaData = new();
-                _invFileMetaData.VersionUrn = v;
+                _invFileMetaData.VersionUrn = versionUrn;
                 fileinfo.TryGetValue("LineageUrn", out _invFileMetaData.LineageUrn);
                 // If the key is absent this replaces the constructor-generated Guid with null.
                 fileinfo.TryGetValue("DerivedF3dGuid", out _invFileMetaData.DerivedF3dGuid);
