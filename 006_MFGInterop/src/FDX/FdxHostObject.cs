@@ -26,21 +26,21 @@ namespace MFGInterop.FDX
             GetLanguageNameHandler = () =>
             {
                 // Falls back to English when the application reports an empty language name.
-                string l = invApp.LanguageName;    // can return empty string!
-                if (string.IsNullOrEmpty(l))
+                string languageName = invApp.LanguageName;    // can return empty string!
+                if (string.IsNullOrEmpty(languageName))
                 {
-                    l = "English";
+                    languageName = "English";
                 }
-                return l;
+                return languageName;
             };
             GetLanguageCodeHandler = () =>
             {
-                string l = invApp.LanguageCode;    // Can return en-US but empty string is possible
-                if (string.IsNullOrEmpty(l))
+                string languageCode = invApp.LanguageCode;    // Can return en-US but empty string is possible
+                if (string.IsNullOrEmpty(languageCode))
                 {
-                    l = "en-US";
+                    languageCode = "en-US";
                 }
-                return l;
+                return languageCode;
             };
             GetServerTypeHandler = () => { return (int)MFGInteropAddInServer.Instance.LoginData.ServerType; };
             GetOAuth2TokenHandler = () => { return MFGInteropAddInServer.Instance.LoginData.OAuth2Token; };
