@@ -108,7 +108,7 @@ namespace MFGInterop
         {
             Document doc = Application.ActiveEditDocument;
 
-            bool sav = Application.SilentOperation;
+            bool oldSilentOperation = Application.SilentOperation;
             // Silent operation suppresses dialogs while representations are activated; the
             // previous value is always put back in finally.
             Application.SilentOperation = true;
@@ -129,12 +129,12 @@ namespace MFGInterop
                     {
                         // The original name is kept even when the stored model state is no longer
                         // found, so RestoreMSDV can compare against it.
-                        string s = msMgr.ActiveModelState.Name;
-                        OriginalModelStateName = s;
+                        string msOriginal = msMgr.ActiveModelState.Name;
+                        OriginalModelStateName = msOriginal;
                         ModelState msExpected = DocumentUtils.GetModelState(data.ModelStateKey, keyMgr);
                         // Activation is skipped when the stored state is already active, which
                         // avoids a needless recompute.
-                        if (msExpected != null && !msExpected.Name.Equals(s))
+                        if (msExpected != null && !msExpected.Name.Equals(msOriginal))
                             msExpected.Activate();
                     }
 
@@ -164,7 +164,7 @@ namespace MFGInterop
             }
             finally
             {
-                Application.SilentOperation = sav;
+                Application.SilentOperation = oldSilentOperation;
             }
         }
 
