@@ -131,15 +131,15 @@ namespace MFGInterop.FDX
             var t = Application.TransactionManager.StartTransactionForDocumentOpen("FDX Import");
             try
             {
-                var aD = Application.Documents.Add(Inventor.DocumentTypeEnum.kAssemblyDocumentObject, "", true) as Inventor.AssemblyDocument;
+                var assemblyDoc = Application.Documents.Add(Inventor.DocumentTypeEnum.kAssemblyDocumentObject, "", true) as Inventor.AssemblyDocument;
                 // The document-open transaction ends as soon as the assembly exists; the
                 // import then runs in a second transaction on that document, so undo covers it
                 // alone.
                 t.End();
-                t = Application.TransactionManager.StartTransaction(aD as Inventor._Document, "FDX Import");
-                if (null != aD)
+                t = Application.TransactionManager.StartTransaction(assemblyDoc as Inventor._Document, "FDX Import");
+                if (null != assemblyDoc)
                 {
-                    var cD = aD.ComponentDefinition;
+                    var compDef = assemblyDoc.ComponentDefinition;
                     var opt = Application.TransientObjects.CreateNameValueMap();
                     if (editData != null)
                     {
@@ -148,8 +148,8 @@ namespace MFGInterop.FDX
                     opt.Add(FDX_PROGRESS, "true");
                     // A failure here aborts only the second transaction; the new empty
                     // assembly stays open.
-                    var ic = cD.ImportedComponents.CreateDataExchangeDefinition(item, opt);
-                    cD.ImportedComponents.Add(ic);
+                    var definition = compDef.ImportedComponents.CreateDataExchangeDefinition(item, opt);
+                    compDef.ImportedComponents.Add(definition);
                 }
                 t.End();
             }
@@ -195,9 +195,9 @@ namespace MFGInterop.FDX
 
         protected void GetIcons(out IPictureDisp dispIcon, out IPictureDisp dispSmallIcon)
         {
-            GetIcons(out Icon _dispIcon, out Icon _dispSmallIcon);
-            dispIcon = PictureDispConverter.ToIPictureDisp(_dispIcon);
-            dispSmallIcon = PictureDispConverter.ToIPictureDisp(_dispSmallIcon);
+            GetIcons(out Icon icon, out Icon smallIcon);
+            dispIcon = PictureDispConverter.ToIPictureDisp(icon);
+            dispSmallIcon = PictureDispConverter.ToIPictureDisp(smallIcon);
         }
 
 
