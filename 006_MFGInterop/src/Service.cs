@@ -71,9 +71,9 @@ namespace MFGInterop.FDX
             if (objImportedComps.Count == 0)
                 return;
 
-            foreach (var objObject in objImportedComps)
+            foreach (var importedComponent in objImportedComps)
             {
-                if (!(objObject is ImportedDataExchangeComponent comp))
+                if (!(importedComponent is ImportedDataExchangeComponent comp))
                     continue;
                 
                 if (comp.SuppressLinkToFile)
@@ -207,10 +207,10 @@ namespace MFGInterop.FDX
             }
 
             var client = FdxApi.ClientFor(scheme, host);
-            StringResponse r;
+            StringResponse response;
             try
             {
-                r = await client.GetExchangeByFilters(uri.AbsolutePath, query, cts.Token);
+                response = await client.GetExchangeByFilters(uri.AbsolutePath, query, cts.Token);
             }
             catch (Exception ex)
             {
@@ -225,8 +225,8 @@ namespace MFGInterop.FDX
                 return null;
             }
 
-            if (r != null)
-                return ExtractCookie(r.Body);
+            if (response != null)
+                return ExtractCookie(response.Body);
             else
                 return null;
         }
@@ -235,14 +235,14 @@ namespace MFGInterop.FDX
         {
             foreach (var kv in query.TrimStart('?').Split('&'))
             {
-                var e = kv.IndexOf('=');
-                if (e < 0)
+                var separator = kv.IndexOf('=');
+                if (separator < 0)
                     continue;
 
-                var name = kv.Substring(0, e);
+                var name = kv.Substring(0, separator);
                 if (string.Compare(parName, name, StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    return Uri.UnescapeDataString(kv.Substring(e + 1));
+                    return Uri.UnescapeDataString(kv.Substring(separator + 1));
                 }
             }
             return null;
@@ -259,9 +259,9 @@ namespace MFGInterop.FDX
                 {
                     foreach (var item in insert)
                     {
-                        var s = item.First?["host"]?["String"]?["versionUrn"]?.ToString() ;
-                        if (!string.IsNullOrWhiteSpace(s))
-                            return s;
+                        var versionUrn = item.First?["host"]?["String"]?["versionUrn"]?.ToString() ;
+                        if (!string.IsNullOrWhiteSpace(versionUrn))
+                            return versionUrn;
                     }
                 }
                 return null;
