@@ -157,10 +157,10 @@ internal static class HighlightSetIFI
     private static ObjectsEnumerator ExtractOccurrencesOfInterest(Document doc, object preSelectEntity)
     {
         // Entities with no stored data model produce null, and so add nothing.
-        IFINodePersistData cnd = CommandUtil.ReadDataModel(doc, preSelectEntity);
-        if (null != cnd)
+        IFINodePersistData persistData = CommandUtil.ReadDataModel(doc, preSelectEntity);
+        if (null != persistData)
         {
-            return DocumentUtils.GetObjectsFromRefKeys(doc, cnd.SelectedOccsKeys);
+            return DocumentUtils.GetObjectsFromRefKeys(doc, persistData.SelectedOccsKeys);
         }
 
         return null;
