@@ -209,9 +209,9 @@ namespace MFGInterop
             public int SelectionCount { get; }
             public string StatusString { get; }
 
-            public SelectionChangeEventArgs(int num, string status)
+            public SelectionChangeEventArgs(int selectionCount, string status)
             {
-                SelectionCount = num;
+                SelectionCount = selectionCount;
                 StatusString = status;
             }
         }
