@@ -51,8 +51,8 @@ namespace MFGInterop
 
             // A published node is checked before the root folder node; each shows its own topic,
             // and any other selection shows nothing.
-            bool bIsxIFINode = DocModelBrowser.IsIFINode(doc, node);
-            if (bIsxIFINode)
+            bool bIsIFINode = DocModelBrowser.IsIFINode(doc, node);
+            if (bIsIFINode)
             {
                 MFGInteropAddInServer.ShowHelpTopic("BROWSER_F360_EXPORT");
                 return;

@@ -235,7 +235,7 @@ public sealed class InventorEventHandler
 
     private static void UserInputEvents_OnPreSelect(ref object preSelectEntity, out bool doHighlight,
         ref ObjectCollection morePreSelectEntities, SelectionDeviceEnum selectionDevice, Point modelPosition,
-        Point2d viewPosition, View View)
+        Point2d viewPosition, View view)
     {
         // Inventor's own highlight always proceeds; this handler only adds ours.
         doHighlight = true;

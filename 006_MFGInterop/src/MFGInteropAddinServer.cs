@@ -314,9 +314,9 @@ namespace MFGInterop
             }
         }
 
-        void ApplicationEventsSink_OnActivateDocument(Document document, EventTimingEnum beforeOfAfter, NameValueMap context, out HandlingCodeEnum handlingCode)
+        void ApplicationEventsSink_OnActivateDocument(Document document, EventTimingEnum beforeOrAfter, NameValueMap context, out HandlingCodeEnum handlingCode)
         {
-            if(beforeOfAfter == EventTimingEnum.kAfter)
+            if(beforeOrAfter == EventTimingEnum.kAfter)
             {
                 var value = ShouldEnableRibbonButtons(InventorApplication.UserInterfaceManager.ActiveEnvironment);
 
