@@ -673,12 +673,12 @@ namespace MFGInterop
             {
                 folderItems.Add(CloudItem.NewItemFromWIP(f,folderUrn) as FolderItem);
             }
-            List<VersionedFileItem> itemItems = new List<VersionedFileItem>();
+            List<VersionedFileItem> fileItems = new List<VersionedFileItem>();
             foreach (VersionAndLineage vl in response.Body.VersionedFiles)
             {
-                itemItems.Add(CloudItem.NewItemFromWIP(vl,folderUrn) as VersionedFileItem);
+                fileItems.Add(CloudItem.NewItemFromWIP(vl,folderUrn) as VersionedFileItem);
             }
-            return new Tuple<List<FolderItem>, List<VersionedFileItem>>(folderItems, itemItems);
+            return new Tuple<List<FolderItem>, List<VersionedFileItem>>(folderItems, fileItems);
         }
 
         public async Task<List<FolderItem>> GetFolderParents(string folderUrn, CancellationToken token)
@@ -938,17 +938,17 @@ namespace MFGInterop
             {
                 var info = await GetVersionedFileInfo(fileVersionUrn);
 
-                var vfr = info.VersionedFile;
-                var lr = info.Lineage;
+                var versionedFile = info.VersionedFile;
+                var lineage = info.Lineage;
                 return new VersionedFileItem
                 {
-                    FileSize = vfr.FileSize,
-                    FileType = vfr.FileType,
-                    LineageUrn = lr.Urn,
-                    VersionUrn = vfr.Urn,
-                    StorageUrn = vfr.StorageUrn,
-                    ParentUrn = lr.ParentFolderUrn,
-                    Text = lr.Title,
+                    FileSize = versionedFile.FileSize,
+                    FileType = versionedFile.FileType,
+                    LineageUrn = lineage.Urn,
+                    VersionUrn = versionedFile.Urn,
+                    StorageUrn = versionedFile.StorageUrn,
+                    ParentUrn = lineage.ParentFolderUrn,
+                    Text = lineage.Title,
                 };
             }
             catch (WipDmException wde)
@@ -978,9 +978,9 @@ namespace MFGInterop
             {
                 var req = new GetLineageRequest { Urn = fileLineageUrn };
                 var resp = await WIPDmClient.GetLineage(req, CancellationToken.None).ConfigureAwait(false);
-                var lr = resp.Body.Lineage;
+                var lineage = resp.Body.Lineage;
 
-                string fileVersionUrn = lr.TipVersionUrn;
+                string fileVersionUrn = lineage.TipVersionUrn;
 
                 // Errors inside QueryFileVersion are reported there and come back as null, so they
                 // are not reported twice here.
