@@ -39,7 +39,7 @@ namespace MFGInterop
 
             // A part is the uploaded file itself, so it must be saved first; declining stops the
             // update.
-            if ((((Document)doc).DocumentType == DocumentTypeEnum.kPartDocumentObject))
+            if (doc.DocumentType == DocumentTypeEnum.kPartDocumentObject)
             {
                 if (!CommandUtil.AskForSaveActiveDocument())
                 {

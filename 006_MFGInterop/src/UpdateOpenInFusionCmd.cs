@@ -38,7 +38,7 @@ namespace MFGInterop
             }
 
             // A part is uploaded directly, so it must be saved first; declining stops the command.
-            if ((((Document)doc).DocumentType == DocumentTypeEnum.kPartDocumentObject))
+            if (doc.DocumentType == DocumentTypeEnum.kPartDocumentObject)
             {
                 if (!CommandUtil.AskForSaveActiveDocument())
                 {
