@@ -97,8 +97,8 @@ public sealed class InventorEventHandler
     private static void ApplicationEvents_OnUndoOpenDocument(_Document documentObject,
         EventTimingEnum beforeOrAfter, NameValueMap context, out HandlingCodeEnum handlingCode)
     {
-        // Compared as ints; only the after-timing parks the highlight sets.
-        if ((int)EventTimingEnum.kAfter == (int)beforeOrAfter)
+        // Only the after-timing parks the highlight sets.
+        if (EventTimingEnum.kAfter == beforeOrAfter)
         {
             HighlightSetIFI.CleanForUndo((Document)documentObject);
         }
