@@ -679,7 +679,7 @@ namespace MFGInterop
             if (cboHubs.Items.Count == 0)
                 return;
 
-            var selectedHub = (HubItem)CurrentSelectedHub();
+            var selectedHub = CurrentSelectedHub();
 
             CloudService.Instance().SetActiveHub(selectedHub);
 
@@ -1020,7 +1020,7 @@ namespace MFGInterop
             // The combo index maps directly into _teamHubs, which relies on UpdateCombo adding
             // hubs in list order.
             return _teamHubs != null && _teamHubs.Count > 0 && cboHubs.SelectedIndex >= 0
-                ? (HubItem) _teamHubs[cboHubs.SelectedIndex]
+                ? _teamHubs[cboHubs.SelectedIndex]
                 : null;
         }
 

@@ -57,7 +57,7 @@ namespace MFGInterop
             var coord = new ResourceCoordinator(fusionWorkspace);
 
             TitleText.Text = coord.WelcomePaneTitle;
-            WelcomeImage.Source = (ImageSource)coord.WelcomePaneImage; 
+            WelcomeImage.Source = coord.WelcomePaneImage; 
             // The panel body file name is built from the coordinator's string form, so each
             // workspace needs a matching resource; if the loaded object isn't a FlowDocument, the
             // body stays empty.

@@ -109,8 +109,8 @@ namespace MFGInterop.FDX
             // Force the DPI calculation to avoid errors in the size calculation
             string prefix = Prefix;
             OriginalSize = new Size(initialW, initialH);
-            double initialWidth = (double)initialW;
-            double initialHeight = (double)initialH;
+            double initialWidth = initialW;
+            double initialHeight = initialH;
             // initialW and initialH are client sizes before scaling; after scaling they become the
             // minimum window size, which includes the border.
             DPI.Scale(ref initialWidth, ref initialHeight);
