@@ -30,12 +30,12 @@ namespace MFGInterop
         public static readonly Dictionary<int, BrowserIcon> BrowserIconMap = new Dictionary<int, BrowserIcon>()
         {
             // Regular item
-            { 0,  new BrowserIcon(){IconName = "IFI_BROWSER_FOLDER_CLOSED", LightIconRes = "BROWSER_FOLDER_CLOSED_LIGHT", DarkIconRes = "BROWSER_FOLDER_CLOSED_DARK" } },
+            { Constants.BROWSER_FOLDER_ID,  new BrowserIcon(){IconName = "IFI_BROWSER_FOLDER_CLOSED", LightIconRes = "BROWSER_FOLDER_CLOSED_LIGHT", DarkIconRes = "BROWSER_FOLDER_CLOSED_DARK" } },
             
             // Root item / Expanded item
-            { 1, new BrowserIcon(){IconName = "IFI_BROWSER_FOLDER_OPEN", LightIconRes = "BROWSER_FOLDER_OPEN_LIGHT", DarkIconRes = "BROWSER_FOLDER_OPEN_DARK" } },
+            { Constants.BROWSER_FOLDER_EXPAND_ID, new BrowserIcon(){IconName = "IFI_BROWSER_FOLDER_OPEN", LightIconRes = "BROWSER_FOLDER_OPEN_LIGHT", DarkIconRes = "BROWSER_FOLDER_OPEN_DARK" } },
 
-            { 2, new BrowserIcon(){IconName = "IFI_BROWSER_NODE", LightIconRes = "BROWSER_NODE_LIGHT", DarkIconRes = "BROWSER_NODE_DARK" } }
+            { Constants.BROWSER_NODE_ID, new BrowserIcon(){IconName = "IFI_BROWSER_NODE", LightIconRes = "BROWSER_NODE_LIGHT", DarkIconRes = "BROWSER_NODE_DARK" } }
         };
 
         /// <summary>
@@ -222,7 +222,7 @@ namespace MFGInterop
             {
                 // Created with icon 0 and expanded icon 1, so IsIFIRootNode can find it again
                 // later.
-                folder = CreateBrowserFolder(doc, Properties.Resources.BR_FusionFolderLabel, Properties.Resources.BR_FusionFolderLabel, 0, 1);
+                folder = CreateBrowserFolder(doc, Properties.Resources.BR_FusionFolderLabel, Properties.Resources.BR_FusionFolderLabel, Constants.BROWSER_FOLDER_ID, Constants.BROWSER_FOLDER_EXPAND_ID);
                 if (folder != null)
                 {
                     folder.AllowRename = false;
@@ -302,7 +302,7 @@ namespace MFGInterop
             var icon = (folder.BrowserNode?.BrowserNodeDefinition as NativeBrowserNodeDefinition)?.OverrideIcon;
             // A root folder is identified by an override icon with this client id and resource id
             // 0, not by its name.
-            return (icon != null) && (icon.ClientId == ClientId()) && (icon.Id == 0);
+            return (icon != null) && (icon.ClientId == ClientId()) && (icon.Id == Constants.BROWSER_FOLDER_ID);
         }
         
         public static BrowserFolder FindIFIRootFolder(Document doc)
@@ -379,7 +379,7 @@ namespace MFGInterop
         {
             // Upload nodes use resource 2 for both normal and expanded icons, so they never match
             // the root test.
-            return CreateBrowserFolder(doc, displayName, toolTipText, 2, 2);
+            return CreateBrowserFolder(doc, displayName, toolTipText, Constants.BROWSER_NODE_ID, Constants.BROWSER_NODE_ID);
         }
 
         /// Adds a suffix to the filename to make the model browsernode name, it also ensures unique naming
