@@ -187,14 +187,14 @@ namespace MFGInterop
                 // defaults to selected parts; above 500, all visible parts cannot be chosen. With
                 // 250 components, selected parts is checked, all visible parts stays enabled, and
                 // the recommended label is shown.
-                btnAllVisibleParts.IsChecked = totalCompNum < 100;
+                btnAllVisibleParts.IsChecked = totalCompNum < Constants.MAX_RECOMMENDED_COMPONENTS;
                 // Selected parts is also checked when the user already has a selection, even in a
                 // small assembly. Both radio buttons can then be set here, and the later
                 // assignment wins within the group.
-                btnSelectedParts.IsChecked = totalCompNum >= 100 || selectCompNum > 0;
-                btnAllVisibleParts.IsEnabled = totalCompNum <= 500;
+                btnSelectedParts.IsChecked = totalCompNum >= Constants.MAX_RECOMMENDED_COMPONENTS || selectCompNum > 0;
+                btnAllVisibleParts.IsEnabled = totalCompNum <= Constants.MAX_COMPONENTS;
 
-                if (totalCompNum >= 100 && totalCompNum <= 500)
+                if (totalCompNum >= Constants.MAX_RECOMMENDED_COMPONENTS && totalCompNum <= Constants.MAX_COMPONENTS)
                 {
                     btnSelectedParts.Content = Properties.Resources.Selection_SelectedPartsRecommended;
                 }
@@ -206,7 +206,7 @@ namespace MFGInterop
                 {
                     // Passing true selects everything up front, but only when the assembly is
                     // small and nothing is preselected.
-                    MFGInteropAddInServer.Instance.ActiveCommand?.StartSelection(totalCompNum < 100 && selectCompNum == 0);
+                    MFGInteropAddInServer.Instance.ActiveCommand?.StartSelection(totalCompNum < Constants.MAX_RECOMMENDED_COMPONENTS && selectCompNum == 0);
                     EnableSelecting();
                 }
             }
@@ -956,7 +956,7 @@ namespace MFGInterop
             // if the Selected Parts button is checked, then check whether selection is empty,
             // and check whether too many parts are selected
             // disable upload button in these cases
-            if ((btnSelectedParts.IsChecked ?? false) && selectedCompCount < 1 || selectedCompCount > 500)
+            if ((btnSelectedParts.IsChecked ?? false) && selectedCompCount < 1 || selectedCompCount > Constants.MAX_COMPONENTS)
             {
                 cmdUpload.IsEnabled = false;
                 return;
@@ -1525,12 +1525,12 @@ namespace MFGInterop
             {
                 // More than 500 selected components shows the warning. With no selection, the
                 // total count decides, and the warning is never hidden in that branch.
-                TooManyComps.Visibility = selectCount > 500 ? Visibility.Visible : Visibility.Collapsed;
+                TooManyComps.Visibility = selectCount > Constants.MAX_COMPONENTS ? Visibility.Visible : Visibility.Collapsed;
             }
             else
             {
                 var totalCompNum = MFGInteropAddInServer.Instance.ActiveCommand?.TotalComponentCount ?? 0;
-                if (totalCompNum > 500)
+                if (totalCompNum > Constants.MAX_COMPONENTS)
                 {
                     TooManyComps.Visibility = Visibility.Visible;
                 }
