@@ -85,7 +85,7 @@ namespace MFGInterop
                     count++;
                 // With bCountAll false, counting stops once it passes 500, so the result can be
                 // 501 at most in that mode.
-                if (!bCountAll && count > 500)
+                if (!bCountAll && count > AssemblySizeMax)
                     break;
             }
 
