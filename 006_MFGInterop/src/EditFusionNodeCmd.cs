@@ -59,7 +59,7 @@ namespace MFGInterop
 
             Document doc = Application.ActiveEditDocument;
             // Inventor select sets are 1-based, so selectSet[1] below is the first selected item.
-            SelectSet selectSet = doc?.SelectSet ?? null;
+            SelectSet selectSet = doc?.SelectSet;
 
             // Nothing selected, nothing to edit
             if (selectSet == null || selectSet.Count <= 0) { return; }

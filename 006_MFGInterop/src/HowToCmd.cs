@@ -35,7 +35,7 @@ namespace MFGInterop
         {
             Document doc = Application.ActiveEditDocument;
             // Select sets are 1-based, so index 1 is the first selected item.
-            SelectSet selectSet = doc?.SelectSet ?? null;
+            SelectSet selectSet = doc?.SelectSet;
 
             // Non IFI node, no help
             if (selectSet == null || selectSet.Count <= 0)
