@@ -25,8 +25,7 @@ namespace MFGInterop
             tooltip.Description = Resources.OpenInFusionCAMDescription;
             tooltip.ExpandedDescription = Resources.OpenInFusionCAMExtendedDescr;
 
-            IPictureDisp pic = PictureDispConverter.ToIPictureDisp(Resources.RibbonTooltip_DesignModeling);
-            tooltip.Image = pic;
+            tooltip.Image = PictureDispConverter.ToIPictureDisp(Resources.RibbonTooltip_DesignModeling);
 
             // Command is always available.
             ButtonDefinition.Enabled = true;

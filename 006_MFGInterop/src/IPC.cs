@@ -175,9 +175,7 @@ internal class IPC
                 }
 
                 string hubDomain = ConfigUtils.TeamHubDomain();
-                string acc = "https://" + hub + "." + hubDomain;
-
-                hubUrl = acc;
+                hubUrl = "https://" + hub + "." + hubDomain;
                 return true; // hubUrl is returned as a closed URL
             }
             catch
@@ -203,8 +201,7 @@ internal class IPC
                 // unescaped.
                 string encodedLineage = System.Convert.ToBase64String(utf8Bytes, System.Base64FormattingOptions.None);
 
-                string link = openUrl + "/g/data/" + encodedLineage;
-                openUrl = link;
+                openUrl = openUrl + "/g/data/" + encodedLineage;
                 return true;
             }
             catch
@@ -237,8 +234,7 @@ internal class IPC
                 byte[] utf8Bytes = System.Text.Encoding.UTF8.GetBytes(lineage);
                 string encodedLineage = System.Convert.ToBase64String(utf8Bytes, System.Base64FormattingOptions.None);
 
-                string link = openUrl + "/g/data/" + encodedLineage + "/";
-                openUrl = link;
+                openUrl = openUrl + "/g/data/" + encodedLineage + "/";
                 return true;
             }
             catch

@@ -19,8 +19,7 @@ namespace MFGInterop
             tooltip.Title = Resources.OpenInWebBrowserTitle;
             tooltip.Description = Resources.OpenInWebBrowserDescription;
             tooltip.ExpandedDescription = Resources.OpenInWebBroswerExtendedDescr;
-            var imgDispObj = PictureDispConverter.ToIPictureDisp(Resources.RibbonTooltip_DesignModeling);
-            tooltip.Image = imgDispObj;
+            tooltip.Image = PictureDispConverter.ToIPictureDisp(Resources.RibbonTooltip_DesignModeling);
             ButtonDefinition.Enabled = true;
         }
 

@@ -97,8 +97,7 @@ namespace MFGInterop.FDX
             // the data goes in as a JSON literal.
             string evnDataStr = JsonSerializer.Serialize(evnData, new JsonSerializerOptions() { WriteIndented = false });
             string jvScript = "window.InvPostMsg('" + evnName + "', " + evnDataStr + ")";
-            bool res = Browser.ExecuteJavaScriptAsync(jvScript);
-            return res;
+            return Browser.ExecuteJavaScriptAsync(jvScript);
         }
 
         /// <summary>
