@@ -31,7 +31,7 @@ namespace MFGInterop
 			if (obj is VersionAndLineage wipVersion)
 			{
 				var wipVersionedFile = wipVersion.VersionedFile;
-				var item = new VersionedFileItem
+				return new VersionedFileItem
 				{
 					Text = wipVersionedFile.Title,
 					FileType = wipVersionedFile.FileType,
@@ -39,11 +39,10 @@ namespace MFGInterop
 					LineageUrn = wipVersionedFile.LineageUrn,
 					ParentUrn = parentFolderUrn
 				};
-				return item;
 			}
 			if (obj is VersionedFile wipFile)
 			{
-				var item = new VersionedFileItem
+				return new VersionedFileItem
 				{
 					Text = wipFile.Title,
 					FileType = wipFile.FileType,
@@ -51,11 +50,10 @@ namespace MFGInterop
 					LineageUrn = wipFile.LineageUrn,
 					ParentUrn = parentFolderUrn
 				};
-				return item;
 			}
 			if (obj is Folder wipFolder)
 			{
-				var item = new FolderItem
+				return new FolderItem
 				{
 					Text = wipFolder.Title,
 					ParentUrn = wipFolder.ParentFolderUrn,
@@ -63,29 +61,26 @@ namespace MFGInterop
 					Hidden = wipFolder.Hidden ?? false,
 					Children = new ObservableCollection<CloudItem>()
 				};
-				return item;
 			}
 			if (obj is Hub wipHub)
 			{
-				var item = new HubItem
+				return new HubItem
 				{
 					Text = wipHub.Name,
 					Id = wipHub.Id,
 					Region = wipHub.Region,
 					Children = new ObservableCollection<CloudItem>()
 				};
-				return item;
 			}
 			if (obj is Project wipProject)
 			{
-				var item = new ProjectItem
+				return new ProjectItem
 				{
 					Text = wipProject.Name,
 					Id = wipProject.Id,
 					RootFolderUrn = wipProject.RootFolderUrn.ToString(),
 					Children = new ObservableCollection<CloudItem>()
 				};
-				return item;
 			}
 
 			return null;
