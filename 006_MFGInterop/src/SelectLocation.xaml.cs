@@ -744,11 +744,11 @@ namespace MFGInterop
             MFGInteropAddInServer.Instance.SetRegStrValue(LAST_USED_HUB, hub.Id);
 
             var design = new InvFileSnapshot();
-            UploadRequestData.DeriveInfo di = null;
+            UploadRequestData.DeriveInfo deriveInfo = null;
             string fileName = doc.FullFileName;
             if (doc.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject)
             {
-                di = new UploadRequestData.DeriveInfo
+                deriveInfo = new UploadRequestData.DeriveInfo
                 {
                     FullDocumentName = doc.FullDocumentName,
                     SelectedOccs = occurrences
@@ -789,18 +789,18 @@ namespace MFGInterop
                 _update = useExistingFile,
                 _fullFileName = fileName,
                 _filename = name,
-                _deleteInputFileAfterwards = di != null
+                _deleteInputFileAfterwards = deriveInfo != null
             };
           
             MFGInteropAddInServer.Instance.SetLaunchFusionAfterUploadComplete(LaunchFusionCheckBox.IsChecked.GetValueOrDefault());
 
-            var urd = new UploadRequestData(doc, fileToUploadInfo, di, design)
+            var uploadRequestData = new UploadRequestData(doc, fileToUploadInfo, deriveInfo, design)
             {
                 TargetFusionWorkspace = (int)MFGInteropAddInServer.Instance.ActiveFusionWorkspace,
                 OpenInFusionAfterUpload = LaunchFusionCheckBox.IsChecked.GetValueOrDefault()
             };
             
-            CommandSupportMgr.Execute(urd);
+            CommandSupportMgr.Execute(uploadRequestData);
 
             // The container, not a file, is remembered as the starting selection for the next
             // panel.
