@@ -842,45 +842,45 @@ namespace MFGInterop
             {
                 if (MFGInteropAddInServer.Instance.ActiveCommand != null)
                 {
-                    var ob = MFGInteropAddInServer.Instance.ActiveCommand.Interaction.GetObjectsEnumerator();
+                    var selectedOccs = MFGInteropAddInServer.Instance.ActiveCommand.Interaction.GetObjectsEnumerator();
                     // In edit mode the current selection is saved as reference keys on the link
                     // data before updating.
-                    _editData.SelectedOccsKeys = DocumentUtils.CreateRefKeys(doc, ob);
+                    _editData.SelectedOccsKeys = DocumentUtils.CreateRefKeys(doc, selectedOccs);
                 }
                 
-                var tmpFN = CommandUtil.CreateTempIptFileName();
-                var ds = new DownloadCommandSupport(new FileToDownloadInfo
+                var tempFileName = CommandUtil.CreateTempIptFileName();
+                var downloadSupport = new DownloadCommandSupport(new FileToDownloadInfo
                 {
                     IfiNodeId = _editData.IFINodeInternalName,
                     LineageUrn = _editData.LineageUrn,
                     VersionUrn = _editData.VersionUrn,
                     IsDownloadTipVersion = false,
-                    FullFilePath = tmpFN,
+                    FullFilePath = tempFileName,
                     IsUseCache = false,
                 }, true);
-                ds.Execute();
+                downloadSupport.Execute();
 
-                var dofr = ds.DownloadedFileResult;
-                if (dofr == null)
+                var downloadResult = downloadSupport.DownloadedFileResult;
+                if (downloadResult == null)
                 {
                     return;
                 }
 
-                lastVersionFile = dofr.FileItem;
-                bMissingWipFile = dofr.IsWipFileMissing;
+                lastVersionFile = downloadResult.FileItem;
+                bMissingWipFile = downloadResult.IsWipFileMissing;
 
-                if (string.IsNullOrEmpty(dofr.FullFilePath))
+                if (string.IsNullOrEmpty(downloadResult.FullFilePath))
                 {
                     CommandUtil.CreateTempIptFileName();
                 }
             }
             else
             {
-                var ret = CommandUtil.QueryFileInfo(_editData.LineageUrn, _editData.VersionUrn, false);
+                var queryResult = CommandUtil.QueryFileInfo(_editData.LineageUrn, _editData.VersionUrn, false);
                 // A missing work-in-progress object still allows the update, with the stored
                 // workspace restored; otherwise an unknown last version stops here.
-                bMissingWipFile = ret.Item1 == CloudServiceResult.IsWipObjectMissing;
-                lastVersionFile = ret.Item2;
+                bMissingWipFile = queryResult.Item1 == CloudServiceResult.IsWipObjectMissing;
+                lastVersionFile = queryResult.Item2;
             }
 
             if (bMissingWipFile)
