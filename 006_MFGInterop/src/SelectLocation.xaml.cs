@@ -1033,15 +1033,15 @@ namespace MFGInterop
                 {
                     SelectedLocation.Text = hub.Text;
                 }
-                foreach (CloudItem uix in GetHierarchyPathRootFromProject(_selectedItemForTargetLocation))
+                foreach (CloudItem pathItem in GetHierarchyPathRootFromProject(_selectedItemForTargetLocation))
                 {
-                    if (uix is ProjectItem uixProject)
+                    if (pathItem is ProjectItem pathProject)
                     {
-                        SelectedLocation.Text += "/" + uixProject.Text;
+                        SelectedLocation.Text += "/" + pathProject.Text;
                     }
-                    else if (uix is FolderItem uixFolder)
+                    else if (pathItem is FolderItem pathFolder)
                     {
-                        SelectedLocation.Text += "/" + uixFolder.Text;
+                        SelectedLocation.Text += "/" + pathFolder.Text;
                     }
                 }
                 var project = GetParentProject(_selectedItemForTargetLocation);
@@ -1466,15 +1466,15 @@ namespace MFGInterop
                 SelectedLocation.Text = hub.Text;
             }
 
-            foreach (var uix in GetHierarchyPathRootFromProject(_selectedItemForTargetLocation))
+            foreach (var pathItem in GetHierarchyPathRootFromProject(_selectedItemForTargetLocation))
             {
-                if (uix is ProjectItem uixProject)
+                if (pathItem is ProjectItem pathProject)
                 {
-                    SelectedLocation.Text += "/" + uixProject.Text;
+                    SelectedLocation.Text += "/" + pathProject.Text;
                 }
-                else if (uix is FolderItem uixFolder)
+                else if (pathItem is FolderItem pathFolder)
                 {
-                    SelectedLocation.Text += "/" + uixFolder.Text;
+                    SelectedLocation.Text += "/" + pathFolder.Text;
                 }
             }
 
