@@ -52,7 +52,7 @@ namespace MFGInterop
         /// <summary>
         /// Defaults to 1; the value is recorded on the node and used in its display name.
         /// </summary>
-        public int TargetFusionWorkspace { get; set; } = 1;
+        public int TargetFusionWorkspace { get; set; } = (int)FusionWorkspace.eDesignModeling;
 
         public UploadRequestData(Document editingDocument, //document in session
                                  FileToUploadInfo fileInfo,

@@ -42,7 +42,7 @@ namespace MFGInterop
         public static EnhancedUserControl GetFirstPaneForEdit(IFINodePersistData data)
         {
             // A missing edit record or target workspace falls back to workspace value 1.
-            return MFGInteropAddInServer.Instance.LoginData.Login() ? GetSelectionPane((FusionWorkspace)(data?.TargetWorkspace ?? 1), data) : GetAutodeskIDPanelForEdit(data);
+            return MFGInteropAddInServer.Instance.LoginData.Login() ? GetSelectionPane((FusionWorkspace)(data?.TargetWorkspace ?? (int)FusionWorkspace.eDesignModeling), data) : GetAutodeskIDPanelForEdit(data);
         }
 
         public static EnhancedUserControl GetAutodeskIDPanel() => new MessagePane(Resources.SendYourDesingTitle, Resources.NeedToSignIn, new MessagePane.ButtonDef(Resources.ContinueButton, ((MessagePane pane) =>
@@ -59,7 +59,7 @@ namespace MFGInterop
         {
             if (MFGInteropAddInServer.Instance.LoginData.Login())
             {
-                SidePanel.Instance.ShowSidePanel(GetSelectionPane((FusionWorkspace)(data?.TargetWorkspace ?? 1), data));
+                SidePanel.Instance.ShowSidePanel(GetSelectionPane((FusionWorkspace)(data?.TargetWorkspace ?? (int)FusionWorkspace.eDesignModeling), data));
             }
         })));
 
