@@ -79,10 +79,10 @@ namespace MFGInterop
                 if (!DocModelBrowser.IsIFINode(doc, selectedNode))
                     return null;
 
-                if (!(selectedNode is BrowserFolder browser))
+                if (!(selectedNode is BrowserFolder folder))
                     return null;
 
-                var data = new IFINodePersistData(doc, browser.InternalName);
+                var data = new IFINodePersistData(doc, folder.InternalName);
                 data.Load();
                 return data;
             }

@@ -158,18 +158,18 @@ namespace MFGInterop
         public static bool MakeBrowser(Document doc, string browserName, string toolTipText, ref string nodeInternalName)
         {
             InitializeBrowserIconMap(MFGInteropAddInServer.Instance.InventorApplication);
-            BrowserFolder browser = FindIFINode(doc, nodeInternalName);
-            if (browser != null)
+            BrowserFolder folder = FindIFINode(doc, nodeInternalName);
+            if (folder != null)
             {
                 return true;
             }
-            browser = CreateIFINode(doc, browserName, toolTipText);
-            if (browser == null)
+            folder = CreateIFINode(doc, browserName, toolTipText);
+            if (folder == null)
             {
                 return false;
             }
-            nodeInternalName = browser.InternalName;
-            return Add2BrowserFolder(doc, browser.BrowserNode);
+            nodeInternalName = folder.InternalName;
+            return Add2BrowserFolder(doc, folder.BrowserNode);
         }
         
         public static BrowserPane GetModelBrowserPane(Document doc)
