@@ -28,20 +28,20 @@ namespace MFGInterop
             public readonly string HubName;
             public readonly string LineageUrn;
 
-            public DCResult(ResultStatus st)
+            public DCResult(ResultStatus status)
             {
-                Status = st;
+                Status = status;
                 HubName = LineageUrn = string.Empty;
             }
             /// <summary>
             /// Status is eOk only when both hub and lineage are non-empty, so a partial lookup
             /// reads as not ready.
             /// </summary>
-            public DCResult(string hn, string ln)
+            public DCResult(string hubName, string lineageUrn)
             {
-                HubName = hn;
-                LineageUrn = ln;
-                Status = (hn != string.Empty && ln != string.Empty) ? ResultStatus.eOk : ResultStatus.eDCNotReady;
+                HubName = hubName;
+                LineageUrn = lineageUrn;
+                Status = (hubName != string.Empty && lineageUrn != string.Empty) ? ResultStatus.eOk : ResultStatus.eDCNotReady;
             }
         }
 
