@@ -147,7 +147,7 @@ namespace MFGInterop
         /// <param name="activeFusionWorkspace">Fusion workspace.</param>
         public void ReactivateCommand(FusionWorkspace activeFusionWorkspace)
         {
-            // eNotFusionWorkspace means there is nothing to reactivate.
+            // eUndefined means there is nothing to reactivate.
             if(activeFusionWorkspace != FusionWorkspace.eUndefined)
             {
                 SendToFusionWorkspaceCmd sendToFusionWorkspaceCmd = (SendToFusionWorkspaceCmd)Commands[CMD_IDS.OpenInFusionWorkspace];
