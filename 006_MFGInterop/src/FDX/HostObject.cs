@@ -92,10 +92,10 @@ namespace MFGInterop.FDX
                 return GetServerTypeHandler();
             }
             // A missing or non-int handler result gives -1.
-            object oOut = DoAction(ActionType.ServerType, null);
+            object result = DoAction(ActionType.ServerType, null);
             try
             {
-                return (int)oOut;
+                return (int)result;
             }
             catch
             {
@@ -130,12 +130,12 @@ namespace MFGInterop.FDX
             };
             // A result of true from the handler means it opened the URL; null, false or a non-bool
             // falls through to the default.
-            object oOut = DoAction(ActionType.LaunchBrowser, null, JsonSerializer.Serialize(jsonAction));
-            if (null != oOut)
+            object result = DoAction(ActionType.LaunchBrowser, null, JsonSerializer.Serialize(jsonAction));
+            if (null != result)
             {
                 try
                 {
-                    if ((bool)oOut)
+                    if ((bool)result)
                     {
                         return;
                     }
@@ -177,12 +177,12 @@ namespace MFGInterop.FDX
             {
                 { "helpId", helpId }
             };
-            object oOut = DoAction(ActionType.LaunchHelp, null, JsonSerializer.Serialize(jsonParameters));
-            if (null != oOut)
+            object result = DoAction(ActionType.LaunchHelp, null, JsonSerializer.Serialize(jsonParameters));
+            if (null != result)
             {
                 try
                 {
-                    if ((bool)oOut)
+                    if ((bool)result)
                     {
                         return;
                     }
@@ -199,17 +199,17 @@ namespace MFGInterop.FDX
         /// </summary>
         public virtual string doAction(string actionName, string jsonString = null)
         {
-            object oOut;
+            object result;
             if (string.Compare("resize", actionName, StringComparison.OrdinalIgnoreCase) == 0)
             {
                 HandleResize(jsonString);
-                oOut = true;
+                result = true;
             }
             else
             {
-                oOut = DoAction(ActionType.GenericAction, actionName, jsonString);
+                result = DoAction(ActionType.GenericAction, actionName, jsonString);
             }
-            return JsonSerializer.Serialize(oOut);
+            return JsonSerializer.Serialize(result);
         }
 
         private void HandleResize(string jsonString)
