@@ -35,7 +35,7 @@ namespace MFGInterop
         {
             Document doc = Application.ActiveEditDocument;
             // Select sets are 1-based, so index 1 is the first selected item.
-            SelectSet selectSet = doc?.SelectSet ?? null;
+            SelectSet selectSet = doc?.SelectSet;
 
             // Non IFI node, no help
             if (selectSet == null || selectSet.Count <= 0)
@@ -51,8 +51,8 @@ namespace MFGInterop
 
             // A published node is checked before the root folder node; each shows its own topic,
             // and any other selection shows nothing.
-            bool bIsxIFINode = DocModelBrowser.IsIFINode(doc, node);
-            if (bIsxIFINode)
+            bool bIsIFINode = DocModelBrowser.IsIFINode(doc, node);
+            if (bIsIFINode)
             {
                 MFGInteropAddInServer.ShowHelpTopic("BROWSER_F360_EXPORT");
                 return;

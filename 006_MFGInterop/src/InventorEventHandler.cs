@@ -97,8 +97,8 @@ public sealed class InventorEventHandler
     private static void ApplicationEvents_OnUndoOpenDocument(_Document documentObject,
         EventTimingEnum beforeOrAfter, NameValueMap context, out HandlingCodeEnum handlingCode)
     {
-        // Compared as ints; only the after-timing parks the highlight sets.
-        if ((int)EventTimingEnum.kAfter == (int)beforeOrAfter)
+        // Only the after-timing parks the highlight sets.
+        if (EventTimingEnum.kAfter == beforeOrAfter)
         {
             HighlightSetIFI.CleanForUndo((Document)documentObject);
         }
@@ -235,7 +235,7 @@ public sealed class InventorEventHandler
 
     private static void UserInputEvents_OnPreSelect(ref object preSelectEntity, out bool doHighlight,
         ref ObjectCollection morePreSelectEntities, SelectionDeviceEnum selectionDevice, Point modelPosition,
-        Point2d viewPosition, View View)
+        Point2d viewPosition, View view)
     {
         // Inventor's own highlight always proceeds; this handler only adds ours.
         doHighlight = true;

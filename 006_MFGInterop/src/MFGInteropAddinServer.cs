@@ -147,7 +147,7 @@ namespace MFGInterop
         /// <param name="activeFusionWorkspace">Fusion workspace.</param>
         public void ReactivateCommand(FusionWorkspace activeFusionWorkspace)
         {
-            // eNotFusionWorkspace means there is nothing to reactivate.
+            // eUndefined means there is nothing to reactivate.
             if(activeFusionWorkspace != FusionWorkspace.eUndefined)
             {
                 SendToFusionWorkspaceCmd sendToFusionWorkspaceCmd = (SendToFusionWorkspaceCmd)Commands[CMD_IDS.OpenInFusionWorkspace];
@@ -269,8 +269,8 @@ namespace MFGInterop
 
         public static bool IsInSubstitute(Document document)
         {
-            if (document is AssemblyDocument document2) {
-                var activeModelState = document2.ComponentDefinition.ModelStates.ActiveModelState;
+            if (document is AssemblyDocument assembly) {
+                var activeModelState = assembly.ComponentDefinition.ModelStates.ActiveModelState;
                 // Non-assembly documents, and assemblies with no active model state, are never
                 // treated as substitutes.
                 if (activeModelState == null) {
@@ -314,9 +314,9 @@ namespace MFGInterop
             }
         }
 
-        void ApplicationEventsSink_OnActivateDocument(Document document, EventTimingEnum beforeOfAfter, NameValueMap context, out HandlingCodeEnum handlingCode)
+        void ApplicationEventsSink_OnActivateDocument(Document document, EventTimingEnum beforeOrAfter, NameValueMap context, out HandlingCodeEnum handlingCode)
         {
-            if(beforeOfAfter == EventTimingEnum.kAfter)
+            if(beforeOrAfter == EventTimingEnum.kAfter)
             {
                 var value = ShouldEnableRibbonButtons(InventorApplication.UserInterfaceManager.ActiveEnvironment);
 

@@ -187,14 +187,14 @@ namespace MFGInterop
                 // defaults to selected parts; above 500, all visible parts cannot be chosen. With
                 // 250 components, selected parts is checked, all visible parts stays enabled, and
                 // the recommended label is shown.
-                btnAllVisibleParts.IsChecked = totalCompNum < 100;
+                btnAllVisibleParts.IsChecked = totalCompNum < Constants.MAX_RECOMMENDED_COMPONENTS;
                 // Selected parts is also checked when the user already has a selection, even in a
                 // small assembly. Both radio buttons can then be set here, and the later
                 // assignment wins within the group.
-                btnSelectedParts.IsChecked = totalCompNum >= 100 || selectCompNum > 0;
-                btnAllVisibleParts.IsEnabled = totalCompNum <= 500;
+                btnSelectedParts.IsChecked = totalCompNum >= Constants.MAX_RECOMMENDED_COMPONENTS || selectCompNum > 0;
+                btnAllVisibleParts.IsEnabled = totalCompNum <= Constants.MAX_COMPONENTS;
 
-                if (totalCompNum >= 100 && totalCompNum <= 500)
+                if (totalCompNum >= Constants.MAX_RECOMMENDED_COMPONENTS && totalCompNum <= Constants.MAX_COMPONENTS)
                 {
                     btnSelectedParts.Content = Properties.Resources.Selection_SelectedPartsRecommended;
                 }
@@ -206,7 +206,7 @@ namespace MFGInterop
                 {
                     // Passing true selects everything up front, but only when the assembly is
                     // small and nothing is preselected.
-                    MFGInteropAddInServer.Instance.ActiveCommand?.StartSelection(totalCompNum < 100 && selectCompNum == 0);
+                    MFGInteropAddInServer.Instance.ActiveCommand?.StartSelection(totalCompNum < Constants.MAX_RECOMMENDED_COMPONENTS && selectCompNum == 0);
                     EnableSelecting();
                 }
             }
@@ -679,7 +679,7 @@ namespace MFGInterop
             if (cboHubs.Items.Count == 0)
                 return;
 
-            var selectedHub = (HubItem)CurrentSelectedHub();
+            var selectedHub = CurrentSelectedHub();
 
             CloudService.Instance().SetActiveHub(selectedHub);
 
@@ -744,11 +744,11 @@ namespace MFGInterop
             MFGInteropAddInServer.Instance.SetRegStrValue(LAST_USED_HUB, hub.Id);
 
             var design = new InvFileSnapshot();
-            UploadRequestData.DeriveInfo di = null;
+            UploadRequestData.DeriveInfo deriveInfo = null;
             string fileName = doc.FullFileName;
             if (doc.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject)
             {
-                di = new UploadRequestData.DeriveInfo
+                deriveInfo = new UploadRequestData.DeriveInfo
                 {
                     FullDocumentName = doc.FullDocumentName,
                     SelectedOccs = occurrences
@@ -789,18 +789,18 @@ namespace MFGInterop
                 _update = useExistingFile,
                 _fullFileName = fileName,
                 _filename = name,
-                _deleteInputFileAfterwards = di != null
+                _deleteInputFileAfterwards = deriveInfo != null
             };
           
             MFGInteropAddInServer.Instance.SetLaunchFusionAfterUploadComplete(LaunchFusionCheckBox.IsChecked.GetValueOrDefault());
 
-            var urd = new UploadRequestData(doc, fileToUploadInfo, di, design)
+            var uploadRequestData = new UploadRequestData(doc, fileToUploadInfo, deriveInfo, design)
             {
                 TargetFusionWorkspace = (int)MFGInteropAddInServer.Instance.ActiveFusionWorkspace,
                 OpenInFusionAfterUpload = LaunchFusionCheckBox.IsChecked.GetValueOrDefault()
             };
             
-            CommandSupportMgr.Execute(urd);
+            CommandSupportMgr.Execute(uploadRequestData);
 
             // The container, not a file, is remembered as the starting selection for the next
             // panel.
@@ -842,45 +842,45 @@ namespace MFGInterop
             {
                 if (MFGInteropAddInServer.Instance.ActiveCommand != null)
                 {
-                    var ob = MFGInteropAddInServer.Instance.ActiveCommand.Interaction.GetObjectsEnumerator();
+                    var selectedOccs = MFGInteropAddInServer.Instance.ActiveCommand.Interaction.GetObjectsEnumerator();
                     // In edit mode the current selection is saved as reference keys on the link
                     // data before updating.
-                    _editData.SelectedOccsKeys = DocumentUtils.CreateRefKeys(doc, ob);
+                    _editData.SelectedOccsKeys = DocumentUtils.CreateRefKeys(doc, selectedOccs);
                 }
                 
-                var tmpFN = CommandUtil.CreateTempIptFileName();
-                var ds = new DownloadCommandSupport(new FileToDownloadInfo
+                var tempFileName = CommandUtil.CreateTempIptFileName();
+                var downloadSupport = new DownloadCommandSupport(new FileToDownloadInfo
                 {
                     IfiNodeId = _editData.IFINodeInternalName,
                     LineageUrn = _editData.LineageUrn,
                     VersionUrn = _editData.VersionUrn,
                     IsDownloadTipVersion = false,
-                    FullFilePath = tmpFN,
+                    FullFilePath = tempFileName,
                     IsUseCache = false,
                 }, true);
-                ds.Execute();
+                downloadSupport.Execute();
 
-                var dofr = ds.DownloadedFileResult;
-                if (dofr == null)
+                var downloadResult = downloadSupport.DownloadedFileResult;
+                if (downloadResult == null)
                 {
                     return;
                 }
 
-                lastVersionFile = dofr.FileItem;
-                bMissingWipFile = dofr.IsWipFileMissing;
+                lastVersionFile = downloadResult.FileItem;
+                bMissingWipFile = downloadResult.IsWipFileMissing;
 
-                if (string.IsNullOrEmpty(dofr.FullFilePath))
+                if (string.IsNullOrEmpty(downloadResult.FullFilePath))
                 {
                     CommandUtil.CreateTempIptFileName();
                 }
             }
             else
             {
-                var ret = CommandUtil.QueryFileInfo(_editData.LineageUrn, _editData.VersionUrn, false);
+                var queryResult = CommandUtil.QueryFileInfo(_editData.LineageUrn, _editData.VersionUrn, false);
                 // A missing work-in-progress object still allows the update, with the stored
                 // workspace restored; otherwise an unknown last version stops here.
-                bMissingWipFile = ret.Item1 == CloudServiceResult.IsWipObjectMissing;
-                lastVersionFile = ret.Item2;
+                bMissingWipFile = queryResult.Item1 == CloudServiceResult.IsWipObjectMissing;
+                lastVersionFile = queryResult.Item2;
             }
 
             if (bMissingWipFile)
@@ -956,7 +956,7 @@ namespace MFGInterop
             // if the Selected Parts button is checked, then check whether selection is empty,
             // and check whether too many parts are selected
             // disable upload button in these cases
-            if ((btnSelectedParts.IsChecked ?? false) && selectedCompCount < 1 || selectedCompCount > 500)
+            if ((btnSelectedParts.IsChecked ?? false) && selectedCompCount < 1 || selectedCompCount > Constants.MAX_COMPONENTS)
             {
                 cmdUpload.IsEnabled = false;
                 return;
@@ -1020,7 +1020,7 @@ namespace MFGInterop
             // The combo index maps directly into _teamHubs, which relies on UpdateCombo adding
             // hubs in list order.
             return _teamHubs != null && _teamHubs.Count > 0 && cboHubs.SelectedIndex >= 0
-                ? (HubItem) _teamHubs[cboHubs.SelectedIndex]
+                ? _teamHubs[cboHubs.SelectedIndex]
                 : null;
         }
 
@@ -1033,15 +1033,15 @@ namespace MFGInterop
                 {
                     SelectedLocation.Text = hub.Text;
                 }
-                foreach (CloudItem uix in GetHierarchyPathRootFromProject(_selectedItemForTargetLocation))
+                foreach (CloudItem pathItem in GetHierarchyPathRootFromProject(_selectedItemForTargetLocation))
                 {
-                    if (uix is ProjectItem uixProject)
+                    if (pathItem is ProjectItem pathProject)
                     {
-                        SelectedLocation.Text += "/" + uixProject.Text;
+                        SelectedLocation.Text += "/" + pathProject.Text;
                     }
-                    else if (uix is FolderItem uixFolder)
+                    else if (pathItem is FolderItem pathFolder)
                     {
-                        SelectedLocation.Text += "/" + uixFolder.Text;
+                        SelectedLocation.Text += "/" + pathFolder.Text;
                     }
                 }
                 var project = GetParentProject(_selectedItemForTargetLocation);
@@ -1466,15 +1466,15 @@ namespace MFGInterop
                 SelectedLocation.Text = hub.Text;
             }
 
-            foreach (var uix in GetHierarchyPathRootFromProject(_selectedItemForTargetLocation))
+            foreach (var pathItem in GetHierarchyPathRootFromProject(_selectedItemForTargetLocation))
             {
-                if (uix is ProjectItem uixProject)
+                if (pathItem is ProjectItem pathProject)
                 {
-                    SelectedLocation.Text += "/" + uixProject.Text;
+                    SelectedLocation.Text += "/" + pathProject.Text;
                 }
-                else if (uix is FolderItem uixFolder)
+                else if (pathItem is FolderItem pathFolder)
                 {
-                    SelectedLocation.Text += "/" + uixFolder.Text;
+                    SelectedLocation.Text += "/" + pathFolder.Text;
                 }
             }
 
@@ -1525,12 +1525,12 @@ namespace MFGInterop
             {
                 // More than 500 selected components shows the warning. With no selection, the
                 // total count decides, and the warning is never hidden in that branch.
-                TooManyComps.Visibility = selectCount > 500 ? Visibility.Visible : Visibility.Collapsed;
+                TooManyComps.Visibility = selectCount > Constants.MAX_COMPONENTS ? Visibility.Visible : Visibility.Collapsed;
             }
             else
             {
                 var totalCompNum = MFGInteropAddInServer.Instance.ActiveCommand?.TotalComponentCount ?? 0;
-                if (totalCompNum > 500)
+                if (totalCompNum > Constants.MAX_COMPONENTS)
                 {
                     TooManyComps.Visibility = Visibility.Visible;
                 }
@@ -1580,18 +1580,18 @@ namespace MFGInterop
             var controlTemplate = (ControlTemplate)radioButton.Template;
             // The names "CheckMark" and "Border" come from SelectionRadioButtonStyle; renaming
             // them there silently disables this recolouring.
-            var ellipse = controlTemplate.FindName("CheckMark", radioButton) as Ellipse;
-            if (ellipse != null)
+            var checkMark = controlTemplate.FindName("CheckMark", radioButton) as Ellipse;
+            if (checkMark != null)
             {
                 if (radioButton.IsChecked.Value)
-                    ellipse.Fill = new BrushConverter().ConvertFrom(isDarkMode ? "#808080" : "#D3DEEC") as SolidColorBrush;
+                    checkMark.Fill = new BrushConverter().ConvertFrom(isDarkMode ? "#808080" : "#D3DEEC") as SolidColorBrush;
                 else
-                    ellipse.Fill = new SolidColorBrush(Colors.Transparent);
+                    checkMark.Fill = new SolidColorBrush(Colors.Transparent);
             }
-            var ellipse2 = controlTemplate.FindName("Border", radioButton) as Ellipse;
-            if (ellipse2 != null)
+            var border = controlTemplate.FindName("Border", radioButton) as Ellipse;
+            if (border != null)
             {
-                ellipse2.Stroke = new BrushConverter().ConvertFrom(isDarkMode ? "#D9D9D9" : "#88919F") as SolidColorBrush;
+                border.Stroke = new BrushConverter().ConvertFrom(isDarkMode ? "#D9D9D9" : "#88919F") as SolidColorBrush;
             }
         }
 
