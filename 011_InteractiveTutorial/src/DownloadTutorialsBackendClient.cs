@@ -77,12 +77,12 @@ namespace InteractiveTutorial
 
             // A tutorial with the same local id is replaced entirely, not merged.
             bool samePath = string.Equals(Path.GetFullPath(tempFolder), Path.GetFullPath(tutorialFolder), StringComparison.OrdinalIgnoreCase);
-            if (!samePath && Directory.Exists(tutorialFolder))
-            {
-                Directory.Delete(tutorialFolder, true);
-            }
             if (!samePath)
             {
+                if (Directory.Exists(tutorialFolder))
+                {
+                    Directory.Delete(tutorialFolder, true);
+                }
                 Directory.Move(tempFolder, tutorialFolder);
             }
 
