@@ -41,9 +41,8 @@ namespace InteractiveTutorial
 
         internal virtual string GetAppUrl()
         {
-            if (!EnsureStarted() && appBridge == null)
-                return null;
-            return appBridge.GetAppUrl(APP_ID);
+            EnsureStarted();
+            return appBridge?.GetAppUrl(APP_ID);
         }
 
         internal virtual string GetAppUrl(string endpoint)
