@@ -385,11 +385,8 @@ public static class DocumentToolsUtil
                                 else if (string.Equals(kvp.Value, "Select", StringComparison.OrdinalIgnoreCase))
                                 {
                                     options.Value[kvp.Key] = PrintRangeEnum.kPrintSheetRange;
-                                    // For range, expect optionsDict to have "Custom_Begin_Sheet" and "Custom_End_Sheet"
-                                    if (optionsDict.TryGetValue("Custom_Begin_Sheet", out string? startStr) && int.TryParse(startStr, out int parsedStart))
-                                        options.Value["Custom_Begin_Sheet"] = parsedStart;
-                                    if (optionsDict.TryGetValue("Custom_End_Sheet", out string? endStr) && int.TryParse(endStr, out int parsedEnd))
-                                        options.Value["Custom_End_Sheet"] = parsedEnd;
+                                    // For range, expect optionsDict to have "Custom_Begin_Sheet" and "Custom_End_Sheet",
+                                    // which their own case below stores as integers
                                 }
                                 break;
 

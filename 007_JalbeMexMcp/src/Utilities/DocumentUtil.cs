@@ -424,16 +424,8 @@ namespace JalbeMex.Mcp.Utilities
                                     {
                                         pdfOptions.set_Value(kvp.Key, Inventor.PrintRangeEnum.kPrintSheetRange);
 
-                                        // If the caller provided custom begin/end values, apply them
-                                        if (optionsDict.TryGetValue("Custom_Begin_Sheet", out string beginStr) && int.TryParse(beginStr, out int begin))
-                                        {
-                                            pdfOptions.set_Value("Custom_Begin_Sheet", begin);
-                                        }
-
-                                        if (optionsDict.TryGetValue("Custom_End_Sheet", out string endStr) && int.TryParse(endStr, out int end))
-                                        {
-                                            pdfOptions.set_Value("Custom_End_Sheet", end);
-                                        }
+                                        // Custom begin/end values that the caller provided are
+                                        // applied by their own case below
                                     }
                                     break;
                                 case "Custom_Begin_Sheet":
