@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -157,11 +158,10 @@ namespace InteractiveTutorial
                 parameters["Keyword"] = fetchData.Keywords;
             }
 
-            // Always true, because the release parameter is always added. Values are joined
-            // without URL escaping.
+            // Always true, because the release parameter is always added. Values are URL-escaped.
             if (parameters.Count > 0)
             {
-                var query = string.Join("&", parameters.Select(kv => kv.Key + "=" + kv.Value).ToArray());
+                var query = string.Join("&", parameters.Select(kv => kv.Key + "=" + Uri.EscapeDataString(kv.Value)).ToArray());
                 url = string.Format("{0}?{1}", url, query);
             }
 

@@ -205,6 +205,33 @@ public class ServiceTests : IClassFixture<ServiceStandIn>
     }
 
     [Fact]
+    public void ASearchListsTheCommunityTutorialsThatHoldItsWords()
+    {
+        using var page = host.Connect();
+        var settings = page.Next("OnUserSettingsChange").GetRawText();
+        var (_, cloudId) = Published(page, "Public");
+        JsonElement[] Search(string text)
+        {
+            page.Command("SaveUserParams", Json(new { SearchText = text, Page = 1 }));
+            var metadata = page.Next("OnFetchTutorialsChange").GetProperty("metadata").GetString();
+            return JsonDocument.Parse(metadata).RootElement.GetProperty("GTShortMetadataList").EnumerateArray().ToArray();
+        }
+        SaveSettings(page, settings, "\"type\":[]", "\"type\":[2]");
+        page.Next("OnFetchTutorialsChange");
+        try
+        {
+            Assert.Contains(Search("tutorial name"), t => t.GetProperty("Id").GetString() == cloudId);
+            // a character that the query reserves: "R" alone would match
+            Assert.DoesNotContain(Search("R&D"), t => t.GetProperty("Id").GetString() == cloudId);
+        }
+        finally
+        {
+            page.Command("SaveUserParams", Json(new { SearchText = "", Page = 1 }));
+            page.Command("SaveUserSettings", settings);
+        }
+    }
+
+    [Fact]
     public void ACloudTutorialsProgressIsTheShareOfItsStepsDone()
     {
         using var page = host.Connect();
