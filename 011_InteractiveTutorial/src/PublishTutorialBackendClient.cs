@@ -266,6 +266,10 @@ namespace InteractiveTutorial
 
                 string range = offset + "-" + end + "/" + size;
                 string response = UploadFile(chunkIndex + "", range, hash, data);
+                if (response == null)
+                {
+                    return false;
+                }
 
                 offset += chunkSize;
                 chunkIndex++;
@@ -317,7 +321,7 @@ namespace InteractiveTutorial
             requestStream.Close();
             HttpWebResponse response = ExecuteWebRequest(request);
             // 206 means more chunks are expected and the server returns its next range; any other
-            // reply returns the range that was sent.
+            // reply returns the range that was sent, and a failed request null.
             if (response != null && response.StatusCode == HttpStatusCode.PartialContent)
             {
                 //Got partial ok status, let get the header
@@ -328,7 +332,7 @@ namespace InteractiveTutorial
                 }
             }
             response?.Close();
-            return range;
+            return response == null ? null : range;
         }
                 
         /// <summary>
