@@ -43,7 +43,7 @@ namespace JalbeMex.Mcp.Interfaces
                 return WriteMessageAsync(JsonMessage, cancellationToken);
             }
             var reply = _PendingReplies[messageId] = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-            WriteMessageAsync(JsonMessage, cancellationToken);
+            WriteMessageAsync(JsonMessage, cancellationToken).GetAwaiter().GetResult();
             jsonReplyMessage = reply.Task.Result;
             return Task.CompletedTask;
         }

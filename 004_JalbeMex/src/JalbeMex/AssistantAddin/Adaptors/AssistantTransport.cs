@@ -29,7 +29,7 @@ namespace JalbeMex.AssistantAddin.Adaptors
             using var reply = string.IsNullOrEmpty(messageId) ? null : MessageContext.Expect(messageId);
 
             // Sending the message to the assistant.
-            base.WriteMessageAsync(JsonMessage, cancellationToken);
+            base.WriteMessageAsync(JsonMessage, cancellationToken).GetAwaiter().GetResult();
 
             // If the message has an id (request message), wait for the reply message. If the message has no id (notification message), no reply message is expected.
             if (!string.IsNullOrEmpty(messageId))
