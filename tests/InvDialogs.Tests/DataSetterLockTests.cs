@@ -1,6 +1,9 @@
 using JalbeMex.Dialogs.FileDialog;
 using Xunit;
 
+// Mono's runtime can crash when test classes run in parallel and load the same classes at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace InvDialogs.Tests
 {
     public class DataSetterLockTests

@@ -1,6 +1,9 @@
 using System.Linq;
 using Xunit;
 
+// Mono's runtime can crash when test classes run in parallel and load the same classes at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RalleVan.Tests;
 
 /// <summary>J13: the STEP options and the preferences. J14: the preferences' defaults and the recent templates.</summary>
